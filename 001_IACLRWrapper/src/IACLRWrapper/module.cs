@@ -1,0 +1,700 @@
+internal partial class Module1 {
+    internal static unsafe std.uf* PassThroughUf(std.uf* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.uj* StoreNodeIntoUj(std.uj* self, std.uk* node, std.ul* list) {
+        *(std.uk**)self = node;
+        return self;
+    }
+    internal static unsafe std.um* StoreNodeIntoUm(std.um* self, std.uk* node, std.ul* list) {
+        *(std.uk**)self = node;
+        return self;
+    }
+    internal static unsafe std.un* StoreNodeIntoUn(std.un* self, std.uk* _Pnode, std.ul* _Plist) {
+        *(std.uk**)self = _Pnode;
+        return self;
+    }
+    internal static unsafe std.ul* CastToListPointer(std.uh* self) {
+        return (std.ul*)self;
+    }
+    internal static unsafe std.ul* PassThroughListPointer(std.ul* _Val) {
+        return _Val;
+    }
+    internal static unsafe std.uu* CastToUuPointer(std.uh* self) {
+        return (std.uu*)self;
+    }
+    internal static unsafe void ClearUvRecord(std.uv* self) {
+        gwc((std.StdBlockH*)self);
+    }
+    internal static unsafe void ClearUwRecord(std.uw* self) {
+        gwd((std.StdBlockI*)self);
+    }
+    internal static unsafe std.uu* CastToUuFromUx(std.ux* self) {
+        return (std.uu*)self;
+    }
+    internal static unsafe ulong GetMaxElementCountUh(std.uh* self) {
+        return 256204778801521550uL/* max */;
+    }
+    internal static unsafe ulong GetMaxElementCountDb(std.db* self) {
+        return 192153584101141162uL/* max */;
+    }
+    internal static unsafe std.uu* CastToUuFromUh(std.uh* self) {
+        return (std.uu*)self;
+    }
+    internal static unsafe ulong GetMaxElementCountUu(std.uu* list) {
+        return 256204778801521550uL/* max */;
+    }
+    internal static unsafe std.dw* CastToDwFromDb(std.db* self) {
+        return (std.dw*)self;
+    }
+    internal static unsafe ulong GetMaxElementCountDw(std.dw* list) {
+        return 192153584101141162uL/* max */;
+    }
+    internal static unsafe std.uu* CastToUuFromUxAlt(std.ux* self) {
+        return (std.uu*)self;
+    }
+    internal static unsafe std.dw* CastToDwFromEd(std.ed* self) {
+        return (std.dw*)self;
+    }
+    internal static unsafe std.cy* PassThroughCy(std.cy* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe bool* PassThroughBoolPointer(bool* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.ct* CastToCtFromVa(std.va* _Val) {
+        return (std.ct*)_Val;
+    }
+    internal static unsafe std.uj* PassThroughUj(std.uj* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void NoOpUkPointerRelease(std.uk** _Obj) {
+    }
+    internal static unsafe std.va* PassThroughVa(std.va* _Val) {
+        return _Val;
+    }
+    internal static unsafe std.uk* ExchangeUkPointer(std.uk** _Val, void** _New_val) {
+        std.uk* _Result;
+        _Result = *_Val;
+        *_Val = (std.uk*)*_New_val;
+        return _Result;
+    }
+    internal static unsafe std.dj* ExchangeDjPointer(std.dj** _Val, void** _New_val) {
+        std.dj* _Result;
+        _Result = *_Val;
+        *_Val = (std.dj*)*_New_val;
+        return _Result;
+    }
+    internal static unsafe std.ul* CastToUlFromUh(std.uh* self) {
+        return (std.ul*)self;
+    }
+    internal static unsafe std.dx* CastToDxFromUh(std.uh* self) {
+        return (std.dx*)self;
+    }
+    internal static unsafe std.dx* CastToDxFromVd(std.vd* self) {
+        return (std.dx*)self;
+    }
+    internal static unsafe std.uk* AllocateUkBuffer(std.uu* self, ulong _Count) {
+        ulong _Num;
+        if (_Count > 256204778801521550uL/* max */) {
+            eox();
+        }
+        _Num = _Count * 72uL;
+        return (std.uk*)(_Num == 0uL ? null : _Num >= 4096uL ? ewb(_Num) : @new(_Num));
+    }
+    internal static unsafe void CopyDjPointer(std.dj** _Obj, std.dj** source) {
+        *_Obj = *source;
+    }
+    internal static unsafe std.dj** PassThroughDjPointer(std.dj** _Arg) {
+        return _Arg;
+    }
+    internal static unsafe bool* PassThroughBoolRef(bool* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.dj** PassThroughDjPointerAlt(std.dj** _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void CopyUkPointer(std.uk** _Obj, std.uk** source) {
+        *_Obj = *source;
+    }
+    internal static unsafe std.uk** PassThroughUkPointer(std.uk** _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.uk** PassThroughUkPointerAlt(std.uk** _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.ul* PassThroughUlPointer(std.ul* _Val) {
+        return _Val;
+    }
+    internal static ulong ComputeByteSize72(ulong _Count) {
+        if (_Count > 256204778801521550uL/* max */) {
+            eox();
+        }
+        return _Count * 72uL;
+    }
+    internal static unsafe std.uk** PassThroughUkRef(std.uk** _Val) {
+        return _Val;
+    }
+    internal static unsafe char** PassThroughCharRef(char** _Arg) {
+        return _Arg;
+    }
+    internal static unsafe uint* PassThroughUintPointer(uint* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void NotifyAccountLoginSuccess(AISearchCLR.BrivaTroUI* self) {
+        System.Collections.Generic.List<AISearchCLR.BrivaTroUICLRWrapper> wrappers = AISearchCLR.BrivaTroBusinessCLRWrapper.GetInstance().GetBrivaTroUICLRWrapperPtr();
+        for (int i = 0; i < wrappers.Count; ++i) {
+            wrappers[i].OnLoginSuccess();
+        }
+    }
+    internal static unsafe void NotifyAccountLoginFailed(AISearchCLR.BrivaTroUI* self) {
+        System.Collections.Generic.List<AISearchCLR.BrivaTroUICLRWrapper> wrappers = AISearchCLR.BrivaTroBusinessCLRWrapper.GetInstance().GetBrivaTroUICLRWrapperPtr();
+        for (int i = 0; i < wrappers.Count; ++i) {
+            wrappers[i].OnLoginFailed();
+        }
+    }
+    internal static unsafe sbyte* DetachHandlePointer(msclr.interop.details.DetailsHandleA* self) {
+        sbyte* data = *(sbyte**)self;
+        *(sbyte**)self = null;
+        return data;
+    }
+    internal static unsafe sbyte* ReadHandlePointer(msclr.interop.details.DetailsHandleA* self) {
+        return *(sbyte**)self;
+    }
+    internal static unsafe void FreeHandlePointer(msclr.interop.details.DetailsHandleA* self) {
+        huh(*(sbyte**)self);
+    }
+    internal static unsafe msclr.interop.details.DetailsHandleA* AllocateHandlePointer(msclr.interop.details.DetailsHandleA* self, ulong _size) {
+        *(sbyte**)self = (sbyte*)huw(_size);
+        return self;
+    }
+    internal static unsafe ixvelin.DeviceInfo* ReadDeviceInfoPointer(std.vq* self) {
+        return *(ixvelin.DeviceInfo**)self;
+    }
+    internal static unsafe ixvelin.DeviceInfo* PassThroughDeviceInfo(ixvelin.DeviceInfo* _Ptr) {
+        return _Ptr;
+    }
+    internal static unsafe void* PlacementNew(ulong size, void* _Where, f.__clr_placement_new_t tag) {
+        return _Where;
+    }
+    internal static unsafe ATL.AtlNativeCounterA* ReturnAtlVwWithChars(ATL.AtlNativeCounterA* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterH* ReturnAtlVyWithChars(ATL.AtlNativeCounterH* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterO* ReturnAtlWaWithChars(ATL.AtlNativeCounterO* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterV* ReturnAtlWcWithChars(ATL.AtlNativeCounterV* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterF* ReturnAtlWeWithChars(ATL.AtlNativeCounterF* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterM* ReturnAtlWgWithChars(ATL.AtlNativeCounterM* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterT* ReturnAtlWiWithChars(ATL.AtlNativeCounterT* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterD* ReturnAtlWkWithChars(ATL.AtlNativeCounterD* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterK* ReturnAtlWmWithChars(ATL.AtlNativeCounterK* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterR* ReturnAtlWoWithChars(ATL.AtlNativeCounterR* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterB* ReturnAtlWqWithChars(ATL.AtlNativeCounterB* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterI* ReturnAtlWsWithChars(ATL.AtlNativeCounterI* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterP* ReturnAtlWuWithChars(ATL.AtlNativeCounterP* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterW* ReturnAtlWwWithChars(ATL.AtlNativeCounterW* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterG* ReturnAtlWyWithChars(ATL.AtlNativeCounterG* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterN* ReturnAtlXaWithChars(ATL.AtlNativeCounterN* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterU* ReturnAtlXcWithChars(ATL.AtlNativeCounterU* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterE* ReturnAtlXeWithChars(ATL.AtlNativeCounterE* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterL* ReturnAtlXgWithChars(ATL.AtlNativeCounterL* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterS* ReturnAtlXiWithChars(ATL.AtlNativeCounterS* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterC* ReturnAtlXkWithChars(ATL.AtlNativeCounterC* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterJ* ReturnAtlXmWithChars(ATL.AtlNativeCounterJ* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.AtlNativeCounterQ* ReturnAtlXoWithChars(ATL.AtlNativeCounterQ* self, char* lpFmt) {
+        return self;
+    }
+    internal static unsafe ATL.CAtlException* SetAtlExceptionHResult(ATL.CAtlException* self, int hr) {
+        *(int*)self = hr;
+        return self;
+    }
+    internal static unsafe char* CopyBstrToNewString(ATL.CComBSTR* self) {
+        char* str = *(char**)self;
+        if (str == null) {
+            return null;
+        }
+        uint byteLength = SysStringByteLen(str);
+        return SysAllocStringByteLen(str, byteLength);
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool IsBstrEmpty(ATL.CComBSTR* self) {
+        return *(char**)self == null;
+    }
+    internal static unsafe int CopyVariant(ATL.CComVariant* self, tagVARIANT* pSrc) {
+        return VariantCopy((tagVARIANT*)self, pSrc);
+    }
+    internal static unsafe void WriteAnsiStringToBuffer(string s, std.cu* os) {
+        System.IntPtr native = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
+        sbyte* chars = (sbyte*)native.ToPointer();
+        ffi(os, chars);
+        System.Runtime.InteropServices.Marshal.FreeHGlobal(new System.IntPtr((void*)chars));
+    }
+    internal static unsafe void WriteUnicodeStringToBuffer(string s, std.ct* os) {
+        System.IntPtr native = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(s);
+        char* chars = (char*)native.ToPointer();
+        eql(os, chars);
+        System.Runtime.InteropServices.Marshal.FreeHGlobal(new System.IntPtr((void*)chars));
+    }
+    internal static unsafe string ReadUnicodeString(std.ct* s) {
+        return new string(erj((std.ds*)s));
+    }
+    internal static unsafe void* PlacementNew(ulong size, void* _Where, u.__clr_placement_new_t tag) {
+        return _Where;
+    }
+    internal static unsafe void* PlacementNew(ulong size, void* _Where, z.__clr_placement_new_t tag) {
+        return _Where;
+    }
+    internal static unsafe void UnlockMutexBase(std._Mutex_base* self) {
+        _Mtx_unlock((_Mtx_internal_imp_t*)self);
+    }
+    internal static unsafe _Mtx_internal_imp_t* CastToMtxInternal(std._Mutex_base* self) {
+        return (_Mtx_internal_imp_t*)self;
+    }
+    internal static unsafe void InvokePrepareCallback(AISearchCLR.NativeHandles.QueryHandle* self, ixvelin.MigrationPrepareRes* res) {
+        hcp(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* AssignPrepareBridge(AISearchCLR.NativeHandles.QueryHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
+        return self;
+    }
+    internal static unsafe void InvokeProgressCallback(AISearchCLR.NativeHandles.SearchHandle* self, ixvelin.MigrationProgressRes* res) {
+        hcq(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* AssignProgressBridge(AISearchCLR.NativeHandles.SearchHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
+        return self;
+    }
+    internal static unsafe void InvokeResultCallback(AISearchCLR.NativeHandles.CallbackHandle* self, ixvelin.MigrationResultRes* res) {
+        hcr(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* AssignResultBridge(AISearchCLR.NativeHandles.CallbackHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
+        return self;
+    }
+    internal static unsafe void InvokeQueryCallback(AISearchCLR.NativeHandles.IndexHandle* self, ixvelin.MigrationQueryRes* res) {
+        hcs(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* AssignQueryBridge(AISearchCLR.NativeHandles.IndexHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
+        return self;
+    }
+    internal static unsafe void DestroyAbpHandle(std.abp* self) {
+        heh((std.abt*)self);
+    }
+    internal static unsafe void DestroyAbqHandle(std.abq* self) {
+        hek((std.abu*)self);
+    }
+    internal static unsafe void DestroyAbrHandle(std.abr* self) {
+        hen((std.abv*)self);
+    }
+    internal static unsafe void DestroyAbsHandle(std.abs* self) {
+        heq((std.abw*)self);
+    }
+    internal static unsafe std.mutex* InitMutex(std.mutex* self) {
+        hci((std._Mutex_base*)self, 0);
+        return self;
+    }
+    internal static unsafe ixvelin.MigrationStartParam* ResetStartParam(ixvelin.MigrationStartParam* self) {
+        ffk((std.cu*)self);
+        return self;
+    }
+    internal static unsafe ixvelin.MigrationCancelParam* ResetCancelParam(ixvelin.MigrationCancelParam* self) {
+        ffk((std.cu*)self);
+        return self;
+    }
+    internal static unsafe void ResetQueryParam(ixvelin.MigrationQueryParam* self) {
+        fpn((std.nl*)self);
+    }
+    internal static unsafe void DestroyAbtHandle(std.abt* self) {
+        heh(self);
+    }
+    internal static unsafe void DestroyAbuHandle(std.abu* self) {
+        hek(self);
+    }
+    internal static unsafe void DestroyAbvHandle(std.abv* self) {
+        hen(self);
+    }
+    internal static unsafe void DestroyAbwHandle(std.abw* self) {
+        heq(self);
+    }
+    [System.Security.SecuritySafeCritical]
+    internal static unsafe AISearchCLR.IMigrationUICLRWrapper GetMigrationUIWrapper(OpaqueHandleA* self) {
+        System.IntPtr handlePtr = new System.IntPtr(*(void**)self);
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePtr;
+        return (AISearchCLR.IMigrationUICLRWrapper)handle.Target;
+    }
+    [System.Security.SecurityCritical]
+    [System.Diagnostics.DebuggerStepThrough]
+    internal static unsafe OpaqueHandleA* SetMigrationUIWrapper(OpaqueHandleA* self, AISearchCLR.IMigrationUICLRWrapper wrapper) {
+        System.IntPtr handlePtr = new System.IntPtr(*(void**)self);
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePtr;
+        handle.Target = (object)wrapper;
+        return self;
+    }
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.Security.SecurityCritical]
+    internal static unsafe void FreeMigrationUIHandle(OpaqueHandleA* self) {
+        System.IntPtr handlePtr = new System.IntPtr(*(void**)self);
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePtr;
+        handle.Free();
+        *(void**)self = null;
+    }
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.Security.SecuritySafeCritical]
+    internal static unsafe OpaqueHandleA* AllocMigrationUIHandle(OpaqueHandleA* self) {
+        System.IntPtr handlePtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
+        *(void**)self = handlePtr.ToPointer();
+        return self;
+    }
+    internal static unsafe void UnlockMutexHolder(std.aby* self) {
+        _Mtx_unlock(*(_Mtx_internal_imp_t**)self);
+    }
+    internal static unsafe std.aby* LockMutexHolder(std.aby* self, std.mutex* _Mtx) {
+        *(std.mutex**)self = _Mtx;
+        hcj((std._Mutex_base*)_Mtx);
+        return self;
+    }
+    internal static unsafe ixvelin.MigrationPrepareItem* GetPrepareItemAt(std.abz* self, ulong _Pos) {
+        return (ixvelin.MigrationPrepareItem*)(*(byte**)self + _Pos * 88uL);
+    }
+    internal static unsafe void SetNlValue(std.nl* self, uint* _Val) {
+        hfr(self, _Val);
+    }
+    internal static unsafe std.abp* PassThroughAbp(std.abp* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.abq* PassThroughAbq(std.abq* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.abr* PassThroughAbr(std.abr* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.abs* PassThroughAbs(std.abs* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.nq* PassThroughNq(std.nq* self) {
+        return self;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIterator(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIterator(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIterator(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIterator(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void DeleteAceBlock(std.StdBlockC* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
+        if (_Dealloc) {
+            delete((void*)self, 16uL);
+        }
+    }
+    internal static unsafe void DeleteAcfBlock(std.StdBlockD* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
+        if (_Dealloc) {
+            delete((void*)self, 16uL);
+        }
+    }
+    internal static unsafe void DeleteAcgBlock(std.StdBlockA* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
+        if (_Dealloc) {
+            delete((void*)self, 16uL);
+        }
+    }
+    internal static unsafe void DeleteAchBlock(std.StdBlockB* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
+        if (_Dealloc) {
+            delete((void*)self, 16uL);
+        }
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool AlwaysTruePrepareIterator(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+        return true;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool AlwaysTrueProgressIterator(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+        return true;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool AlwaysTrueResultIterator(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+        return true;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool AlwaysTrueQueryIterator(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+        return true;
+    }
+    internal static unsafe void CopyUintValue(uint* _Obj, uint* source) {
+        *_Obj = *source;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorPtr(AISearchCLR.NativeHandles.IndexHandle* _Val) {
+        return _Val;
+    }
+    internal static unsafe ixvelin.MigrationQueryRes* PassThroughQueryResult(ixvelin.MigrationQueryRes* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void AssignQueryResult(AISearchCLR.NativeHandles.IndexHandle* _Obj, ixvelin.MigrationQueryRes* _Arg1) {
+        hcs(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorRef(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorPtr(AISearchCLR.NativeHandles.CallbackHandle* _Val) {
+        return _Val;
+    }
+    internal static unsafe ixvelin.MigrationResultRes* PassThroughResultResult(ixvelin.MigrationResultRes* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void AssignResultResult(AISearchCLR.NativeHandles.CallbackHandle* _Obj, ixvelin.MigrationResultRes* _Arg1) {
+        hcr(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorRef(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorPtr(AISearchCLR.NativeHandles.SearchHandle* _Val) {
+        return _Val;
+    }
+    internal static unsafe ixvelin.MigrationProgressRes* PassThroughProgressResult(ixvelin.MigrationProgressRes* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void AssignProgressResult(AISearchCLR.NativeHandles.SearchHandle* _Obj, ixvelin.MigrationProgressRes* _Arg1) {
+        hcq(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorRef(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorPtr(AISearchCLR.NativeHandles.QueryHandle* _Val) {
+        return _Val;
+    }
+    internal static unsafe ixvelin.MigrationPrepareRes* PassThroughPrepareResult(ixvelin.MigrationPrepareRes* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void AssignPrepareResult(AISearchCLR.NativeHandles.QueryHandle* _Obj, ixvelin.MigrationPrepareRes* _Arg1) {
+        hcp(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+    }
+    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorRef(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe std.acd* PassThroughAcd(std.acd* self) {
+        return self;
+    }
+    internal static unsafe std.acc* PassThroughAcc(std.acc* self) {
+        return self;
+    }
+    internal static unsafe std.acb* PassThroughAcb(std.acb* self) {
+        return self;
+    }
+    internal static unsafe std.aca* PassThroughAca(std.aca* self) {
+        return self;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* CopyQueryIterator(AISearchCLR.NativeHandles.IndexHandle* self, AISearchCLR.NativeHandles.IndexHandle* other) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
+        return self;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* CopyResultIterator(AISearchCLR.NativeHandles.CallbackHandle* self, AISearchCLR.NativeHandles.CallbackHandle* other) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
+        return self;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* CopyProgressIterator(AISearchCLR.NativeHandles.SearchHandle* self, AISearchCLR.NativeHandles.SearchHandle* other) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
+        return self;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* CopyPrepareIterator(AISearchCLR.NativeHandles.QueryHandle* self, AISearchCLR.NativeHandles.QueryHandle* other) {
+        *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
+        return self;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorValue(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorValue(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorValue(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorValue(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+        return _Arg;
+    }
+    internal static unsafe void* PlacementNew(ulong size, void* _Where, o.__clr_placement_new_t tag) {
+        return _Where;
+    }
+    internal static unsafe void NotifySearchServiceStatus(AISearchCLR.SearchUI* self, ixvelin.SearchServiceStatus status) {
+        System.Collections.Generic.List<AISearchCLR.SearchUICLRWrapper> wrappers = AISearchCLR.SearchBusinessCLRWrapper.GetInstance().GetCSUI();
+        for (int i = 0; i < wrappers.Count; ++i) {
+            wrappers[i].OnServiceStatus((AISearchCLR.SearchServiceStatus)status);
+        }
+    }
+    internal static unsafe void NotifyAiIndexFilesCount(AISearchCLR.SearchUI* self, int count) {
+        System.Collections.Generic.List<AISearchCLR.SearchUICLRWrapper> wrappers = AISearchCLR.SearchBusinessCLRWrapper.GetInstance().GetCSUI();
+        for (int i = 0; i < wrappers.Count; ++i) {
+            wrappers[i].OnAiIndexFilesCount(count);
+        }
+    }
+    internal static unsafe void NotifyShortCutKeyResult(AISearchCLR.SearchUI* self, long query_id, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bNormalFlag) {
+        System.Collections.Generic.List<AISearchCLR.SearchUICLRWrapper> wrappers = AISearchCLR.SearchBusinessCLRWrapper.GetInstance().GetCSUI();
+        for (int i = 0; i < wrappers.Count; ++i) {
+            wrappers[i].OnCheckShortCutKeyResult(query_id, bNormalFlag);
+        }
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool ZipHighlightIteratorEquals(std.acu* self, std.acu* _Right) {
+        return *(void**)self != *(void**)_Right;
+    }
+    internal static unsafe std.acu* AdvanceZipHighlightIterator(std.acu* self) {
+        *(byte**)self = *(byte**)self + 88;
+        return self;
+    }
+    internal static unsafe ixvelin.ZipHighlight* DereferenceZipHighlight(std.acu* self) {
+        return *(ixvelin.ZipHighlight**)self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool DocHighlightIteratorEquals(std.acv* self, std.acv* _Right) {
+        return *(void**)self != *(void**)_Right;
+    }
+    internal static unsafe std.acv* AdvanceDocHighlightIterator(std.acv* self) {
+        *(byte**)self = *(byte**)self + 112;
+        return self;
+    }
+    internal static unsafe ixvelin.DocHighlight* DereferenceDocHighlight(std.acv* self) {
+        return *(ixvelin.DocHighlight**)self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool MediaHighlightIteratorEquals(std.acw* self, std.acw* _Right) {
+        return *(void**)self != *(void**)_Right;
+    }
+    internal static unsafe std.acw* AdvanceMediaHighlightIterator(std.acw* self) {
+        *(byte**)self = *(byte**)self + 64;
+        return self;
+    }
+    internal static unsafe ixvelin.MediaHighlight* DereferenceMediaHighlight(std.acw* self) {
+        return *(ixvelin.MediaHighlight**)self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool SearchFileInfoIteratorEquals(std.acx* self, std.acx* _Right) {
+        return *(void**)self != *(void**)_Right;
+    }
+    internal static unsafe std.acx* AdvanceSearchFileInfoIterator(std.acx* self) {
+        *(byte**)self = *(byte**)self + 288;
+        return self;
+    }
+    internal static unsafe ixvelin.SearchFileInfo* DereferenceSearchFileInfo(std.acx* self) {
+        return *(ixvelin.SearchFileInfo**)self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool SearchFileClusterIteratorEquals(std.acy* self, std.acy* _Right) {
+        return *(void**)self != *(void**)_Right;
+    }
+    internal static unsafe std.acy* AdvanceSearchFileClusterIterator(std.acy* self) {
+        *(byte**)self = *(byte**)self + 32;
+        return self;
+    }
+    internal static unsafe ixvelin.SearchFileCluster* DereferenceSearchFileCluster(std.acy* self) {
+        return *(ixvelin.SearchFileCluster**)self;
+    }
+    internal static unsafe std.acu* CopyZipHighlightIterator(std.acz* self, std.acu* target) {
+        *(void**)target = *(void**)self;
+        return target;
+    }
+    internal static unsafe std.acv* CopyDocHighlightIterator(std.ada* self, std.acv* target) {
+        *(void**)target = *(void**)self;
+        return target;
+    }
+    internal static unsafe std.acw* CopyMediaHighlightIterator(std.adb* self, std.acw* target) {
+        *(void**)target = *(void**)self;
+        return target;
+    }
+    internal static unsafe std.acy* CopySearchFileClusterIterator(std.adc* self, std.acy* target) {
+        *(void**)target = *(void**)self;
+        return target;
+    }
+    internal static unsafe std.acx* CopySearchFileInfoIterator(std.ade* self, std.acx* target) {
+        *(void**)target = *(void**)self;
+        return target;
+    }
+    internal static unsafe std.adf* CopySearchFileIteratorAdapter(std.ade* self, std.adf* target) {
+        *(void**)target = *(void**)self;
+        return target;
+    }
+    internal static unsafe void DestroySearchFileIterator(std.ade* self) {
+        hlc(self);
+    }
+    internal static unsafe std.act* GetIteratorTarget(std.adg* self) {
+        return *(std.act**)self;
+    }
+    internal static unsafe void DestroyIteratorAdapter(std.adg* self) {
+        hlf(self);
+    }
+    internal static unsafe std.adf* ConstructSearchFileIterator(std.adf* self, ixvelin.SearchFileInfo* fileInfo, std._Container_base0* container) {
+        *(ixvelin.SearchFileInfo**)self = fileInfo;
+        return self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool ZipHighlightIteratorNotEquals(std.acu* self, std.acu* _Right) {
+        return *(void**)self == *(void**)_Right;
+    }
+    internal static unsafe std.acu* ConstructZipHighlightIterator(std.acu* self, ixvelin.ZipHighlight* _Parg, std._Container_base0* _Pvector) {
+        *(ixvelin.ZipHighlight**)self = _Parg;
+        return self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool DocHighlightIteratorNotEquals(std.acv* self, std.acv* _Right) {
+        return *(void**)self == *(void**)_Right;
+    }
+    internal static unsafe std.acv* ConstructDocHighlightIterator(std.acv* self, ixvelin.DocHighlight* _Parg, std._Container_base0* _Pvector) {
+        *(ixvelin.DocHighlight**)self = _Parg;
+        return self;
+    }
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    internal static unsafe bool MediaHighlightIteratorNotEquals(std.acw* self, std.acw* _Right) {
+        return *(void**)self == *(void**)_Right;
+    }
+    internal static unsafe std.acw* ConstructMediaHighlightIterator(std.acw* self, ixvelin.MediaHighlight* _Parg, std._Container_base0* _Pvector) {
+        *(ixvelin.MediaHighlight**)self = _Parg;
+        return self;
+    }
+}

@@ -1,0 +1,7 @@
+namespace RennoRen.Services.UI.Interface
+{
+    interface IBaseUIService
+    {
+        void Init();
+    }
+}

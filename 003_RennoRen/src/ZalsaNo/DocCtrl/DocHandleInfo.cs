@@ -1,0 +1,15 @@
+namespace RennoRen.DocCtrl
+{
+
+    class DocHandleInfo
+    {
+        public IDocOperation pDocOperation;
+        public bool bInitNormalFlag;
+           
+        public DocHandleInfo()
+        {
+            bInitNormalFlag = false;
+        }
+    };
+
+}

@@ -1,0 +1,8 @@
+namespace RennoRen
+{
+    public enum ProcessExecuteResult
+    {
+        ProcessExecuteResult_UacCancel = -1000,
+        ProcessExecuteResult_OtherExcept = -2000
+    }
+}

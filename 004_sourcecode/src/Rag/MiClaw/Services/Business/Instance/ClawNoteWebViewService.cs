@@ -1,0 +1,58 @@
+using System.Net.Http;
+using System.Windows;
+using System.Windows.Interop;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.Wpf;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using PelsaFen.Helper;
+using PelsaFen.Services.Business.Interface;
+using PelsaFenCLR;
+using RennoRen;
+using RennoRen.Helper;
+using RennoRen.JSNativeInterop;
+using RennoRen.Services.UI.Interface;
+using PelsaFen.Services.UI.Interface;
+using NLog;
+
+namespace PelsaFen.Services.Business.Instance
+{
+    internal class ClawNoteWebViewService : INoteWebViewService, IBaseUIService, MiClawUICLRWrapper
+    {
+        protected BratelixNoteWebMsgRouter web_msg_router_ = null;
+        public bool PostWebMessageAsJson(string web_message_as_json)
+        {
+            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kElteriaNoteTopic, web_message_as_json);
+            return true;
+        }
+        public void Init(CoreWebView2 core_web_view2, CoreWebView2Frame frame)
+        {
+            // no-op
+        }
+        public void Uninit()
+        {
+            // no-op
+        }
+        public bool ProcessWebResourceRequest(object sender, CoreWebView2WebResourceRequestedEventArgs args)
+        {
+            return true;
+        }
+        public void Init()
+        {
+            MiClawBusinessCLRWrapper.GetInstance().AddMiClawUICLRWrapperPtr(this);
+            web_msg_router_ = new BratelixNoteWebMsgRouter();
+            web_msg_router_.Init();
+        }
+
+        void MiClawUICLRWrapper.OnClawMessageReceived(string topic, string msg)
+        {
+            if (topic == ClawMessageTopic.kElteriaNoteTopic)
+            {
+                Application.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    web_msg_router_?.OnMessageReceived(msg);
+                });
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.Windows.Threading;
+using PelsaFen.Helper;
+using PelsaFen.Services.Business.Interface;
+using PelsaFenCLR;
+using RennoRen;
+using RennoRen.Services.Business.Interface;
+using AIRagCLR;
+
+namespace PelsaFen.Services.Business.Instance
+{
+    internal class RagService : IRagService
+    {
+        protected Dispatcher dispatcher;
+
+        public RagService()
+        {
+            dispatcher = Dispatcher.CurrentDispatcher;
+        }
+        public void RagOperation(CSRagOperationReq req)
+        {
+            RagBusinessCLRWrapper.GetInstance().RagOperation(req);
+        }
+        public void PauseKnowledgebase(CSPauseKnowledgebaseReq req)
+        {
+            RagBusinessCLRWrapper.GetInstance().OnRagParseStatus(req);
+        }
+        public void SubmitAiQuestion(CSSubmitAiQuestionReq req)
+        {
+            RagBusinessCLRWrapper.GetInstance().SubmitAiQuestion(req);
+        }
+        public void CopyRespond(CSCopyRespondReq req)
+        {
+            RagBusinessCLRWrapper.GetInstance().CopyRespond(req);
+        }
+        public void SessionOperator(CSRagSessionOperatorReq req)
+        {
+            RagBusinessCLRWrapper.GetInstance().SessionOperator(req);
+        }
+        public void StopSession(CSStopSessionReq req)
+        {
+            RagBusinessCLRWrapper.GetInstance().StopSession(req);
+        }
+        public void GetKbDataSize(CSGetKbDataSizeReq req)
+        {   
+            RagBusinessCLRWrapper.GetInstance().GetKbDataSize(req);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace XiaoaiAgent.JSNativeInterop.Defines
+{
+    public enum QueryMode { Request = 0, Cancel = 1 }
+}

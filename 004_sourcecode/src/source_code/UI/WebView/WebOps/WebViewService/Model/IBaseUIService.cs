@@ -1,0 +1,7 @@
+namespace RennoRen.Services.UI.Interface
+{
+    internal interface IBaseUIService
+    {
+        void Init();
+    }
+}

@@ -1,0 +1,7 @@
+namespace XiaoaiAgent.Services.UI.Interface
+{
+    internal interface IWebHotFixServiceInterface
+    {
+        string GetWebResDir();
+    }
+}

@@ -1,0 +1,7 @@
+namespace XiaoaiAgent.Services.UI.Interface
+{
+    interface IBaseUIService
+    {
+        void Init();
+    }
+}
