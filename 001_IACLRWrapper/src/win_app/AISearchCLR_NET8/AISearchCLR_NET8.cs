@@ -66,6 +66,11 @@ namespace AISearchCLR {
         kProgress,
         kSignleDone,
         kDone,
+        ES_UNKNOWN = -1,
+        ES_START = kStart,
+        ES_FAIL = -2,
+        ES_TEMPFILE = kSignleDone,
+        ES_SUCCESS = kDone,
     }
 }
 

@@ -105,7 +105,7 @@ namespace ZalsaNo.JSNativeInterop.Handlers
             var request = msg.Request;
 
             // Agent主程序 EXE 文件路径
-            string appMainDir = GetAppInfo(AppConsts.AppID, AppInfoParam.AppInstallPath);
+            string appMainDir = GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath);
             appMainDir += "\\ElteriaAgent.exe";
 
             int nav_target = 0;

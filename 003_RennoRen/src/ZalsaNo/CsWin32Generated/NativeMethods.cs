@@ -1,10 +1,10 @@
 namespace Windows.Win32
 {
     using Foundation;
-    using System;
-    using System.Runtime.InteropServices;
+    using global::System;
+    using global::System.Runtime.InteropServices;
 
-    [System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.106+a37a0b4b70")]
+    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Windows.CsWin32", "0.3.106+a37a0b4b70")]
     internal static class PInvoke
     {
         internal const uint WM_COPYDATA = 74;
@@ -41,7 +41,7 @@ namespace Windows.Win32
 namespace Windows.Win32.Foundation
 {
     /// <summary>Represents a pointer to a constant, null-terminated string of 16-bit Unicode characters. For more information, see Character Sets Used By Fonts.</summary>
-    [System.Diagnostics.DebuggerDisplay("{DebuggerDisplay}")]
+    [global::System.Diagnostics.DebuggerDisplay("{DebuggerDisplay}")]
     internal readonly unsafe struct PCWSTR : global::System.IEquatable<PCWSTR>
     {
         internal readonly char* Value;

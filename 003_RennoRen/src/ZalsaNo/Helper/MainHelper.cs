@@ -8,7 +8,7 @@ using NLog.Targets;
 using System.Text.Json;
 using RennoRen.JSNativeInterop.Defines;
 using RennoRen.Services.Business.Interface;
-using LogHelper = AISearchCLR.LogHelper;
+using LogHelper = RennoRen.LogHelper;
 using Windows.Win32;
 using Windows.Win32.Foundation;
 using NativeApiWrapper;
@@ -139,7 +139,7 @@ namespace RennoRen.Helper
                 };
                 config.AddRule(NLog.LogLevel.Debug, NLog.LogLevel.Fatal, logFile);			
                 NLog.LogManager.Configuration = config;
-                AISearchCLR.LogHelper.Init(NLog.LogManager.GetCurrentClassLogger());
+                LogHelper.Init(NLog.LogManager.GetCurrentClassLogger());
             }
             catch (Exception ex)
             {
@@ -474,7 +474,7 @@ namespace RennoRen.Helper
                          : AppConsts.AiModelsAppIdListWithoutKnowledgeBase)
             {
                 int iModelAppId = Int32.Parse(eachModelAppId);
-                var strAppLocalVersion = NativeApiWrapper.BusinessHelper.GetAppInfo(iModelAppId, AppInfoParam.ePILocalID);
+                var strAppLocalVersion = NativeApiWrapper.BusinessHelper.GetAppInfo(iModelAppId, AppInfoParam.kVersion);
                 LogHelper.Info(LogConsts.AppTag, $"CheckInstallStatusOfAllAiModels(), iModelAppId:{iModelAppId},strAppLocalVersion:{strAppLocalVersion}");
                 if (string.IsNullOrEmpty(strAppLocalVersion))
                 {

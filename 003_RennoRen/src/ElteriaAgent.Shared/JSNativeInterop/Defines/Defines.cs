@@ -185,4 +185,24 @@ namespace RennoRen.JSNativeInterop.Defines
         public object TypeFiles { get; set; }
     }
 
+    //--search_file 传入的搜索命令
+    public class JsSearchCmd
+    {
+        [JsonPropertyName("name")]
+        public string Name { get; set; }
+        [JsonPropertyName("query")]
+        public string Query { get; set; }
+        [JsonPropertyName("path")]
+        public string Path { get; set; }
+        [JsonPropertyName("file_type")]
+        public string FileType { get; set; }
+        [JsonPropertyName("start_time")]
+        public string StartTime { get; set; }
+        [JsonPropertyName("end_time")]
+        public string EndTime { get; set; }
+        [JsonPropertyName("size_compare")]
+        public string SizeCompare { get; set; }
+        [JsonPropertyName("size")]
+        public long Size { get; set; }
+    }
 }

@@ -64,7 +64,7 @@ namespace RennoRen.JSNativeInterop.Handlers
 
         private void OnWindowJump(JsRequest request)
         {
-            string strPCMgrPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AppID, NativeApiWrapper.AppInfoParam.P_INSTALL_PATH, false);
+            string strPCMgrPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath, false);
             strPCMgrPath += "\\app\\ElteriaAgent.exe";
             int iTargetFlag = 0;
             string strTargetNoteId = "";

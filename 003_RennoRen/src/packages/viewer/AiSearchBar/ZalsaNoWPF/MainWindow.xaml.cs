@@ -13,8 +13,8 @@ using RennoRen;
 using RennoRen.Helper;
 using RennoRen.Services.Business.Interface;
 using RennoRen.Services.UI.Interface;
-using RennoRen.WindowAttributeWrapper;
-using RennoRen.WindowAttributeWrapper.ParameterTypes;
+using WindowAttributeWrapper;
+using WindowAttributeWrapper.ParameterTypes;
 using ZalsaNo.Helper;
 using ZalsaNo.Pages;
 

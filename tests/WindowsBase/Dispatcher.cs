@@ -1,0 +1,25 @@
+namespace System.Windows.Threading
+{
+    // The part of WPF's Dispatcher the programs' services call: work handed to it runs in order
+    // on one worker, as on a UI thread.
+    public class Dispatcher
+    {
+        private readonly object lock_ = new();
+        private Task last_ = Task.CompletedTask;
+
+        public static Dispatcher CurrentDispatcher { get; } = new Dispatcher();
+
+        public DispatcherOperation BeginInvoke(Delegate method, params object[] args)
+        {
+            lock (lock_)
+            {
+                last_ = last_.ContinueWith(_ => method.DynamicInvoke(args));
+            }
+            return new DispatcherOperation();
+        }
+    }
+
+    public class DispatcherOperation
+    {
+    }
+}
