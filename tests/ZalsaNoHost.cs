@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Windows.Threading;
@@ -28,7 +27,7 @@ namespace Program.Tests
     // The page: what the program would post to the WebView2 control.
     internal class PageCapture : IWebViewService
     {
-        private readonly BlockingCollection<JsonObject> posted_ = new();
+        private readonly List<JsonObject> posted_ = new();
 
         public void Init()
         {
@@ -44,7 +43,11 @@ namespace Program.Tests
 
         public bool PostWebMessageAsJson(string web_message_as_json)
         {
-            posted_.Add(JsonNode.Parse(web_message_as_json)!.AsObject());
+            lock (posted_)
+            {
+                posted_.Add(JsonNode.Parse(web_message_as_json)!.AsObject());
+                Monitor.PulseAll(posted_);
+            }
             return true;
         }
 
@@ -60,17 +63,26 @@ namespace Program.Tests
         {
         }
 
-        // The next message posted to the page for the request id.
+        // The next message posted to the page for the request id (taken off the page).
         public JsonObject Next(long id)
         {
-            while (posted_.TryTake(out var message, TimeSpan.FromSeconds(10)))
+            lock (posted_)
             {
-                if ((long)message["id"]! == id)
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                while (true)
                 {
-                    return message;
+                    var message = posted_.FirstOrDefault(m => (long)m["id"]! == id);
+                    if (message != null)
+                    {
+                        posted_.Remove(message);
+                        return message;
+                    }
+                    if (!Monitor.Wait(posted_, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
+                    {
+                        throw new TimeoutException($"nothing posted for id {id}");
+                    }
                 }
             }
-            throw new TimeoutException($"nothing posted for id {id}");
         }
     }
 
@@ -100,6 +112,7 @@ namespace Program.Tests
             serviceCollection.AddSingleton<ISeviceStateService, SeviceStateService>();
             serviceCollection.AddSingleton<ISearchUIService, SearchUIService>();
             serviceCollection.AddSingleton<BrivaTroService, BrivaTroService>();
+            serviceCollection.AddSingleton<IDistSearchService, DistSearchService>();
             IocHelper.Init(serviceCollection);
 
             var router = new AISearchWebMsgRouter();
@@ -116,6 +129,7 @@ namespace Program.Tests
                 ["mode"] = 0,
                 ["data"] = new JsonObject { ["id"] = id, ["request"] = new JsonObject { ["method"] = method, ["params"] = parameters } },
             };
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             Router.OnMessageReceived(query.ToJsonString());
             return id;
         }

@@ -280,6 +280,7 @@ namespace AISearchCLR
             });
         }
 
+        // Video frames need the engine's decoder, which is not here: no preview frame.
         public IntPtr FetchVideoPreview(string video, ulong timestamp, ref int length, ref int width, ref int height, ref int stride)
         {
             return IntPtr.Zero;
@@ -289,8 +290,40 @@ namespace AISearchCLR
         {
         }
 
+        // Duration in milliseconds, read from a WAVE file's header (other formats need the decoder: 0).
         public ulong FetchAudioDuration(string audioPath)
         {
+            try
+            {
+                using var reader = new BinaryReader(File.OpenRead(audioPath));
+                if (new string(reader.ReadChars(4)) != "RIFF" || reader.ReadInt32() < 0 || new string(reader.ReadChars(4)) != "WAVE")
+                {
+                    return 0;
+                }
+                uint byteRate = 0;
+                while (reader.BaseStream.Position + 8 <= reader.BaseStream.Length)
+                {
+                    string chunk = new string(reader.ReadChars(4));
+                    uint size = reader.ReadUInt32();
+                    if (chunk == "fmt ")
+                    {
+                        reader.ReadBytes(8);
+                        byteRate = reader.ReadUInt32();
+                        reader.BaseStream.Seek(size - 12, SeekOrigin.Current);
+                    }
+                    else if (chunk == "data")
+                    {
+                        return byteRate == 0 ? 0 : (ulong)size * 1000 / byteRate;
+                    }
+                    else
+                    {
+                        reader.BaseStream.Seek(size, SeekOrigin.Current);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
             return 0;
         }
 

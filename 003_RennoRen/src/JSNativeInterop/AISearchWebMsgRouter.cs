@@ -19,6 +19,13 @@ namespace ZalsaNo.JSNativeInterop
                 "register_intent",
                 "register_session_notify",
             });
+            handlers_.Add(new AISearchDistSearchMsgHandler(), new ArrayList
+            {
+                "register_devices_list",
+                "connect_device",
+                "disconnect_device",
+                "register_search_status"
+            });
         }
     }
 }

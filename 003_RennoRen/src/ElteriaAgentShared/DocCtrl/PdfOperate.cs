@@ -318,6 +318,7 @@ namespace RennoRen.DocCtrl
             };
             System.Diagnostics.Process.Start(startInfo);
 
+            docOperStatus = DocOperateStatus.kFileOperateSuc;
             LogHelper.Info(LogConsts.AppTag, $"PdfOperate::OpenAndJumpToImagePosition() end");
 
             return docOperStatus;

@@ -99,6 +99,7 @@ namespace ZalsaNo
             serviceCollection.AddSingleton<ISeviceStateService, SeviceStateService>();
             serviceCollection.AddSingleton<ISearchUIService, SearchUIService>();
             serviceCollection.AddSingleton<BrivaTroService, BrivaTroService>();
+            serviceCollection.AddSingleton<IDistSearchService, DistSearchService>();
 
             IocHelper.Init(serviceCollection);
 

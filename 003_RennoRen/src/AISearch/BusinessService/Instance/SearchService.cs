@@ -367,7 +367,7 @@ namespace RennoRen.Services.Business.Instance
             JsonObject data = new JsonObject
             {
                 ["intent"] = 100,
-                ["msg"] = "{\"name\":\"" + keyword + "\"}"
+                ["msg"] = new JsonObject { ["name"] = keyword }.ToJsonString()
             };
             JsResponseContext jsSuccessResponseContext = new JsResponseContext
             {

@@ -1,0 +1,63 @@
+using System.IO.Compression;
+using System.Text.Json.Nodes;
+
+namespace Program.Tests
+{
+    public class ZalsaNoServiceTests
+    {
+        [Fact]
+        public void RegisteredDevicesListReceivesThisPc()
+        {
+            long id = ZalsaNoHost.Send("register_devices_list", new JsonObject());
+
+            var devices = ZalsaNoHost.Page.Next(id)["response"]!["data"]!["device_list"]!.AsArray();
+            Assert.Equal("local_pc", (string)devices[0]!["device_id"]!);
+        }
+
+        [Fact]
+        public void AiServiceStateIsPushedToTheRegisteredId()
+        {
+            long id = ZalsaNoHost.Send("register_aiservice_state_change", new JsonObject());
+
+            Assert.Equal(1, (int)ZalsaNoHost.Page.Next(id)["response"]!["data"]!["status"]!);
+            ZalsaNoHost.Send("repair_aiservice", new JsonObject());
+            Assert.Equal(1, (int)ZalsaNoHost.Page.Next(id)["response"]!["data"]!["status"]!);
+        }
+
+        [Fact]
+        public void FileOperationsAnswerNotExistsForAMissingFile()
+        {
+            var file = Path.Combine(Directory.CreateTempSubdirectory("files").FullName, "here.txt");
+            File.WriteAllText(file, "x");
+
+            long there = ZalsaNoHost.Send("check_file_exist", new JsonObject { ["file_path"] = file });
+            long missing = ZalsaNoHost.Send("open_file", new JsonObject { ["file_path"] = file + ".gone" });
+
+            Assert.Equal(0, (int)ZalsaNoHost.Page.Next(there)["response"]!["data"]!["status"]!);
+            Assert.Equal(1, (int)ZalsaNoHost.Page.Next(missing)["response"]!["data"]!["status"]!);
+        }
+
+        [Fact]
+        public void ZipHighlightExtractsTheChosenEntry()
+        {
+            var dir = Directory.CreateTempSubdirectory("zip").FullName;
+            var zip = Path.Combine(dir, $"pack{Environment.TickCount64}.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("first.txt");
+                using var writer = new StreamWriter(archive.CreateEntry("second.txt").Open());
+                writer.Write("inner text");
+            }
+
+            ZalsaNoHost.Send("open_zip_highlight", new JsonObject { ["file_path"] = zip, ["inner_index"] = 1, ["inner_name"] = "second.txt" });
+
+            // FileOperatorService extracts under %ProgramData%\Vendor\ZipExtraTemp\<zip name>\.
+            var extracted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Vendor\ZipExtraTemp\", Path.GetFileName(zip), "second.txt");
+            for (int i = 0; i < 100 && !File.Exists(extracted); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("inner text", File.ReadAllText(extracted));
+        }
+    }
+}
