@@ -20,6 +20,7 @@ namespace Program.Tests
         public void SearchPostsTheMatchingFilesOfTheFolderToThePage()
         {
             MakeFolder(("alpha report.txt", "x"), ("Alpha.docx", "y"), ("beta.txt", "z"));
+            long countId = ZalsaNoHost.Send("register_indexing_files_count", new JsonObject());
 
             long id = ZalsaNoHost.Send("search", new JsonObject { ["text"] = "alpha" });
 
@@ -30,6 +31,7 @@ namespace Program.Tests
                 .OrderBy(name => name, StringComparer.Ordinal).ToList();
             Assert.Equal(new[] { "Alpha.docx", "alpha report.txt" }, names);
             Assert.Equal("Alpha.docx", Path.GetFileName((string)data["best_match"]![0]!["file_path"]!));
+            Assert.Equal(3, (int)ZalsaNoHost.Page.Next(countId)["response"]!["data"]!["count"]!);
         }
 
         [Fact]

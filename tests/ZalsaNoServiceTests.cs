@@ -25,6 +25,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ModelStatusAndDeviceInfoAreAnswered()
+        {
+            long status = ZalsaNoHost.Send("request_aisearch_model_status", new JsonObject());
+            long device = ZalsaNoHost.Send("request_get_device_info", new JsonObject());
+
+            Assert.Equal((int)AISearchCLR.SearchServiceStatus.SERVICE_STATUS_STARTED, (int)ZalsaNoHost.Page.Next(status)["response"]!["data"]!["status"]!);
+            Assert.False((bool)ZalsaNoHost.Page.Next(device)["response"]!["data"]!["ai_pc_flag"]!);
+        }
+
+        [Fact]
         public void FileOperationsAnswerNotExistsForAMissingFile()
         {
             var file = Path.Combine(Directory.CreateTempSubdirectory("files").FullName, "here.txt");

@@ -207,6 +207,7 @@ namespace AISearchCLR
                     res.search_end = true;
                 }
                 Notify(ui => ui.OnSearchResponse(res));
+                Notify(ui => ui.OnAiIndexFilesCount(CountFiles()));
             });
         }
 

@@ -25,7 +25,7 @@ namespace ZalsaNo.Services.UI.Instance
         public override void Unint()
         {
             base.Unint();
-            core_webview2_.WebMessageReceived -= OnWebMessageReceived;
+            if (core_webview2_ != null) core_webview2_.WebMessageReceived -= OnWebMessageReceived;
         }
 
         protected void OnWebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs args)
