@@ -63,7 +63,7 @@ namespace Program.Tests
 
             // FileOperatorService extracts under %ProgramData%\Vendor\ZipExtraTemp\<zip name>\.
             var extracted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Vendor\ZipExtraTemp\", Path.GetFileName(zip), "second.txt");
-            for (int i = 0; i < 100 && !File.Exists(extracted); i++)
+            for (int i = 0; i < 100 && !(File.Exists(extracted) && File.ReadAllText(extracted) == "inner text"); i++)
             {
                 Thread.Sleep(100);
             }

@@ -6,9 +6,6 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Windows.Security.Authorization.AppCapabilityAccess;
 using RennoRen;
-using JsonHelper = XiaoaiAgent.Helper.JsonHelper;
-using IocHelper = XiaoaiAgent.Helper.IocHelper;
-using LocalSettingsHelper = XiaoaiAgent.Helper.LocalSettingsHelper;
 using SharedLocalSettingsHelper = RennoRen.Helper.LocalSettingsHelper;
 using IWebViewService = XiaoaiAgent.Services.UI.Interface.IWebViewService;
 using UpdateService = XiaoaiAgent.Services.UI.Instance.UpdateService;
@@ -137,7 +134,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             router.AddMethod("request_install_update", new WebMsgRouter.WebMethodDelegate(OnInstallUpdate));
         }
 
-        private void OnAppUpdate(Defines.JsMessage msg)
+        private void OnAppUpdate(JsMessage msg)
         {
             IocHelper.GetService<UpdateService>()?.CancelUpdate(true);
 
@@ -145,7 +142,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<UpdateService>()?.CheckUpdate(40, false);
         }
 
-        private void OnGetAppVersion(Defines.JsMessage msg)
+        private void OnGetAppVersion(JsMessage msg)
         {
             string strAppVersionValue = LocalSettingsHelper.XiaoaiAgentVersion;
             JsonObject jsResponseData = new JsonObject
@@ -156,13 +153,13 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnSetAutoUpdateAppWifiFlag(Defines.JsMessage msg)
+        private void OnSetAutoUpdateAppWifiFlag(JsMessage msg)
         {
             LocalSettingsHelper.AutoUpdateAppWifiFlag = JsonHelper.GetValueByKey<bool>(msg.Request.Params, "open") ? 1 : 0;
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(msg.Id, 0));
         }
 
-        private void OnGetAutoUpdateAppWifiFlag(Defines.JsMessage msg)
+        private void OnGetAutoUpdateAppWifiFlag(JsMessage msg)
         {
             JsonObject jsResponseData = new JsonObject
             {
@@ -172,10 +169,10 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnFeedback(Defines.JsMessage msg)
+        private void OnFeedback(JsMessage msg)
         {
             string arguments = "--intent=" + kSuperXiaoaiFeedback.ToString();
-            string xiaomiPcManagerDir = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.PCMgrAppID, NativeApiWrapper.AppInfoParam.AppInfoPath);
+            string xiaomiPcManagerDir = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.PCMgrAppID, AISearchCLR.AppInfoParam.kInstallPath);
             xiaomiPcManagerDir += @"\XiaomiPcManager.exe";
             if (!Path.Exists(xiaomiPcManagerDir))
             {
@@ -183,7 +180,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 PostFeedBackResult(msg.Id, (int)FeedbackRes.NotInstall);
                 return;
             }
-            string xiaomiPcManagerVersion = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.PCMgrAppID, NativeApiWrapper.AppInfoParam.AppInfoVersion);
+            string xiaomiPcManagerVersion = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.PCMgrAppID, AISearchCLR.AppInfoParam.kVersion);
             LogHelper.Debug(LogConsts.AppTag, $"OnFeedback(),cur_version:{xiaomiPcManagerVersion},target_version:{kSupportVersion}");
             if (NativeApiWrapper.BusinessHelper.ComparesVersions(xiaomiPcManagerVersion, kSupportVersion) == -1)
             {
@@ -210,7 +207,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(jsResult);
         }
 
-        private void OnRequestGotoServiceWebsite(Defines.JsMessage msg)
+        private void OnRequestGotoServiceWebsite(JsMessage msg)
         {
             string url = "https://www.vendor.example/service/notebook/drivers";
 
@@ -231,7 +228,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             }
         }
 
-        private void OnSetVoiceWakeup(Defines.JsMessage msg)
+        private void OnSetVoiceWakeup(JsMessage msg)
         {
             bool open_flag = JsonHelper.GetValueByKey<bool>(msg.Request.Params, "open_voice_wake_up");
             LocalSettingsHelper.UserEnableVoiceWakeup = open_flag ? 1 : 0;
@@ -246,7 +243,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             }
         }
 
-        private void OnGetVoiceWakeup(Defines.JsMessage msg)
+        private void OnGetVoiceWakeup(JsMessage msg)
         {
             bool open_flag = LocalSettingsHelper.UserEnableVoiceWakeup == 1;
             JsonObject jsResponseData = new JsonObject
@@ -257,7 +254,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnIsSupportWakeup(Defines.JsMessage msg)
+        private void OnIsSupportWakeup(JsMessage msg)
         {
             bool isSupportWakeup = InfoCheckerClrWrapper.InfoCheckerBusinessCLRWrapper.GetInstance().HandleCheckWakeup();
             LogHelper.Info(LogConsts.AppTag, $"OnIsSupportWakeup: {isSupportWakeup}");
@@ -269,7 +266,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnDeregisterService(Defines.JsMessage msg)
+        private void OnDeregisterService(JsMessage msg)
         {
             AISearchCLR.TrackerCLRWrapper.EnableTrack(false);
             Task.Run(() =>
@@ -277,7 +274,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 RequestInterfaceOfPersonalInfo(ServiceRequestType.ServiceLogout);
             });
 
-            bool result = PrivacyClrWrapper.PrivacyController.GetInstance().RefusePrivacy(GlobalHelper.XiaomiAIAgentAppId);
+            bool result = PrivacyClrWrapper.PrivacyController.GetInstance().RefusePrivacy(XiaoaiAgent.Helper.GlobalHelper.XiaomiAIAgentAppId);
             LogHelper.Debug(LogConsts.AppTag, $"OnDeregisterService() res:{result}");
             JsonObject jsResponseData = new JsonObject
             {
@@ -401,7 +398,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             return codeNode.GetValue<int>();
         }
 
-        private void OnGetMicrophoneStatus(Defines.JsMessage msg)
+        private void OnGetMicrophoneStatus(JsMessage msg)
         {
             var capability = AppCapability.Create("microphone");
             var result = capability.CheckAccess();
@@ -415,13 +412,13 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnOpenMicrophone(Defines.JsMessage msg)
+        private void OnOpenMicrophone(JsMessage msg)
         {
             LogHelper.Info(LogConsts.AppTag, $"OnOpenMicrophone() ");
             Windows.System.Launcher.LaunchUriAsync(new Uri("ms-settings:privacy-microphone"));
         }
 
-        private void OnGetAgentActivationStatus(Defines.JsMessage msg)
+        private void OnGetAgentActivationStatus(JsMessage msg)
         {
             bool bResult = false;
             if ((LocalSettingsHelper.SystemEnableVoiceWakeup == 1) && (LocalSettingsHelper.VoiceActivationUserPreference == 1))
@@ -433,13 +430,13 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnOpenAgentActivation(Defines.JsMessage msg)
+        private void OnOpenAgentActivation(JsMessage msg)
         {
             LocalSettingsHelper.VoiceActivationUserPreference = 1;
             LocalSettingsHelper.SystemEnableVoiceWakeup = 1;
         }
 
-        private void OnShowAgentActivationSettingWindow(Defines.JsMessage msg)
+        private void OnShowAgentActivationSettingWindow(JsMessage msg)
         {
             if (msg.Request?.Params != null)
             {
@@ -471,13 +468,13 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var strRes = JsonHelper.GenerateJsResponseJsonText(query_id, jsResponseData);
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
-        private void OnRegisterDownLoadOfflineLargeModel(Defines.JsMessage msg)
+        private void OnRegisterDownLoadOfflineLargeModel(JsMessage msg)
         {
             long query_id = msg.Id;
             offline_download_large_model_query_id_ = query_id;
 
         }
-        private async void OnRequestStartOrPauseDownLoadOfflineLargeModel(Defines.JsMessage msg)
+        private async void OnRequestStartOrPauseDownLoadOfflineLargeModel(JsMessage msg)
         {
             int iStartOrPauseFlag = JsonHelper.GetValueByKey<int>(msg.Request?.Params, "start_or_pause_flag");
             LogHelper.Info(LogConsts.AppTag, $"OnDownLoadOfflineLargeModelSetup(), iStartOrPauseFlag: {iStartOrPauseFlag}");
@@ -584,16 +581,16 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void GenModelCache()
         {
-            string dllFileLocalPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AIServiceAppID, NativeApiWrapper.AppInfoParam.AppInfoPath);
+            string dllFileLocalPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AIServiceAppID, AISearchCLR.AppInfoParam.kInstallPath);
             dllFileLocalPath += @"\" + "MiAIHost.exe";
             //RAG一阶段cache
             FileHelper.RunExeFieAsAdminAndWaitExit(dllFileLocalPath, "--gen_rag_cache", false);
             //LLM一阶段cache
             FileHelper.RunExeFieAsAdminAndWaitExit(dllFileLocalPath, "--gen_llm_cache", false);
         }
-        private void OnUninstallOfflineLargeModel(Defines.JsMessage msg)
+        private void OnUninstallOfflineLargeModel(JsMessage msg)
         {
-            string strUninstallExePath = NativeApiWrapper.BusinessHelper.GetAppInfo(Int32.Parse(AppConsts.AiSpaceSetUpAppId), NativeApiWrapper.AppInfoParam.AppInfoPath);
+            string strUninstallExePath = NativeApiWrapper.BusinessHelper.GetAppInfo(Int32.Parse(AppConsts.AiSpaceSetUpAppId), AISearchCLR.AppInfoParam.kInstallPath);
             strUninstallExePath += @"\uninstall.exe";
             LogHelper.Info(LogConsts.AppTag, $"OnUninstallOfflineLargeModel() strUninstallExePath: {strUninstallExePath} ");
             if (!Path.Exists(strUninstallExePath))
@@ -619,7 +616,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             });
         }
 
-        private void OnGetOfflineLargeModel(Defines.JsMessage msg)
+        private void OnGetOfflineLargeModel(JsMessage msg)
         {
             bool bInstallAllModels = RennoRen.Helper.MainHelper.CheckInstallStatusOfAllAiModels();
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["status"] = bInstallAllModels ? 1 : 0 });
@@ -627,7 +624,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnJudgeIsShowKnowledgeBase(Defines.JsMessage msg)
+        private void OnJudgeIsShowKnowledgeBase(JsMessage msg)
         {
             bool bShowKnowledgeBase = RennoRen.Helper.MainHelper.JudgeIsShowKnowledgeBase();
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["show_flag"] = bShowKnowledgeBase ? 1 : 0 });
@@ -635,15 +632,15 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnJudgeIsShowXiaomiNote(Defines.JsMessage msg)
+        private void OnJudgeIsShowXiaomiNote(JsMessage msg)
         {
-            bool bShowXiaomiNote = RennoRen.Helper.MainHelper.JudgeIsShowXiaomiNote();
+            bool bShowXiaomiNote = RennoRen.Helper.MainHelper.JudgeIsShowBratelixNote();
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["show_flag"] = bShowXiaomiNote ? 1 : 0 });
             LogHelper.Info(LogConsts.AppTag, $"OnJudgeIsShowXiaomiNote(),bShowXiaomiNote:{bShowXiaomiNote}");
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnJudgeIsShowAiSearch(Defines.JsMessage msg)
+        private void OnJudgeIsShowAiSearch(JsMessage msg)
         {
             bool bShowAiSearch = RennoRen.Helper.MainHelper.JudgeIsShowAiSearch();
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["show_flag"] = bShowAiSearch ? 1 : 0 });
@@ -651,14 +648,14 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnDeleteDownloadTempOfflineLargeModel(Defines.JsMessage msg)
+        private void OnDeleteDownloadTempOfflineLargeModel(JsMessage msg)
         {
             bool bResult = ultimateDownloader_.DeleteDownloadTempOfAiModels();
             LogHelper.Info(LogConsts.AppTag, $"OnDeleteDownloadTempOfflineLargeModel() bResult: {bResult}");
             PostDownLoadOrInstallStatus(offline_download_large_model_query_id_, DownLoadOrInstallStatus.DownLoadOrInstall_Start, 0, WrongNum.None);
         }
 
-        private void OnGetAiSearchSwitch(Defines.JsMessage msg)
+        private void OnGetAiSearchSwitch(JsMessage msg)
         {
             int iAiSearchTotalSwitchFlag = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, kRegKeyAiSearchSwitch,0);
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["ai_search_switch"] = iAiSearchTotalSwitchFlag});
@@ -666,7 +663,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnSetAiSearchSwitch(Defines.JsMessage msg)
+        private void OnSetAiSearchSwitch(JsMessage msg)
         {
             int iAiSearchTotalSwitchFlag = JsonHelper.GetValueByKey<int>(msg.Request.Params, "ai_search_switch");
             SharedLocalSettingsHelper.WriteValue(SharedLocalSettingsHelper.s_registerPath, kRegKeyAiSearchSwitch, iAiSearchTotalSwitchFlag);
@@ -677,7 +674,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             RennoRen.Helper.MainHelper.NotifyAiSearchSwitchStatus();
         }
 
-        private void OnSetAiSearchNoteSwitch(Defines.JsMessage msg)
+        private void OnSetAiSearchNoteSwitch(JsMessage msg)
         {
             string strAccountId = JsonHelper.GetStringByKey(msg.Request.Params, "account_id");
             int iAiSearchNoteFlag = JsonHelper.GetValueByKey<int>(msg.Request.Params, "ai_search_note_switch");
@@ -689,7 +686,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnGetAiSearchNoteSwitch(Defines.JsMessage msg)
+        private void OnGetAiSearchNoteSwitch(JsMessage msg)
         {
             string strAccountId = JsonHelper.GetStringByKey(msg.Request.Params, "account_id");
             string subKeyPath = SharedLocalSettingsHelper.s_registerPathOfXiaoaiAgent + @"\" + strAccountId;
@@ -699,7 +696,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnSetAiSearchBarShortCutSwitch(Defines.JsMessage msg)
+        private void OnSetAiSearchBarShortCutSwitch(JsMessage msg)
         {
             int iAiSearchShortCutSwitchFlag = JsonHelper.GetValueByKey<int>(msg.Request.Params, "ai_search_bar_short_cut_switch");
             SharedLocalSettingsHelper.WriteValue(SharedLocalSettingsHelper.s_registerPath, kRegKeyShortCutSwitchOfAiSearchBar, iAiSearchShortCutSwitchFlag);
@@ -709,7 +706,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnGetAiSearchBarShortCutSwitch(Defines.JsMessage msg)
+        private void OnGetAiSearchBarShortCutSwitch(JsMessage msg)
         {
             //AiSearchBar shortcut switch default is on
             int iAiSearchShortCutSwitchFlag = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, kRegKeyShortCutSwitchOfAiSearchBar, 1);
@@ -718,7 +715,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnGetAiIndexPathOption(Defines.JsMessage msg)
+        private void OnGetAiIndexPathOption(JsMessage msg)
         {
             AiIndexPathOption eIndexPathOption = AiIndexPathOption.AiIndexPathOption_Default;
             int iAiIndexPathOption = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, kRegKeyAiIndexPathOption,(int)eIndexPathOption);
@@ -798,7 +795,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             }
             return IsHiddenOrInHiddenParent(dh.Parent.FullName);
         }
-        private void OnSetAiIndexPathOptionMiclaw(Defines.JsMessage msg)
+        private void OnSetAiIndexPathOptionMiclaw(JsMessage msg)
         {
             JsonObject outParam = new JsonObject();
             int iAiIndexPathOption = JsonHelper.GetValueByKey<int>(msg.Request.Params, "ai_index_path_option");
@@ -851,7 +848,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnGetTimingOfCreateIndexOption(Defines.JsMessage msg)
+        private void OnGetTimingOfCreateIndexOption(JsMessage msg)
         {
             int iTimeOfCreateIndexOption = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, kRegKeyTimeOfCreateIndexOption, 0);
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["time_of_create_index_option"] = iTimeOfCreateIndexOption });
@@ -859,7 +856,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnSetTimingOfCreateIndexOption(Defines.JsMessage msg)
+        private void OnSetTimingOfCreateIndexOption(JsMessage msg)
         {
             int iTimeOfCreateIndexOption = JsonHelper.GetValueByKey<int>(msg.Request.Params, "time_of_create_index_option");
             SharedLocalSettingsHelper.WriteValue(SharedLocalSettingsHelper.s_registerPath, kRegKeyTimeOfCreateIndexOption, iTimeOfCreateIndexOption);
@@ -869,7 +866,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnCheckShortcutKeyConflicts(Defines.JsMessage msg)
+        private void OnCheckShortcutKeyConflicts(JsMessage msg)
         {
             int hotkeyType = JsonHelper.GetValueByKey<int>(msg.Request.Params, "hot_key_type");
             string strHotKey = JsonHelper.GetStringByKey(msg.Request.Params, "hot_key");
@@ -878,7 +875,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             AISearchCLR.SearchBusinessCLRWrapper.GetInstance().HandleCheckShortcutKeyConflicts(msg.Id, (AISearchCLR.ShortCutKeyType)hotkeyType, keyArray[0], keyArray.Length > 1 ? keyArray[1] : "", keyArray.Length > 2 ? keyArray[2] : "");
         }
 
-        private void OnGetAiSearchBarShortCutOption(Defines.JsMessage msg)
+        private void OnGetAiSearchBarShortCutOption(JsMessage msg)
         {
             string strAiSearchBarShortKeyFlag = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, SharedLocalSettingsHelper.kRegKeyShortCutOfAiSearchBar, "Ctrl+Ctrl");
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["hot_key"] = strAiSearchBarShortKeyFlag });
@@ -886,7 +883,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnSetAiSearchBarShortCutOption(Defines.JsMessage msg)
+        private void OnSetAiSearchBarShortCutOption(JsMessage msg)
         {
             string strHotKey = JsonHelper.GetStringByKey(msg.Request.Params, "hot_key");
             LogHelper.Info(LogConsts.AppTag, $"OnSetAiSearchBarShortCutOption() strHotKey: {strHotKey} ");
@@ -896,14 +893,14 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 
-        private void OnRegisterUpdateState(Defines.JsMessage msg)
+        private void OnRegisterUpdateState(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnRegisterUpdateState() id:{msg.Id}");
             var _updateService = IocHelper.GetService<UpdateService>();
             _updateService?.AddUpdateStateMethodID(msg.Id);
         }
 
-        private void OnStartDownloadUpdate(Defines.JsMessage msg)
+        private void OnStartDownloadUpdate(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnStartDownloadUpdate() begin");
             var silent = JsonHelper.GetValueByKey<bool>(msg.Request?.Params, "silent");
@@ -911,14 +908,14 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             _updateService?.RequestPackage(silent);
         }
 
-        private void OnCancelDownloadUpdate(Defines.JsMessage msg)
+        private void OnCancelDownloadUpdate(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnCancelDownloadUpdate() begin");
             var _updateService = IocHelper.GetService<UpdateService>();
             _updateService?.CancelUpdate(true);
         }
 
-        private void OnInstallUpdate(Defines.JsMessage msg)
+        private void OnInstallUpdate(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnInstallUpdate() begin");
             var _updateService = IocHelper.GetService<UpdateService>();

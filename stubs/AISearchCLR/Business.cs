@@ -1,4 +1,4 @@
-// Stand-in for the native account, device, telemetry and data-migration parts behind the
+// Stand-in for the native account, device and telemetry parts behind the
 // AISearchCLR wrapper (Xiaomi account sign-in and telemetry are outside services: plain).
 // Sign-in completes for the account named in the environment setting BRIVATRO_STUB_ACCOUNT,
 // otherwise it fails; the PC model is the machine's real one; telemetry events go to the trace log.
@@ -114,22 +114,6 @@ namespace AISearchCLR
     }
 
     public class CloseInfo
-    {
-    }
-
-    public class CsMigrationPrepareRes
-    {
-    }
-
-    public class CsMigrationProgressRes
-    {
-    }
-
-    public class CsMigrationResultRes
-    {
-    }
-
-    public class CsMigrationQueryRes
     {
     }
 }

@@ -2,7 +2,8 @@
 // engine and its index service are not part of this repository). A plain, working replacement:
 // it searches the file names under the configured search folder for the keyword, reads match
 // points from the text of a found file, lists and extracts zip entries with System.IO.Compression,
-// and answers on the registered SearchUICLRWrapper callbacks, asynchronously, with the caller's ids.
+// keeps the search bar's shortcut settings in memory and checks a shortcut against the keys Windows
+// reserves, and answers on the registered SearchUICLRWrapper callbacks, asynchronously, with the caller's ids.
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Text.Json.Nodes;
@@ -126,8 +127,19 @@ namespace AISearchCLR
             [".exe"] = FS_EXE, [".msi"] = FS_EXE,
         };
 
+        private static readonly HashSet<string> modifierKeys_ = new(StringComparer.OrdinalIgnoreCase) { "Ctrl", "Alt", "Shift", "Win" };
+        private static readonly HashSet<string> reservedShortCuts_ = new(StringComparer.OrdinalIgnoreCase)
+        {
+            "Alt+Ctrl+Delete", "Ctrl+Esc+Shift", "Alt+Tab", "Alt+F4", "Alt+Esc", "Ctrl+Esc",
+            "L+Win", "D+Win", "E+Win", "R+Win", "I+Win", "X+Win", "Tab+Win",
+        };
+
         private static readonly SearchBusinessCLRWrapper instance_ = new();
         private readonly List<SearchUICLRWrapper> uis_ = new();
+        private readonly object settingsLock_ = new();
+        private readonly Dictionary<string, int> noteSwitchOfAccount_ = new();
+        private int shortCutSwitch_ = 1;
+        private string[] shortCutKeys_ = { "Ctrl", "Ctrl" };
         private readonly Dictionary<ulong, string> pathOfFileId_ = new();
         private string searchFolder_ = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 
@@ -172,6 +184,47 @@ namespace AISearchCLR
 
         public void HandleTimeOfCreateIndexUpdate(int option)
         {
+        }
+
+        public void HandleAiSearchNoteSwitchUpdate(string accountId, int flag)
+        {
+            lock (settingsLock_)
+            {
+                noteSwitchOfAccount_[accountId ?? ""] = flag;
+            }
+        }
+
+        public void HandleAiSearchBarShortCutSwitchUpdate(int flag)
+        {
+            lock (settingsLock_)
+            {
+                shortCutSwitch_ = flag;
+            }
+        }
+
+        public void HandleAiSearchBarShortCutUpdate(string key1, string key2, string key3)
+        {
+            lock (settingsLock_)
+            {
+                shortCutKeys_ = KeysOf(key1, key2, key3);
+            }
+        }
+
+        // Normal: one modifier pressed twice (the search bar's default Ctrl+Ctrl), or modifiers plus
+        // one or more other keys that are not a combination Windows keeps for itself.
+        public void HandleCheckShortcutKeyConflicts(long msgId, ShortCutKeyType type, string key1, string key2, string key3)
+        {
+            var keys = KeysOf(key1, key2, key3);
+            bool doublePress = keys.Length == 2 && modifierKeys_.Contains(keys[0]) && keys[0].Equals(keys[1], StringComparison.OrdinalIgnoreCase);
+            bool combination = keys.Any(modifierKeys_.Contains) && keys.Any(k => !modifierKeys_.Contains(k))
+                && keys.Distinct(StringComparer.OrdinalIgnoreCase).Count() == keys.Length
+                && !reservedShortCuts_.Contains(string.Join("+", keys.OrderBy(k => k, StringComparer.OrdinalIgnoreCase)));
+            Task.Run(() => Notify(ui => ui.OnCheckShortCutKeyResult(msgId, doublePress || combination)));
+        }
+
+        public void InitAiSearchModel()
+        {
+            Task.Run(() => Notify(ui => ui.OnServiceStatus(SearchServiceStatus.SERVICE_STATUS_STARTED)));
         }
 
         public void Search(SearchParam p)
@@ -334,6 +387,18 @@ namespace AISearchCLR
             {
                 call(ui);
             }
+        }
+
+        private static string[] KeysOf(params string[] keys)
+        {
+            return keys.Where(k => !string.IsNullOrWhiteSpace(k)).Select(k => k.Trim()).Select(k => k.ToLowerInvariant() switch
+            {
+                "control" => "Ctrl",
+                "windows" or "meta" => "Win",
+                "escape" => "Esc",
+                "del" => "Delete",
+                _ => k,
+            }).ToArray();
         }
 
         private int CountFiles()

@@ -76,6 +76,29 @@ namespace RennoRen
             }
         }
 
+        //以管理员身份运行并（可选）等待退出，返回退出码或 ProcessExecuteResult
+        public static int RunExeFieAsAdminAndWaitExit(string path, string args, bool waitExit)
+        {
+            try
+            {
+                using var process = Process.Start(new ProcessStartInfo(path, args) { UseShellExecute = true, Verb = "runas" });
+                if (!waitExit || process == null)
+                {
+                    return 0;
+                }
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+            catch (Win32Exception ex) when (ex.NativeErrorCode == ERROR_CANCELLED)
+            {
+                return (int)ProcessExecuteResult.ProcessExecuteResult_UacCancel;
+            }
+            catch (Exception)
+            {
+                return (int)ProcessExecuteResult.ProcessExecuteResult_OtherExcept;
+            }
+        }
+
         public static void OpenFolder(string filePath)
         {
             Process.Start("explorer.exe", $"/select,\"{filePath}\"");

@@ -14,7 +14,7 @@ namespace RennoRen.JSNativeInterop
         public virtual void Init()
         {
 
-            handlers_.Add(new BratelixNoteMsgHandler(), new ArrayList()
+            handlers_.Add(new XiaomiNoteMsgHandler(), new ArrayList()
             {
                 "note_request_create_note_folder",
                 "note_request_create_note",
@@ -123,8 +123,8 @@ namespace RennoRen.JSNativeInterop
 
         private void HandleJsRequestMessage(JsMessage msg)
         {
-            WebMsgHandler? handler = msg?.Request != null ? GetHandler(msg.Request.Method) : null;
-            if (msg?.Request != null && handler != null)
+            WebMsgHandler? handler = msg.Request != null ? GetHandler(msg.Request.Method) : null;
+            if (msg.Request != null && handler != null)
             {
                 handler.OnMessageReceived(msg);
             }

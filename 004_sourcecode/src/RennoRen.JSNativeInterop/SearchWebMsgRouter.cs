@@ -108,8 +108,8 @@ namespace RennoRen.JSNativeInterop
 
         private void HandleJsRequestMessage(JsMessage msg)
         {
-            WebMsgHandler? handler = msg?.Request != null ? GetHandler(msg.Request.Method) : null;
-            if (msg?.Request != null && handler != null)
+            WebMsgHandler? handler = msg.Request != null ? GetHandler(msg.Request.Method) : null;
+            if (msg.Request != null && handler != null)
             {
                 handler.OnMessageReceived(msg);
             }

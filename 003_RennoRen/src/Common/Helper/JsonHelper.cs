@@ -45,7 +45,7 @@ namespace RennoRen.Helper
         /// <param name="params_"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public static T GetValueByKey<T>(JsonObject params_, string key) where T : struct
+        public static T GetValueByKey<T>(this JsonObject params_, string key) where T : struct
         {
             if (params_ == null)
             {
@@ -68,7 +68,7 @@ namespace RennoRen.Helper
         /// <param name="params_"></param>
         /// <param name="key"></param>
         /// <returns></returns>
-        public static string GetStringByKey(JsonObject params_, string key)
+        public static string GetStringByKey(this JsonObject params_, string key)
         {
             if (params_ == null)
             {

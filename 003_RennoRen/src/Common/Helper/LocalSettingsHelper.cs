@@ -9,6 +9,9 @@ namespace RennoRen.Helper
         public static readonly int Off = 0;
         public static readonly int On = 1;
         public static readonly int DevOn = 2;
+        // XiaoaiAgent 的叫法：远端调试页面 = On，本地页面+开发者工具 = DevOn
+        public static readonly int RemoteDist = On;
+        public static readonly int LocalDist = DevOn;
     }
 
 
@@ -48,7 +51,8 @@ namespace RennoRen.Helper
     public class LocalSettingsHelper
     {
         public static string s_registerPath = @"Software\MI\BratelixAISearch";
-        public static string s_registerPathOfElteriaAgent = @"Software\MI\ElteriaAgent";
+        public static string s_registerPathOfXiaoaiAgent = @"Software\MI\XiaoaiAgent";
+        public static string NoteDebugDump => ReadValueWithDefault(s_registerPathOfXiaoaiAgent, "NoteDebugDump", "0");
         public static string kRegKeyShortCutOfAiSearchBar = "open_ai_search_bar";
         public static string kRegKeyAiSearchNoteSwitch = "ai_search_note_switch";
         public static int WebDebugMark

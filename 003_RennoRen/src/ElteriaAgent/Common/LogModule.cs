@@ -15,11 +15,11 @@ namespace RennoRen
 
     public class AppConsts
     {
-        public static readonly string AppName = "ElteriaAgent";
+        public static readonly string AppName = "XiaoaiAgent";
 
         public static readonly string SearchAppName = "ZalsaNo";
 
-        public static readonly string ExeFileNameOfElteriaAgent = "ElteriaAgent.exe";
+        public static readonly string ExeFileNameOfElteriaAgent = "XiaoaiAgent.exe";
 
         public static readonly long PCMgrAppID = 35;
 
@@ -66,5 +66,29 @@ namespace RennoRen
         public static readonly string PptActionStartPpt = "START_PPT";
 
         public static readonly string PptActionClosePpt = "CLOSE_PPT";
+    }
+
+    public class OperateAppActionConsts
+    {
+        public static readonly string OperateAppActionOpen = "OPEN";
+
+        public static readonly string OperateAppActionClose = "CLOSE";
+    }
+
+    public class PlayBackControllerActionConsts
+    {
+        public static readonly string PlayBackControllerActionPlay = "PLAY";
+
+        public static readonly string PlayBackControllerActionContinuePlaying = "CONTINUE_PLAYING";
+
+        public static readonly string PlayBackControllerActionStop = "STOP";
+
+        public static readonly string PlayBackControllerActionPause = "PAUSE";
+
+        public static readonly string PlayBackControllerActionPrev = "PREV";
+
+        public static readonly string PlayBackControllerActionNext = "NEXT";
+
+        public static readonly string PlayBackControllerActionAddItem = "ADD_ITEM";
     }
 }

@@ -529,7 +529,7 @@ namespace RennoRen.Helper
             if (!string.IsNullOrEmpty(strAccountId))
             {
 
-                String strSubPath = string.Concat(LocalSettingsHelper.s_registerPathOfElteriaAgent, "\\", strAccountId);
+                String strSubPath = string.Concat(LocalSettingsHelper.s_registerPathOfXiaoaiAgent, "\\", strAccountId);
                 iAiSearchNoteSwitchStatus =
                     LocalSettingsHelper.ReadValueWithDefault<int>(strSubPath, LocalSettingsHelper.kRegKeyAiSearchNoteSwitch,
                         1);

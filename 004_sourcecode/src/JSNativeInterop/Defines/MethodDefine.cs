@@ -156,6 +156,7 @@ namespace RennoRen.JSNativeInterop.Defines
         }
         public static long RegisterIntentId = -1;
         public static long RegisterSessionNotifyId = -1;
+        public static long RegisterWindowsVisibleNotifyId = -1;
         public static long RegisterGetOfflineLargeModelStatusId = -1;
         public static long RegisterAiSearchSwitchStatusId = -1;
         public static long RegisterAiModelStatusId = -1;

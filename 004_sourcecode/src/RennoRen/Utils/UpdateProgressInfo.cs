@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     public class DownloadDataGroup
     {

@@ -40,7 +40,7 @@ namespace XiaoaiAgent.Pages
         private async void Page_Loaded(object sender, RoutedEventArgs e)
         {
             await InitializeWebView2Async();
-            MemoryCracker.ForceShrinkWsSize();
+            RennoRen.Helper.MemoryCracker.ForceShrinkWsSize();
             WV2.Focus();
         }
 

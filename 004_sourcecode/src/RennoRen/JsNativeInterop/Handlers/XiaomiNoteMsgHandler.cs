@@ -13,7 +13,8 @@ using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using XiaoaiAgent.Services.Business.Interface;
-using XiaomiNoteCLR;
+using BratelixNoteCLR;
+using IXiaomiNoteService = XiaoaiAgent.Services.Business.Interface.IBratelixNoteService;
 using System.Threading.Tasks;
 using Markdig;
 using Markdig.Syntax;
@@ -1196,7 +1197,7 @@ namespace RennoRen.JSNativeInterop.Handlers
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetInitCompleteNotifyMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetInitCompleteNotifyMsgId(msg.Id);
         }
 
         // {"method":"note_request_get_init_complete_status", "request_id":唯一的请求id，int64}
@@ -1279,7 +1280,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             // 从 params 中获取小米账号ID值
             string strAccountId = JsonHelper.GetStringByKey(msg.Request!.Params, "account_id");
 
-            int iSortRuleOfNotes = LocalSettingsHelper.ReadValueWithDefault(LocalSettingsHelper.s_regPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfSortRuleOfNotes, 0);
+            int iSortRuleOfNotes = LocalSettingsHelper.ReadValueWithDefault(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfSortRuleOfNotes, 0);
 
             LogHelper.Debug(LogConsts.AppTag, $"OnGetSortRuleOfNotesReq(),strAccountId:{StringMasking.Mask(strAccountId, 3, 2, '*')},iSortRuleOfNotes:{iSortRuleOfNotes}");
 
@@ -1303,7 +1304,7 @@ namespace RennoRen.JSNativeInterop.Handlers
 
             LogHelper.Debug(LogConsts.AppTag, $"OnSetSortRuleOfNotesReq(),strAccountId:{StringMasking.Mask(strAccountId, 3, 2, '*')},iSortRuleOfNotes:{iSortRuleOfNotes}");
 
-            LocalSettingsHelper.WriteValue(LocalSettingsHelper.s_regPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfSortRuleOfNotes, iSortRuleOfNotes);
+            LocalSettingsHelper.WriteValue(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfSortRuleOfNotes, iSortRuleOfNotes);
 
             string strRetMsgString = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject
             {
@@ -1336,7 +1337,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             // 从 params 中获取小米账号ID值
             string strAccountId = JsonHelper.GetStringByKey(msg.Request!.Params, "account_id");
 
-            string strNoteExportFolderPath = LocalSettingsHelper.ReadValueWithDefault(LocalSettingsHelper.s_regPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfExportFolderPathOfNotes, strDefaultExportFolderPathOfNotes);
+            string strNoteExportFolderPath = LocalSettingsHelper.ReadValueWithDefault(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfExportFolderPathOfNotes, strDefaultExportFolderPathOfNotes);
 
             LogHelper.Debug(LogConsts.AppTag, $"OnGetExportFolderPathOfNotesReq(),strAccountId:{StringMasking.Mask(strAccountId, 3, 2, '*')},strNoteExportFolderPath:{strNoteExportFolderPath}");
 
@@ -1360,7 +1361,7 @@ namespace RennoRen.JSNativeInterop.Handlers
 
             LogHelper.Debug(LogConsts.AppTag, $"OnSetExportFolderPathOfNotesReq(),strAccountId:{StringMasking.Mask(strAccountId, 3, 2, '*')},strExportFolderPath:{strExportFolderPath}");
 
-            LocalSettingsHelper.WriteValue(LocalSettingsHelper.s_regPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfExportFolderPathOfNotes, strExportFolderPath);
+            LocalSettingsHelper.WriteValue(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfExportFolderPathOfNotes, strExportFolderPath);
 
             string strRetMsgString = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject
             {
@@ -1379,7 +1380,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             string strAccountId = JsonHelper.GetStringByKey(msg.Request!.Params, "account_id");
 
             // 如果注册表中不存，则默认是启用开关
-            bool bEnableFlag= LocalSettingsHelper.ReadValueWithDefault(LocalSettingsHelper.s_regPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfCloudSyncEnable, "1")=="1";
+            bool bEnableFlag= LocalSettingsHelper.ReadValueWithDefault(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfCloudSyncEnable, "1")=="1";
 
             LogHelper.Debug(LogConsts.AppTag, $"OnGetCloudSyncEnableFlagReq(),strAccountId:{StringMasking.Mask(strAccountId, 3, 2, '*')},bEnableFlag:{bEnableFlag}");
 
@@ -1407,7 +1408,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             bool bRetFlag = xiaomi_note_service?.SetCloudSyncEnableFlag(msg.Id, bEnableFlag) ?? false;
             if(bRetFlag)
             {
-                LocalSettingsHelper.WriteValue(LocalSettingsHelper.s_regPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfCloudSyncEnable, bEnableFlag?"1":"0");
+                LocalSettingsHelper.WriteValue(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + strAccountId, RegKeyNameOfCloudSyncEnable, bEnableFlag?"1":"0");
             }
 
             string strRetMsgString = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject
@@ -2258,7 +2259,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备态变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetMiE2eesdkStatusMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetMiE2eesdkStatusMsgId(msg.Id);
 
             IXiaomiNoteService? xiaomi_note_service = IocHelper.Services?.GetService<IXiaomiNoteService>();
             if (xiaomi_note_service == null)
@@ -2273,7 +2274,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备态变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetE2eeProtectStateChangedMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetE2eeProtectStateChangedMsgId(msg.Id);
         }
 
         // {"method":"note_register_update_entries", "request_id":唯一的请求id，int64}
@@ -2282,7 +2283,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备有笔记更新变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetUpdateEntriesMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetUpdateEntriesMsgId(msg.Id);
         }
 
         // {"method":"note_register_update_folders", "request_id":唯一的请求id，int64}
@@ -2291,7 +2292,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备删除、创建、修改笔记文件夹变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetUpdateFoldersMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetUpdateFoldersMsgId(msg.Id);
         }
     }
 }

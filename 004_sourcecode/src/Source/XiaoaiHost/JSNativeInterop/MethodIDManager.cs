@@ -25,7 +25,7 @@ namespace XiaoaiAgent.JSNativeInterop
             }
         }
 
-        public HashSet<Int64> GetIDsForMethod(String method, Boolean is_request)
+        public HashSet<Int64> GetIDsForMethod(String method, Boolean is_request = false)
         {
             lock (MethodIDManager.lock_object_)
             {

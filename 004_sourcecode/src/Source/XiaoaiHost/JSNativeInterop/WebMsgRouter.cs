@@ -57,7 +57,7 @@ namespace XiaoaiAgent.JSNativeInterop
                 return;
             }
 
-            if (json_query.Mode == QueryMode.Synchronous)
+            if (json_query.Mode == QueryMode.Request)
             {
                 if (methodDict_.ContainsKey(json_query.Data.Request.Method))
                 {

@@ -127,7 +127,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         private void RegisterWindowVisibleChanged(JsMessage msg)
         {
             LogHelper.Info(LogConsts.WindowModule, $"WindowMsgHandler RegisterWindowVisibleChanged,id:{msg.Id}");
-            JsMethodDefine.RegisterID.RegisterWindowsVisibleNotifyId = msg.Id;
+            RennoRen.JSNativeInterop.Defines.RegisterID.RegisterWindowsVisibleNotifyId = msg.Id;
         }
 
         private void OnMainWindowStateChanged(object sender, EventArgs e)
@@ -151,7 +151,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         private void OnRegisterSessionNotify(JsMessage msg)
         {
             LogHelper.Info(LogConsts.AppTag, $"WindowMsgHandler OnRegisterSessionNotify(),id:{msg.Id} ");
-            JsMethodDefine.RegisterID.RegisterSessionNotifyId = msg.Id;
+            RennoRen.JSNativeInterop.Defines.RegisterID.RegisterSessionNotifyId = msg.Id;
         }
 
         private void OnRequestGetWindowTopmost(JsMessage msg)

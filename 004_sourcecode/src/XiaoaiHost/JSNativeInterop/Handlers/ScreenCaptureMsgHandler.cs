@@ -16,7 +16,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// 处理截屏请求,主程序根据query_id启动截屏程序
         /// </summary>
         /// <param name="msg"></param>
-        void OnRequestScreenCapture(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        void OnRequestScreenCapture(JsMessage msg)
         {
 
             LogHelper.Info(GetType().Name, $"OnRequestScreenCapture,query id:{msg.Id},LaunchScreenCapture",nameof(OnRequestScreenCapture));
@@ -28,7 +28,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// 客户端第一次使用截屏功能，启动截屏客户端，客户端发送该消息，主程序记录query_id用于接收截屏数据
         /// </summary>
         /// <param name="msg"></param>
-        void OnRegisterScreenCapture(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        void OnRegisterScreenCapture(JsMessage msg)
         {
             LogHelper.Info(GetType().Name, $"OnRegisterScreenCapture,query id:{msg.Id},RegisterScreenCaptureCallback",nameof(OnRegisterScreenCapture));
             ScreenCaptureService.GetInstance().OnRegisterScreenCapture(msg.Id);

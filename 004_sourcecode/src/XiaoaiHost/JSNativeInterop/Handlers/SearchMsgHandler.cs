@@ -35,7 +35,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             router.AddMethod("request_ins_ai_search ", OnRequestInsSearchFile);
         }
 
-        void OnRequestInsSearchFile(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        void OnRequestInsSearchFile(JsMessage msg)
         {
             var supportSearch = SupportSearch(msg);
             
@@ -98,7 +98,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         }
 
 
-        bool GetKeyword(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg, out string keyword)
+        bool GetKeyword(JsMessage msg, out string keyword)
         {
             keyword = "";
             try
@@ -149,20 +149,20 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         string GetSearchExePath()
         {
-            return BusinessHelper.GetAppInfo(AppConsts.AppID, AppInfoParam.kInstallPath, false) + @"\" + "ZalsaNo.exe";
+            return BusinessHelper.GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath, false) + @"\" + "ZalsaNo.exe";
         }
 
         /// <summary>
         /// 当前固定使用search_file命令行参数
         /// </summary>
         /// <returns></returns>
-        SearchSupportType SupportSearch(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        SearchSupportType SupportSearch(JsMessage msg)
         {
             LogHelper.Info(LogConsts.Search, $"SupportSearch()");
             return SearchSupportType.SupportSearchFileCmd;
         }
 
-        bool IsFileSearchMsgValid(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        bool IsFileSearchMsgValid(JsMessage msg)
         {
             if (msg.Request == null || msg.Request.Params == null)
             {

@@ -23,7 +23,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// 首次注册时开启生态服务检测，否则直接请求当前服务状态
         /// </summary>
         /// <param name="msg"></param>
-        void OnRegisterAIServiceStateChange(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        void OnRegisterAIServiceStateChange(JsMessage msg)
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name},msg.ID:{msg.Id}",nameof(OnRegisterAIServiceStateChange));
             //record ID
@@ -44,7 +44,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// 手动修复AIService
         /// </summary>
         /// <param name="msg"></param>
-        void OnRepairAIService(XiaoaiAgent.JSNativeInterop.Defines.JsMessage msg)
+        void OnRepairAIService(JsMessage msg)
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name},msg.ID:{msg.Id}",nameof(OnRepairAIService));
             ServiceCheckerCLrWrapper.GetInstance().HandleRepairService();

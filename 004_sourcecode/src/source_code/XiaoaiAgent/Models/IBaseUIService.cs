@@ -1,7 +1,7 @@
 namespace XiaoaiAgent.Services.UI.Interface
 {
-    interface IBaseUIService
+    // The same service start as RennoRen's: IocHelper.Init calls it for both.
+    interface IBaseUIService : RennoRen.Services.UI.Interface.IBaseUIService
     {
-        void Init();
     }
 }

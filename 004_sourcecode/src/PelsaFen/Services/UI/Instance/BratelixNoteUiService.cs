@@ -7,17 +7,16 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using BratelixNoteCLR;
-using PelsaFen.Helper;
-using PelsaFen.JSNativeInterop.Defines;
-using PelsaFen.Services.UI.Interface;
+using RennoRen.JSNativeInterop.Defines;
+using XiaoaiAgent.JSNativeInterop.Defines;
+using XiaoaiAgent.Services.UI.Interface;
 using RennoRen;
 using RennoRen.Helper;
 using RennoRen.Services.UI.Interface;
-using JsonHelper = PelsaFen.Helper.JsonHelper;
 
 namespace PelsaFen.Services.UI.Instance
 {
-    public class BratelixNoteUiService : IBratelixNoteUiService, IBratelixNoteUICLRWrapper, IBaseUIService
+    public class BratelixNoteUiService : IBratelixNoteUiService, IBratelixNoteUICLRWrapper, RennoRen.Services.UI.Interface.IBaseUIService
     {
         private string MaskSafeJsonData(string jsonStr)
         {

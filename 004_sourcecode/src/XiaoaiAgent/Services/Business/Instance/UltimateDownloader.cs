@@ -244,7 +244,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                 return strCurVersion;
             }
 
-            strCurVersion = BusinessHelper.GetAppInfo(iModelAppId, AppInfoParam.APP_INFO_PARAM_CUR_VERSION, false);
+            strCurVersion = BusinessHelper.GetAppInfo(iModelAppId, AISearchCLR.AppInfoParam.kVersion, false);
             LogHelper.Info(LogConsts.AppTag, $"GetAIModelVersion() end, iModelAppId:{iModelAppId},strCurVersion:{strCurVersion}");
             return strCurVersion;
 

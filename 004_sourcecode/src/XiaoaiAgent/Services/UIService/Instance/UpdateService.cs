@@ -21,6 +21,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         //对应接口中的服务ID
         public const int kMiService = 2;//1 is reseved
         public const int kXiaoaiAgentAppId = 40;//use new appID
+        public const string cDefaultChangeLog = "修复已知问题，提升使用体验。";
         private const int kInvalidAppID = -1;
 
         private enum AutoUpdatingStatus
@@ -733,7 +734,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             LogHelper.Info(GetType().Name, "-->" + MethodBase.GetCurrentMethod()?.Name + ",OnConnected() begin");
             
-            bool bAutoUpdateAppWifiFlag = LocalSettingsHelper.AutoUpdateAppWifiFlag;
+            bool bAutoUpdateAppWifiFlag = LocalSettingsHelper.AutoUpdateAppWifiFlag == 1;
             
         }
 

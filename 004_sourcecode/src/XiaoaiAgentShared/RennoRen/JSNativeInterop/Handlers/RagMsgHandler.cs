@@ -745,7 +745,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                             }
                         }
                     }
-                    XiaoaiAgent.Helper.IocHelper.GetService<IWebViewService>()?.SetDropState(msg.Id, true,pathList);
+                    RennoRen.Helper.IocHelper.GetService<XiaoaiAgent.Services.UI.Interface.IWebViewService>()?.SetDropState(msg.Id, true,pathList);
                 }
             }
         }

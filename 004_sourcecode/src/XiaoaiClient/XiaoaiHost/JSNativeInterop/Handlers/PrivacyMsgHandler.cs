@@ -25,7 +25,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             router.AddMethod("request_withdraw_privacy", OnRequestWithdrawPrivacy);
         }
 
-        void OnRequestIsClientAgreePrivacy(XiaoaiAgent.JSNativeInterop.Defines.JsMessage message)
+        void OnRequestIsClientAgreePrivacy(JsMessage message)
         {
             var version = GetPrivacyVersion(message.Request.Params);
             bool authorResult = PrivacyController.GetInstance().IsAuthorizated(GlobalHelper.BratelixAIAgentAppId, version);
@@ -38,7 +38,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(jsonRes);
         }
 
-        void OnRequsetAgreePrivacy(XiaoaiAgent.JSNativeInterop.Defines.JsMessage message)
+        void OnRequsetAgreePrivacy(JsMessage message)
         {
             var version = GetPrivacyVersion(message.Request.Params);
             bool authorResult = PrivacyController.GetInstance().AcceptPrivacy(GlobalHelper.BratelixAIAgentAppId, version);
@@ -66,14 +66,14 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 
         }
 
-        void OnRequsetCancelPrivacy(XiaoaiAgent.JSNativeInterop.Defines.JsMessage message)
+        void OnRequsetCancelPrivacy(JsMessage message)
         {
             LogHelper.Debug(LogConsts.AppTag, $"[Privacy] OnRequsetCancelPrivacy,App.Current.Shutdown()", nameof(OnRequsetCancelPrivacy));
             IsAuthorizated = false;
             App.Current.Shutdown();
         }
 
-        void OnRequestWithdrawPrivacy(XiaoaiAgent.JSNativeInterop.Defines.JsMessage message)
+        void OnRequestWithdrawPrivacy(JsMessage message)
         {
             bool res = PrivacyController.GetInstance().RefusePrivacy(GlobalHelper.BratelixAIAgentAppId);
             IsAuthorizated = false;

@@ -37,7 +37,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         private XiaoaiAgent.JSNativeInterop.MethodIDManager methodIDManager_ = new XiaoaiAgent.JSNativeInterop.MethodIDManager();
 
-        void XiaoaiAgent.Services.UI.Interface.IBaseUIService.Init()
+        void RennoRen.Services.UI.Interface.IBaseUIService.Init()
         {
             // aivs
             AivsInteractionBusinessCLRWrapper.GetInstance().SetAivsInteractionUICLRWrapperPtr((AivsInteractionClrWrapper.AivsInteractionUICLRWrapper)this);
@@ -56,7 +56,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("wakeup_kind", (int)kind);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
                 MainHelper.GetInstance().Args.Wakeup = false;
                 MainHelper.GetInstance().Args.KeyboardWakeup = 3;
@@ -79,7 +79,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("instruction", instruction);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
             });
         }
@@ -97,7 +97,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("uri", uri);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
             });
         }
@@ -115,7 +115,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("error_info", error_info);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
             });
         }
@@ -130,7 +130,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 data.Add("status", success ? 1 : 0);
 
                 IocHelper.GetService<IWebViewService>()?
-                    .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(id, data));
+                    .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(id, data));
             });
         }
 
@@ -147,7 +147,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 data.Add("action_code", actionResult.action_code);
 
                 IocHelper.GetService<IWebViewService>()?
-                    .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(id, data));
+                    .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(id, data));
             });
         }
 
@@ -200,7 +200,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("ddfids", ddfids_json);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(id, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(id, data));
             
            });
         }
@@ -222,7 +222,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("ddfids", ddfids_json);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
             });
         }
@@ -243,7 +243,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     data.Add("audioBars", ddfids_json);
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
             });
         }

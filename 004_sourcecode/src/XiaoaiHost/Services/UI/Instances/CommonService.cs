@@ -26,7 +26,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()?.Name}, query id,{cb}");
 
                     IocHelper.GetService<IWebViewService>()?
-                        .PostWebMessageAsJson(XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb));
+                        .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb));
                 }
             });
         }
@@ -40,7 +40,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 {
                     LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()?.Name}, query id,{cb}," +
                                 $"WebPage:{(int)page}");
-                    var rsp_msg = XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(cb, new()
+                    var rsp_msg = RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, new System.Text.Json.Nodes.JsonObject()
                     {
                         ["page"] = (long)page
                     });

@@ -82,7 +82,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                         ["message"] = "success",
                         ["itemList"] = itemList,
                     };
-                    var web_msg = XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(drag_msgid_, dragFileInfoJsonObject);
+                    var web_msg = RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(drag_msgid_, dragFileInfoJsonObject);
                     LogHelper.Trace(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()?.Name} : " + $"{web_msg}");
 
                     RennoRen.Helper.IocHelper.Services?.GetService<IRagWebViewService>()?

@@ -132,7 +132,7 @@ namespace RennoRen.DocCtrl
             LogHelper.Info(LogConsts.AppTag, "MsWord::CreateNewDoc() begin,strFolderPath=" + strFolderPath +
                 " and strFileExtion="+ strFileExtion, "CreateNewDoc");
 
-			if (DocType.DocType_Word != DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion))
+			if (DocType.kWord != DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion))
 			{
 				return eResult;
 			}

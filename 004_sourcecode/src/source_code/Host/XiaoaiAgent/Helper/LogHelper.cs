@@ -9,3 +9,15 @@ namespace XiaoaiAgent.Helper
         EnumSortRuleOfNotes_ByCreateTime = 1
     }
 }
+
+namespace XiaoaiAgent.Helper
+{
+    public static class LogExtensions
+    {
+        //以类型名为标签记录日志
+        public static void LogInfo(this object obj, string msg, [CallerMemberName] string func = "")
+        {
+            RennoRen.LogHelper.Info(obj.GetType().Name, msg, func);
+        }
+    }
+}

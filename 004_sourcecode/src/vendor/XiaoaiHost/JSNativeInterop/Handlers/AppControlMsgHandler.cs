@@ -145,7 +145,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 }
                 else
                 {
-                    var path = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AISpaceAppID, AppInfoParam.kInstallDir);
+                    var path = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AISpaceAppID, AISearchCLR.AppInfoParam.kInstallPath);
                     path += "\\AISpace.exe";
                     if (!Path.Exists(path))
                     {

@@ -51,8 +51,8 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         {
             var value = new JsonObject();
             value.Add("status", status ? 1 : 0);
-            var response = XiaoaiAgent.Helper.JsonHelper.GenerateJsResponseJsonText(query_id, value);
-            XiaoaiAgent.Helper.IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(response);
+            var response = RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(query_id, value);
+            RennoRen.Helper.IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(response);
         }
     }
 }

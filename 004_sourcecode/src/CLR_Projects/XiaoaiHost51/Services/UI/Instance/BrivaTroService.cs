@@ -13,12 +13,14 @@ using RennoRen;
 using RennoRen.Helper;
 using BratelixNoteCLR;
 using static AISearchCLR.SearchBusinessCLRWrapper;
+using BrivaTroUICLRWrapper = XiaoaiAgentCLR.BrivaTroUICLRWrapper;
+using BrivaTroBusinessCLRWrapper = XiaoaiAgentCLR.BrivaTroBusinessCLRWrapper;
 
 namespace XiaoaiAgent.Services.UI.Instance
 {
     class BrivaTroService : IBrivaTroService, BrivaTroUICLRWrapper, IBaseUIService
     {
-        void IBaseUIService.Init()
+        void RennoRen.Services.UI.Interface.IBaseUIService.Init()
         {
 
 

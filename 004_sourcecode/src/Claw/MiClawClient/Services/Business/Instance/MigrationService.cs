@@ -3,9 +3,9 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Windows;
 using System.Windows.Threading;
-using PelsaFen.Helper;
-using PelsaFen.Services.Business.Interface;
-using PelsaFen.Services.UI.Interface;
+using RennoRen.Helper;
+using XiaoaiAgent.Services.Business.Interface;
+using XiaoaiAgent.Services.UI.Interface;
 
 namespace PelsaFen.Services.Business.Instance
 {

@@ -4,7 +4,7 @@ using System.Windows;
 using System;
 using AISearchCLR;
 using LogHelper = RennoRen.LogHelper;
-using PelsaFen.JSNativeInterop;
+using XiaoaiAgent.JSNativeInterop;
 namespace PelsaFen.Services.Business.Instance
 {
     internal class SearchWebViewService : WebViewService

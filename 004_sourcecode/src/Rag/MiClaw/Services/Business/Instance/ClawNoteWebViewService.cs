@@ -5,19 +5,19 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelsaFen.Helper;
-using PelsaFen.Services.Business.Interface;
-using PelsaFenCLR;
+using RennoRen.Helper;
+using XiaoaiAgent.Services.Business.Interface;
+using XiaoaiAgentCLR;
 using RennoRen;
 using RennoRen.Helper;
 using RennoRen.JSNativeInterop;
 using RennoRen.Services.UI.Interface;
-using PelsaFen.Services.UI.Interface;
+using XiaoaiAgent.Services.UI.Interface;
 using NLog;
 
 namespace PelsaFen.Services.Business.Instance
 {
-    internal class ClawNoteWebViewService : INoteWebViewService, IBaseUIService, MiClawUICLRWrapper
+    internal class ClawNoteWebViewService : INoteWebViewService, RennoRen.Services.UI.Interface.IBaseUIService, MiClawUICLRWrapper
     {
         protected BratelixNoteWebMsgRouter web_msg_router_ = null;
         public bool PostWebMessageAsJson(string web_message_as_json)

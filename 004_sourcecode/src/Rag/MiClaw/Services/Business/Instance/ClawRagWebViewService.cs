@@ -5,7 +5,7 @@ using System.Windows.Interop;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PelsaFenCLR;
+using XiaoaiAgentCLR;
 using RennoRen.Helper;
 using RennoRen.JSNativeInterop;
 using RennoRen.Services.UI.Interface;

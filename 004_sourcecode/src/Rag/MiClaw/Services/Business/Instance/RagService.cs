@@ -1,7 +1,7 @@
 using System.Windows.Threading;
-using PelsaFen.Helper;
-using PelsaFen.Services.Business.Interface;
-using PelsaFenCLR;
+using RennoRen.Helper;
+using XiaoaiAgent.Services.Business.Interface;
+using XiaoaiAgentCLR;
 using RennoRen;
 using RennoRen.Services.Business.Interface;
 using AIRagCLR;
