@@ -24,46 +24,22 @@ namespace Program.Tests
         }
     }
 
-    // The page: what the program would post to the WebView2 control.
-    internal class PageCapture : IWebViewService
+    // What a program posts to its page, taken off by request id.
+    internal class PagePosts
     {
         private readonly List<JsonObject> posted_ = new();
 
-        public void Init()
-        {
-        }
-
-        public void Init(CoreWebView2 core_web_view2, CoreWebView2Frame frame = null)
-        {
-        }
-
-        public void Unint()
-        {
-        }
-
-        public bool PostWebMessageAsJson(string web_message_as_json)
+        public bool Add(string json)
         {
             lock (posted_)
             {
-                posted_.Add(JsonNode.Parse(web_message_as_json)!.AsObject());
+                posted_.Add(JsonNode.Parse(json)!.AsObject());
                 Monitor.PulseAll(posted_);
             }
             return true;
         }
 
-        public bool PostWebMessageAsJsonToCoreWebView(string web_message_as_json) => PostWebMessageAsJson(web_message_as_json);
-
-        public void Reload()
-        {
-        }
-
-        public bool ProcessWebResourceRequest(object sender, CoreWebView2WebResourceRequestedEventArgs args) => false;
-
-        public void SetCoreViewMemoryUsage(CoreWebView2MemoryUsageTargetLevel level)
-        {
-        }
-
-        // The next message posted to the page for the request id (taken off the page).
+        // The next message posted to the page for the request id.
         public JsonObject Next(long id)
         {
             lock (posted_)
@@ -77,13 +53,48 @@ namespace Program.Tests
                         posted_.Remove(message);
                         return message;
                     }
-                    if (!Monitor.Wait(posted_, deadline - DateTime.UtcNow > TimeSpan.Zero ? deadline - DateTime.UtcNow : TimeSpan.Zero))
+                    var left = deadline - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero || !Monitor.Wait(posted_, left))
                     {
                         throw new TimeoutException($"nothing posted for id {id}");
                     }
                 }
             }
         }
+    }
+
+    // ZalsaNo's page: what the program would post to the WebView2 control.
+    internal class PageCapture : IWebViewService
+    {
+        private readonly PagePosts posts_ = new();
+
+        public void Init()
+        {
+        }
+
+        public void Init(CoreWebView2 core_web_view2, CoreWebView2Frame frame = null)
+        {
+        }
+
+        public void Unint()
+        {
+        }
+
+        public bool PostWebMessageAsJson(string web_message_as_json) => posts_.Add(web_message_as_json);
+
+        public bool PostWebMessageAsJsonToCoreWebView(string web_message_as_json) => PostWebMessageAsJson(web_message_as_json);
+
+        public void Reload()
+        {
+        }
+
+        public bool ProcessWebResourceRequest(object sender, CoreWebView2WebResourceRequestedEventArgs args) => false;
+
+        public void SetCoreViewMemoryUsage(CoreWebView2MemoryUsageTargetLevel level)
+        {
+        }
+
+        public JsonObject Next(long id) => posts_.Next(id);
     }
 
     // ZalsaNo's AISearchSearchService with the dispatcher that runs here instead of App.Current's.

@@ -3,14 +3,9 @@ using System.Reflection;
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using RennoRen;
-using RennoRen.Services.Business.Instance;
-using RennoRen.Services.UI.Instance;
 using XiaoaiAgent.Player;
-using XiaoaiAgent.Services.Business.Instance;
 using XiaoaiAgent.Services.UI.Instance;
 using XiaoaiAgent.Services.UI.Interface;
-using PelsaFen.Services.Business.Instance;
-using PelsaFen.Services.UI.Instance;
 using IWebViewService = XiaoaiAgent.Services.UI.Interface.IWebViewService;
 
 namespace XiaoaiAgent
@@ -70,44 +65,11 @@ namespace XiaoaiAgent
         }
 
         /// <summary>
-        /// 初始化服务：普通模式页面在本进程的 WebView2 中，MiClaw 模式经 MiClaw 主题转发
+        /// 初始化服务
         /// </summary>
         public void InitApp()
         {
-            var serviceCollection = new ServiceCollection();
-            if (main_helper_.Args.MiClaw)
-            {
-                serviceCollection.AddSingleton<IWebViewService, ClawBrokerWebViewService>();
-                serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IWebViewService, ClawSearchWebViewService>();
-                serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IRagWebViewService, ClawRagWebViewService>();
-                serviceCollection.AddSingleton<INoteWebViewService, ClawNoteWebViewService>();
-            }
-            else
-            {
-                serviceCollection.AddSingleton<IWebViewService, XiaoaiAgent.Services.UI.Instance.WebViewService>();
-                serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IWebViewService, SearchWebViewService>();
-                serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IRagWebViewService, RagWebViewService>();
-            }
-            serviceCollection.AddSingleton<IServiceStateService, XiaoaiAgent.Services.UI.Instance.SeviceStateService>();
-            serviceCollection.AddSingleton<IBrivaTroService, BrivaTroService>();
-            serviceCollection.AddSingleton<IAivsInteractionService, AivsInteractionService>();
-            serviceCollection.AddSingleton<ICommonService, CommonService>();
-            serviceCollection.AddSingleton<ILocationService, LocationService>();
-            serviceCollection.AddSingleton<IInfoCheckerService, InfoCheckerService>();
-            serviceCollection.AddSingleton<UpdateService, UpdateService>();
-            serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IBratelixNoteService, BratelixNoteService>();
-            serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IMigrationService, MigrationService>();
-            serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IRagService, RagService>();
-            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IRagUIService, RagUIService>();
-            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IBratelixNoteUiService, BratelixNoteUiService>();
-            // AI 搜索页面（共用的 RennoRen 服务）
-            serviceCollection.AddSingleton<RennoRen.Services.Business.Interface.ISearchService, XiaoaiSearchService>();
-            serviceCollection.AddSingleton<RennoRen.Services.Business.Interface.IFileOperatorService, FileOperatorService>();
-            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.ISearchUIService, SearchUIService>();
-            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.ISeviceStateService, RennoRen.Services.UI.Instance.SeviceStateService>();
-            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IDistSearchService, DistSearchService>();
-
-            IocHelper.Init(serviceCollection);
+            IocHelper.Init(ServiceRegistry.Create(main_helper_.Args.MiClaw));
 
             AISearchCLR.AISearchCLRWrapper.GetInstance().Init(SingleMtxDes);
             RennoRen.Helper.SystemEventsHelper.Init();

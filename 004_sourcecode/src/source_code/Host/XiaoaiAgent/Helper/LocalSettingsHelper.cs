@@ -8,7 +8,7 @@ namespace XiaoaiAgent.Helper
     /// </summary>
     public class LocalSettingsHelper : RennoRen.Helper.LocalSettingsHelper
     {
-        public static string XiaoaiAgentVersion => Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "1.0.0.0";
+        public static string XiaoaiAgentVersion => typeof(LocalSettingsHelper).Assembly.GetName().Version?.ToString() ?? "1.0.0.0";
 
         public static int AutoUpdateAppWifiFlag
         {

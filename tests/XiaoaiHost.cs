@@ -1,0 +1,90 @@
+extern alias xiaoai;
+
+using System.Text.Json.Nodes;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Web.WebView2.Core;
+using XiaoaiAgent = xiaoai::XiaoaiAgent;
+using XiaoaiIocHelper = xiaoai::RennoRen.Helper.IocHelper;
+
+namespace Program.Tests
+{
+    // XiaoaiAgent's main page: what the program would post to its WebView2 control.
+    internal class XiaoaiPage : XiaoaiAgent.Services.UI.Interface.IWebViewService
+    {
+        public readonly PagePosts Posts = new();
+
+        public void Init()
+        {
+        }
+
+        public void Init(CoreWebView2 core_web_view2)
+        {
+        }
+
+        public void Unint()
+        {
+        }
+
+        public bool PostWebMessageAsJson(string web_message_as_json) => Posts.Add(web_message_as_json);
+
+        public void Reload()
+        {
+        }
+
+        public void GoHome()
+        {
+        }
+
+        public void SetDropState(long msgid, bool is_drop, List<string> fileList)
+        {
+        }
+    }
+
+    // XiaoaiAgent's XiaoaiSearchService with the dispatcher that runs here instead of App.Current's.
+    internal class XiaoaiSearchService : xiaoai::RennoRen.Services.Business.Instance.SearchService
+    {
+        protected override void SetDispatcher()
+        {
+            dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            ClientSourceID = "MTX_XiaoaiAgentClient";
+        }
+    }
+
+    // XiaoaiAgent's container as App.InitApp builds it (normal mode), the page captured, and its router.
+    internal static class XiaoaiHost
+    {
+        public static readonly XiaoaiPage Page = new();
+        public static readonly XiaoaiAgent.JSNativeInterop.WebMsgRouter Router = Start();
+        private static long nextId_ = 5000;
+
+        private static XiaoaiAgent.JSNativeInterop.WebMsgRouter Start()
+        {
+            var services = XiaoaiAgent.ServiceRegistry.Create(false);
+            services.Replace(ServiceDescriptor.Singleton<XiaoaiAgent.Services.UI.Interface.IWebViewService>(Page));
+            services.Replace(ServiceDescriptor.Singleton<xiaoai::RennoRen.Services.Business.Interface.ISearchService, XiaoaiSearchService>());
+            XiaoaiIocHelper.Init(services);
+            var router = new XiaoaiAgent.JSNativeInterop.WebMsgRouter();
+            router.Init();
+            return router;
+        }
+
+        // Sends a web message as the page does ({mode, data:{id, persistent, request}}) and returns its id.
+        public static long Send(string method, JsonObject parameters, bool persistent = false)
+        {
+            long id = Interlocked.Increment(ref nextId_);
+            var query = new JsonObject
+            {
+                ["mode"] = 0,
+                ["data"] = new JsonObject
+                {
+                    ["id"] = id, ["persistent"] = persistent,
+                    ["request"] = new JsonObject { ["method"] = method, ["params"] = parameters },
+                },
+            };
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            Router.OnMessageReceived(query.ToJsonString());
+            return id;
+        }
+    }
+}
