@@ -32,7 +32,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         {
             router.AddMethod("request_ins_search_file", OnRequestInsSearchFile);
 
-            router.AddMethod("request_ins_ai_search ", OnRequestInsSearchFile);
+            router.AddMethod("request_ins_ai_search", OnRequestInsSearchFile);
         }
 
         void OnRequestInsSearchFile(JsMessage msg)

@@ -15,7 +15,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void OnRequestSaveImg(JsMessage msg)
         {
-            var imageTempDirPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\SampleVendor\XiaoaiAgent\" + @"Cache\" + @"Img";
+            var imageTempDirPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MI\XiaoaiAgent\" + @"Cache\" + @"Img";
             if (!Directory.Exists(imageTempDirPath))
             {
                 Directory.CreateDirectory(imageTempDirPath);
