@@ -1,5 +1,6 @@
 extern alias xiaoai;
 
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -60,6 +61,10 @@ namespace Program.Tests
 
         private static XiaoaiAgent.JSNativeInterop.WebMsgRouter Start()
         {
+            // The running application (no WPF here: an App whose start did not run), and the
+            // account the sign-in stand-in signs in.
+            System.Windows.Application.Current = (System.Windows.Application)RuntimeHelpers.GetUninitializedObject(typeof(XiaoaiAgent.App));
+            Environment.SetEnvironmentVariable("BRIVATRO_STUB_ACCOUNT", "10001");
             var services = XiaoaiAgent.ServiceRegistry.Create(false);
             services.Replace(ServiceDescriptor.Singleton<XiaoaiAgent.Services.UI.Interface.IWebViewService>(Page));
             services.Replace(ServiceDescriptor.Singleton<xiaoai::RennoRen.Services.Business.Interface.ISearchService, XiaoaiSearchService>());

@@ -2,11 +2,27 @@ using System.Windows.Threading;
 
 namespace System.Windows
 {
-    // The part of WPF's Application the services read: the one application and its dispatcher.
+    // The part of WPF's Application the services read: the running application, its dispatcher
+    // and main window. A test sets Current to the program's App.
     public class Application : DispatcherObject
     {
-        private static Application current_;
+        public static Application Current { get; set; }
 
-        public static Application Current => current_ ??= new Application();
+        public Window MainWindow { get; set; }
+
+        public void Shutdown()
+        {
+        }
+    }
+
+    public class Window : DispatcherObject
+    {
+        public void Hide()
+        {
+        }
+
+        public void Show()
+        {
+        }
     }
 }

@@ -17,6 +17,11 @@ namespace System.Windows.Threading
             }
             return new DispatcherOperation();
         }
+
+        public void Invoke(Action callback)
+        {
+            callback();
+        }
     }
 
     public class DispatcherOperation

@@ -1,0 +1,59 @@
+using System.Net.NetworkInformation;
+using System.Text.Json.Nodes;
+
+namespace Program.Tests
+{
+    public class XiaoaiPageTests
+    {
+        private static JsonNode Data(long id) => XiaoaiHost.Page.Posts.Next(id)["response"]!["data"]!;
+
+        [Fact]
+        public void PrivacyConsentIsKeptPerVersionUntilWithdrawn()
+        {
+            var v1 = new JsonObject { ["version"] = "3.1" };
+            Assert.True((bool)Data(XiaoaiHost.Send("request_agree_privacy", v1.DeepClone().AsObject()))["agree_res"]!);
+            Assert.True((bool)Data(XiaoaiHost.Send("request_is_client_agree_privacy", v1.DeepClone().AsObject()))["is_client_agree_privacy"]!);
+            Assert.False((bool)Data(XiaoaiHost.Send("request_is_client_agree_privacy", new JsonObject { ["version"] = "3.2" }))["is_client_agree_privacy"]!);
+
+            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_withdraw_privacy", v1.DeepClone().AsObject()));
+            Assert.False((bool)Data(XiaoaiHost.Send("request_is_client_agree_privacy", v1.DeepClone().AsObject()))["is_client_agree_privacy"]!);
+        }
+
+        [Fact]
+        public void BrightnessSetIsReadBack()
+        {
+            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_set_brightness", new JsonObject { ["value"] = 37 }));
+
+            Assert.Equal(37, (int)Data(XiaoaiHost.Send("request_get_brightness", new JsonObject()))["value"]!);
+        }
+
+        [Fact]
+        public void RefreshedTokensArePushedToTheRegisteredId()
+        {
+            long registered = XiaoaiHost.Send("register_auth_info_changed", new JsonObject(), persistent: true);
+
+            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_refresh_token", new JsonObject()));
+
+            Assert.False(string.IsNullOrEmpty((string)Data(registered)["access_token"]!));
+        }
+
+        [Fact]
+        public void VoiceRequestIsAnsweredWithAnInstructionToTheRegisteredId()
+        {
+            long registered = XiaoaiHost.Send("register_aivs_instruction_update", new JsonObject(), persistent: true);
+
+            Assert.Equal(1, (int)Data(XiaoaiHost.Send("request_post_aivs_request_nlp", new JsonObject { ["query"] = "打开设置" }))["status"]!);
+
+            var instruction = JsonNode.Parse((string)Data(registered)["instruction"]!)!;
+            Assert.Equal("打开设置", (string)instruction["payload"]!["text"]!);
+        }
+
+        [Fact]
+        public void NetworkStatusIsTheMachines()
+        {
+            long id = XiaoaiHost.Send("request_get_network_status", new JsonObject());
+
+            Assert.Equal(NetworkInterface.GetIsNetworkAvailable() ? 1 : 0, (int)Data(id)["status"]!);
+        }
+    }
+}
