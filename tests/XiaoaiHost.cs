@@ -42,6 +42,43 @@ namespace Program.Tests
         }
     }
 
+    // A frame of the main page (ai-search, ai-knowledge, mi-note): what its service would post to it.
+    internal class XiaoaiFrame : xiaoai::RennoRen.Services.UI.Interface.IWebViewService,
+        xiaoai::RennoRen.Services.UI.Interface.IRagWebViewService, XiaoaiAgent.Services.UI.Interface.INoteWebViewService
+    {
+        public readonly PagePosts Posts = new();
+
+        public void Init()
+        {
+        }
+
+        public void Init(CoreWebView2 core_web_view2, CoreWebView2Frame frame = null)
+        {
+        }
+
+        public void Unint()
+        {
+        }
+
+        public void Uninit()
+        {
+        }
+
+        public bool PostWebMessageAsJson(string web_message_as_json) => Posts.Add(web_message_as_json);
+
+        public bool PostWebMessageAsJsonToCoreWebView(string web_message_as_json) => Posts.Add(web_message_as_json);
+
+        public void Reload()
+        {
+        }
+
+        public bool ProcessWebResourceRequest(object sender, CoreWebView2WebResourceRequestedEventArgs args) => false;
+
+        public void SetCoreViewMemoryUsage(CoreWebView2MemoryUsageTargetLevel level)
+        {
+        }
+    }
+
     // XiaoaiAgent's XiaoaiSearchService with the dispatcher that runs here instead of App.Current's.
     internal class XiaoaiSearchService : xiaoai::RennoRen.Services.Business.Instance.SearchService
     {
@@ -56,6 +93,9 @@ namespace Program.Tests
     internal static class XiaoaiHost
     {
         public static readonly XiaoaiPage Page = new();
+        public static readonly XiaoaiFrame SearchFrame = new();
+        public static readonly XiaoaiFrame RagFrame = new();
+        public static readonly XiaoaiFrame NoteFrame = new();
         public static readonly XiaoaiAgent.JSNativeInterop.WebMsgRouter Router = Start();
         private static long nextId_ = 5000;
 
@@ -67,6 +107,9 @@ namespace Program.Tests
             Environment.SetEnvironmentVariable("BRIVATRO_STUB_ACCOUNT", "10001");
             var services = XiaoaiAgent.ServiceRegistry.Create(false);
             services.Replace(ServiceDescriptor.Singleton<XiaoaiAgent.Services.UI.Interface.IWebViewService>(Page));
+            services.Replace(ServiceDescriptor.Singleton<xiaoai::RennoRen.Services.UI.Interface.IWebViewService>(SearchFrame));
+            services.Replace(ServiceDescriptor.Singleton<xiaoai::RennoRen.Services.UI.Interface.IRagWebViewService>(RagFrame));
+            services.Replace(ServiceDescriptor.Singleton<XiaoaiAgent.Services.UI.Interface.INoteWebViewService>(NoteFrame));
             services.Replace(ServiceDescriptor.Singleton<xiaoai::RennoRen.Services.Business.Interface.ISearchService, XiaoaiSearchService>());
             XiaoaiIocHelper.Init(services);
             var router = new XiaoaiAgent.JSNativeInterop.WebMsgRouter();
@@ -74,11 +117,10 @@ namespace Program.Tests
             return router;
         }
 
-        // Sends a web message as the page does ({mode, data:{id, persistent, request}}) and returns its id.
-        public static long Send(string method, JsonObject parameters, bool persistent = false)
+        // A web message as the page or a frame sends it: {mode, data:{id, persistent, request}}.
+        public static string Query(long id, string method, JsonObject parameters, bool persistent = false)
         {
-            long id = Interlocked.Increment(ref nextId_);
-            var query = new JsonObject
+            return new JsonObject
             {
                 ["mode"] = 0,
                 ["data"] = new JsonObject
@@ -86,9 +128,17 @@ namespace Program.Tests
                     ["id"] = id, ["persistent"] = persistent,
                     ["request"] = new JsonObject { ["method"] = method, ["params"] = parameters },
                 },
-            };
+            }.ToJsonString();
+        }
+
+        public static long NextId() => Interlocked.Increment(ref nextId_);
+
+        // Sends a web message as the page does ({mode, data:{id, persistent, request}}) and returns its id.
+        public static long Send(string method, JsonObject parameters, bool persistent = false)
+        {
+            long id = NextId();
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            Router.OnMessageReceived(query.ToJsonString());
+            Router.OnMessageReceived(Query(id, method, parameters, persistent));
             return id;
         }
     }
