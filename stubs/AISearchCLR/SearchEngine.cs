@@ -2,11 +2,16 @@
 // engine and its index service are not part of this repository). A plain, working replacement:
 // it searches the file names under the configured search folder for the keyword, reads match
 // points from the text of a found file, lists and extracts zip entries with System.IO.Compression,
+// takes video frames and audio durations from Windows' media APIs (WAVE headers elsewhere),
 // keeps the search bar's shortcut settings in memory and checks a shortcut against the keys Windows
 // reserves, and answers on the registered SearchUICLRWrapper callbacks, asynchronously, with the caller's ids.
 using System.Collections.Generic;
 using System.IO.Compression;
+using System.Runtime.InteropServices;
 using System.Text.Json.Nodes;
+using Windows.Graphics.Imaging;
+using Windows.Media.Editing;
+using Windows.Storage;
 
 namespace AISearchCLR
 {
@@ -334,21 +339,59 @@ namespace AISearchCLR
             });
         }
 
-        // Video frames need the engine's decoder, which is not here: no preview frame.
+        // A frame of the video at the timestamp (ms), through Windows' media composition, as 24-bit
+        // rows for the caller's bitmap; no frame where Windows media is not available.
         public IntPtr FetchVideoPreview(string video, ulong timestamp, ref int length, ref int width, ref int height, ref int stride)
         {
-            return IntPtr.Zero;
+            try
+            {
+                var file = StorageFile.GetFileFromPathAsync(video).AsTask().GetAwaiter().GetResult();
+                var clip = MediaClip.CreateFromFileAsync(file).AsTask().GetAwaiter().GetResult();
+                var composition = new MediaComposition();
+                composition.Clips.Add(clip);
+                var size = clip.GetVideoEncodingProperties();
+                using var stream = composition.GetThumbnailAsync(TimeSpan.FromMilliseconds(timestamp), (int)size.Width, (int)size.Height,
+                    VideoFramePrecision.NearestFrame).AsTask().GetAwaiter().GetResult();
+                var decoder = BitmapDecoder.CreateAsync(stream).AsTask().GetAwaiter().GetResult();
+                byte[] pixels = decoder.GetPixelDataAsync(BitmapPixelFormat.Bgra8, BitmapAlphaMode.Ignore, new BitmapTransform(),
+                    ExifOrientationMode.IgnoreExifOrientation, ColorManagementMode.DoNotColorManage).AsTask().GetAwaiter().GetResult().DetachPixelData();
+                width = (int)decoder.PixelWidth;
+                height = (int)decoder.PixelHeight;
+                stride = (width * 3 + 3) & ~3;
+                length = stride * height;
+                IntPtr buffer = Marshal.AllocHGlobal(length);
+                var row = new byte[stride];
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        Array.Copy(pixels, (y * width + x) * 4, row, x * 3, 3);
+                    }
+                    Marshal.Copy(row, 0, buffer + y * stride, stride);
+                }
+                return buffer;
+            }
+            catch (Exception)
+            {
+                return IntPtr.Zero;
+            }
         }
 
         public void FreeFetchVideoPreview(IntPtr buffer, int length)
         {
+            Marshal.FreeHGlobal(buffer);
         }
 
-        // Duration in milliseconds, read from a WAVE file's header (other formats need the decoder: 0).
+        // Duration in milliseconds: Windows' media properties, else a WAVE file's header.
         public ulong FetchAudioDuration(string audioPath)
         {
             try
             {
+                if (OperatingSystem.IsWindows())
+                {
+                    var file = StorageFile.GetFileFromPathAsync(audioPath).AsTask().GetAwaiter().GetResult();
+                    return (ulong)file.Properties.GetMusicPropertiesAsync().AsTask().GetAwaiter().GetResult().Duration.TotalMilliseconds;
+                }
                 using var reader = new BinaryReader(File.OpenRead(audioPath));
                 if (new string(reader.ReadChars(4)) != "RIFF" || reader.ReadInt32() < 0 || new string(reader.ReadChars(4)) != "WAVE")
                 {
