@@ -105,6 +105,8 @@ namespace Program.Tests
             // account the sign-in stand-in signs in.
             System.Windows.Application.Current = (System.Windows.Application)RuntimeHelpers.GetUninitializedObject(typeof(XiaoaiAgent.App));
             Environment.SetEnvironmentVariable("BRIVATRO_STUB_ACCOUNT", "10001");
+            Environment.SetEnvironmentVariable("XIAOAI_RAG_ROOT", Directory.CreateTempSubdirectory("xiaoai-rag-").FullName);
+            Environment.SetEnvironmentVariable("XIAOAI_NOTES_ROOT", Directory.CreateTempSubdirectory("xiaoai-notes-").FullName);
             var services = XiaoaiAgent.ServiceRegistry.Create(false);
             services.Replace(ServiceDescriptor.Singleton<XiaoaiAgent.Services.UI.Interface.IWebViewService>(Page));
             services.Replace(ServiceDescriptor.Singleton<xiaoai::RennoRen.Services.UI.Interface.IWebViewService>(SearchFrame));

@@ -49,6 +49,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AiServiceStateIsPushedToTheRegisteredId()
+        {
+            long registered = XiaoaiHost.Send("register_service_state_changed", new JsonObject());
+
+            Assert.Equal(1, (int)Data(registered)["status"]!);
+            XiaoaiHost.Send("request_repair_service", new JsonObject());
+            Assert.Equal(1, (int)Data(registered)["status"]!);
+        }
+
+        [Fact]
         public void NetworkStatusIsTheMachines()
         {
             long id = XiaoaiHost.Send("request_get_network_status", new JsonObject());

@@ -872,7 +872,44 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             string strHotKey = JsonHelper.GetStringByKey(msg.Request.Params, "hot_key");
             LogHelper.Info(LogConsts.AppTag, $"OnCheckShortcutKeyConflicts(),query_id={msg.Id} strHotKey: {strHotKey} ");
             string[] keyArray = strHotKey.Split("+");
+            if (!shortcut_key_check_ui_added_)
+            {
+                shortcut_key_check_ui_added_ = true;
+                AISearchCLR.SearchBusinessCLRWrapper.GetInstance().SetCSUI(new ShortcutKeyCheckUI());
+            }
             AISearchCLR.SearchBusinessCLRWrapper.GetInstance().HandleCheckShortcutKeyConflicts(msg.Id, (AISearchCLR.ShortCutKeyType)hotkeyType, keyArray[0], keyArray.Length > 1 ? keyArray[1] : "", keyArray.Length > 2 ? keyArray[2] : "");
+        }
+
+        // 快捷键冲突检测的结果经 SearchUICLRWrapper 回调（SearchUIService 发往 ai-search 页），发起检测的是主页面：结果也发回主页面
+        private static bool shortcut_key_check_ui_added_ = false;
+
+        private class ShortcutKeyCheckUI : AISearchCLR.SearchUICLRWrapper
+        {
+            public void OnCheckShortCutKeyResult(long query_id, bool bNormalFlag)
+            {
+                var strRes = JsonHelper.GenerateJsResponseJsonText(query_id, new JsonObject { ["normal_flag"] = bNormalFlag });
+                IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
+            }
+
+            public void OnSearchResponse(AISearchCLR.SearchRes res)
+            {
+            }
+
+            public void OnServiceStatus(AISearchCLR.SearchServiceStatus status)
+            {
+            }
+
+            public void OnAiIndexFilesCount(int count)
+            {
+            }
+
+            public void OnMatchPointsResult(AISearchCLR.MatchPointsSearchRes res)
+            {
+            }
+
+            public void OnExtraZipFile(AISearchCLR.ExtraZipFileInfo info)
+            {
+            }
         }
 
         private void OnGetAiSearchBarShortCutOption(JsMessage msg)

@@ -405,6 +405,7 @@ namespace AIRagCLR
             parts.AddRange(passages.Select((p, i) => $"{p.text} [{i + 1}]\n\n"));
             var citations = passages.Select(p => new CSCitationsInfo { url = p.file.path, kuid = p.file.id, text = p.text }).ToList();
             var answer = new StringBuilder();
+            bool kept = false;
             for (int i = 0; i < parts.Count && !token.IsCancellationRequested; i++)
             {
                 bool last = i == parts.Count - 1;
@@ -412,17 +413,26 @@ namespace AIRagCLR
                     ans_content = (i == first && first > 0 ? "</think>" : "") + parts[i],
                     status = last ? CSQuestionStatus.QS_COMPLETED : CSQuestionStatus.QS_STREAMING,
                     citations = last ? citations : new List<CSCitationsInfo>() };
-                Notify(ui => ui.OnAnswerMsg(res));
                 if (i >= first)
                 {
                     answer.Append(parts[i]);
                 }
+                if (last)
+                {
+                    // The record is kept before the page learns the answer is complete (it may read the session next).
+                    Remember(req, answer.ToString(), citations);
+                    kept = true;
+                }
+                Notify(ui => ui.OnAnswerMsg(res));
                 if (!last)
                 {
                     await Task.Delay(kPartDelayMs, token).ContinueWith(_ => { });
                 }
             }
-            Remember(req, answer.ToString(), citations);
+            if (!kept)
+            {
+                Remember(req, answer.ToString(), citations);
+            }
             lock (answers_)
             {
                 answers_.Remove(running);

@@ -2,6 +2,9 @@
 // id, with the accepted version, in %LOCALAPPDATA%\MI\XiaoaiAgent\privacy.json. An app counts as
 // consented only for the version that was accepted (an empty version asks for any accepted one);
 // refusing removes the app's consent.
+// MiService (app id 2) is the maker's device service, whose consent its own setup asks for on the
+// maker's PCs; here its update client is the XiaoaiAgentCLR stand-in inside this program, so its
+// consent is the one given to this program (app id 40).
 using System.Collections.Generic;
 using System.Text.Json;
 
@@ -9,6 +12,8 @@ namespace PrivacyClrWrapper
 {
     public class PrivacyController
     {
+        private const long kMiServiceAppId = 2;
+        private const long kXiaoaiAgentAppId = 40;
         private static readonly PrivacyController instance_ = new();
         private readonly object lock_ = new();
         private readonly string path_ = Path.Combine(
@@ -18,6 +23,10 @@ namespace PrivacyClrWrapper
 
         public bool IsAuthorizated(long appId, string version)
         {
+            if (appId == kMiServiceAppId)
+            {
+                appId = kXiaoaiAgentAppId;
+            }
             lock (lock_)
             {
                 if (!Load().TryGetValue(appId.ToString(), out var accepted))

@@ -30,6 +30,7 @@ namespace XiaoaiAgent
                 serviceCollection.AddSingleton<IWebViewService, XiaoaiAgent.Services.UI.Instance.WebViewService>();
                 serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IWebViewService, SearchWebViewService>();
                 serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IRagWebViewService, RagWebViewService>();
+                serviceCollection.AddSingleton<INoteWebViewService, NoteWebViewService>();
             }
             serviceCollection.AddSingleton<IServiceStateService, XiaoaiAgent.Services.UI.Instance.SeviceStateService>();
             serviceCollection.AddSingleton<IBrivaTroService, BrivaTroService>();

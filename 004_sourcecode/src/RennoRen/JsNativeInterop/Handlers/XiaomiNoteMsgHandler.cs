@@ -1619,7 +1619,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             string strMimeType = JsonHelper.GetStringByKey(msg.Request!.Params, "plain_text");
             int iRemindType = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "remind_type");
             int iRemindRepeatType = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "remind_repeat_type");
-            long lRemindTime = JsonHelper.GetValueByKey<long>(msg.Request!.Params, "remind_time");
+            long lRemindTime = DateTimeOffset.TryParse(JsonHelper.GetStringByKey(msg.Request!.Params, "remind_time"), out DateTimeOffset remindTime) ? remindTime.ToUnixTimeMilliseconds() : 0;
 
             LogHelper.Debug(LogConsts.AppTag,$"OnCreateTodoRecordReq(),todoLocalRecordId:{todoLocalRecordId},strContent:{strContent},strMimeType:{strMimeType}");
             LogHelper.Debug(LogConsts.AppTag,$"OnCreateTodoRecordReq(),iRemindType:{iRemindType},iRemindRepeatType:{iRemindRepeatType},lRemindTime:{lRemindTime}");
@@ -1651,7 +1651,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             string strPlainText = JsonHelper.GetStringByKey(msg.Request!.Params, "plain_text");
             int iRemindType = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "remind_type");
             int iRemindRepeatType = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "remind_repeat_type");
-            long lRemindTime = JsonHelper.GetValueByKey<long>(msg.Request!.Params, "remind_time");
+            long lRemindTime = DateTimeOffset.TryParse(JsonHelper.GetStringByKey(msg.Request!.Params, "remind_time"), out DateTimeOffset remindTime) ? remindTime.ToUnixTimeMilliseconds() : 0;
 
             LogHelper.Debug(LogConsts.AppTag, $"OnModifyTodoRecordReq(),todoLocalRecordId:{todoLocalRecordId},strTodoCloudRecordId:{strTodoCloudRecordId},strPreviousETag:{strPreviousETag},strEtag:{strEtag}");
             LogHelper.Debug(LogConsts.AppTag, $"OnModifyTodoRecordReq(),strContent:{strContent},strPlainText:{strPlainText},iRemindType:{iRemindType},iRemindRepeatType:{iRemindRepeatType},lRemindTime:{lRemindTime}");

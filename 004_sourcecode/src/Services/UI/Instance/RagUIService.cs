@@ -321,7 +321,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             {
                 case SessionOperatorType.QuerySession:
                     //直接透传
-                    data = RagSessionContextHandler.HandleSessionContext(res.sessionContext);
+                    data = RagSessionContextHandler.HandleSessionContext(res.msgid, res.sessionContext);
                     if (data != null && data != "")
                     {
                         LogHelper.Trace(this.GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name} : {data}");

@@ -57,7 +57,7 @@ namespace XiaoaiAgent.JSNativeInterop
                 return;
             }
 
-            if (json_query.Mode == QueryMode.Request)
+            if (json_query.Mode == QueryMode.Request && json_query.Data.Request != null)
             {
                 if (methodDict_.ContainsKey(json_query.Data.Request.Method))
                 {

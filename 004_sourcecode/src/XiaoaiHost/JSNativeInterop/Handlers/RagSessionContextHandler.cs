@@ -93,7 +93,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
     internal class RagSessionContextHandler
     {
-        public static string HandleSessionContext(string sessionContext)
+        public static string HandleSessionContext(long msgid, string sessionContext)
         {
             string res = "";
             try
@@ -113,11 +113,12 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
 
                 var itemList = new JsonArray();
+                ChatRecord? chatRecord = null;
                 foreach (var inner in strings)
                 {
                     if (inner != null)
                     {
-                        var chatRecord = JsonSerializer.Deserialize<ChatRecord>(inner, options);
+                        chatRecord = JsonSerializer.Deserialize<ChatRecord>(inner, options);
 
                         AnswerDetail? answerDetail = null;
                         if (chatRecord?.AnswerJson != null)
@@ -190,19 +191,18 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                             item2["searchFileList"] = new JsonArray();
                             itemList.Add(item2);
                         }
-
-                        JsonObject json = new JsonObject
-                        {
-                            ["code"] = 0,
-                            ["itemList"] = itemList,
-                            ["id"] = chatRecord!.KBID,
-                            ["pageIndex"] = 0,
-                            ["message"] = "success",
-                        };
-                        res = JsonHelper.GenerateJsResponseJsonText(0, json);
                     }
                 }
 
+                JsonObject json = new JsonObject
+                {
+                    ["code"] = 0,
+                    ["itemList"] = itemList,
+                    ["id"] = chatRecord!.KBID,
+                    ["pageIndex"] = 0,
+                    ["message"] = "success",
+                };
+                res = JsonHelper.GenerateJsResponseJsonText(msgid, json);
             }
             catch (Exception e)
             {

@@ -34,6 +34,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             LogHelper.Info(GetType().Name, $"OnRegisterScreenCapture,id:{id}");
             registered_callback_id_ = id;
+            ScreenCaptureReqId = id;
         }
         public void LaunchScreenCapture(Int64 id, bool launch_by_outside)
         {

@@ -76,6 +76,7 @@ namespace RennoRen.JSNativeInterop
             {
                 var ragUIService = IocHelper.GetService<IRagUIService>();
                 ragUIService?.OnSyncWebViewLoadStatus(true);
+                return;
             }
 
             var resolved_cmd = GetHandler(msg.Request?.Method);

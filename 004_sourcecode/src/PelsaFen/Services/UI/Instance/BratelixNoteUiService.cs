@@ -52,7 +52,7 @@ namespace PelsaFen.Services.UI.Instance
                 // 1：获取所有含有important key的节点标注为<JsonNode,HintText>，等待后续修改
                 // 先保存需要处理的 Key 列表，避免在迭代时修改集合导致异常
                 List<string> keysToMask = [];
-                if (LocalSettingsHelper.NoteDebugDump == "0")
+                if (LocalSettingsHelper.NoteDebugDump != "1")
                 {
                     keysToMask = [.. jsonObject.Select(p => p.Key).Where(k => k.Equals("content", StringComparison.OrdinalIgnoreCase) ||
                         k.Equals("snippet", StringComparison.OrdinalIgnoreCase) ||
@@ -447,9 +447,17 @@ namespace PelsaFen.Services.UI.Instance
             string safeResponse = MaskSafeJsonData(response);
             LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
-            JsResponse jsResponse = JsonSerializer.Deserialize<JsResponse>(response);
-            long id = jsResponse.Id;
-            JsResponseContext jsNoteResponse = (JsResponseContext)jsResponse.Response;
+            JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
+            long id = jsNoteResponse.Id;
+            int code = jsNoteResponse.Response.GetValueByKey<int>("code");
+            string msg = jsNoteResponse.Response.GetStringByKey("message");
+
+            JsonObject data = null;
+            if (jsNoteResponse.Response != null &&
+                jsNoteResponse.Response.TryGetPropertyValue("data", out JsonNode? dataNode))
+            {
+                data = dataNode as JsonObject;
+            }
 
             IServiceProvider services = IocHelper.Services;
             if (services == null)
@@ -458,7 +466,7 @@ namespace PelsaFen.Services.UI.Instance
             }
 
             INoteWebViewService noteService = services.GetService<INoteWebViewService>();
-            noteService?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(id, jsNoteResponse.Data, (int)jsNoteResponse.Code, jsNoteResponse.Message));
+            noteService?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(id, data, code, msg));
         }
         public void OnSearchKeyStringInNotes(string response)
         {

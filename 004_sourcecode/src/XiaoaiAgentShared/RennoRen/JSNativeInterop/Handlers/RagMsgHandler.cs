@@ -1616,17 +1616,17 @@ namespace RennoRen.JSNativeInterop.Handlers
                 return;
             }
             string? id = GetSubNodeAsString(msg.Request, "id");
-            string? sessionId = GetSubNodeAsString(msg.Request, "pangeIndex");
+            string? pageIndex = GetSubNodeAsString(msg.Request, "pageIndex");
             CSRagSessionOperatorReq req = new()
             {
                 msgid = msg.Id,
                 id = id,
                 sessionId = "",
                 optType = SessionOperatorType.GetSessionContext,
-                pageindex = 0,
+                pageindex = int.TryParse(pageIndex, out int result) ? result : 0,
                 pagesize = -1
             };
-
+            SendMsgToService(req);
         }
 
         private void OnCreateNewSession(JsMessage msg)

@@ -77,7 +77,6 @@ namespace PelsaFen.Services.Business.Instance
             };
 
             long request_id = prepare_request_id_;
-            prepare_request_id_ = -1;
             ui_dispatcher_.BeginInvoke(() =>
             {
                 var web_view_service = IocHelper.GetService<IWebViewService>();

@@ -59,7 +59,8 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             try
             {
-                current_web_res_dir_ = Directory.GetParent(Process.GetCurrentProcess().MainModule?.FileName)!.FullName + "/dist";
+                // 程序所在目录（由 dotnet 宿主运行时 MainModule 是 dotnet，而非本程序）
+                current_web_res_dir_ = Path.Combine(AppContext.BaseDirectory, "dist");
 
                 using var registryKey = Registry.CurrentUser.OpenSubKey(@"Software\MI\XiaoaiAgent\Hotfix");
                 if (registryKey is not null)
@@ -116,7 +117,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
             if (string.IsNullOrEmpty(webDir) || !File.Exists(packageJsonPath))
             {
-                packageJsonPath = Directory.GetParent(Process.GetCurrentProcess().MainModule?.FileName)!.FullName + "/dist";
+                packageJsonPath = Path.Combine(AppContext.BaseDirectory, "dist") + "/fe-pkg.json";
                 LogHelper.Warn(GetType().Name, $"[hotfix_service] Web resource directory is empty or package.json file does not exist. Using default path:{packageJsonPath}");
             }
 
@@ -162,6 +163,12 @@ namespace XiaoaiAgent.Services.UI.Instance
         // 支持直接返回测试版本地址（先检查注册表设置）
         private string GetVersionUrl()
         {
+            if (!string.IsNullOrEmpty(LocalSettingsHelper.WebHotfixVersionUrl))
+            {
+                LogHelper.Info(GetType().Name, $"[hotfix_service] Using version info URL from setting: {LocalSettingsHelper.WebHotfixVersionUrl}");
+                return LocalSettingsHelper.WebHotfixVersionUrl;
+            }
+
             // 先检查是否压在注册表中配置了使用测试服务器
             using var registryKey = Registry.CurrentUser.OpenSubKey(@"Software\MI\XiaoaiAgent\Hotfix");
             if (registryKey is not null)
