@@ -79,6 +79,15 @@ namespace Program.Tests
         }
     }
 
+    // The UI thread's context: posted work runs in order on the dispatcher, as on the window's thread.
+    internal class UiThreadContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(() => d(state));
+        }
+    }
+
     // XiaoaiAgent's XiaoaiSearchService with the dispatcher that runs here instead of App.Current's.
     internal class XiaoaiSearchService : xiaoai::RennoRen.Services.Business.Instance.SearchService
     {
@@ -92,6 +101,7 @@ namespace Program.Tests
     // XiaoaiAgent's container as App.InitApp builds it (normal mode), the page captured, and its router.
     internal static class XiaoaiHost
     {
+        public static readonly UiThreadContext UiThread = new();
         public static readonly XiaoaiPage Page = new();
         public static readonly XiaoaiFrame SearchFrame = new();
         public static readonly XiaoaiFrame RagFrame = new();
@@ -139,7 +149,7 @@ namespace Program.Tests
         public static long Send(string method, JsonObject parameters, bool persistent = false)
         {
             long id = NextId();
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            SynchronizationContext.SetSynchronizationContext(UiThread);
             Router.OnMessageReceived(Query(id, method, parameters, persistent));
             return id;
         }

@@ -11,8 +11,8 @@ using XiaoaiAgent = xiaoai::XiaoaiAgent;
 
 namespace Program.Tests
 {
-    // XiaoaiAgent's update jobs against servers on 127.0.0.1: the app update, the web hot-fix, the
-    // AI model OTA query; and the account they read.
+    // XiaoaiAgent's update jobs against servers on 127.0.0.1: the app update, the web hot-fix (for a
+    // signed-in account), the offline AI model download; and the account sign-in they read.
     public class XiaoaiUpdateTests
     {
         private static JsonNode Data(long id) => XiaoaiHost.Page.Posts.Next(id)["response"]!["data"]!;
@@ -55,7 +55,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void NewerWebPackageIsDownloadedVerifiedAndUnpackedForSignedInUser()
+        public void NewerWebPackageIsUnpackedAndLoadedAtTheNextStart()
         {
             // The shipped page beside the program, and a newer one on the server.
             string dist = Path.Combine(AppContext.BaseDirectory, "dist");
@@ -72,65 +72,92 @@ namespace Program.Tests
             using var server = new LocalServer(request => request.Url!.AbsolutePath == "/version.json"
                 ? (200, Encoding.UTF8.GetBytes($"{{\"code\":0,\"data\":{{\"version\":\"1.2.0\",\"url\":\"http://{request.Url.Authority}/web.zip\",\"hash\":\"{hash}\",\"changelog\":\"\"}}}}"))
                 : (200, package));
-            string localData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string unpacked = localData + "\\MI\\XiaoaiAgent\\OTA\\1.2.0";
+            string unpacked = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\MI\\XiaoaiAgent\\OTA\\1.2.0";
             if (Directory.Exists(unpacked))
             {
                 Directory.Delete(unpacked, true);
             }
-            Environment.SetEnvironmentVariable("XIAOAI_HOTFIX_VERSION_URL", server.Url + "version.json");
-
+            const string hotfixKey = @"Software\MI\XiaoaiAgent\Hotfix";
+            XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(hotfixKey, "WebHotfixVersionUrl", server.Url + "version.json");
             XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_login", new JsonObject()));
-            // As App.InitApp: the check runs a minute later, for a signed-in user.
-            XiaoaiAgent.Services.UI.Instance.WebHotFixService.GetInstance().Init();
 
-            for (int i = 0; i < 180 && !File.Exists(unpacked + "/dist/index.html"); i++)
+            // As App.InitApp: the check runs a minute later, for a signed-in user.
+            var hotfix = XiaoaiAgent.Services.UI.Instance.WebHotFixService.GetInstance();
+            hotfix.Init();
+            for (int i = 0; i < 180 && XiaoaiAgent.Helper.LocalSettingsHelper.ReadValueWithDefault(hotfixKey, "WebHotfixVersion", "") != "1.2.0"; i++)
             {
                 Thread.Sleep(500);
             }
+
+            Assert.True(hotfix.UseUpdatePackage());
+            Assert.Equal(unpacked + "/dist", hotfix.GetWebResDir());
             Assert.Equal("<html>1.2.0</html>", File.ReadAllText(unpacked + "/dist/index.html"));
-            Environment.SetEnvironmentVariable("XIAOAI_HOTFIX_VERSION_URL", null);
             File.Delete(Path.Combine(dist, "fe-pkg.json"));
             Directory.Delete(unpacked, true);
-            File.Delete(localData + "\\MI\\XiaoaiAgent\\updates\\1.2.0.zip");
         }
 
         [Fact]
-        public async Task ModelUpdateIsFoundByTheOtaQuery()
+        public void OfflineModelPackageIsDownloadedInRangesAndVerified()
         {
-            string? sign = null;
+            var package = Encoding.UTF8.GetBytes("offline model package");
+            string md5 = Convert.ToHexString(MD5.HashData(package));
             using var server = new LocalServer(request =>
             {
-                // a form with one field, data: base64 of {body, head{sign, data}}
-                string form = new StreamReader(request.InputStream).ReadToEnd();
-                string data = Regex.Match(form, "\r\n\r\n([A-Za-z0-9+/=]+)\r\n").Groups[1].Value;
-                sign = (string)JsonNode.Parse(Convert.FromBase64String(data))!["head"]!["sign"]!;
-                return (200, Encoding.UTF8.GetBytes("{\"modules\":[{\"latestVer\":{\"version\":\"2.0\",\"strategy\":{\"installStrategy\":1,\"installParams\":\"/S\"}," +
-                    "\"packages\":[{\"fileSize\":4,\"md5\":\"\",\"mirrors\":[\"http://127.0.0.1/m.exe\"],\"fileName\":\"m.exe\"}]}}]}"));
+                if (request.HttpMethod == "POST")
+                {
+                    // The OTA query, a form field "data": base64 of {body{modules[{moduleName}]}, head{sign}}.
+                    string form = new StreamReader(request.InputStream).ReadToEnd();
+                    var query = JsonNode.Parse(Convert.FromBase64String(Regex.Match(form, "\r\n\r\n([A-Za-z0-9+/=]+)\r\n").Groups[1].Value))!;
+                    bool space = (string)query["body"]!["modules"]![0]!["moduleName"]! == xiaoai::RennoRen.AppConsts.AiSpaceSetUpAppId
+                        && (string)query["head"]!["sign"]! == "ota-sign";
+                    return (200, Encoding.UTF8.GetBytes(!space ? "{\"modules\":[]}"
+                        : "{\"modules\":[{\"latestVer\":{\"version\":\"2.0\",\"strategy\":{\"installStrategy\":1,\"installParams\":\"/S\"}," +
+                          $"\"packages\":[{{\"fileSize\":{package.Length},\"md5\":\"{md5}\",\"mirrors\":[\"http://{request.Url!.Authority}/space.exe\"],\"fileName\":\"space.exe\"}}]}}}}]}}"));
+                }
+                var range = Regex.Match(request.Headers["Range"] ?? "", @"bytes=(\d+)-(\d+)");
+                return range.Success
+                    ? (206, package[int.Parse(range.Groups[1].Value)..(int.Parse(range.Groups[2].Value) + 1)])
+                    : (200, package);
             });
-            Environment.SetEnvironmentVariable("XIAOAI_OTA_REQUEST_URL", server.Url);
-            Environment.SetEnvironmentVariable("XIAOAI_OTA_APP_ID", "ota-sign");
-            var downloader = new XiaoaiAgent.Services.Business.Instance.UltimateDownloader();
+            string path = XiaoaiAgent.Helper.LocalSettingsHelper.s_registerPathOfXiaoaiAgent;
+            XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(path, "ota_request_url", server.Url);
+            XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(path, "ota_app_id", "ota-sign");
+            // Where the downloader keeps its progress and renames the checked package (its own path forms).
+            string temp = Path.GetTempPath() + @"MI\AIModelSpaceTMPX\";
+            File.Delete(temp + "download.meta");
+            File.Delete(temp + @"\AIModelSpace_Setup.exe");
 
-            Assert.True(await downloader.UpgradeExecute(xiaoai::RennoRen.AppConsts.AiSpaceSetUpAppId, ""));
-            Assert.Equal("ota-sign", sign);
-            Assert.Equal("/S", downloader.GetInstallParamsOfAppId(xiaoai::RennoRen.AppConsts.AiSpaceSetUpAppId));
-            Environment.SetEnvironmentVariable("XIAOAI_OTA_REQUEST_URL", null);
-            Environment.SetEnvironmentVariable("XIAOAI_OTA_APP_ID", null);
+            long registered = XiaoaiHost.Send("register_download_offline_large_model", new JsonObject(), persistent: true);
+            XiaoaiHost.Send("request_start_or_pause_download_offline_large_model", new JsonObject { ["start_or_pause_flag"] = 1 });
+
+            // Started (0), downloading (1) with percents, then installing (4) once the package is checked.
+            JsonNode state;
+            while ((int)(state = Data(registered))["status"]! is 0 or 1)
+            {
+            }
+            Assert.Equal(4, (int)state["status"]!);
+            Assert.Equal(0, (int)state["error_code"]!);
+            Assert.Equal(package, File.ReadAllBytes(temp + @"\AIModelSpace_Setup.exe"));
+            File.Delete(temp + @"\AIModelSpace_Setup.exe");
         }
 
         [Fact]
-        public void LogoutIsPushedToTheRegisteredId()
+        public void SignOutAndSignInArePushedToTheRegisteredId()
         {
             long registered = XiaoaiHost.Send("register_login_changed", new JsonObject(), persistent: true);
             var config = XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_set_auth_config", new JsonObject { ["clientId"] = "2882303761517" }));
             Assert.Equal(0, (int)config["response"]!["code"]!);
 
-            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_logout", new JsonObject()));
+            XiaoaiHost.Send("request_logout", new JsonObject());
             while ((int)Data(registered)["is_login"]! != 0)
             {
             }
-            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_login", new JsonObject()));
+            XiaoaiHost.Send("request_login", new JsonObject());
+            JsonNode login;
+            while ((int)(login = Data(registered))["is_login"]! != 1)
+            {
+            }
+            Assert.Equal("10001", (string)login["user_id"]!);
         }
     }
 
@@ -166,7 +193,10 @@ namespace Program.Tests
                         var (status, body) = handle(context.Request);
                         context.Response.StatusCode = status;
                         context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body);
+                        if (context.Request.HttpMethod != "HEAD")
+                        {
+                            context.Response.OutputStream.Write(body);
+                        }
                         context.Response.Close();
                     }
                     catch (Exception)

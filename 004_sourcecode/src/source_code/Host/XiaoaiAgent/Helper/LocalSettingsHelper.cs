@@ -34,13 +34,10 @@ namespace XiaoaiAgent.Helper
             set => WriteValue(s_registerPathOfXiaoaiAgent, "voice_activation_user_preference", value);
         }
 
-        //OTA 模型下载服务地址与应用签名ID（环境变量 XIAOAI_OTA_REQUEST_URL / XIAOAI_OTA_APP_ID 优先，如指向测试服务器）
-        public static string OTARequestUrl => Environment.GetEnvironmentVariable("XIAOAI_OTA_REQUEST_URL") ?? ReadValueWithDefault(s_registerPathOfXiaoaiAgent, "ota_request_url", "");
+        //OTA 模型下载服务地址与应用签名ID
+        public static string OTARequestUrl => ReadValueWithDefault(s_registerPathOfXiaoaiAgent, "ota_request_url", "");
 
-        public static string OTAAppID => Environment.GetEnvironmentVariable("XIAOAI_OTA_APP_ID") ?? ReadValueWithDefault(s_registerPathOfXiaoaiAgent, "ota_app_id", "");
-
-        //网页热更新的版本信息地址（环境变量 XIAOAI_HOTFIX_VERSION_URL，如指向测试服务器；未设时用正式或预览地址）
-        public static string WebHotfixVersionUrl => Environment.GetEnvironmentVariable("XIAOAI_HOTFIX_VERSION_URL") ?? "";
+        public static string OTAAppID => ReadValueWithDefault(s_registerPathOfXiaoaiAgent, "ota_app_id", "");
 
         //语音唤醒需用户与系统都开启
         public static bool CheckIsLaunchXiaoaiApp()

@@ -163,16 +163,17 @@ namespace XiaoaiAgent.Services.UI.Instance
         // 支持直接返回测试版本地址（先检查注册表设置）
         private string GetVersionUrl()
         {
-            if (!string.IsNullOrEmpty(LocalSettingsHelper.WebHotfixVersionUrl))
-            {
-                LogHelper.Info(GetType().Name, $"[hotfix_service] Using version info URL from setting: {LocalSettingsHelper.WebHotfixVersionUrl}");
-                return LocalSettingsHelper.WebHotfixVersionUrl;
-            }
-
             // 先检查是否压在注册表中配置了使用测试服务器
             using var registryKey = Registry.CurrentUser.OpenSubKey(@"Software\MI\XiaoaiAgent\Hotfix");
             if (registryKey is not null)
             {
+                var web_version_url = registryKey.GetValue("WebHotfixVersionUrl");
+                if (web_version_url is not null && !string.IsNullOrEmpty(web_version_url.ToString()))
+                {
+                    LogHelper.Info(GetType().Name, $"[hotfix_service] Using version info URL from registry: {web_version_url}");
+                    return web_version_url.ToString()!;
+                }
+
                 var web_test_flag = registryKey.GetValue("WebHotfixVersionForTest");
                 if (web_test_flag is not null && !string.IsNullOrEmpty(web_test_flag.ToString()) && web_test_flag.ToString() == "1")
                 {
