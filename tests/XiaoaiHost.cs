@@ -66,7 +66,8 @@ namespace Program.Tests
 
         public bool PostWebMessageAsJson(string web_message_as_json) => Posts.Add(web_message_as_json);
 
-        public bool PostWebMessageAsJsonToCoreWebView(string web_message_as_json) => Posts.Add(web_message_as_json);
+        // The frame's service posts to the main page's CoreWebView2 this way.
+        public bool PostWebMessageAsJsonToCoreWebView(string web_message_as_json) => XiaoaiHost.Page.Posts.Add(web_message_as_json);
 
         public void Reload()
         {

@@ -1,3 +1,5 @@
+extern alias xiaoai;
+
 using System.Net.NetworkInformation;
 using System.Text.Json.Nodes;
 
@@ -56,6 +58,17 @@ namespace Program.Tests
             Assert.Equal(1, (int)Data(registered)["status"]!);
             XiaoaiHost.Send("request_repair_service", new JsonObject());
             Assert.Equal(1, (int)Data(registered)["status"]!);
+        }
+
+        [Fact]
+        public void ScreenLockIsPushedToTheRegisteredId()
+        {
+            long registered = XiaoaiHost.Send("register_session_notify", new JsonObject());
+            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_get_network_status", new JsonObject()));
+
+            xiaoai::RennoRen.Helper.SystemEventsHelper.OnSessionNotifyChange(true);
+
+            Assert.True((bool)Data(registered)["lock_flag"]!);
         }
 
         [Fact]

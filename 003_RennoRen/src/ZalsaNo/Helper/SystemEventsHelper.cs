@@ -42,7 +42,7 @@ public class SystemEventsHelper
             {
                 return;
             }
-            mWebViewService.PostWebMessageAsJson(
+            mWebViewService.PostWebMessageAsJsonToCoreWebView(
                 JsonHelper.GenerateJsResponseJsonText(RegisterID.RegisterSessionNotifyId, data));
         }
     }
