@@ -72,6 +72,46 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void VoiceWakeupSettingIsReadBack()
+        {
+            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_set_voice_wakeup", new JsonObject { ["open_voice_wake_up"] = true }));
+
+            Assert.True((bool)Data(XiaoaiHost.Send("request_get_voice_wakeup", new JsonObject()))["voice_wake_up"]!);
+        }
+
+        [Fact]
+        public void AiSearchIsShownOnlyOnTheListedModels()
+        {
+            var model = AISearchCLR.BusinessHelper.GetInstance().GetPcModel();
+            bool listed = xiaoai::RennoRen.AppConsts.PcModelListSupportAISearch.Contains(model);
+
+            Assert.Equal(listed ? 1 : 0, (int)Data(XiaoaiHost.Send("request_judge_is_show_ai_search", new JsonObject()))["show_flag"]!);
+        }
+
+        [Fact]
+        public void DeviceLocationIsAnsweredToTheRequest()
+        {
+            long id = XiaoaiHost.Send("request_get_device_location", new JsonObject());
+
+            Assert.NotNull(Data(id)["status"]);
+        }
+
+        [Fact]
+        public void SavedImageIsWhereTheCacheIsServedFrom()
+        {
+            string name = $"img{Environment.TickCount64}.png";
+            XiaoaiHost.Send("request_save_img", new JsonObject { ["img_encode"] = Convert.ToBase64String(new byte[] { 1, 2, 3 }), ["id"] = name });
+
+            // WebViewService serves /cache/img/ from %LOCALAPPDATA%\MI\XiaoaiAgent\Cache\Img.
+            string served = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MI\XiaoaiAgent\Cache\Img" + @"\" + name;
+            for (int i = 0; i < 100 && !File.Exists(served); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(served));
+        }
+
+        [Fact]
         public void NetworkStatusIsTheMachines()
         {
             long id = XiaoaiHost.Send("request_get_network_status", new JsonObject());
