@@ -112,6 +112,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AppCheckFindsTheAppsThatExist()
+        {
+            long id = XiaoaiHost.Send("request_ins_check_app", new JsonObject { ["apps"] = new JsonArray("dotnet", "no-such-app-xyz") });
+
+            var checks = Data(id)["app_check_list"]!.AsArray();
+            Assert.Equal(1, (int)checks[0]!["exist_flag"]!);
+            Assert.Equal(0, (int)checks[1]!["exist_flag"]!);
+        }
+
+        [Fact]
         public void NetworkStatusIsTheMachines()
         {
             long id = XiaoaiHost.Send("request_get_network_status", new JsonObject());
