@@ -122,6 +122,27 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void FileSearchIsHandedToTheSearchBar()
+        {
+            // The search bar installed beside the agent, as the installer records it: here a script that keeps its arguments.
+            var dir = Directory.CreateTempSubdirectory("install").FullName;
+            var exe = dir + @"\ZalsaNo.exe";
+            var argsFile = Path.Combine(dir, "args.txt");
+            File.WriteAllText(exe, $"#!/bin/sh\nprintf '%s\\n' \"$@\" > '{argsFile}'\n");
+            File.SetUnixFileMode(exe, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\MI\AppInfo\40").SetValue("kInstallPath", dir);
+
+            XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_ins_ai_search", new JsonObject { ["payload"] = new JsonObject { ["name"] = "report" } }));
+
+            for (int i = 0; i < 100 && !File.Exists(argsFile); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Thread.Sleep(100);
+            Assert.Equal("--search_file={\"name\":\"report\"}", File.ReadAllText(argsFile).Trim());
+        }
+
+        [Fact]
         public void NetworkStatusIsTheMachines()
         {
             long id = XiaoaiHost.Send("request_get_network_status", new JsonObject());

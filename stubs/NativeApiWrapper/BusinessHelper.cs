@@ -17,15 +17,12 @@ namespace NativeApiWrapper
         {
             try
             {
-                if (OperatingSystem.IsWindows())
-                {
-                    return Microsoft.Win32.Registry.GetValue($@"HKEY_CURRENT_USER\Software\MI\AppInfo\{appId}", param.ToString(), "")?.ToString() ?? "";
-                }
+                return Microsoft.Win32.Registry.GetValue($@"HKEY_CURRENT_USER\Software\MI\AppInfo\{appId}", param.ToString(), "")?.ToString() ?? "";
             }
             catch (Exception)
             {
+                return "";
             }
-            return "";
         }
 
         public static string GetPcDeviceModel()
