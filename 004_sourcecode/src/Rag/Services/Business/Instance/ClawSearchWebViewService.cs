@@ -6,7 +6,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RennoRen.Helper;
 using XiaoaiAgent.Services.Business.Interface;
 using XiaoaiAgent.Services.UI.Interface;
 using XiaoaiAgentCLR;

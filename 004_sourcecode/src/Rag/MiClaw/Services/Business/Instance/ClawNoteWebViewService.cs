@@ -5,7 +5,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RennoRen.Helper;
 using XiaoaiAgent.Services.Business.Interface;
 using XiaoaiAgentCLR;
 using RennoRen;
