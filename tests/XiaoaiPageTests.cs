@@ -1,6 +1,8 @@
 extern alias xiaoai;
 
+using System.Diagnostics;
 using System.Net.NetworkInformation;
+using System.Reflection;
 using System.Text.Json.Nodes;
 
 namespace Program.Tests
@@ -27,6 +29,62 @@ namespace Program.Tests
             XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_set_brightness", new JsonObject { ["value"] = 37 }));
 
             Assert.Equal(37, (int)Data(XiaoaiHost.Send("request_get_brightness", new JsonObject()))["value"]!);
+        }
+
+        [Fact]
+        public void DelayedPowerActionRunsAfterItsDelay()
+        {
+            // The PC settings stand-in logs the power action it is asked for.
+            var log = new StringWriter();
+            var device = new TextWriterTraceListener(log);
+            Trace.Listeners.Add(device);
+            try
+            {
+                XiaoaiHost.Page.Posts.Next(XiaoaiHost.Send("request_ins_power", new JsonObject { ["intent"] = "SHUTDOWN", ["delay"] = 1 }));
+                Assert.DoesNotContain("PCShutdown", log.ToString());
+
+                for (int i = 0; i < 100 && !log.ToString().Contains("PCShutdown"); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.Contains("PCShutdown", log.ToString());
+            }
+            finally
+            {
+                Trace.Listeners.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void MediaPlaybackRequestIsAnswered()
+        {
+            // PlayerManager plays through Windows.Media, which does not run here: the request is
+            // followed through the router and the handler with an intent that leaves the player alone.
+            Assert.Equal(0, (int)Data(XiaoaiHost.Send("request_ins_playback_controller_operater", new JsonObject { ["intent"] = "" }))["status"]!);
+        }
+
+        [Fact]
+        public void FailedIntegrityCheckHidesTheWindowWhenThePageLoads()
+        {
+            _ = XiaoaiHost.Router;
+            var window = new System.Windows.Window();
+            System.Windows.Application.Current.MainWindow = window;
+            try
+            {
+                // The integrity check calls back the service that registered itself at start.
+                xiaoai::RennoRen.Helper.IocHelper.GetService<xiaoai::XiaoaiAgent.Services.UI.Interface.IInfoCheckerService>().OnFail();
+
+                // WebView2 reports the page loaded; the window-state hooks added on the first load need WPF.
+                var web = new xiaoai::XiaoaiAgent.Services.UI.Instance.WebViewService();
+                web.GetType().GetField("firstRegister_", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(web, false);
+                web.GetType().GetMethod("OnNavigationCompleted", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(web, new object[] { null, null });
+
+                Assert.False(window.IsVisible);
+            }
+            finally
+            {
+                xiaoai::XiaoaiAgent.Helper.MainHelper.GetInstance().IsLegal = true;
+            }
         }
 
         [Fact]
@@ -58,6 +116,18 @@ namespace Program.Tests
             Assert.Equal(1, (int)Data(registered)["status"]!);
             XiaoaiHost.Send("request_repair_service", new JsonObject());
             Assert.Equal(1, (int)Data(registered)["status"]!);
+        }
+
+        [Fact]
+        public void PageAskedForOnTheCommandLineIsPushedToTheRegisteredId()
+        {
+            long registered = XiaoaiHost.Send("register_navigate_page", new JsonObject(), persistent: true);
+
+            // MainWindow's WM_COPYDATA from a second start with --nav=4.
+            xiaoai::RennoRen.Helper.IocHelper.GetService<xiaoai::XiaoaiAgent.Services.UI.Interface.ICommonService>()
+                .PostNavigateMsgToWeb(xiaoai::XiaoaiAgent.Services.UI.Instance.CommonService.WebPage.RagPage);
+
+            Assert.Equal(4, (int)Data(registered)["page"]!);
         }
 
         [Fact]

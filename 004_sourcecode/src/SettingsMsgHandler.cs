@@ -348,7 +348,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     var response = await httpClient.DeleteAsync(new Uri(strUrlPath));
                     if (response.StatusCode == Windows.Web.Http.HttpStatusCode.Ok)
                     {
-                        int httpUploadRes = HttpStatustoInt(response.Content, out strFinalRes);
+                        int httpUploadRes = HttpStatustoInt(await response.Content.ReadAsStringAsync(), out strFinalRes);
                         if (httpUploadRes == (int)Windows.Web.Http.HttpStatusCode.Ok)
                         {
                             LogHelper.Debug(LogConsts.AppTag, $"server of cloud xiaoai have handled the request successfully ");
@@ -373,11 +373,11 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             }
         }
 
-        private int HttpStatustoInt(Windows.Web.Http.IHttpContent content, out string statusStr)
+        private int HttpStatustoInt(string content, out string statusStr)
         {
             statusStr = "";
 
-            JsonNode? root = JsonNode.Parse(content.ToString());
+            JsonNode? root = JsonNode.Parse(content);
             if (root == null || !(root is JsonObject))
             {
                 return 0;

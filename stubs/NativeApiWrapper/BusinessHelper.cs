@@ -50,7 +50,7 @@ namespace NativeApiWrapper
 
         public static void ShellOpenMSSetting(string uri)
         {
-            Process.Start(new ProcessStartInfo { FileName = uri.Trim(), UseShellExecute = true });
+            Process.Start(new ProcessStartInfo { FileName = uri, UseShellExecute = true });
         }
 
         // Missing parts count as 0, so 2.0 and 2.0.0 are the same version.

@@ -17,12 +17,16 @@ namespace System.Windows
 
     public class Window : DispatcherObject
     {
+        public bool IsVisible { get; private set; } = true;
+
         public void Hide()
         {
+            IsVisible = false;
         }
 
         public void Show()
         {
+            IsVisible = true;
         }
     }
 }

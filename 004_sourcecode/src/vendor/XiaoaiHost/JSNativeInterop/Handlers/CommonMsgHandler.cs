@@ -105,7 +105,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         private void OnOpenMicSetting(JsMessage msg)
         {
             LogHelper.Info(LogConsts.Common, $"OnOpenMicSetting,msg.Id:{msg.Id}");
-            NativeApiWrapper.BusinessHelper.ShellOpenMSSetting("ms-settings:privacy-microphone\r\n");
+            NativeApiWrapper.BusinessHelper.ShellOpenMSSetting("ms-settings:privacy-microphone");
         }
 
         private void RegisterAppExit(JsMessage msg)
