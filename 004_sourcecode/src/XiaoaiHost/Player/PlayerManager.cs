@@ -293,7 +293,7 @@ namespace XiaoaiAgent.Player
                 }
                 if (current > 0u)
                 {
-                    for (uint i = 0u; !found && i < current - 1u; i++)
+                    for (uint i = 0u; !found && i < current; i++)
                     {
                         if (GetItemId(items[(int)i]) != "0")
                         {
