@@ -28,7 +28,6 @@ namespace XiaoaiAgent
         private const int kCopyDataScreenCaptureCancelledMsgID = 6;
 
         private IntPtr hwnd_ = IntPtr.Zero;
-        private bool splash_ = true;
         private bool need_reset_pos_ = false;
 
         public MainWindow()
@@ -69,7 +68,6 @@ namespace XiaoaiAgent
         //启动画面结束：窗口可以交给页面
         public void EndSplash()
         {
-            splash_ = false;
             LogHelper.Info(LogConsts.WindowModule, "EndSplash");
         }
 
