@@ -83,6 +83,9 @@ namespace Program.Tests
             long id = XiaoaiHost.Send("check_shortcut_key_conflicts", new JsonObject { ["hot_key_type"] = 0, ["hot_key"] = "Alt+Tab" });
 
             Assert.False((bool)Data(id)["normal_flag"]!);
+
+            Data(XiaoaiHost.Send("set_ai_search_bar_short_cut_option", new JsonObject { ["hot_key"] = "Ctrl+Alt+K" }));
+            Assert.Equal("Ctrl+Alt+K", (string)Data(XiaoaiHost.Send("get_ai_search_bar_short_cut_option", new JsonObject()))["hot_key"]!);
         }
 
         // What comes back on the MiClaw search topic other than requests.

@@ -97,6 +97,19 @@ namespace Program.Tests
 
             Assert.Equal(kb, (string)file["name"]!);
             Assert.Equal("", (string)file["failErrorCode"]!);
+
+            // A web page is kept as a document of the knowledge base: in the add reply and the file list.
+            string url = "http://127.0.0.1:9/gulls.html";
+            var page = new JsonObject { ["id"] = Guid.NewGuid().ToString(), ["name"] = url, ["format"] = "html" };
+            var added = Data(Send("rag_add_url_to_knowledgebase", new JsonObject { ["id"] = kb, ["itemList"] = new JsonArray(page) }));
+            Assert.Equal(url, (string)added["itemList"]![0]!["path"]!);
+            var listed = Data(Send("rag_get_file_list", new JsonObject { ["id"] = kb, ["type"] = "1" }))["itemList"]!.AsArray();
+            Assert.Contains(listed, f => (string?)f!["path"] == url);
+
+            // An unknown knowledge base is answered with the engine's error.
+            string unknown = Guid.NewGuid().ToString();
+            Assert.NotEqual(0, (int)Data(Send("rag_add_file_to_knowledgebase", new JsonObject { ["id"] = unknown, ["itemList"] = new JsonArray(file.DeepClone()) }))["code"]!);
+            Assert.NotEqual(0, (int)Data(Send("rag_get_file_list", new JsonObject { ["id"] = unknown, ["type"] = "0", ["pageIndex"] = 1 }))["code"]!);
         }
 
         [Fact]
@@ -123,6 +136,10 @@ namespace Program.Tests
             Assert.Equal(new[] { 2, 0, 1 }, items.Select(i => (int)i!["role"]!));
             Assert.Equal("How many gulls?", (string)items[1]!["content"]!);
             Assert.Equal(text, (string)items[2]!["content"]!);
+
+            Assert.Equal(0, (int)Data(Send("rag_delete_all_session", new JsonObject { ["id"] = kb }))["code"]!);
+            var after = Data(Send("rag_get_session_context", new JsonObject { ["id"] = kb, ["pageIndex"] = 1 }));
+            Assert.Empty(after["itemList"]?.AsArray() ?? new JsonArray());
         }
 
         [Fact]

@@ -22,10 +22,13 @@ namespace Program.Tests
         {
             var package = new byte[200_000];
             bool ready = false;
+            int packages = 0;
+            using var held = new ManualResetEventSlim();
             using var server = new LocalServer(request => !ready ? (404, Array.Empty<byte>())
                 : request.Url!.AbsolutePath == "/manifest.json"
                     ? (200, Encoding.UTF8.GetBytes($"{{\"version\":\"9.9.9\",\"change_logs\":\"fixes\",\"url\":\"XiaoaiAgent_Setup.exe\",\"size\":{package.Length}}}"))
-                    : (200, package));
+                    // The first download after the probe is held until the test lets it go.
+                    : (++packages != 2 || held.Wait(30_000) ? 200 : 503, package));
             string cache = Path.Combine(Path.GetTempPath(), "XiaoaiAgentUpdate", "40");
             if (Directory.Exists(cache))
             {
@@ -38,6 +41,16 @@ namespace Program.Tests
             // Consent starts the automatic check (once a run): it finds no manifest yet and ends.
             Thread.Sleep(1000);
             ready = true;
+            XiaoaiHost.Send("request_settings_app_update", new JsonObject());
+            Assert.True((bool)Data(state)["has_update"]!);
+
+            // A download cancelled while the server holds the package is confirmed to the page.
+            XiaoaiHost.Send("request_start_download_update", new JsonObject { ["silent"] = false });
+            Thread.Sleep(500);
+            XiaoaiHost.Send("request_cancel_download_update", new JsonObject());
+            Assert.Equal("download_cancelled", (string)Data(state)["type"]!);
+            held.Set();
+
             XiaoaiHost.Send("request_settings_app_update", new JsonObject());
             var check = Data(state);
             Assert.True((bool)check["has_update"]!);

@@ -156,7 +156,7 @@ namespace AIRagCLR
                                     FindKb(item.kbid)?.files.RemoveAll(f => f.name == item.name && f.format == item.format);
                                 }
                                 var source = req.opttype == OperationType.OT_SAVEALL ? FindSource(item) : null;
-                                Collect(res, AddFile(item, source), item);
+                                Collect(ref res, AddFile(item, source), item);
                             }
                             break;
                         case OperationType.OT_RENAME:
@@ -192,7 +192,7 @@ namespace AIRagCLR
                                 }
                                 var kb = FindKb(item.kbid);
                                 var file = kb?.files.Find(f => f.id == item.id);
-                                Collect(res, file, item);
+                                Collect(ref res, file, item);
                                 kb?.files.Remove(file);
                             }
                             break;
@@ -204,7 +204,7 @@ namespace AIRagCLR
                             }
                             break;
                         case OperationType.OT_QUERY:
-                            Query(res, items.FirstOrDefault(), req.pageindex, req.pagesize);
+                            Query(ref res, items.FirstOrDefault(), req.pageindex, req.pagesize);
                             break;
                         case OperationType.OT_COPY:
                         case OperationType.OT_MOVE:
@@ -212,7 +212,7 @@ namespace AIRagCLR
                             var sources = items.Select(FindSource).ToList();
                             for (int i = 0; i < items.Count; i++)
                             {
-                                Collect(res, AddFile(items[i], sources[i]), items[i]);
+                                Collect(ref res, AddFile(items[i], sources[i]), items[i]);
                             }
                             if (req.opttype == OperationType.OT_MOVE)
                             {
@@ -572,7 +572,7 @@ namespace AIRagCLR
             return words.ToList();
         }
 
-        private void Query(CSRagOperationRes res, KBInfo what, int pageindex, int pagesize)
+        private void Query(ref CSRagOperationRes res, KBInfo what, int pageindex, int pagesize)
         {
             if (what == null || what.filetype == FileType.FT_BASE)
             {
@@ -644,7 +644,7 @@ namespace AIRagCLR
             return others.Find(f => f.id == item.id) ?? others.Find(f => f.path == item.path && f.name == item.name);
         }
 
-        private static void Collect(CSRagOperationRes res, KbFile file, KBInfo item)
+        private static void Collect(ref CSRagOperationRes res, KbFile file, KBInfo item)
         {
             if (file == null)
             {
@@ -656,7 +656,9 @@ namespace AIRagCLR
 
         private static KBInfo ToInfo(KbFile f)
         {
-            return new KBInfo { id = f.id, name = f.name, path = f.path, format = f.format, kbid = f.kbid, status = f.status, createtime = f.createtime, filetype = f.filetype };
+            // A fetched web page is a document of the knowledge base like any file.
+            var filetype = f.filetype == FileType.FT_URL ? FileType.FT_FILE : f.filetype;
+            return new KBInfo { id = f.id, name = f.name, path = f.path, format = f.format, kbid = f.kbid, status = f.status, createtime = f.createtime, filetype = filetype };
         }
 
         private Kb FindKb(string id) => Data().kbs.Find(k => k.id == id);

@@ -144,7 +144,6 @@ namespace AISearchCLR
         private readonly object settingsLock_ = new();
         private readonly Dictionary<string, int> noteSwitchOfAccount_ = new();
         private int shortCutSwitch_ = 1;
-        private string[] shortCutKeys_ = { "Ctrl", "Ctrl" };
         private readonly Dictionary<ulong, string> pathOfFileId_ = new();
         private string searchFolder_ = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
 
@@ -209,10 +208,9 @@ namespace AISearchCLR
 
         public void HandleAiSearchBarShortCutUpdate(string key1, string key2, string key3)
         {
-            lock (settingsLock_)
-            {
-                shortCutKeys_ = KeysOf(key1, key2, key3);
-            }
+            // The search bar reads its shortcut from its registry settings (RennoRen LocalSettingsHelper.s_registerPath).
+            using var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\MI\BratelixAISearch", true);
+            key.SetValue("open_ai_search_bar", string.Join("+", KeysOf(key1, key2, key3)));
         }
 
         // Normal: one modifier pressed twice (the search bar's default Ctrl+Ctrl), or modifiers plus
@@ -387,6 +385,8 @@ namespace AISearchCLR
         {
             try
             {
+                // The resource handlers hand on the path as the page's URL has it.
+                audioPath = System.Web.HttpUtility.UrlDecode(audioPath);
                 if (OperatingSystem.IsWindows())
                 {
                     var file = StorageFile.GetFileFromPathAsync(audioPath).AsTask().GetAwaiter().GetResult();

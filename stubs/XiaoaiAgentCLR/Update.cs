@@ -103,16 +103,15 @@ namespace XiaoaiAgentCLR
 
         public void CancelRequestPackage(int appId)
         {
-            CancellationTokenSource cts;
             lock (lock_)
             {
-                downloads_.TryGetValue(appId, out cts);
-                cts?.Cancel();
+                if (downloads_.Remove(appId, out CancellationTokenSource cts))
+                {
+                    cts.Cancel();
+                }
             }
-            if (cts == null)
-            {
-                Task.Run(() => Each(ui => ui.OnManualRequestCancel(appId)));
-            }
+            // The transfer is stopped; the caller hears of it before this returns.
+            Each(ui => ui.OnManualRequestCancel(appId));
         }
 
         public void InstallPackege(int appId)
@@ -245,11 +244,8 @@ namespace XiaoaiAgentCLR
                     downloads_.Remove(appId);
                 }
             }
-            if (cancelled)
-            {
-                Each(ui => ui.OnManualRequestCancel(appId));
-            }
-            else
+            // A cancelled download was answered by CancelRequestPackage.
+            if (!cancelled)
             {
                 Each(ui => ui.OnManualRequestPackege(appId, ok));
             }

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using RennoRen;
+using RennoRen.DocCtrl;
 using XiaoaiAgent.Player;
 using XiaoaiAgent.Services.UI.Instance;
 using XiaoaiAgent.Services.UI.Interface;
@@ -59,6 +60,8 @@ namespace XiaoaiAgent
             LogHelper.Info(LogConsts.AppTag, "OnAppExit");
             IocHelper.GetService<ICommonService>()?.PostMsgToWeb("register_app_exit");
             PlayerManager.Instance.Abort();
+            //释放Office应用的COM对象
+            DocCtrlRouter.GetInstance().ReleaseOfficeAppsComObject();
             IocHelper.GetService<IWebViewService>()?.Unint();
             IocHelper.GetService<RennoRen.Services.UI.Interface.IWebViewService>()?.Unint();
             _singleMtx?.Dispose();

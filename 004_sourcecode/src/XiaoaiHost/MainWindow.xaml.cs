@@ -43,11 +43,6 @@ namespace XiaoaiAgent
             hwnd_ = new WindowInteropHelper(this).Handle;
             HwndSource.FromHwnd(hwnd_)?.AddHook(WndProc);
             ResetWindowPos(true);
-            var args = MainHelper.GetInstance().Args;
-            if (args.LaunchScreenCapture)
-            {
-                ScreenCaptureService.GetInstance().LaunchScreenCapture(0, true);
-            }
         }
 
         private void OnWindowClosed(object sender, EventArgs e)
@@ -69,6 +64,7 @@ namespace XiaoaiAgent
         public void EndSplash()
         {
             LogHelper.Info(LogConsts.WindowModule, "EndSplash");
+            SplashLayer.Visibility = Visibility.Collapsed;
         }
 
         //窗口回到屏幕工作区中央；show 时显示并置前
@@ -172,6 +168,7 @@ namespace XiaoaiAgent
                 if (helper.Args.LaunchScreenCapture)
                 {
                     ScreenCaptureService.GetInstance().LaunchScreenCapture(0, true);
+                    helper.Args.LaunchScreenCapture = false;
                     return;
                 }
                 ResetWindowPos(true);
@@ -183,6 +180,7 @@ namespace XiaoaiAgent
                 if (helper.Args.NavigatePage != -1)
                 {
                     NavigatePage(helper.Args.NavigatePage.ToString());
+                    helper.Args.NavigatePage = -1;
                 }
             }
         }

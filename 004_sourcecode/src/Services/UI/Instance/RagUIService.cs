@@ -340,6 +340,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     break;
                 case SessionOperatorType.QuerySingle:
                 case SessionOperatorType.DeleteSession:
+                case SessionOperatorType.DeleteAllSession:
                 case SessionOperatorType.RenameSession:
                     {
                         JsonObject result = new JsonObject

@@ -94,9 +94,10 @@ namespace XiaoaiAgent.Helper
             App.Current.Dispatcher.Invoke(() => ((MainWindow)App.Current.MainWindow).ForceActivate());
         }
 
-        //发给主窗口：跳转到页面
+        //发给主窗口：跳转到页面（命令行页面只跳转一次）
         public static void SendNavigatePageMsg(string page)
         {
+            GetInstance().Args.NavigatePage = -1;
             SendMsgToWindow(page, kCopyDataNavigatePageMsgID, kMainWindowTitle);
         }
 
