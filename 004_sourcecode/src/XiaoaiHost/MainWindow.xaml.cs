@@ -180,7 +180,6 @@ namespace XiaoaiAgent
                 if (helper.Args.NavigatePage != -1)
                 {
                     NavigatePage(helper.Args.NavigatePage.ToString());
-                    helper.Args.NavigatePage = -1;
                 }
             }
         }
@@ -191,6 +190,8 @@ namespace XiaoaiAgent
             {
                 ResetWindowPos(true);
                 IocHelper.GetService<ICommonService>()?.PostNavigateMsgToWeb((CommonService.WebPage)pageId);
+                //命令行给的页面只跳转一次
+                MainHelper.GetInstance().Args.NavigatePage = -1;
             }
         }
     }

@@ -94,10 +94,9 @@ namespace XiaoaiAgent.Helper
             App.Current.Dispatcher.Invoke(() => ((MainWindow)App.Current.MainWindow).ForceActivate());
         }
 
-        //发给主窗口：跳转到页面（命令行页面只跳转一次）
+        //发给主窗口：跳转到页面
         public static void SendNavigatePageMsg(string page)
         {
-            GetInstance().Args.NavigatePage = -1;
             SendMsgToWindow(page, kCopyDataNavigatePageMsgID, kMainWindowTitle);
         }
 
