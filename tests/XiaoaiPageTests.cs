@@ -179,6 +179,14 @@ namespace Program.Tests
                 Thread.Sleep(50);
             }
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(served));
+
+            // An id with a folder part is saved under its name, in the cache folder.
+            XiaoaiHost.Send("request_save_img", new JsonObject { ["img_encode"] = Convert.ToBase64String(new byte[] { 4 }), ["id"] = "other/" + name });
+            for (int i = 0; i < 100 && File.ReadAllBytes(served).Length != 1; i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(served));
         }
 
         [Fact]

@@ -122,6 +122,18 @@ namespace Program.Tests
             Assert.Contains("The keeper counts seventeen gulls every morning.", text);
             Assert.Equal((string)file["path"]!, (string)last["searchFileList"]![0]!["path"]!);
             Assert.Equal("The keeper counts seventeen gulls every morning.", (string)last["citations"]![0]!["content"]!);
+
+            // An engine part that ends the thinking and begins the answer: the answer's start reaches the next part.
+            var ui = xiaoai::RennoRen.Helper.IocHelper.GetService<xiaoai::RennoRen.Services.UI.Interface.IRagUIService>();
+            string ansId = Guid.NewGuid().ToString();
+            foreach (var (content, status) in new[] { ("<think>Counting", AIRagCLR.CSQuestionStatus.QS_STREAMING),
+                ("the gulls.</think>Seventeen ", AIRagCLR.CSQuestionStatus.QS_STREAMING), ("gulls.", AIRagCLR.CSQuestionStatus.QS_COMPLETED) })
+            {
+                ((AIRagCLR.IRagUICLRWrapper)ui).OnAnswerMsg(new AIRagCLR.CSAnswerRes { id = ansId, session_id = "s1", ans_content = content, status = status, citations = new() });
+            }
+            var parts = Enumerable.Range(0, 3).Select(_ => Push("mdTxtRes", p => (string?)p["data"]!["id"] == ansId)["data"]!).ToList();
+            Assert.Equal("Countingthe gulls.", string.Concat(parts.Select(p => (string)p["thinkingContent"]!)));
+            Assert.Equal("Seventeen gulls.", string.Concat(parts.Select(p => (string)p["content"]!)));
         }
 
         [Fact]

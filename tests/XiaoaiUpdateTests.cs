@@ -27,8 +27,8 @@ namespace Program.Tests
             using var server = new LocalServer(request => !ready ? (404, Array.Empty<byte>())
                 : request.Url!.AbsolutePath == "/manifest.json"
                     ? (200, Encoding.UTF8.GetBytes($"{{\"version\":\"9.9.9\",\"change_logs\":\"fixes\",\"url\":\"XiaoaiAgent_Setup.exe\",\"size\":{package.Length}}}"))
-                    // The first download after the probe is held until the test lets it go.
-                    : (++packages != 2 || held.Wait(30_000) ? 200 : 503, package));
+                    // The download after each probe is held until the test lets it go.
+                    : (Interlocked.Increment(ref packages) is not (2 or 4) || held.Wait(30_000) ? 200 : 503, package));
             string cache = Path.Combine(Path.GetTempPath(), "XiaoaiAgentUpdate", "40");
             if (Directory.Exists(cache))
             {
@@ -49,13 +49,15 @@ namespace Program.Tests
             Thread.Sleep(500);
             XiaoaiHost.Send("request_cancel_download_update", new JsonObject());
             Assert.Equal("download_cancelled", (string)Data(state)["type"]!);
-            held.Set();
 
             XiaoaiHost.Send("request_settings_app_update", new JsonObject());
             var check = Data(state);
             Assert.True((bool)check["has_update"]!);
             Assert.Equal("9.9.9", (string)check["version"]!);
 
+            // The download asked for while a silent one is held takes its place.
+            XiaoaiHost.Send("request_start_download_update", new JsonObject { ["silent"] = true });
+            Thread.Sleep(500);
             XiaoaiHost.Send("request_start_download_update", new JsonObject { ["silent"] = false });
             Assert.Equal("download_progress", (string)Data(state)["type"]!);
             JsonNode result;
@@ -64,6 +66,7 @@ namespace Program.Tests
             }
             Assert.Equal("download_result", (string)result["type"]!);
             Assert.True((bool)result["success"]!);
+            held.Set();
             Environment.SetEnvironmentVariable("XIAOAI_UPDATE_MANIFEST_URL", null);
         }
 
@@ -74,6 +77,10 @@ namespace Program.Tests
             string dist = Path.Combine(AppContext.BaseDirectory, "dist");
             Directory.CreateDirectory(dist);
             File.WriteAllText(Path.Combine(dist, "fe-pkg.json"), "{\"version\":\"1.0.0\"}");
+            // The font installed beside the program, which the served page needs.
+            string font = Path.Combine(AppContext.BaseDirectory, @"Assets\font", "MiSansVF.ttf");
+            Directory.CreateDirectory(Path.GetDirectoryName(font)!);
+            File.WriteAllText(font, "font");
             var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             using (var writer = new StreamWriter(archive.CreateEntry("dist/index.html").Open()))
@@ -97,7 +104,8 @@ namespace Program.Tests
             // As App.InitApp: the check runs a minute later, for a signed-in user.
             var hotfix = XiaoaiAgent.Services.UI.Instance.WebHotFixService.GetInstance();
             hotfix.Init();
-            for (int i = 0; i < 180 && XiaoaiAgent.Helper.LocalSettingsHelper.ReadValueWithDefault(hotfixKey, "WebHotfixVersion", "") != "1.2.0"; i++)
+            string servedFont = Path.Combine(unpacked + "/dist", @"Assets\font", "MiSansVF.ttf");
+            for (int i = 0; i < 180 && (XiaoaiAgent.Helper.LocalSettingsHelper.ReadValueWithDefault(hotfixKey, "WebHotfixVersion", "") != "1.2.0" || !File.Exists(servedFont)); i++)
             {
                 Thread.Sleep(500);
             }
@@ -105,6 +113,7 @@ namespace Program.Tests
             Assert.True(hotfix.UseUpdatePackage());
             Assert.Equal(unpacked + "/dist", hotfix.GetWebResDir());
             Assert.Equal("<html>1.2.0</html>", File.ReadAllText(unpacked + "/dist/index.html"));
+            Assert.Equal("font", File.ReadAllText(servedFont));
             File.Delete(Path.Combine(dist, "fe-pkg.json"));
             Directory.Delete(unpacked, true);
         }
@@ -171,6 +180,8 @@ namespace Program.Tests
             {
             }
             Assert.Equal("10001", (string)login["user_id"]!);
+            // The service logs the account masked: an id no longer than the kept head and tail is masked whole.
+            Assert.Equal("*****", xiaoai::StringMasking.Mask("10001", 3, 2, '*'));
         }
     }
 
@@ -201,21 +212,25 @@ namespace Program.Tests
                     {
                         return;
                     }
-                    try
+                    // Each request on its own, so that a held one does not hold the next.
+                    _ = Task.Run(() =>
                     {
-                        var (status, body) = handle(context.Request);
-                        context.Response.StatusCode = status;
-                        context.Response.ContentLength64 = body.Length;
-                        if (context.Request.HttpMethod != "HEAD")
+                        try
                         {
-                            context.Response.OutputStream.Write(body);
+                            var (status, body) = handle(context.Request);
+                            context.Response.StatusCode = status;
+                            context.Response.ContentLength64 = body.Length;
+                            if (context.Request.HttpMethod != "HEAD")
+                            {
+                                context.Response.OutputStream.Write(body);
+                            }
+                            context.Response.Close();
                         }
-                        context.Response.Close();
-                    }
-                    catch (Exception)
-                    {
-                        context.Response.Abort();
-                    }
+                        catch (Exception)
+                        {
+                            context.Response.Abort();
+                        }
+                    });
                 }
             });
         }

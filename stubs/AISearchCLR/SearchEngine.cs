@@ -385,8 +385,6 @@ namespace AISearchCLR
         {
             try
             {
-                // The resource handlers hand on the path as the page's URL has it.
-                audioPath = System.Web.HttpUtility.UrlDecode(audioPath);
                 if (OperatingSystem.IsWindows())
                 {
                     var file = StorageFile.GetFileFromPathAsync(audioPath).AsTask().GetAwaiter().GetResult();

@@ -225,7 +225,8 @@ namespace Microsoft.Office.Interop.Word
 
     public enum WdSaveOptions
     {
-        wdSaveChanges,
+        wdDoNotSaveChanges = 0,
+        wdSaveChanges = -1,
     }
 
     public enum WdWindowState

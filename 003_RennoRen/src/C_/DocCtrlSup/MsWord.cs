@@ -114,6 +114,7 @@ namespace RennoRen.DocCtrl
                     }
                 }
 
+                bReturn = true;
                 LogHelper.Info(LogConsts.AppTag, ("MsWord::QuitApp() end"));
             }
             catch (COMException hr)
@@ -251,7 +252,7 @@ namespace RennoRen.DocCtrl
                     if (strDocFilePath == strFilePath)
                     {
                         bFindFlag = true;
-                        object saveChanges = WdSaveOptions.wdSaveChanges;
+                        object saveChanges = IsSaveChanges ? WdSaveOptions.wdSaveChanges : WdSaveOptions.wdDoNotSaveChanges;
                         var missing = System.Type.Missing;
                         oneDoc.Close(ref saveChanges, ref missing, ref missing);
                         Marshal.ReleaseComObject(oneDoc);

@@ -89,8 +89,8 @@ namespace ZalsaNo.JSNativeInterop.Handlers
             if (width != 0 && height != 0)
             {
                 Rect rc = ScreenHelper.GetCurrentScreenWorkingArea(App.Current.MainWindow);
-                if ((App.Current.MainWindow.Top + height) > rc.Height)
-                    App.Current.MainWindow.Top = rc.Height - height;
+                if ((App.Current.MainWindow.Top + height) > rc.Bottom)
+                    App.Current.MainWindow.Top = rc.Bottom - height;
 
                 App.Current.MainWindow.Width = width;
                 App.Current.MainWindow.Height = height;                

@@ -183,7 +183,9 @@ namespace RennoRen.DocCtrl {
                     string sOneFullName = onePresent.FullName;
                     if (strDocFilePath == sOneFullName) {
                         bFindFlag = true;
-                        onePresent.Save();
+                        if (IsSaveChanges) {
+                            onePresent.Save();
+                        }
                         onePresent.Close();
                         Marshal.ReleaseComObject(onePresent);
                         eResult = DocOperateStatus.kFileOperateSuc;

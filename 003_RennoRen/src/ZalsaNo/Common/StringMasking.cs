@@ -24,12 +24,10 @@ public static class StringMasking
 
         int strLength = originalString.Length;
 
-        // 原字符串长度 <= 保留长度，直接返回保留头尾的结果
+        // 原字符串长度 <= 保留长度，保留头尾会露出全部字符，整体遮罩
         if (strLength <= startKeepLength + endKeepLength)
         {
-            // 兜底保留头尾
-            return originalString.Substring(0, Math.Max(0, startKeepLength))
-                + originalString.Substring(strLength - Math.Max(0, endKeepLength));
+            return new string(maskChar, strLength);
         }
 
         // 截取保留的头部和尾部

@@ -8,7 +8,7 @@ public class MemoryCracker
 
        
         [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
-        private static extern bool SetProcessWorkingSetSize(IntPtr proc,int min, int max);
+        private static extern bool SetProcessWorkingSetSize(IntPtr proc, IntPtr min, IntPtr max);
 
 
         private void FlushMemory()

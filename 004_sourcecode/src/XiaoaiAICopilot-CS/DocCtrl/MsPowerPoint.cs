@@ -106,6 +106,7 @@ namespace RennoRen.DocCtrl
                         wpsPptApp_ = null;
                     }
                 }
+                bResult = true;
                 LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::QuitApp() end");
             }
             catch (COMException ex)
@@ -235,7 +236,10 @@ namespace RennoRen.DocCtrl
                     if (strDocFilePath == strFoundDocPath)
                     {
                         bFindFlag = true;
-                        onePresent.Save();
+                        if (IsSaveChanges)
+                        {
+                            onePresent.Save();
+                        }
                         onePresent.Close();
                         Marshal.ReleaseComObject(onePresent);
                         bResult = DocOperateStatus.kFileOperateSuc;

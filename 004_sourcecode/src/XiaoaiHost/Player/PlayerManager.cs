@@ -182,12 +182,19 @@ namespace XiaoaiAgent.Player
             if (authentication)
             {
                 var client = new HttpClient(new HttpBaseProtocolFilter { AllowAutoRedirect = false });
-                HttpResponseMessage response = await client.GetAsync(new Uri(uri));
-                if (response.StatusCode == HttpStatusCode.SeeOther)
+                try
                 {
-                    redirectUri = response.Headers.Location;
+                    HttpResponseMessage response = await client.GetAsync(new Uri(uri));
+                    if (response.StatusCode == HttpStatusCode.SeeOther)
+                    {
+                        redirectUri = response.Headers.Location;
+                    }
+                    LogHelper.Debug(GetType().Name, $"AddPlaybackItem, status code: {response.StatusCode}, uri: {response?.Headers?.Location}");
                 }
-                LogHelper.Debug(GetType().Name, $"AddPlaybackItem, status code: {response.StatusCode}, uri: {response?.Headers?.Location}");
+                catch (Exception ex)
+                {
+                    LogHelper.Error(GetType().Name, $"AddPlaybackItem, request failed: {ex.Message}, uri: {uri}");
+                }
             }
 
             LogHelper.Debug(GetType().Name, $"AddPlaybackItem, id: {id}, uri: {uri}, index: {index}");

@@ -138,6 +138,7 @@ namespace RennoRen.DocCtrl
                     }
                 }
 
+                bResult = true;
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::QuitApp() end");
 
             }
@@ -200,6 +201,7 @@ namespace RennoRen.DocCtrl
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
 
+                bResult = true;
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::ReleaeeAppComObject() end");
 
             }
@@ -347,7 +349,7 @@ namespace RennoRen.DocCtrl
             try
             {
                 bool bFindFlag = false;
-                object save = true;
+                object save = IsSaveChanges;
 
 
 
@@ -368,6 +370,7 @@ namespace RennoRen.DocCtrl
                         bFindFlag = true;
                         pTemp.Close(save, Type.Missing, Type.Missing);
                         Marshal.ReleaseComObject(pTemp);
+                        eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
                 }
@@ -422,6 +425,7 @@ namespace RennoRen.DocCtrl
                         bFindFlag = true;
                         //针对找到的文档进行存储
                         pTempDocument.Save();
+                        eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
                 }
@@ -514,6 +518,7 @@ namespace RennoRen.DocCtrl
                         });
                         findDlgThread.Start();
 
+                        eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
                 }

@@ -391,6 +391,8 @@ namespace XiaoaiAgent.Services.UI.Instance
         private string CheckThinkTag(string data, CSQuestionStatus status)
         {
             string result = data;
+            //上一段</think>之后的回答内容，第1步的检测会清空tag_nextdata_
+            string pending_answer = tag_nextdata_;
 
             //1 检测出<think>
             if (IsThinkTag(result, kThinkStart_))
@@ -406,7 +408,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             {
                 this.has_thinkend_ = false;
                 this.is_thinking_status_ = false;
-                result = tag_nextdata_ + result;
+                result = pending_answer + result;
                 tag_nextdata_ = "";
             }
 

@@ -141,6 +141,7 @@ namespace RennoRen.Services.UI.Instance
 
         protected async void OnWebResourceRequested(object sender, CoreWebView2WebResourceRequestedEventArgs args)
         {
+            CoreWebView2Deferral? deferral = null;
             try
 			{
                 var uri = args.Request.Uri;
@@ -154,7 +155,7 @@ namespace RennoRen.Services.UI.Instance
                 }
                 else if (uri.Contains(GetVideoPreview))
                 {
-                    var deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
 
                     int timeIndex = uri.LastIndexOf("?time=");
                     int previewIndex = uri.LastIndexOf("preview/");
@@ -163,13 +164,13 @@ namespace RennoRen.Services.UI.Instance
 
                     var memoryStream = await GetVideoPreviewAndSendResourceResponse(args, videopath, frametime);
 
-                    string header = "Content-Type: image/jpeg";
+                    string header = "Content-Type: image/bmp";
                     args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", header);
                     deferral.Complete();
                 }
                 else if (uri.Contains(GetFileProxy)) //使用http加载视频目前认为影响比较大，绝大多数是为了播放器音量；所以，只在解析视频时启用
                 {
-                    var deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
 
                     string path = System.Web.HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("path/") + 5));
 
@@ -200,29 +201,29 @@ namespace RennoRen.Services.UI.Instance
                                     var bodyLength = fileInfo.Length;
                                     long start = Convert.ToInt64(range.Substring(range.IndexOf('=') + 1, range.IndexOf("-") - range.IndexOf('=') - 1));
                                     int defaultRangeSize = 10 * 1024 * 1024;
-                                    var responseBytes = new byte[Math.Min(defaultRangeSize, fileInfo.Length)];
+                                    var responseBytes = new byte[Math.Min(defaultRangeSize, fileInfo.Length - start)];
                                     var responseBuffer = new MemoryStream(responseBytes);
 
                                     if (start == 0)
                                     {
                                         using FileStream fileStream = File.OpenRead(fileInfo.FullName);
-                                        fileStream.Read(responseBytes, 0, responseBytes.Length);
+                                        bodyLength = fileStream.Read(responseBytes, 0, responseBytes.Length);
                                     }
                                     else
                                     {
-                                        bodyLength = defaultRangeSize;
                                         using FileStream fileStream = File.OpenRead(fileInfo.FullName);
                                         fileStream.Seek(start, SeekOrigin.Begin);
-                                        fileStream.Read(responseBytes, 0, responseBytes.Length);
+                                        bodyLength = fileStream.Read(responseBytes, 0, responseBytes.Length);
                                     }
 
+                                    responseBuffer.SetLength(bodyLength);
                                     responseBuffer.Position = 0;
                                     var response = core_webview2_?.Environment.CreateWebResourceResponse(responseBuffer, 206, "Partial Content", null);
                                     response?.Headers.AppendHeader("accept-ranges", "bytes");
                                     response?.Headers.AppendHeader("access-control-allow-origin", "*");
                                     response?.Headers.AppendHeader("content-disposition", $"attachment; filename=\"{filename}\"");
                                     response?.Headers.AppendHeader("content-length", bodyLength.ToString());
-                                    response?.Headers.AppendHeader("content-range", $"bytes {start}-{totalLength - 1}/{totalLength}");
+                                    response?.Headers.AppendHeader("content-range", $"bytes {start}-{start + bodyLength - 1}/{totalLength}");
                                     if (isVideo)
                                     {
                                         response?.Headers.AppendHeader("content-type", "video/mp4");
@@ -248,12 +249,12 @@ namespace RennoRen.Services.UI.Instance
                 }
                 else if (uri.Contains(GetAudioDuration))
                 {
-                    string rawPath = uri.Substring(uri.LastIndexOf("duration/") + 9);
+                    string rawPath = System.Web.HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("duration/") + 9));
                     GetAudioDurationAndSendResourceResponse(args, rawPath);
                 }
                 else if (uri.Contains(GetThumbnailProxy)) //使用http加载视频文件
                 {
-                    var deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     try
                     {
                         string path = System.Web.HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("thumbnail/") + 10));//这里要裁剪后才是数据
@@ -290,6 +291,7 @@ namespace RennoRen.Services.UI.Instance
             catch (Exception exception)
             {
                 LogHelper.Error(LogConsts.AppTag, $"{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, exeption: {exception.Message}");
+                deferral?.Complete();
             }
         }
 
@@ -325,9 +327,10 @@ namespace RennoRen.Services.UI.Instance
             if (bitmap_source != null)
             {
                 bitmap_source.ToBitmap().Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                memoryStream.Position = 0;
             }
 
-            var head = "Content-Type: image/jpeg";
+            var head = "Content-Type: image/png";
             args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", head);
             args.GetDeferral().Complete();
         }
@@ -344,6 +347,7 @@ namespace RennoRen.Services.UI.Instance
                     memoryStream = new MemoryStream();
                     var preview_bitmap = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, nativeBuffer);
                     preview_bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                    memoryStream.Position = 0;
                     AISearchCLR.SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(nativeBuffer, length);
                 }
             });

@@ -670,7 +670,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 return;
             }
 
-            if (probeCancelRequested)
+            if (probeCancelRequested || downloadCancelPending)
             {
                 probeCancelRequested = false;
                 updateProbeStatus = UpdateProbeStatus.None;

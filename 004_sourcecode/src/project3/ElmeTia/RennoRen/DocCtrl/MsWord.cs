@@ -111,6 +111,7 @@ namespace RennoRen.DocCtrl
                         wpsWordApp_ = null;
                     }
                 }
+                eResult = true;
                 LogHelper.Info(LogConsts.AppTag, "MsWord::QuitApp() end", "QuitApp");
             }
             catch (COMException exp)
@@ -269,7 +270,7 @@ namespace RennoRen.DocCtrl
                     {
                         //<还有修改的内容是否要保存
                         bFindFlag = true;
-                        Object saveChanges = WdSaveOptions.wdSaveChanges;
+                        Object saveChanges = IsSaveChanges ? WdSaveOptions.wdSaveChanges : WdSaveOptions.wdDoNotSaveChanges;
                         Object OriginalFormat = System.Type.Missing;
                         Object RouteDocument = System.Type.Missing;
                         ftDoc.Close(ref saveChanges, ref OriginalFormat, ref RouteDocument);

@@ -26,7 +26,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
             var dataString = JsonHelper.GetStringByKey(param, "img_encode");
             var name = JsonHelper.GetStringByKey(param, "id");
-            var nameurl = imageTempDirPath + @"\" + name;
+            var nameurl = imageTempDirPath + @"\" + Path.GetFileName(name);
             SaveFileAsync(dataString, nameurl);
         }
 

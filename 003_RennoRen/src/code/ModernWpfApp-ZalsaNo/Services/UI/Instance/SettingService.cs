@@ -140,6 +140,7 @@ namespace RennoRen.Services.UI.Instance
 
         protected async void OnWebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs args)
         {
+            CoreWebView2Deferral? deferral = null;
             try
             {
                 string uri = args.Request.Uri; 
@@ -151,19 +152,19 @@ namespace RennoRen.Services.UI.Instance
                     GetExeIconAndSendResourceResponse(args, png);
                 }
                 else if (uri.Contains(GetVideoPreview)) {
-                    CoreWebView2Deferral deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     int timeIndex = uri.LastIndexOf("?time=");
                     int startIndex = uri.LastIndexOf("preview/");
                     ulong timestamp = Convert.ToUInt64(uri.Substring(timeIndex + 6));
                     string video_path = HttpUtility.UrlDecode(uri.Substring(startIndex + 8, timeIndex - startIndex - 8));
                     MemoryStream? memoryStream = await GetVideoPreviewAndSendResourceResponse(args, video_path, timestamp);
-                    string headertest = @"Content-Type: image/jpeg";
+                    string headertest = @"Content-Type: image/bmp";
                     args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", headertest);
                     deferral.Complete();
                     deferral = null;
                 } else if (uri.Contains(GetFileProxy))
                 {
-                    CoreWebView2Deferral deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     string path = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("path/") + 5));
                     string suffix = path.Substring(path.LastIndexOf('.') + 1);
                     bool is_video = AudioVideoSuffix.videoSuffix.Contains(suffix);
@@ -186,24 +187,24 @@ namespace RennoRen.Services.UI.Instance
                                     fileSize = fileInfo.Length;
                                     contentLength = fileInfo.Length;
                                     startRange = Convert.ToInt64(value.Substring(value.IndexOf('=') + 1, value.IndexOf("-") - value.IndexOf('=') - 1));
-                                    byte[] byteArray = new byte[Math.Min(limitSize, fileInfo.Length)];
+                                    byte[] byteArray = new byte[Math.Min(limitSize, fileInfo.Length - startRange)];
                                     var memoryStream = new MemoryStream(byteArray);
                                     if (startRange == 0) {
-                                        FileStream iStream = File.OpenRead(fileInfo.FullName);
-                                        iStream.Read(byteArray, 0, byteArray.Length);
+                                        using FileStream iStream = File.OpenRead(fileInfo.FullName);
+                                        contentLength = iStream.Read(byteArray, 0, byteArray.Length);
                                     } else {
-                                        contentLength = limitSize;
-                                        FileStream iStream = File.OpenRead(fileInfo.FullName);
+                                        using FileStream iStream = File.OpenRead(fileInfo.FullName);
                                         iStream.Seek(startRange, SeekOrigin.Begin);
-                                        iStream.Read(byteArray, 0, byteArray.Length);
+                                        contentLength = iStream.Read(byteArray, 0, byteArray.Length);
                                     }
+                                    memoryStream.SetLength(contentLength);
                                     memoryStream.Position = 0;
                                     var webResourceResponse = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 206, "Partial Content", null);
                                     webResourceResponse?.Headers.AppendHeader("accept-ranges", "bytes");
                                     webResourceResponse?.Headers.AppendHeader("access-control-allow-origin", "*");
                                     webResourceResponse?.Headers.AppendHeader("content-disposition", "attachment; filename=\"" + fileName + "\"");
                                     webResourceResponse?.Headers.AppendHeader("content-length", contentLength.ToString());
-                                    webResourceResponse?.Headers.AppendHeader("content-range", $"bytes {startRange}-{fileSize - 1}/{fileSize}");
+                                    webResourceResponse?.Headers.AppendHeader("content-range", $"bytes {startRange}-{startRange + contentLength - 1}/{fileSize}");
                                     if (is_video) {
                                         webResourceResponse?.Headers.AppendHeader("content-type", "video/mp4");
                                     } else if (is_audio) {
@@ -223,10 +224,10 @@ namespace RennoRen.Services.UI.Instance
                     deferral.Complete();
                     deferral = null;
                 } else if (uri.Contains(GetAudioDuration)) {
-                    string audio = uri.Substring(uri.LastIndexOf("duration/") + 9);
+                    string audio = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("duration/") + 9));
                     GetAudioDurationAndSendResourceResponse(args, audio);
                 } else if (uri.Contains(GetThumbnailProxy)) {
-                    CoreWebView2Deferral deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     try {
                         string path = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("thumbnail/") + 10));
                         string suffix = path.Substring(path.LastIndexOf('.') + 1);
@@ -258,6 +259,7 @@ namespace RennoRen.Services.UI.Instance
             catch (Exception e)
             {
                 LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()!.Name}, exeption: {e.Message}");
+                deferral?.Complete();
             }
         }
 
@@ -273,8 +275,9 @@ namespace RennoRen.Services.UI.Instance
             if (icon != null)
             {
                 icon.ToBitmap().Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                stream.Position = 0;
             }
-            string headertest = @"Content-Type: image/jpeg";
+            string headertest = @"Content-Type: image/png";
             args.Response = core_webview2_?.Environment.CreateWebResourceResponse(stream, 200, "OK", headertest);
             args.GetDeferral().Complete();
         }
@@ -288,6 +291,7 @@ namespace RennoRen.Services.UI.Instance
                     memoryStream = new MemoryStream();
                     System.Drawing.Bitmap preview = new System.Drawing.Bitmap(height, stride, bufferLen, System.Drawing.Imaging.PixelFormat.Format24bppRgb, tempPtr);
                     preview.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                    memoryStream.Position = 0;
                     SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(tempPtr, width);
                 }
             });

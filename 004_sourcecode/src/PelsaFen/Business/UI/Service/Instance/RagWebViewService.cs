@@ -112,6 +112,7 @@ namespace PelsaFen.Services.Business.Instance
 
         protected async void OnWebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs args)
         {
+            CoreWebView2Deferral? mediaDeferral = null;
             try
             {
                 string uri = args.Request.Uri;
@@ -166,6 +167,7 @@ namespace PelsaFen.Services.Business.Instance
                 else if (uri.Contains(GetAudio))
                 {
                     var deferral = args.GetDeferral();
+                    mediaDeferral = deferral;
 
                     var path = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("audio/") + 6));
                     string suffix = path.Substring(path.LastIndexOf('.') + 1);
@@ -184,22 +186,22 @@ namespace PelsaFen.Services.Business.Instance
                                 const int BUFFER = 10485760;
                                 long readLength = fileInfo.Length;
                                 long start = Convert.ToInt64(range.Substring(range.IndexOf('=') + 1, range.IndexOf("-") - range.IndexOf('=') - 1));
-                                byte[] buffer = new byte[Math.Min(BUFFER, fileInfo.Length)];
+                                byte[] buffer = new byte[Math.Min(BUFFER, fileInfo.Length - start)];
                                 var stream = new MemoryStream(buffer);
                                 // 设置读取开始(0)位置
                                 if (start == 0)
                                 {
-                                    FileStream fr = File.OpenRead(fileInfo.FullName);
+                                    using FileStream fr = File.OpenRead(fileInfo.FullName);
                                     //可以读取的的总大小
-                                    fr.Read(buffer, 0, buffer.Length);
+                                    readLength = fr.Read(buffer, 0, buffer.Length);
                                 }
                                 else
                                 {
-                                    readLength = BUFFER;
-                                    FileStream fr = File.OpenRead(fileInfo.FullName);
+                                    using FileStream fr = File.OpenRead(fileInfo.FullName);
                                     fr.Seek(start, SeekOrigin.Begin);
-                                    fr.Read(buffer, 0, buffer.Length);
+                                    readLength = fr.Read(buffer, 0, buffer.Length);
                                 }
+                                stream.SetLength(readLength);
                                 stream.Position = 0;
                                 var response = core_webview2_?.Environment.CreateWebResourceResponse(stream
                                     , 206, "Partial Content", null);
@@ -207,7 +209,7 @@ namespace PelsaFen.Services.Business.Instance
                                 response?.Headers.AppendHeader("access-control-allow-origin", "*");
                                 response?.Headers.AppendHeader("content-disposition", $@"attachment; filename=""{fileName}""");
                                 response?.Headers.AppendHeader("content-length", readLength.ToString());
-                                response?.Headers.AppendHeader("content-range", $@"bytes {start}-{total - 1}/{total}");
+                                response?.Headers.AppendHeader("content-range", $@"bytes {start}-{start + readLength - 1}/{total}");
                                 if (AudioVideoSuffix.videoSuffix.Contains(suffix))
                                 {
                                     response?.Headers.AppendHeader("content-type", "video/mp4");
@@ -255,6 +257,7 @@ namespace PelsaFen.Services.Business.Instance
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()?.Name}, exeption: {ex.Message}");
+                mediaDeferral?.Complete();
             }
             return;
         }

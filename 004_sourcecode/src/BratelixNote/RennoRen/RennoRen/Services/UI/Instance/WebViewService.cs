@@ -164,6 +164,7 @@ namespace RennoRen.Services.UI.Instance
 
         protected async void OnWebResourceRequested(object sender, CoreWebView2WebResourceRequestedEventArgs args)
         {
+            CoreWebView2Deferral? deferral = null;
             try
             {
                 string uri = args.Request.Uri;
@@ -177,21 +178,21 @@ namespace RennoRen.Services.UI.Instance
                 }
                 else if (uri.Contains(GetVideoPreview))
                 {
-                    CoreWebView2Deferral deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
 
                     int timeIndex = uri.LastIndexOf("?time=");
                     int pathIndex = uri.LastIndexOf("preview/");
                     ulong timestamp = Convert.ToUInt64(uri.Substring(timeIndex + 6));
                     string video_path = HttpUtility.UrlDecode(uri.Substring(pathIndex + 8, timeIndex - pathIndex - 8));
                     MemoryStream memoryStream = await GetVideoPreviewAndSendResourceResponse(args, video_path, timestamp);
-                    string headers = $"Content-Type: image/jpeg";
+                    string headers = $"Content-Type: image/bmp";
                     args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", headers);
                     deferral.Complete();
                     deferral = null;
                 }
                 else if (uri.Contains(GetFileProxy))
                 {
-                    CoreWebView2Deferral deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
 
                     string file_path = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("path/") + 5));
                     string file_ext = file_path.Substring(file_path.LastIndexOf('.') + 1);
@@ -209,11 +210,13 @@ namespace RennoRen.Services.UI.Instance
                         if (!System.IO.File.Exists(filePath))
                         {
                             LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod().Name}, remote MEDIA " + args.Request.Uri + " loading");
+                            deferral.Complete();
                             return;
                         }
                         string rangeInHeader = args.Request.Headers.GetHeader("Range");
                         if (string.IsNullOrEmpty(rangeInHeader))
                         {
+                            deferral.Complete();
                             return;
                         }
                         System.IO.FileInfo fileInfo = new System.IO.FileInfo(filePath);
@@ -222,27 +225,27 @@ namespace RennoRen.Services.UI.Instance
                         long rangeStart = Convert.ToInt64(rangeInHeader.Substring(rangeInHeader.IndexOf('=') + 1,
                             rangeInHeader.IndexOf("-") - rangeInHeader.IndexOf('=') - 1));
                         var maxAllowedContentSize = 10 * 1024 * 1024;
-                        var bytes = new byte[Math.Min(maxAllowedContentSize, fileInfo.Length)];
+                        var bytes = new byte[Math.Min(maxAllowedContentSize, fileInfo.Length - rangeStart)];
                         var memoryStream = new MemoryStream(bytes);
                         if (rangeStart == 0)
                         {
                             using var _fileStream = System.IO.File.OpenRead(fileInfo.FullName);
-                            _fileStream.Read(bytes, 0, bytes.Length);
+                            allowedFileSize = _fileStream.Read(bytes, 0, bytes.Length);
                         }
                         else
                         {
-                            allowedFileSize = maxAllowedContentSize;
                             using var _fileStream = System.IO.File.OpenRead(fileInfo.FullName);
                             _fileStream.Seek(rangeStart, SeekOrigin.Begin);
-                            _fileStream.Read(bytes, 0, bytes.Length);
+                            allowedFileSize = _fileStream.Read(bytes, 0, bytes.Length);
                         }
+                        memoryStream.SetLength(allowedFileSize);
                         memoryStream.Position = 0;
                         var response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 206, "Partial Content", null);
                         response?.Headers.AppendHeader("accept-ranges", $"bytes");
                         response?.Headers.AppendHeader("access-control-allow-origin", "*");
                         response?.Headers.AppendHeader("content-disposition", $"attachment; filename=\"{fileName}\"");
                         response?.Headers.AppendHeader("content-length", $"{allowedFileSize}");
-                        response?.Headers.AppendHeader("content-range", $"bytes {rangeStart}-{fileSize - 1}/{fileSize}");
+                        response?.Headers.AppendHeader("content-range", $"bytes {rangeStart}-{rangeStart + allowedFileSize - 1}/{fileSize}");
                         if (isVideo)
                         {
                             response?.Headers.AppendHeader("content-type", $"video/mp4");
@@ -265,12 +268,12 @@ namespace RennoRen.Services.UI.Instance
                 }
                 else if (uri.Contains(GetAudioDuration))
                 {
-                    string audio = uri.Substring(uri.LastIndexOf("duration/") + 9);
+                    string audio = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("duration/") + 9));
                     GetAudioDurationAndSendResourceResponse(args, audio);
                 }
                 else if (uri.Contains(GetThumbnailProxy))
                 {
-                    CoreWebView2Deferral deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     try
                     {
                         string file_path = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("thumbnail/") + 10));
@@ -310,6 +313,7 @@ namespace RennoRen.Services.UI.Instance
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod().Name}, exeption: {ex.Message}");
+                deferral?.Complete();
             }
         }
 
@@ -344,9 +348,10 @@ namespace RennoRen.Services.UI.Instance
             else
             {
                 exeIcon.ToBitmap().Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                memoryStream.Position = 0;
             }
 
-            string headers = $"Content-Type: image/jpeg";
+            string headers = $"Content-Type: image/png";
             args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", headers);
             args.GetDeferral().Complete();
         }
@@ -369,6 +374,7 @@ namespace RennoRen.Services.UI.Instance
                     var bitmap = new System.Drawing.Bitmap(width, height, rowPitch,
                         System.Drawing.Imaging.PixelFormat.Format24bppRgb, ptr_preview_data);
                     bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                    memoryStream.Position = 0;
                     SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(ptr_preview_data, type);
                 }
             });

@@ -510,7 +510,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
             UpdateWebPackageCurrentVersion(remote_web_package_info_.Version);
 
-            CopyAssetsToWebDir(extractedPath);
+            CopyAssetsToWebDir(extractedPath + "/dist");
 
             // 应用成功后立即清理下载的 zip 包
             if (File.Exists(downloadPath))
