@@ -1,4 +1,4 @@
-// Stand-in for the types of the native knowledge-base (RAG) engine that 002's managed types name
+// Stand-in for the types of the native knowledge-base (RAG) engine that AIRagCLR's managed types name
 // but do not declare. The engine itself is not part of this repository.
 namespace AIRagCLR
 {

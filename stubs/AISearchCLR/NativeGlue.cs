@@ -1,5 +1,5 @@
 // Stand-in for the native (C++) half of the AISearchCLR wrapper: the native types and
-// functions that the decompiled glue in 001 module.cs names. The native engine is not part
+// functions that the glue in AISearchCLR module.cs names. The native engine is not part
 // of this repository; these declarations only let the glue compile. Pointer-only types are
 // empty structs, and the functions do nothing (nothing in the programs calls Module1).
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for the Office primary interop assembly Microsoft.Office.Interop.Excel.
 // Office is a host program that is not rebuilt here. These are declarations only, so that the
-// callers (003 MsExcel, and the alias in 003 PdfOperate) compile; they hold just the types and
+// callers (ZalsaNo MsExcel, and the alias in ZalsaNo PdfOperate) compile; they hold just the types and
 // members those callers use. The GUIDs were made up for this stand-in and are registered nowhere,
 // so creating ApplicationClass throws a COMException, the same as on a machine without Office
 // installed.

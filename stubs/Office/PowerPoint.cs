@@ -1,6 +1,6 @@
 // Stand-in for the Office primary interop assembly Microsoft.Office.Interop.PowerPoint.
 // Office is a host program that is not rebuilt here. These are declarations only, so that the
-// callers (the MsPowerPoint classes of 003 and 004) compile; they hold just the types and members
+// callers (the MsPowerPoint classes of ZalsaNo and XiaoaiAgent) compile; they hold just the types and members
 // those callers use. The GUIDs were made up for this stand-in and are registered nowhere, so
 // creating the application (new Application() or new ApplicationClass()) throws a COMException,
 // the same as on a machine without Office installed.

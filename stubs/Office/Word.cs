@@ -1,6 +1,6 @@
 // Stand-in for the Office primary interop assembly Microsoft.Office.Interop.Word.
 // Office is a host program that is not rebuilt here. These are declarations only, so that the
-// callers (the MsWord classes of 003 and 004) compile; they hold just the types and members those
+// callers (the MsWord classes of ZalsaNo and XiaoaiAgent) compile; they hold just the types and members those
 // callers use. The GUIDs were made up for this stand-in and are registered nowhere, so creating
 // ApplicationClass throws a COMException, the same as on a machine without Office installed.
 using System.Collections;
