@@ -1,6 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using PelsaFen.Services.Business.Instance;
-using PelsaFen.Services.UI.Instance;
 using RennoRen.Services.Business.Instance;
 using RennoRen.Services.UI.Instance;
 using XiaoaiAgent.Services.Business.Instance;

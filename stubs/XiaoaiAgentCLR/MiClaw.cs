@@ -1,5 +1,5 @@
 // Stand-in for the MiClaw broker behind XiaoaiAgentCLR.MiClawBusinessCLRWrapper (the link to the
-// MiClaw agent; the program's old name PelsaFenCLR is the same assembly): an in-process topic bus.
+// MiClaw agent): an in-process topic bus.
 // Every message sent with NotifyToClaw is delivered, asynchronously and in order, to every
 // registered listener as OnClawMessageReceived(topic, message).
 using System.Collections.Generic;

@@ -14,7 +14,7 @@ using RennoRen.Services.UI.Interface;
 using XiaoaiAgent.Services.UI.Interface;
 using NLog;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class ClawNoteWebViewService : INoteWebViewService, RennoRen.Services.UI.Interface.IBaseUIService, MiClawUICLRWrapper
     {

@@ -12,7 +12,7 @@ using RennoRen.Services.UI.Interface;
 using RennoRen;
 using NLog;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class ClawRagWebViewService : IRagWebViewService, IBaseUIService, MiClawUICLRWrapper
     {

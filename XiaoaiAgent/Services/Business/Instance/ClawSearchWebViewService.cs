@@ -16,7 +16,7 @@ using RennoRen.Services.Business.Interface;
 using NLog;
 using RennoRen.Services.UI.Instance;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class ClawSearchWebViewService : WebViewService, MiClawUICLRWrapper
     {

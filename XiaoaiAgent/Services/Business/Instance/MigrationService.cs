@@ -7,7 +7,7 @@ using RennoRen.Helper;
 using XiaoaiAgent.Services.Business.Interface;
 using XiaoaiAgent.Services.UI.Interface;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class MigrationService : IMigrationService, IMigrationUICLRWrapper
     {

@@ -6,7 +6,7 @@ using RennoRen.Helper;
 using RennoRen.JSNativeInterop;
 using XiaoaiAgent.Services.UI.Interface;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     // 普通模式下的小米笔记页面（"mi-note" 子框架）：框架的网页消息交给 BratelixNoteWebMsgRouter，回包经框架发回页面
     class NoteWebViewService : INoteWebViewService

@@ -6,7 +6,7 @@ using RennoRen;
 using RennoRen.Services.Business.Interface;
 using AIRagCLR;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class RagService : IRagService
     {

@@ -12,7 +12,7 @@ using System.Windows.Interop;
 using System.IO;
 using RennoRen.Services.UI.Interface;
 
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     class RagWebViewService : IRagWebViewService
     {

@@ -5,7 +5,7 @@ using System;
 using AISearchCLR;
 using LogHelper = RennoRen.LogHelper;
 using XiaoaiAgent.JSNativeInterop;
-namespace PelsaFen.Services.Business.Instance
+namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class SearchWebViewService : WebViewService
     {

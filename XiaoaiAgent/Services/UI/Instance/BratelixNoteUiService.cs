@@ -14,7 +14,7 @@ using RennoRen;
 using RennoRen.Helper;
 using RennoRen.Services.UI.Interface;
 
-namespace PelsaFen.Services.UI.Instance
+namespace XiaoaiAgent.Services.UI.Instance
 {
     public class BratelixNoteUiService : IBratelixNoteUiService, IBratelixNoteUICLRWrapper, RennoRen.Services.UI.Interface.IBaseUIService
     {
