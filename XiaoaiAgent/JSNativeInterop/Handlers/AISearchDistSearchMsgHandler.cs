@@ -25,7 +25,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     return;
                 }
 
-                LansaRaClrWrapper.CommonSpace.DistSearchCLrWrapper.GetInstance().HandleConnectDevice(deviceId, msg.Id);
+                MiSmartShareClrWrapper.CommonSpace.DistSearchCLrWrapper.GetInstance().HandleConnectDevice(deviceId, msg.Id);
             });
         }
 
@@ -48,7 +48,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     return;
                 }
 
-                LansaRaClrWrapper.CommonSpace.DistSearchCLrWrapper.GetInstance().HandleDisconnectDevice(deviceId, msg.Id);
+                MiSmartShareClrWrapper.CommonSpace.DistSearchCLrWrapper.GetInstance().HandleDisconnectDevice(deviceId, msg.Id);
             });
         }
     }
