@@ -34,7 +34,7 @@ namespace AISearchCLR {
         CANCELED,
     }
 
-    public interface BrivaTroUICLRWrapper {
+    public interface AccountUICLRWrapper {
         void OnLoginSuccess();
         void OnLoginFailed();
     }

@@ -141,14 +141,14 @@ internal partial class Module1 {
     internal static unsafe uint* PassThroughUintPointer(uint* _Arg) {
         return _Arg;
     }
-    internal static unsafe void NotifyAccountLoginSuccess(AISearchCLR.BrivaTroUI* self) {
-        System.Collections.Generic.List<AISearchCLR.BrivaTroUICLRWrapper> wrappers = AISearchCLR.BrivaTroBusinessCLRWrapper.GetInstance().GetBrivaTroUICLRWrapperPtr();
+    internal static unsafe void NotifyAccountLoginSuccess(AISearchCLR.AccountUI* self) {
+        System.Collections.Generic.List<AISearchCLR.AccountUICLRWrapper> wrappers = AISearchCLR.AccountBusinessCLRWrapper.GetInstance().GetAccountUICLRWrapperPtr();
         for (int i = 0; i < wrappers.Count; ++i) {
             wrappers[i].OnLoginSuccess();
         }
     }
-    internal static unsafe void NotifyAccountLoginFailed(AISearchCLR.BrivaTroUI* self) {
-        System.Collections.Generic.List<AISearchCLR.BrivaTroUICLRWrapper> wrappers = AISearchCLR.BrivaTroBusinessCLRWrapper.GetInstance().GetBrivaTroUICLRWrapperPtr();
+    internal static unsafe void NotifyAccountLoginFailed(AISearchCLR.AccountUI* self) {
+        System.Collections.Generic.List<AISearchCLR.AccountUICLRWrapper> wrappers = AISearchCLR.AccountBusinessCLRWrapper.GetInstance().GetAccountUICLRWrapperPtr();
         for (int i = 0; i < wrappers.Count; ++i) {
             wrappers[i].OnLoginFailed();
         }

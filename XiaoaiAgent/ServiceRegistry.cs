@@ -31,7 +31,7 @@ namespace XiaoaiAgent
                 serviceCollection.AddSingleton<INoteWebViewService, NoteWebViewService>();
             }
             serviceCollection.AddSingleton<IServiceStateService, XiaoaiAgent.Services.UI.Instance.SeviceStateService>();
-            serviceCollection.AddSingleton<IBrivaTroService, BrivaTroService>();
+            serviceCollection.AddSingleton<IAccountService, AccountService>();
             serviceCollection.AddSingleton<IAivsInteractionService, AivsInteractionService>();
             serviceCollection.AddSingleton<ICommonService, CommonService>();
             serviceCollection.AddSingleton<ILocationService, LocationService>();

@@ -98,7 +98,7 @@ namespace ZalsaNo
             serviceCollection.AddSingleton<IWebViewService, AISearchWebViewService>();
             serviceCollection.AddSingleton<ISeviceStateService, SeviceStateService>();
             serviceCollection.AddSingleton<ISearchUIService, SearchUIService>();
-            serviceCollection.AddSingleton<BrivaTroService, BrivaTroService>();
+            serviceCollection.AddSingleton<AccountService, AccountService>();
             serviceCollection.AddSingleton<IDistSearchService, DistSearchService>();
 
             IocHelper.Init(serviceCollection);

@@ -284,7 +284,7 @@ namespace ZalsaNo
             AISearchMainHelper.ShowMainWindow();
             Task.Run(new Action(() =>
             {
-                BrivaTroBusinessCLRWrapper.GetInstance().HandleGetLoginStatus();
+                AccountBusinessCLRWrapper.GetInstance().HandleGetLoginStatus();
             }));
         }
 

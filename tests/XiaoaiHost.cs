@@ -115,7 +115,7 @@ namespace Program.Tests
             // The running application (no WPF here: an App whose start did not run), and the
             // account the sign-in stand-in signs in.
             System.Windows.Application.Current = (System.Windows.Application)RuntimeHelpers.GetUninitializedObject(typeof(XiaoaiAgent.App));
-            Environment.SetEnvironmentVariable("BRIVATRO_STUB_ACCOUNT", "10001");
+            Environment.SetEnvironmentVariable("STUB_ACCOUNT", "10001");
             Environment.SetEnvironmentVariable("XIAOAI_RAG_ROOT", Directory.CreateTempSubdirectory("xiaoai-rag-").FullName);
             Environment.SetEnvironmentVariable("XIAOAI_NOTES_ROOT", Directory.CreateTempSubdirectory("xiaoai-notes-").FullName);
             var services = XiaoaiAgent.ServiceRegistry.Create(false);

@@ -122,7 +122,7 @@ namespace Program.Tests
             serviceCollection.AddSingleton<IWebViewService>(Page);
             serviceCollection.AddSingleton<ISeviceStateService, SeviceStateService>();
             serviceCollection.AddSingleton<ISearchUIService, SearchUIService>();
-            serviceCollection.AddSingleton<BrivaTroService, BrivaTroService>();
+            serviceCollection.AddSingleton<AccountService, AccountService>();
             serviceCollection.AddSingleton<IDistSearchService, DistSearchService>();
             IocHelper.Init(serviceCollection);
 

@@ -57,7 +57,7 @@ namespace ZalsaNo.Pages
             IocHelper.Services?.GetService<IWebViewService>()?.Init(WV2.CoreWebView2);
             App.Current.MainWindow.Title = AISearchMainHelper.GetMainWindowTitle();
             _isWebViewInited = true;
-            BrivaTroBusinessCLRWrapper.GetInstance().HandleGetLoginStatus();
+            AccountBusinessCLRWrapper.GetInstance().HandleGetLoginStatus();
         }
     }
 }

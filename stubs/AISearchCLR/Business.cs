@@ -1,20 +1,20 @@
 // Stand-in for the native account, device and telemetry parts behind the
 // AISearchCLR wrapper (Xiaomi account sign-in and telemetry are outside services: plain).
-// Sign-in completes for the account named in the environment setting BRIVATRO_STUB_ACCOUNT,
+// Sign-in completes for the account named in the environment setting STUB_ACCOUNT,
 // otherwise it fails; the PC model is the machine's real one; telemetry events go to the trace log.
 using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace AISearchCLR
 {
-    public class BrivaTroBusinessCLRWrapper
+    public class AccountBusinessCLRWrapper
     {
-        private static readonly BrivaTroBusinessCLRWrapper instance_ = new();
-        private readonly List<BrivaTroUICLRWrapper> uis_ = new();
+        private static readonly AccountBusinessCLRWrapper instance_ = new();
+        private readonly List<AccountUICLRWrapper> uis_ = new();
 
-        public static BrivaTroBusinessCLRWrapper GetInstance() => instance_;
+        public static AccountBusinessCLRWrapper GetInstance() => instance_;
 
-        public void SetBrivaTroUICLRWrapperPtr(BrivaTroUICLRWrapper ui)
+        public void SetAccountUICLRWrapperPtr(AccountUICLRWrapper ui)
         {
             lock (uis_)
             {
@@ -22,11 +22,11 @@ namespace AISearchCLR
             }
         }
 
-        public List<BrivaTroUICLRWrapper> GetBrivaTroUICLRWrapperPtr()
+        public List<AccountUICLRWrapper> GetAccountUICLRWrapperPtr()
         {
             lock (uis_)
             {
-                return new List<BrivaTroUICLRWrapper>(uis_);
+                return new List<AccountUICLRWrapper>(uis_);
             }
         }
 
@@ -35,7 +35,7 @@ namespace AISearchCLR
             bool loggedIn = GetCurAccountId().Length > 0;
             Task.Run(() =>
             {
-                foreach (var ui in GetBrivaTroUICLRWrapperPtr())
+                foreach (var ui in GetAccountUICLRWrapperPtr())
                 {
                     if (loggedIn)
                     {
@@ -51,7 +51,7 @@ namespace AISearchCLR
 
         public string GetCurAccountId()
         {
-            return Environment.GetEnvironmentVariable("BRIVATRO_STUB_ACCOUNT") ?? "";
+            return Environment.GetEnvironmentVariable("STUB_ACCOUNT") ?? "";
         }
     }
 

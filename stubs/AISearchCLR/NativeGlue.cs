@@ -5,7 +5,7 @@
 using System.Collections.Generic;
 
 internal struct _Mtx_internal_imp_t { } internal struct OpaqueHandleA { } internal struct tagVARIANT { }
-namespace AISearchCLR { internal struct BrivaTroUI { } internal struct MigrationCallbackBridge { } internal struct SearchUI { } }
+namespace AISearchCLR { internal struct AccountUI { } internal struct MigrationCallbackBridge { } internal struct SearchUI { } }
 namespace AISearchCLR { internal static class NativeHandles { internal struct CallbackHandle { } internal struct IndexHandle { } internal struct QueryHandle { } internal struct SearchHandle { } } }
 namespace ATL { internal struct AtlNativeCounterA { } internal struct AtlNativeCounterB { } internal struct AtlNativeCounterC { } internal struct AtlNativeCounterD { } internal struct AtlNativeCounterE { } internal struct AtlNativeCounterF { } internal struct AtlNativeCounterG { } internal struct AtlNativeCounterH { } internal struct AtlNativeCounterI { } internal struct AtlNativeCounterJ { } internal struct AtlNativeCounterK { } internal struct AtlNativeCounterL { } internal struct AtlNativeCounterM { } internal struct AtlNativeCounterN { } internal struct AtlNativeCounterO { } internal struct AtlNativeCounterP { } internal struct AtlNativeCounterQ { } internal struct AtlNativeCounterR { } internal struct AtlNativeCounterS { } internal struct AtlNativeCounterT { } internal struct AtlNativeCounterU { } internal struct AtlNativeCounterV { } internal struct AtlNativeCounterW { } internal struct CAtlException { } internal struct CComBSTR { } internal struct CComVariant { } }
 namespace f { internal struct __clr_placement_new_t { } }

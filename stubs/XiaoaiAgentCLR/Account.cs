@@ -1,6 +1,6 @@
-// Stand-in for the Xiaomi account client behind XiaoaiAgentCLR.BrivaTroBusinessCLRWrapper (the
+// Stand-in for the Xiaomi account client behind XiaoaiAgentCLR.AccountBusinessCLRWrapper (the
 // account sign-in service is Xiaomi's: plain). Sign-in completes only for the account named in the
-// environment setting BRIVATRO_STUB_ACCOUNT (display name from BRIVATRO_STUB_NAME, else the account
+// environment setting STUB_ACCOUNT (display name from STUB_ACCOUNT_NAME, else the account
 // id), otherwise it fails. The account is signed in at start when the setting names one (as the
 // AISearchCLR stand-in reads it) until HandleLogout. Auth tokens are generated locally for the
 // signed-in account and never for a signed-out state; the device id is derived from this machine's id.
@@ -26,28 +26,28 @@ namespace XiaoaiAgentCLR
         public string xiaomi_note_cloud_server_service_id;
     }
 
-    public interface BrivaTroUICLRWrapper
+    public interface AccountUICLRWrapper
     {
-        void OnLoginSuccess(string brivatro_id, string name, string avatar_path);
+        void OnLoginSuccess(string account_id, string name, string avatar_path);
         void OnLoginFailed();
         void OnAuthInfoChanged(string access_token, string refresh_token, string scope, string mac_key, string mac_algorithm, string open_id, string device_id, long expires_in);
         void OnLogout();
-        void OnBrivaTroToBeConfirmed(string brivatro_id, string name, string avatar_path);
+        void OnAccountToBeConfirmed(string account_id, string name, string avatar_path);
         void OnLoginExpose();
     }
 
-    public class BrivaTroBusinessCLRWrapper
+    public class AccountBusinessCLRWrapper
     {
         private const long kTokenExpiresInSeconds = 3600;
-        private static readonly BrivaTroBusinessCLRWrapper instance_ = new();
+        private static readonly AccountBusinessCLRWrapper instance_ = new();
         private readonly object lock_ = new();
-        private readonly List<BrivaTroUICLRWrapper> uis_ = new();
+        private readonly List<AccountUICLRWrapper> uis_ = new();
         private string account_id_ = StubAccount();
         private AuthConfigWrapper auth_config_ = new();
 
-        public static BrivaTroBusinessCLRWrapper GetInstance() => instance_;
+        public static AccountBusinessCLRWrapper GetInstance() => instance_;
 
-        public void SetBrivaTroUICLRWrapperPtr(BrivaTroUICLRWrapper ui)
+        public void SetAccountUICLRWrapperPtr(AccountUICLRWrapper ui)
         {
             lock (lock_)
             {
@@ -82,7 +82,7 @@ namespace XiaoaiAgentCLR
             {
                 if (account.Length > 0)
                 {
-                    ui.OnBrivaTroToBeConfirmed(account, DisplayName(account), "");
+                    ui.OnAccountToBeConfirmed(account, DisplayName(account), "");
                     ui.OnLoginSuccess(account, DisplayName(account), "");
                 }
                 else
@@ -145,12 +145,12 @@ namespace XiaoaiAgentCLR
 
         private static string StubAccount()
         {
-            return Environment.GetEnvironmentVariable("BRIVATRO_STUB_ACCOUNT") ?? "";
+            return Environment.GetEnvironmentVariable("STUB_ACCOUNT") ?? "";
         }
 
         private static string DisplayName(string account)
         {
-            string name = Environment.GetEnvironmentVariable("BRIVATRO_STUB_NAME");
+            string name = Environment.GetEnvironmentVariable("STUB_ACCOUNT_NAME");
             return string.IsNullOrEmpty(name) ? account : name;
         }
 
@@ -179,12 +179,12 @@ namespace XiaoaiAgentCLR
             return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)))[..32].ToLowerInvariant();
         }
 
-        private void Notify(Action<BrivaTroUICLRWrapper> call)
+        private void Notify(Action<AccountUICLRWrapper> call)
         {
-            List<BrivaTroUICLRWrapper> uis;
+            List<AccountUICLRWrapper> uis;
             lock (lock_)
             {
-                uis = new List<BrivaTroUICLRWrapper>(uis_);
+                uis = new List<AccountUICLRWrapper>(uis_);
             }
             Task.Run(() => uis.ForEach(call));
         }

@@ -29,10 +29,10 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var logMsg = $"-->{MethodBase.GetCurrentMethod()?.Name}, id:{msg.Id}";
             LogHelper.Info(logHeader, logMsg);
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
 
-            BrivaTroBusinessCLRWrapper.GetInstance()
+            AccountBusinessCLRWrapper.GetInstance()
                 .HandleGetLoginStatus();
 
             var webViewService = IocHelper.GetService<IWebViewService>();
@@ -45,12 +45,12 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var logMsg = $"-->{MethodBase.GetCurrentMethod()?.Name}, id:{msg.Id}";
             LogHelper.Info(logHeader, logMsg);
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
 
             try
             {
-                BrivaTroBusinessCLRWrapper.GetInstance()
+                AccountBusinessCLRWrapper.GetInstance()
                 .HandleLogin(LoginWayWrapper.kQrcode);
 
                 SendAccountResponse(msg.Id);
@@ -70,12 +70,12 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var logMsg = $"-->{MethodBase.GetCurrentMethod()?.Name}, id:{msg.Id}";
             LogHelper.Info(logHeader, logMsg);
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
 
             try
             {
-                BrivaTroBusinessCLRWrapper.GetInstance()
+                AccountBusinessCLRWrapper.GetInstance()
                     .HandleLogout();
 
                 SendAccountResponse(msg.Id);
@@ -95,7 +95,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var logMsg = $"-->{MethodBase.GetCurrentMethod()?.Name}, id:{msg.Id}";
             LogHelper.Info(logHeader, logMsg);
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
         }
 
@@ -105,12 +105,12 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var logMsg = $"-->{MethodBase.GetCurrentMethod()?.Name}, id:{msg.Id}";
             LogHelper.Info(logHeader, logMsg);
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
 
             try
             {
-                BrivaTroBusinessCLRWrapper.GetInstance()
+                AccountBusinessCLRWrapper.GetInstance()
                     .HandleRefreshAuthInfo();
 
                 SendAccountResponse(msg.Id);
@@ -130,10 +130,10 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             var logMsg = $"-->{MethodBase.GetCurrentMethod()?.Name}, id:{msg.Id}";
             LogHelper.Info(logHeader, logMsg);
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
 
-            BrivaTroBusinessCLRWrapper.GetInstance()
+            AccountBusinessCLRWrapper.GetInstance()
                     .HandleGetLoginStatus();
         }
 
@@ -154,7 +154,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 return;
             }
 
-            var account_serv = IocHelper.GetService<IBrivaTroService>();
+            var account_serv = IocHelper.GetService<IAccountService>();
             account_serv?.AddMethodID(msg.Request.Method, msg.Id, !msg.Persistent.Value);
 
             try
@@ -171,7 +171,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     xiaomi_note_cloud_server_service_id = "notes.example",
                 };
 
-                BrivaTroBusinessCLRWrapper.GetInstance()
+                AccountBusinessCLRWrapper.GetInstance()
                     .HandleSetAuthConfig(authConfigWrapper);
 
                 SendAccountResponse(msg.Id);

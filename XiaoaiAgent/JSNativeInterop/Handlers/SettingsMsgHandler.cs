@@ -289,7 +289,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             try
             {
                 string strAuthorization = AivsInteractionClrWrapper.AivsInteractionBusinessCLRWrapper.GetInstance().getAuthorization();
-                string strAuthInfoDeviceID = XiaoaiAgentCLR.BrivaTroBusinessCLRWrapper.GetInstance().GetAuthInfoDeviceID();
+                string strAuthInfoDeviceID = XiaoaiAgentCLR.AccountBusinessCLRWrapper.GetInstance().GetAuthInfoDeviceID();
                 int iAivsConfigEnvValue = AivsInteractionClrWrapper.AivsInteractionBusinessCLRWrapper.GetInstance().GetAivsConfigEnvValue();
                 LogHelper.Debug(LogConsts.AppTag, $"RequestInterfaceOfPersonalInfo(),strAuthorization empty:{string.IsNullOrEmpty(strAuthorization)}");
                 LogHelper.Debug(LogConsts.AppTag, $"RequestInterfaceOfPersonalInfo(),strAuthInfoDeviceID={strAuthInfoDeviceID}");

@@ -524,7 +524,7 @@ namespace RennoRen.Helper
 
         public static void NotifyAiSearchNoteSwitchStatus()
         {           
-            var strAccountId = BrivaTroBusinessCLRWrapper.GetInstance().GetCurAccountId();
+            var strAccountId = AccountBusinessCLRWrapper.GetInstance().GetCurAccountId();
             int iAiSearchNoteSwitchStatus = 1;//只有登录时才显示
             if (!string.IsNullOrEmpty(strAccountId))
             {

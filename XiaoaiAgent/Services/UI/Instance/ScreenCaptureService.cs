@@ -48,10 +48,10 @@ namespace XiaoaiAgent.Services.UI.Instance
                 LogHelper.Info(GetType().Name, $"LaunchScreenCapture,id:{id},launch_by_outside:{launch_by_outside}");
                 try
                 {
-                    if (!BrivaTroService.IsLogin ||
+                    if (!AccountService.IsLogin ||
                             !JSNativeInterop.Handlers.PrivacyMsgHandler.IsAuthorizated)
                     {
-                        LogHelper.Info($"[]", $"LaunchScreenCapture, IsLogin:{BrivaTroService.IsLogin}," +
+                        LogHelper.Info($"[]", $"LaunchScreenCapture, IsLogin:{AccountService.IsLogin}," +
                             $"IsAuthorizated:{JSNativeInterop.Handlers.PrivacyMsgHandler.IsAuthorizated}");
                         need_show_main_ = true;
                         ResetNeedShow();

@@ -37,7 +37,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             UseUpdate = UseUpdatePackage();
             Task.Delay(TimeSpan.FromMinutes(1)).ContinueWith(async _ =>
             {
-                if (!BrivaTroService.IsLogin)
+                if (!AccountService.IsLogin)
                 {
                     LogHelper.Info(GetType().Name, "[hotfix_service] User not logged in, skipping update process.");
                     return;
@@ -209,7 +209,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
                 // 获取客户端版本与 deviceId
                 var localClientVersion = GetLocalClientVersion();
-                var deviceId = BrivaTroBusinessCLRWrapper.GetInstance().GetAuthInfoDeviceID();
+                var deviceId = AccountBusinessCLRWrapper.GetInstance().GetAuthInfoDeviceID();
 
                 // 请求头需要添加 Authorization
                 var oauthToken = AivsInteractionBusinessCLRWrapper.GetInstance().getAuthorization();

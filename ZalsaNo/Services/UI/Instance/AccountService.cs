@@ -8,20 +8,20 @@ using RennoRen.Services.UI.Interface;
 
 namespace ZalsaNo.Services.UI.Instance
 {
-    internal class BrivaTroService : BrivaTroUICLRWrapper, IBaseUIService
+    internal class AccountService : AccountUICLRWrapper, IBaseUIService
     {
         void IBaseUIService.Init()
         {
-            BrivaTroBusinessCLRWrapper.GetInstance().SetBrivaTroUICLRWrapperPtr(this);
+            AccountBusinessCLRWrapper.GetInstance().SetAccountUICLRWrapperPtr(this);
         }
 
-        void BrivaTroUICLRWrapper.OnLoginSuccess()
+        void AccountUICLRWrapper.OnLoginSuccess()
         {
             LogHelper.Info(GetType().Name, "-->" + MethodBase.GetCurrentMethod().Name + " Login Success");
             MainHelper.NotifyAiSearchNoteSwitchStatus();
         }
 
-        void BrivaTroUICLRWrapper.OnLoginFailed()
+        void AccountUICLRWrapper.OnLoginFailed()
         {
             LogHelper.Info(GetType().Name, "-->" + MethodBase.GetCurrentMethod().Name+ "  main window hide");
             App.Current.Dispatcher.Invoke(new Action(() =>

@@ -2,7 +2,7 @@ using XiaoaiAgentCLR;
 
 namespace XiaoaiAgent.Services.UI.Interface
 {
-    interface IBrivaTroService : BrivaTroUICLRWrapper
+    interface IAccountService : AccountUICLRWrapper
     {
         void AddMethodID(string method, long query_id, bool is_request);
     }

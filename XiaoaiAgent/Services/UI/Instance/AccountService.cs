@@ -13,19 +13,19 @@ using RennoRen;
 using RennoRen.Helper;
 using BratelixNoteCLR;
 using static AISearchCLR.SearchBusinessCLRWrapper;
-using BrivaTroUICLRWrapper = XiaoaiAgentCLR.BrivaTroUICLRWrapper;
-using BrivaTroBusinessCLRWrapper = XiaoaiAgentCLR.BrivaTroBusinessCLRWrapper;
+using AccountUICLRWrapper = XiaoaiAgentCLR.AccountUICLRWrapper;
+using AccountBusinessCLRWrapper = XiaoaiAgentCLR.AccountBusinessCLRWrapper;
 
 namespace XiaoaiAgent.Services.UI.Instance
 {
-    class BrivaTroService : IBrivaTroService, BrivaTroUICLRWrapper, IBaseUIService
+    class AccountService : IAccountService, AccountUICLRWrapper, IBaseUIService
     {
         void RennoRen.Services.UI.Interface.IBaseUIService.Init()
         {
 
 
             // 设置 C# 回调指针
-            BrivaTroBusinessCLRWrapper.GetInstance().SetBrivaTroUICLRWrapperPtr((BrivaTroUICLRWrapper)this);
+            AccountBusinessCLRWrapper.GetInstance().SetAccountUICLRWrapperPtr((AccountUICLRWrapper)this);
 
 
         }
@@ -33,13 +33,13 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public static bool IsLogin { get; private set; } = false;
 
-        public static BrivaTroInfo AccountInfo { get; private set; } = new BrivaTroInfo();
+        public static AccountInfo AccountInfo { get; private set; } = new AccountInfo();
         private JSNativeInterop.MethodIDManager methodIDManager_ = new JSNativeInterop.MethodIDManager();//storage js -- c# method call query id
         public void AddMethodID(string method,long query_id,bool is_request)
         {
             methodIDManager_.AddMethodID(method, query_id,is_request);
         }
-        void BrivaTroUICLRWrapper.OnLoginFailed()
+        void AccountUICLRWrapper.OnLoginFailed()
         {
             LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}", "OnLoginFailed");
             IsLogin = false;
@@ -54,36 +54,36 @@ namespace XiaoaiAgent.Services.UI.Instance
             PostAccountInfoToWeb(false, false, "", "", "");
         }
 
-        private void SendCurAccountAiSearchNoteSwitchToAiService(string brivatro_id)
+        private void SendCurAccountAiSearchNoteSwitchToAiService(string account_id)
         {
             if (!MainHelper.JudgeIsShowBratelixNote())
                 return;//暂时没下发小米笔记开关，不需要查询开关映射值！
-            int iAiSearchNoteSwitchFlag = LocalSettingsHelper.ReadValueWithDefault<int>(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + brivatro_id, LocalSettingsHelper.kRegKeyAiSearchNoteSwitch, 1);
-            LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, brivatro_id: {StringMasking.Mask(brivatro_id, 3, 2, '*')}, iAiSearchNoteSwitchFlag: {iAiSearchNoteSwitchFlag} ", "SendCurAccountAiSearchNoteSwitchToAiService");
+            int iAiSearchNoteSwitchFlag = LocalSettingsHelper.ReadValueWithDefault<int>(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + account_id, LocalSettingsHelper.kRegKeyAiSearchNoteSwitch, 1);
+            LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, account_id: {StringMasking.Mask(account_id, 3, 2, '*')}, iAiSearchNoteSwitchFlag: {iAiSearchNoteSwitchFlag} ", "SendCurAccountAiSearchNoteSwitchToAiService");
 
-            SearchBusinessCLRWrapper.GetInstance().HandleAiSearchNoteSwitchUpdate(brivatro_id, iAiSearchNoteSwitchFlag);
+            SearchBusinessCLRWrapper.GetInstance().HandleAiSearchNoteSwitchUpdate(account_id, iAiSearchNoteSwitchFlag);
         }
-        void BrivaTroUICLRWrapper.OnLoginSuccess(string brivatro_id, string name, string avatar_path)
+        void AccountUICLRWrapper.OnLoginSuccess(string account_id, string name, string avatar_path)
         {
-            LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, brivatro_id: {StringMasking.Mask(brivatro_id, 3, 2, '*')}, name: {StringMasking.MaskName(name)}, avatar_path: {StringMasking.Mask(avatar_path, 3, 2, '*')}", "OnLoginSuccess");
+            LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, account_id: {StringMasking.Mask(account_id, 3, 2, '*')}, name: {StringMasking.MaskName(name)}, avatar_path: {StringMasking.Mask(avatar_path, 3, 2, '*')}", "OnLoginSuccess");
 
 
 
 
             IsLogin = true;
 
-            if (AccountInfo.AccountID != brivatro_id)
+            if (AccountInfo.AccountID != account_id)
             {
-                AccountInfo.AccountID = brivatro_id;
-                RagBusinessCLRWrapper.GetInstance().SetAccoundId(brivatro_id, true);
-                SendCurAccountAiSearchNoteSwitchToAiService(brivatro_id);
+                AccountInfo.AccountID = account_id;
+                RagBusinessCLRWrapper.GetInstance().SetAccoundId(account_id, true);
+                SendCurAccountAiSearchNoteSwitchToAiService(account_id);
 
             }
 
-            PostAccountInfoToWeb(true, true, brivatro_id, name, avatar_path);
+            PostAccountInfoToWeb(true, true, account_id, name, avatar_path);
 
         }
-        void BrivaTroUICLRWrapper.OnAuthInfoChanged(string access_token, string refresh_token, string scope, string mac_key, string mac_algorithm, string open_id, string device_id, long expires_in)
+        void AccountUICLRWrapper.OnAuthInfoChanged(string access_token, string refresh_token, string scope, string mac_key, string mac_algorithm, string open_id, string device_id, long expires_in)
         {
             LogHelper.Trace(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()!.Name + ", access_token: " +
                 StringMasking.Mask(access_token, 3, 2, '*'), "OnAuthInfoChanged");
@@ -94,7 +94,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
 
 
-        private void PostAccountInfoToWeb(bool is_login, bool cookies_valid, string brivatro_id, string name, string avatar_path)
+        private void PostAccountInfoToWeb(bool is_login, bool cookies_valid, string account_id, string name, string avatar_path)
         {
 
             App.Current.Dispatcher.BeginInvoke(() =>
@@ -102,12 +102,12 @@ namespace XiaoaiAgent.Services.UI.Instance
                 var queryIds = methodIDManager_.GetIDsForMethod("register_login_changed");
                 foreach (long id in queryIds)
                 {
-                    LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, query id,{id},brivatro_id: {StringMasking.Mask(brivatro_id, 3, 2, '*')}, name: {StringMasking.MaskName(name)}, " +
+                    LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, query id,{id},account_id: {StringMasking.Mask(account_id, 3, 2, '*')}, name: {StringMasking.MaskName(name)}, " +
                         $"avatar_path: {StringMasking.Mask(avatar_path, 3, 2, '*')}", "PostAccountInfoToWeb");
                     JsonObject json = new();
                     json.Add("is_login", is_login ? 1 : 0);
                     json.Add("cookies_valid", cookies_valid ? 1 : 0);
-                    json.Add("user_id", brivatro_id);
+                    json.Add("user_id", account_id);
                     json.Add("user_name", name);
                     json.Add("user_icon", avatar_path);
                     string? responseJson = JsonHelper.GenerateJsResponseJsonText(id, json);
@@ -140,7 +140,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             });
 
         }
-        void BrivaTroUICLRWrapper.OnLogout()
+        void AccountUICLRWrapper.OnLogout()
         {
             LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}", "OnLogout");
             IsLogin = false;
@@ -150,13 +150,13 @@ namespace XiaoaiAgent.Services.UI.Instance
             PostAccountInfoToWeb(false, false, "", "", "");
         }
 
-        void BrivaTroUICLRWrapper.OnBrivaTroToBeConfirmed(string brivatro_id, string name, string avatar_path)
+        void AccountUICLRWrapper.OnAccountToBeConfirmed(string account_id, string name, string avatar_path)
         {
-            LogHelper.Debug(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, brivatro_id: {StringMasking.Mask(brivatro_id, 3, 2, '*')}, name: {StringMasking.MaskName(name)}, avatar_path: {StringMasking.Mask(avatar_path, 3, 2, '*')}", "OnBrivaTroToBeConfirmed");
+            LogHelper.Debug(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}, account_id: {StringMasking.Mask(account_id, 3, 2, '*')}, name: {StringMasking.MaskName(name)}, avatar_path: {StringMasking.Mask(avatar_path, 3, 2, '*')}", "OnAccountToBeConfirmed");
 
         }
 
-        void BrivaTroUICLRWrapper.OnLoginExpose()
+        void AccountUICLRWrapper.OnLoginExpose()
         {
             LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()!.Name}", "OnLoginExpose");
 
