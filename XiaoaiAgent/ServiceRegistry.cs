@@ -37,11 +37,11 @@ namespace XiaoaiAgent
             serviceCollection.AddSingleton<ILocationService, LocationService>();
             serviceCollection.AddSingleton<IInfoCheckerService, InfoCheckerService>();
             serviceCollection.AddSingleton<UpdateService, UpdateService>();
-            serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IBratelixNoteService, BratelixNoteService>();
+            serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IXiaomiNoteService, XiaomiNoteService>();
             serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IMigrationService, MigrationService>();
             serviceCollection.AddSingleton<XiaoaiAgent.Services.Business.Interface.IRagService, RagService>();
             serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IRagUIService, RagUIService>();
-            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IBratelixNoteUiService, BratelixNoteUiService>();
+            serviceCollection.AddSingleton<RennoRen.Services.UI.Interface.IXiaomiNoteUiService, XiaomiNoteUiService>();
             // AI 搜索页面（共用的 RennoRen 服务）
             serviceCollection.AddSingleton<RennoRen.Services.Business.Interface.ISearchService, XiaoaiSearchService>();
             serviceCollection.AddSingleton<RennoRen.Services.Business.Interface.IFileOperatorService, FileOperatorService>();

@@ -8,11 +8,11 @@ namespace Program.Tests
     // The "mi-note" frame's messages through the router its frame service creates.
     public class XiaoaiNotesTests
     {
-        private static readonly xiaoai::RennoRen.JSNativeInterop.BratelixNoteWebMsgRouter router_ = NewRouter();
+        private static readonly xiaoai::RennoRen.JSNativeInterop.XiaomiNoteWebMsgRouter router_ = NewRouter();
 
-        private static xiaoai::RennoRen.JSNativeInterop.BratelixNoteWebMsgRouter NewRouter()
+        private static xiaoai::RennoRen.JSNativeInterop.XiaomiNoteWebMsgRouter NewRouter()
         {
-            var router = new xiaoai::RennoRen.JSNativeInterop.BratelixNoteWebMsgRouter();
+            var router = new xiaoai::RennoRen.JSNativeInterop.XiaomiNoteWebMsgRouter();
             router.Init();
             return router;
         }

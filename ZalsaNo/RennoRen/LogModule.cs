@@ -43,7 +43,7 @@ namespace RennoRen
 
         public static readonly List<string> PcModelListSupportKnowledgeBase = new List<string>() { "TM2424", "TM2425", "TM2426", "TM2431", "TM2432" };
 
-        public static readonly List<string> PcModelListSupportBratelixNote = new List<string>() { "TM2424", "TM2425", "TM2426", "TM2427", "TM2428", "TM2429", "TM2430", "TM2431", "TM2432" };
+        public static readonly List<string> PcModelListSupportXiaomiNote = new List<string>() { "TM2424", "TM2425", "TM2426", "TM2427", "TM2428", "TM2429", "TM2430", "TM2431", "TM2432" };
 
         public static readonly List<string> PcModelListSupportAISearch = new List<string>() { "TM2424", "TM2425", "TM2426", "TM2427", "TM2428", "TM2431", "TM2432" };
 

@@ -28,7 +28,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         void OnRequestIsClientAgreePrivacy(JsMessage message)
         {
             var version = GetPrivacyVersion(message.Request.Params);
-            bool authorResult = PrivacyController.GetInstance().IsAuthorizated(GlobalHelper.BratelixAIAgentAppId, version);
+            bool authorResult = PrivacyController.GetInstance().IsAuthorizated(GlobalHelper.XiaomiAIAgentAppId, version);
             IsAuthorizated = authorResult;
 
             LogHelper.Debug(LogConsts.AppTag, $"[Privacy] IsAuthorizated res:{authorResult}",nameof(OnRequestIsClientAgreePrivacy));
@@ -41,7 +41,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         void OnRequsetAgreePrivacy(JsMessage message)
         {
             var version = GetPrivacyVersion(message.Request.Params);
-            bool authorResult = PrivacyController.GetInstance().AcceptPrivacy(GlobalHelper.BratelixAIAgentAppId, version);
+            bool authorResult = PrivacyController.GetInstance().AcceptPrivacy(GlobalHelper.XiaomiAIAgentAppId, version);
             IsAuthorizated = authorResult;
             LogHelper.Debug(LogConsts.AppTag, $"[Privacy] AcceptPrivacy operation res:{authorResult}", nameof(OnRequsetAgreePrivacy));
             JsonObject jsonObject = new JsonObject();
@@ -75,7 +75,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         void OnRequestWithdrawPrivacy(JsMessage message)
         {
-            bool res = PrivacyController.GetInstance().RefusePrivacy(GlobalHelper.BratelixAIAgentAppId);
+            bool res = PrivacyController.GetInstance().RefusePrivacy(GlobalHelper.XiaomiAIAgentAppId);
             IsAuthorizated = false;
             LogHelper.Debug(LogConsts.AppTag, $"[Privacy] RefusePrivacy operation res:{res}", nameof(OnRequestWithdrawPrivacy));
             JsonObject jsonObject = new JsonObject();

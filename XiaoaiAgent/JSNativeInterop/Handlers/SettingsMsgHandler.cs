@@ -634,7 +634,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void OnJudgeIsShowXiaomiNote(JsMessage msg)
         {
-            bool bShowXiaomiNote = RennoRen.Helper.MainHelper.JudgeIsShowBratelixNote();
+            bool bShowXiaomiNote = RennoRen.Helper.MainHelper.JudgeIsShowXiaomiNote();
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["show_flag"] = bShowXiaomiNote ? 1 : 0 });
             LogHelper.Info(LogConsts.AppTag, $"OnJudgeIsShowXiaomiNote(),bShowXiaomiNote:{bShowXiaomiNote}");
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);

@@ -649,7 +649,7 @@ namespace RennoRen.Helper
             return bShowAiSearch;
         }
 
-        public static bool JudgeIsShowBratelixNote()
+        public static bool JudgeIsShowXiaomiNote()
         {
             if (LocalSettingsHelper.ShowAIMark == 1)
             {
@@ -657,9 +657,9 @@ namespace RennoRen.Helper
             }
 
             var strPcModel = NativeApiWrapper.BusinessHelper.GetPcDeviceModel();
-            var bShowBratelixNote = AppConsts.PcModelListSupportBratelixNote.Contains(strPcModel);
-            LogHelper.Info(LogConsts.AppTag, $"JudgeIsShowBratelixNote(),strPcModel: {strPcModel},bShowBratelixNote:{bShowBratelixNote}");
-            return bShowBratelixNote;
+            var bShowXiaomiNote = AppConsts.PcModelListSupportXiaomiNote.Contains(strPcModel);
+            LogHelper.Info(LogConsts.AppTag, $"JudgeIsShowXiaomiNote(),strPcModel: {strPcModel},bShowXiaomiNote:{bShowXiaomiNote}");
+            return bShowXiaomiNote;
         }
     }
 }

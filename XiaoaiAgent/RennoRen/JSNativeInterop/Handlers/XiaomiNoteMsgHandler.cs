@@ -13,8 +13,7 @@ using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using XiaoaiAgent.Services.Business.Interface;
-using BratelixNoteCLR;
-using IXiaomiNoteService = XiaoaiAgent.Services.Business.Interface.IBratelixNoteService;
+using XiaomiNoteCLR;
 using System.Threading.Tasks;
 using Markdig;
 using Markdig.Syntax;
@@ -1197,7 +1196,7 @@ namespace RennoRen.JSNativeInterop.Handlers
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetInitCompleteNotifyMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetInitCompleteNotifyMsgId(msg.Id);
         }
 
         // {"method":"note_request_get_init_complete_status", "request_id":唯一的请求id，int64}
@@ -2259,7 +2258,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备态变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetMiE2eesdkStatusMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetMiE2eesdkStatusMsgId(msg.Id);
 
             IXiaomiNoteService? xiaomi_note_service = IocHelper.Services?.GetService<IXiaomiNoteService>();
             if (xiaomi_note_service == null)
@@ -2274,7 +2273,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备态变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetE2eeProtectStateChangedMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetE2eeProtectStateChangedMsgId(msg.Id);
         }
 
         // {"method":"note_register_update_entries", "request_id":唯一的请求id，int64}
@@ -2283,7 +2282,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备有笔记更新变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetUpdateEntriesMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetUpdateEntriesMsgId(msg.Id);
         }
 
         // {"method":"note_register_update_folders", "request_id":唯一的请求id，int64}
@@ -2292,7 +2291,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name},msg.ID:{msg.Id}");
 
             // 将请求的msg.Id传到IocHelper中记录起来，以备删除、创建、修改笔记文件夹变化通知的时用
-            IocHelper.GetService<RennoRen.Services.UI.Interface.IBratelixNoteUiService>()?.SetUpdateFoldersMsgId(msg.Id);
+            IocHelper.GetService<RennoRen.Services.UI.Interface.IXiaomiNoteUiService>()?.SetUpdateFoldersMsgId(msg.Id);
         }
     }
 }

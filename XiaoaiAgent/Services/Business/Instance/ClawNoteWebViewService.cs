@@ -18,7 +18,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 {
     internal class ClawNoteWebViewService : INoteWebViewService, RennoRen.Services.UI.Interface.IBaseUIService, MiClawUICLRWrapper
     {
-        protected BratelixNoteWebMsgRouter web_msg_router_ = null;
+        protected XiaomiNoteWebMsgRouter web_msg_router_ = null;
         public bool PostWebMessageAsJson(string web_message_as_json)
         {
             MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kElteriaNoteTopic, web_message_as_json);
@@ -39,7 +39,7 @@ namespace XiaoaiAgent.Services.Business.Instance
         public void Init()
         {
             MiClawBusinessCLRWrapper.GetInstance().AddMiClawUICLRWrapperPtr(this);
-            web_msg_router_ = new BratelixNoteWebMsgRouter();
+            web_msg_router_ = new XiaomiNoteWebMsgRouter();
             web_msg_router_.Init();
         }
 

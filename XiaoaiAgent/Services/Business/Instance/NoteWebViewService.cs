@@ -8,15 +8,15 @@ using XiaoaiAgent.Services.UI.Interface;
 
 namespace XiaoaiAgent.Services.Business.Instance
 {
-    // 普通模式下的小米笔记页面（"mi-note" 子框架）：框架的网页消息交给 BratelixNoteWebMsgRouter，回包经框架发回页面
+    // 普通模式下的小米笔记页面（"mi-note" 子框架）：框架的网页消息交给 XiaomiNoteWebMsgRouter，回包经框架发回页面
     class NoteWebViewService : INoteWebViewService
     {
-        protected BratelixNoteWebMsgRouter? web_msg_router_ = null;
+        protected XiaomiNoteWebMsgRouter? web_msg_router_ = null;
         private CoreWebView2Frame? frame_;
 
         public void Init(CoreWebView2 core_web_view2, CoreWebView2Frame frame)
         {
-            web_msg_router_ = new BratelixNoteWebMsgRouter();
+            web_msg_router_ = new XiaomiNoteWebMsgRouter();
             web_msg_router_.Init();
             frame_ = frame;
             frame_.WebMessageReceived += OnWebMessageReceived;

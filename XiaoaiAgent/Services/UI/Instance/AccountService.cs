@@ -11,7 +11,7 @@ using XiaoaiAgent.Services.UI.Interface;
 using XiaoaiAgentCLR;
 using RennoRen;
 using RennoRen.Helper;
-using BratelixNoteCLR;
+using XiaomiNoteCLR;
 using static AISearchCLR.SearchBusinessCLRWrapper;
 using AccountUICLRWrapper = XiaoaiAgentCLR.AccountUICLRWrapper;
 using AccountBusinessCLRWrapper = XiaoaiAgentCLR.AccountBusinessCLRWrapper;
@@ -56,7 +56,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         private void SendCurAccountAiSearchNoteSwitchToAiService(string account_id)
         {
-            if (!MainHelper.JudgeIsShowBratelixNote())
+            if (!MainHelper.JudgeIsShowXiaomiNote())
                 return;//暂时没下发小米笔记开关，不需要查询开关映射值！
             int iAiSearchNoteSwitchFlag = LocalSettingsHelper.ReadValueWithDefault<int>(LocalSettingsHelper.s_registerPathOfXiaoaiAgent + "\\" + account_id, LocalSettingsHelper.kRegKeyAiSearchNoteSwitch, 1);
             LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, account_id: {StringMasking.Mask(account_id, 3, 2, '*')}, iAiSearchNoteSwitchFlag: {iAiSearchNoteSwitchFlag} ", "SendCurAccountAiSearchNoteSwitchToAiService");

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using BratelixNoteCLR;
+using XiaomiNoteCLR;
 using RennoRen.JSNativeInterop.Defines;
 using XiaoaiAgent.JSNativeInterop.Defines;
 using XiaoaiAgent.Services.UI.Interface;
@@ -16,7 +16,7 @@ using RennoRen.Services.UI.Interface;
 
 namespace XiaoaiAgent.Services.UI.Instance
 {
-    public class BratelixNoteUiService : IBratelixNoteUiService, IBratelixNoteUICLRWrapper, RennoRen.Services.UI.Interface.IBaseUIService
+    public class XiaomiNoteUiService : IXiaomiNoteUiService, IXiaomiNoteUICLRWrapper, RennoRen.Services.UI.Interface.IBaseUIService
     {
         private string MaskSafeJsonData(string jsonStr)
         {
@@ -39,7 +39,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             catch (Exception ex)
             {
 #pragma warning disable CA1416
-                LogHelper.Info(nameof(BratelixNoteUiService), "MaskSafeJsonData(),exception= " + ex.Message + ",rawstr=" + jsonStr);
+                LogHelper.Info(nameof(XiaomiNoteUiService), "MaskSafeJsonData(),exception= " + ex.Message + ",rawstr=" + jsonStr);
 #pragma warning restore CA1416
                 return jsonStr;
             }
@@ -104,7 +104,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             string response = RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(msgid, data);
 
-            LogHelper.Debug(nameof(BratelixNoteUiService), $"-->{MethodBase.GetCurrentMethod().Name } : {response}");
+            LogHelper.Debug(nameof(XiaomiNoteUiService), $"-->{MethodBase.GetCurrentMethod().Name } : {response}");
 
             IServiceProvider services = IocHelper.Services;
             if (services == null)
@@ -118,8 +118,8 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void Init()
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}");
-            BratelixNoteCLRWrapper.GetInstance().SetCSUI(this);
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}");
+            XiaomiNoteCLRWrapper.GetInstance().SetCSUI(this);
         }
 
         public void SetMiE2eesdkStatusMsgId(long id)
@@ -155,7 +155,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnCreateNote(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -180,7 +180,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         public void OnCreateNoteFolder(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -206,7 +206,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnDeleteOneNoteOrFolder(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -232,7 +232,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnGetAllNotesInfoInOneFolder(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -258,7 +258,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnGetBriefInfoOfAllDeletedNotesAndFolders(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -284,7 +284,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnGetBriefInfoOfAllNotesAndFolders(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -310,7 +310,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnGetContentOfOneHistoryVersionOfSingleNote(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -335,7 +335,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         public void OnGetHistoryVersionsOfSingleNote(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -360,14 +360,14 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         public void OnInitComplete(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             PostNotePushMessage(response, "OnInitComplete", init_complete_notify_msg_id_);
         }
 
         public void OnModifyNoteFolderInfo(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -393,7 +393,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnModifyNoteInfo(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -419,7 +419,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnRestoreOneNote(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -445,7 +445,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnRestoreToHistoryVersionOfSingleNote(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -471,7 +471,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnSearchKeyStringInNotes(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse }");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse }");
             try
             {
                 JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
@@ -494,21 +494,21 @@ namespace XiaoaiAgent.Services.UI.Instance
                 INoteWebViewService noteService = IocHelper.Services?.GetService<INoteWebViewService>();
                 if (noteService == null)
                 {
-                    LogHelper.Error(nameof(BratelixNoteUiService), "OnSearchKeyStringInNotes(), INoteWebViewService is null");
+                    LogHelper.Error(nameof(XiaomiNoteUiService), "OnSearchKeyStringInNotes(), INoteWebViewService is null");
                     return;
                 }
                 noteService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(id, data, code, msg));
             }
             catch (JsonException ex)
             {
-                LogHelper.Error(nameof(BratelixNoteUiService), "OnSearchKeyStringInNotes() parse response failed: " + ex.Message);
+                LogHelper.Error(nameof(XiaomiNoteUiService), "OnSearchKeyStringInNotes() parse response failed: " + ex.Message);
             }
         }
 
         public void OnSingleNoteInfoRes(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -536,7 +536,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             if (msgId <= 0)
             {
-                LogHelper.Warn(nameof(BratelixNoteUiService), $"Skip {eventType} push because register id is not ready");
+                LogHelper.Warn(nameof(XiaomiNoteUiService), $"Skip {eventType} push because register id is not ready");
                 return;
             }
 
@@ -545,7 +545,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 JsonObject root = JsonNode.Parse(response)?.AsObject();
                 if (root == null)
                 {
-                    LogHelper.Warn(nameof(BratelixNoteUiService), $"Skip {eventType} push because response is empty");
+                    LogHelper.Warn(nameof(XiaomiNoteUiService), $"Skip {eventType} push because response is empty");
                     return;
                 }
 
@@ -573,7 +573,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             }
             catch (Exception ex)
             {
-                LogHelper.Error(nameof(BratelixNoteUiService), $"Post {eventType} push failed: {ex.Message}");
+                LogHelper.Error(nameof(XiaomiNoteUiService), $"Post {eventType} push failed: {ex.Message}");
             }
         }
 
@@ -584,7 +584,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 JsonObject root = JsonNode.Parse(response)?.AsObject();
                 if (root == null)
                 {
-                    LogHelper.Warn(nameof(BratelixNoteUiService), $"Skip {eventType} push because response is empty");
+                    LogHelper.Warn(nameof(XiaomiNoteUiService), $"Skip {eventType} push because response is empty");
                     return;
                 }
 
@@ -607,27 +607,27 @@ namespace XiaoaiAgent.Services.UI.Instance
             }
             catch (Exception ex)
             {
-                LogHelper.Error(nameof(BratelixNoteUiService), $"Post {eventType} push failed: {ex.Message}");
+                LogHelper.Error(nameof(XiaomiNoteUiService), $"Post {eventType} push failed: {ex.Message}");
             }
         }
 
         public void OnUpdateEntries(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             PostNotePushMessage(response, "OnUpdateEntries", update_entries_msg_id_);
         }
 
         public void OnUpdateFolders(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             PostNotePushMessage(response, "OnUpdateFolders", update_folders_msg_id_);
         }
         public void OnUploadAttachmentFile(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -652,7 +652,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         public void OnDownloadAttachmentFile(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -678,7 +678,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnBatchDeleteNotes(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -704,7 +704,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnBatchRestoreNotes(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -730,7 +730,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnBatchModifyNotes(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -756,7 +756,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnBatchDeleteFolders(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -782,7 +782,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnBatchModifyFolders(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -808,7 +808,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnGetCloudSyncProgressStatus(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -835,19 +835,19 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnCloudSyncProgressChangedRes(string response)
         {
 
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
         }
         public void OnTodoRecordsUpdated(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             PostNoteTodoPushMessage(response, "OnTodoRecordsUpdated");
         }
         public void OnTodoRecordRes(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -873,7 +873,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnAllTodoRecordsRes(string response)
         {
             string safeResponse = MaskSafeJsonData(response);
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, safeResponse:{safeResponse}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -899,7 +899,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnGetE2eeProtectStateRes(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;
@@ -925,13 +925,13 @@ namespace XiaoaiAgent.Services.UI.Instance
 
         public void OnE2eeProtectStateChangedRes(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             PostNotePushMessage(response, "OnE2eeProtectStateChanged", mi_e2ee_protect_state_changed_msg_id_);
         }
         public void OnVerificationRequired(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             IServiceProvider services = IocHelper.Services;
             if (services == null)
@@ -944,7 +944,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         public void OnVerifyCaptchaRes(string response)
         {
-            LogHelper.Info(nameof(BratelixNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
+            LogHelper.Info(nameof(XiaomiNoteUiService), $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name}, response:{response}");
 
             JsNoteResponse jsNoteResponse = JsonSerializer.Deserialize<JsNoteResponse>(response);
             long id = jsNoteResponse.Id;

@@ -1,8 +1,8 @@
-// Stand-in for BratelixNoteCLR.BratelixNoteCLRWrapper, the maker's notes engine (the Xiaomi Notes
+// Stand-in for XiaomiNoteCLR.XiaomiNoteCLRWrapper, the maker's notes engine (the Xiaomi Notes
 // client library; not part of this repository). A working local store: notes, folders, trash,
 // history versions, to-dos and private-note passwords are kept in one JSON file, attachments in a
 // folder beside it, under %LOCALAPPDATA%\MI\XiaoaiAgent\notes (or the folder in XIAOAI_NOTES_ROOT).
-// Every request is answered asynchronously on the matching IBratelixNoteUICLRWrapper callback with
+// Every request is answered asynchronously on the matching IXiaomiNoteUICLRWrapper callback with
 // the caller's request id; changed notes and folders are then pushed through OnUpdateEntries and
 // OnUpdateFolders. Tags are versions: each change gives the item a new one, and a paging cursor
 // (syncTag, waterMark) is the last version a page returned. Cloud sync and end-to-end encryption
@@ -12,9 +12,9 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
-namespace BratelixNoteCLR
+namespace XiaomiNoteCLR
 {
-    public class BratelixNoteCLRWrapper
+    public class XiaomiNoteCLRWrapper
     {
         private const string kNote = "note", kFolder = "folder", kRootFolder = "0";
         private const string kNormal = "normal", kDeleted = "deleted", kPurged = "purged";
@@ -22,7 +22,7 @@ namespace BratelixNoteCLR
         private const int kMaxVersions = 20, kSnippetLength = 100;
         private const string kNoCloud = "end-to-end encryption needs Xiaomi's cloud service, which is not available";
         private static readonly JsonSerializerOptions jsonOptions_ = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, IncludeFields = true };
-        private static readonly BratelixNoteCLRWrapper instance_ = new();
+        private static readonly XiaomiNoteCLRWrapper instance_ = new();
 
         private readonly object lock_ = new();
         private readonly string root_;
@@ -32,9 +32,9 @@ namespace BratelixNoteCLR
         private readonly List<Entry> changed_ = new();
         private bool dirty_;
         private volatile bool initComplete_;
-        private IBratelixNoteUICLRWrapper ui_;
+        private IXiaomiNoteUICLRWrapper ui_;
 
-        private BratelixNoteCLRWrapper()
+        private XiaomiNoteCLRWrapper()
         {
             root_ = Environment.GetEnvironmentVariable("XIAOAI_NOTES_ROOT");
             if (string.IsNullOrEmpty(root_))
@@ -46,9 +46,9 @@ namespace BratelixNoteCLR
             store_ = Load();
         }
 
-        public static BratelixNoteCLRWrapper GetInstance() => instance_;
+        public static XiaomiNoteCLRWrapper GetInstance() => instance_;
 
-        public void SetCSUI(IBratelixNoteUICLRWrapper ui)
+        public void SetCSUI(IXiaomiNoteUICLRWrapper ui)
         {
             lock (lock_)
             {
@@ -355,11 +355,11 @@ namespace BratelixNoteCLR
 
         // Runs one request under the lock and saves what it changed; then, on a worker thread,
         // answers {"id", "response": {code, msg, message, data}} and pushes the changed items.
-        private void Run(long msgId, Action<IBratelixNoteUICLRWrapper, string> answer, Func<Result> work)
+        private void Run(long msgId, Action<IXiaomiNoteUICLRWrapper, string> answer, Func<Result> work)
         {
             string json;
             JsonArray notes = new(), folders = new();
-            IBratelixNoteUICLRWrapper ui;
+            IXiaomiNoteUICLRWrapper ui;
             lock (lock_)
             {
                 Result result;
@@ -398,7 +398,7 @@ namespace BratelixNoteCLR
             });
         }
 
-        private void Batch(long msgId, Action<IBratelixNoteUICLRWrapper, string> answer, List<CsNoteItem> items, string type, Func<Entry, bool> apply)
+        private void Batch(long msgId, Action<IXiaomiNoteUICLRWrapper, string> answer, List<CsNoteItem> items, string type, Func<Entry, bool> apply)
         {
             Run(msgId, answer, () =>
             {

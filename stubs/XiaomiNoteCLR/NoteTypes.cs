@@ -1,7 +1,7 @@
-// Stand-in for the types of BratelixNoteCLR, the maker's notes engine (not part of this repository):
+// Stand-in for the types of XiaomiNoteCLR, the maker's notes engine (not part of this repository):
 // the callback interface the notes UI service implements and the item of the batch requests.
-// The engine itself is in BratelixNoteCLRWrapper.cs.
-namespace BratelixNoteCLR
+// The engine itself is in XiaomiNoteCLRWrapper.cs.
+namespace XiaomiNoteCLR
 {
     public class CsNoteItem
     {
@@ -11,7 +11,7 @@ namespace BratelixNoteCLR
 
     // Every answer is a JSON string: {"id": <msgId>, "response": {"code", "msg", "message", "data"}};
     // pushes (OnInitComplete, OnUpdateEntries, OnUpdateFolders) carry {"code", "msg", "message", "data"}.
-    public interface IBratelixNoteUICLRWrapper
+    public interface IXiaomiNoteUICLRWrapper
     {
         void OnCreateNote(string response);
         void OnCreateNoteFolder(string response);

@@ -1,8 +1,8 @@
-using BratelixNoteCLR;
+using XiaomiNoteCLR;
 
 namespace RennoRen.Services.UI.Interface
 {
-    internal interface IBratelixNoteUiService: IBratelixNoteUICLRWrapper, IBaseUIService
+    internal interface IXiaomiNoteUiService: IXiaomiNoteUICLRWrapper, IBaseUIService
     {
         void SetMiE2eesdkStatusMsgId(long id);
         void SetUpdateEntriesMsgId(long id);

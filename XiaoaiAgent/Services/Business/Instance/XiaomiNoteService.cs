@@ -1,85 +1,85 @@
-using BratelixNoteCLR;
+using XiaomiNoteCLR;
 using XiaoaiAgent.Services.Business.Interface;
-using static BratelixNoteCLR.BratelixNoteCLRWrapper;
+using static XiaomiNoteCLR.XiaomiNoteCLRWrapper;
 using System.Collections.Generic;
 
 namespace XiaoaiAgent.Services.Business.Instance
 {
-    class BratelixNoteService : IBratelixNoteService
+    class XiaomiNoteService : IXiaomiNoteService
     {   
         public void CreateNoteFolder(long msgid, string folderName)
         {
-            BratelixNoteCLRWrapper.GetInstance().CreateNoteFolder(msgid, folderName);
+            XiaomiNoteCLRWrapper.GetInstance().CreateNoteFolder(msgid, folderName);
         }
 
         public void CreateNote(long msgId, string strNoteFolderId, string strNoteType, int iColorId)
         {
-            BratelixNoteCLRWrapper.GetInstance().CreateNote(msgId, strNoteFolderId, strNoteType, iColorId);
+            XiaomiNoteCLRWrapper.GetInstance().CreateNote(msgId, strNoteFolderId, strNoteType, iColorId);
         }
 
         public void GetNoteInfoById(long msgId, string strNoteId)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetNoteInfoById(msgId, strNoteId);
+            XiaomiNoteCLRWrapper.GetInstance().GetNoteInfoById(msgId, strNoteId);
         }
 
         public void ModifyNoteFolder(long msgId, string strNoteFolderId, string strTag, string strModifiedSubject, string strStickyTime)
         {
-            BratelixNoteCLRWrapper.GetInstance().ModifyNoteFolder(msgId, strNoteFolderId, strTag, strModifiedSubject, strStickyTime);
+            XiaomiNoteCLRWrapper.GetInstance().ModifyNoteFolder(msgId, strNoteFolderId, strTag, strModifiedSubject, strStickyTime);
         }
 
         public void ModifyNote(long msgId, string strNoteId, string strTag, int iColorId, string strConent, string strNoteFolderId, string strExtraInfo, string strStickyTime, bool bIsUpdateNoteModifyTimeFlag)
         {
-            BratelixNoteCLRWrapper.GetInstance().ModifyNote(msgId, strNoteId, strTag, iColorId, strConent, strNoteFolderId, strExtraInfo, strStickyTime, bIsUpdateNoteModifyTimeFlag);
+            XiaomiNoteCLRWrapper.GetInstance().ModifyNote(msgId, strNoteId, strTag, iColorId, strConent, strNoteFolderId, strExtraInfo, strStickyTime, bIsUpdateNoteModifyTimeFlag);
         }
 
         public void DeleteNoteItemReq(long msgId, string strNoteOrFolderId, string strTag, bool bPurgeFlag)
         {
-            BratelixNoteCLRWrapper.GetInstance().DeleteNoteItemReq(msgId, strNoteOrFolderId, strTag, bPurgeFlag);
+            XiaomiNoteCLRWrapper.GetInstance().DeleteNoteItemReq(msgId, strNoteOrFolderId, strTag, bPurgeFlag);
         }
 
         public void SearchKeyStringInNotes(long msgId, string strKeyString, string strBeginTag, int iNoteLimitNum)
         {
-            BratelixNoteCLRWrapper.GetInstance().SearchKeyStringInNotes(msgId, strKeyString, strBeginTag, iNoteLimitNum);
+            XiaomiNoteCLRWrapper.GetInstance().SearchKeyStringInNotes(msgId, strKeyString, strBeginTag, iNoteLimitNum);
         }
 
         public void RecoverNote(long msgId, string strNoteId)
         {
-            BratelixNoteCLRWrapper.GetInstance().RecoverNote(msgId, strNoteId);
+            XiaomiNoteCLRWrapper.GetInstance().RecoverNote(msgId, strNoteId);
         }
 
         public void SynNoteDatasByPage(long msgId, string strSyncTag, int iLimit)
         {
-            BratelixNoteCLRWrapper.GetInstance().SynNoteDatasByPage(msgId, strSyncTag, iLimit);
+            XiaomiNoteCLRWrapper.GetInstance().SynNoteDatasByPage(msgId, strSyncTag, iLimit);
         }
 
         public void GetAllNoteDatasByPage(long msgId, string strSyncTag, int iLimit)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetAllNoteDatasByPage(msgId, strSyncTag, iLimit);
+            XiaomiNoteCLRWrapper.GetInstance().GetAllNoteDatasByPage(msgId, strSyncTag, iLimit);
         }
 
         public void GetAllDeletedNoteData(long msgId, string strSyncTag, int iLimit)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetAllDeletedNoteData(msgId, strSyncTag, iLimit);
+            XiaomiNoteCLRWrapper.GetInstance().GetAllDeletedNoteData(msgId, strSyncTag, iLimit);
         }
 
         public void GetHistoryVersionsOfSingleNote(long msgId, string strNoteId)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetHistoryVersionsOfSingleNote(msgId, strNoteId);
+            XiaomiNoteCLRWrapper.GetInstance().GetHistoryVersionsOfSingleNote(msgId, strNoteId);
         }
 
         public void GetContentOfHistoryVersionOfSingleNote(long msgId, string strNoteId, string strVersion)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetContentOfHistoryVersionOfSingleNote(msgId, strNoteId, strVersion);
+            XiaomiNoteCLRWrapper.GetInstance().GetContentOfHistoryVersionOfSingleNote(msgId, strNoteId, strVersion);
         }
 
         public void RestoreToHistoryVersionOfSingleNote(long msgId, string strNoteId, string strVersion)
         {
-            BratelixNoteCLRWrapper.GetInstance().RestoreToHistoryVersionOfSingleNote(msgId, strNoteId, strVersion);
+            XiaomiNoteCLRWrapper.GetInstance().RestoreToHistoryVersionOfSingleNote(msgId, strNoteId, strVersion);
         }
 
         public void GetAllNotesInfoInOneFolder(long msgId, string strNoteFolderId)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetAllNotesInfoInOneFolder(msgId, strNoteFolderId);
+            XiaomiNoteCLRWrapper.GetInstance().GetAllNotesInfoInOneFolder(msgId, strNoteFolderId);
         }
 
         /****************************************************
@@ -93,7 +93,7 @@ namespace XiaoaiAgent.Services.Business.Instance
          ****************************************************/
         public void ReportCurrentBusiness(long msgId, string business)
         {
-            BratelixNoteCLRWrapper.GetInstance().ReportCurrentBusiness(msgId, business);
+            XiaomiNoteCLRWrapper.GetInstance().ReportCurrentBusiness(msgId, business);
         }
 
         /****************************************************
@@ -107,7 +107,7 @@ namespace XiaoaiAgent.Services.Business.Instance
          ****************************************************/
         public void ReportBusinessState(long msgId, string business, string businessDetail)
         {
-            BratelixNoteCLRWrapper.GetInstance().ReportBusinessState(msgId, business, businessDetail);
+            XiaomiNoteCLRWrapper.GetInstance().ReportBusinessState(msgId, business, businessDetail);
         }
 
         /****************************************************
@@ -120,7 +120,7 @@ namespace XiaoaiAgent.Services.Business.Instance
          ****************************************************/
         public void ReportClientVisibility(long msgId, bool visible)
         {
-            BratelixNoteCLRWrapper.GetInstance().ReportClientVisibility(msgId, visible);
+            XiaomiNoteCLRWrapper.GetInstance().ReportClientVisibility(msgId, visible);
         }
 
         /****************************************************
@@ -141,7 +141,7 @@ namespace XiaoaiAgent.Services.Business.Instance
         public void UploadAttachmentFileAndCompleteNotify(long msgId, string strAttachmentFileType, string strAttachmentFileName,
                             string strAttachmentFilePath, long lFileSize, string strFileSha1, string strMimeType, string strFileMd5)
         {
-            BratelixNoteCLRWrapper.GetInstance().UploadAttachmentFileAndCompleteNotify(msgId, strAttachmentFileType, strAttachmentFileName,
+            XiaomiNoteCLRWrapper.GetInstance().UploadAttachmentFileAndCompleteNotify(msgId, strAttachmentFileType, strAttachmentFileName,
                 strAttachmentFilePath, lFileSize, strFileSha1, strMimeType, strFileMd5);
         }
 
@@ -154,7 +154,7 @@ namespace XiaoaiAgent.Services.Business.Instance
          ***************************************************/
         public void DownloadAttachmentFile(long msgId, string strAttachmentFileType, string strAttachmentFileId, string strMimeType)
         {
-            BratelixNoteCLRWrapper.GetInstance().DownloadAttachmentFile(msgId, strAttachmentFileType, strAttachmentFileId, strMimeType);
+            XiaomiNoteCLRWrapper.GetInstance().DownloadAttachmentFile(msgId, strAttachmentFileType, strAttachmentFileId, strMimeType);
         }
 
         /***************************
@@ -164,101 +164,101 @@ namespace XiaoaiAgent.Services.Business.Instance
          ****************************/
         public string GetLocalAttachmentStorePath(long msgId)
         {
-            return BratelixNoteCLRWrapper.GetInstance().GetLocalAttachmentStorePath(msgId);
+            return XiaomiNoteCLRWrapper.GetInstance().GetLocalAttachmentStorePath(msgId);
         }
 
         public void CreateTodoRecord(long msgId, int todoLocalRecordId, string strContent, string strPlainText, int iRemindType, int iRemindRepeatType, long lRemindTime)
         {
-            BratelixNoteCLRWrapper.GetInstance().CreateTodoRecord(msgId, todoLocalRecordId, strContent, strPlainText, iRemindType, iRemindRepeatType, lRemindTime);
+            XiaomiNoteCLRWrapper.GetInstance().CreateTodoRecord(msgId, todoLocalRecordId, strContent, strPlainText, iRemindType, iRemindRepeatType, lRemindTime);
         }
 
         public void ModifyTodoRecord(long msgId, int todoLocalRecordId, string strTodoCloudRecordId, string strPreviousETag, string strEtag, string strContent, string strPlainText, int iRemindType, int iRemindRepeatType, long lRemindTime)
         {
-            BratelixNoteCLRWrapper.GetInstance().ModifyTodoRecord(msgId, todoLocalRecordId, strTodoCloudRecordId, strPreviousETag, strEtag, strContent, strPlainText, iRemindType, iRemindRepeatType, lRemindTime);
+            XiaomiNoteCLRWrapper.GetInstance().ModifyTodoRecord(msgId, todoLocalRecordId, strTodoCloudRecordId, strPreviousETag, strEtag, strContent, strPlainText, iRemindType, iRemindRepeatType, lRemindTime);
         }
         public void GetTodoRecord(long msgId, string strTodoCloudRecordId)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetTodoRecord(msgId, strTodoCloudRecordId);
+            XiaomiNoteCLRWrapper.GetInstance().GetTodoRecord(msgId, strTodoCloudRecordId);
         }
 
         public void DeleteTodoRecord(long msgId, string strTodoCloudRecordId, string strPreviousETag)
         {
-            BratelixNoteCLRWrapper.GetInstance().DeleteTodoRecord(msgId,  strTodoCloudRecordId, strPreviousETag);
+            XiaomiNoteCLRWrapper.GetInstance().DeleteTodoRecord(msgId,  strTodoCloudRecordId, strPreviousETag);
         }
 
         public void SyncFullTodoRecords(long msgId, string strSyncExtraInfo, string strWaterMark, int iLimitNum)
         {
-            BratelixNoteCLRWrapper.GetInstance().SyncFullTodoRecords(msgId, strSyncExtraInfo, strWaterMark, iLimitNum);
+            XiaomiNoteCLRWrapper.GetInstance().SyncFullTodoRecords(msgId, strSyncExtraInfo, strWaterMark, iLimitNum);
         }
 
         public bool SetCloudSyncEnableFlag(long msgId, bool bEnableFlag)
         {
-            return BratelixNoteCLRWrapper.GetInstance().SetCloudSyncEnableFlag(msgId, bEnableFlag);
+            return XiaomiNoteCLRWrapper.GetInstance().SetCloudSyncEnableFlag(msgId, bEnableFlag);
         }
 
         public bool GetCloudSyncEnableFlag(long msgId)
         {
-            return BratelixNoteCLRWrapper.GetInstance().GetCloudSyncEnableFlag(msgId);
+            return XiaomiNoteCLRWrapper.GetInstance().GetCloudSyncEnableFlag(msgId);
         }
 
         public void BatchDeleteNotes(long msgId, List<CsNoteItem> itemsList, bool bPurgeFlag)
         {
-            BratelixNoteCLRWrapper.GetInstance().BatchDeleteNotes(msgId, itemsList, bPurgeFlag);
+            XiaomiNoteCLRWrapper.GetInstance().BatchDeleteNotes(msgId, itemsList, bPurgeFlag);
         }
 
         public void BatchDeleteNoteFolders(long msgId, List<CsNoteItem> itemsList, bool bPurgeFlag)
         {
-            BratelixNoteCLRWrapper.GetInstance().BatchDeleteFolders(msgId, itemsList, bPurgeFlag);
+            XiaomiNoteCLRWrapper.GetInstance().BatchDeleteFolders(msgId, itemsList, bPurgeFlag);
         }
 
         public void BatchModifyNotes(long msgId, List<CsNoteItem> itemsList, string strActionType, string strActionValue)
         {
-            BratelixNoteCLRWrapper.GetInstance().BatchModifyNotes(msgId, itemsList, strActionType, strActionValue);
+            XiaomiNoteCLRWrapper.GetInstance().BatchModifyNotes(msgId, itemsList, strActionType, strActionValue);
         }
 
         public void BatchModifyNoteFolders(long msgId, List<CsNoteItem> itemsList, string strActionType, string strActionValue)
         {
-            BratelixNoteCLRWrapper.GetInstance().BatchModifyFolders(msgId, itemsList, strActionType, strActionValue);
+            XiaomiNoteCLRWrapper.GetInstance().BatchModifyFolders(msgId, itemsList, strActionType, strActionValue);
         }
 
         public void BatchBatchRestoreNotes(long msgId, List<CsNoteItem> itemsList)
         {
-            BratelixNoteCLRWrapper.GetInstance().BatchRestoreNotes(msgId, itemsList);
+            XiaomiNoteCLRWrapper.GetInstance().BatchRestoreNotes(msgId, itemsList);
         }
 
         public void GetCloudSyncProgressStatus(long msgId)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetCloudSyncProgressStatus(msgId);
+            XiaomiNoteCLRWrapper.GetInstance().GetCloudSyncProgressStatus(msgId);
         }
 
         public bool GetInitCompleteStatus(long msgId)
         {
-            return BratelixNoteCLRWrapper.GetInstance().GetInitCompleteStatus(msgId);
+            return XiaomiNoteCLRWrapper.GetInstance().GetInitCompleteStatus(msgId);
         }
 
         public string GetPasswordOfPrivateNotes(long msgId, string strAccountId)
         {
-            return BratelixNoteCLRWrapper.GetInstance().GetPasswordOfPrivateNotes(msgId, strAccountId);
+            return XiaomiNoteCLRWrapper.GetInstance().GetPasswordOfPrivateNotes(msgId, strAccountId);
         }
 
         public bool SetPasswordOfPrivateNotes(long msgId, string strAccountId, string strPassword)
         {
-            return BratelixNoteCLRWrapper.GetInstance().SetPasswordOfPrivateNotes(msgId, strAccountId, strPassword);
+            return XiaomiNoteCLRWrapper.GetInstance().SetPasswordOfPrivateNotes(msgId, strAccountId, strPassword);
         }
 
         public bool InputMiE2eesdkCaptcha(long msgId, string strCaptcha)
         {
-            return BratelixNoteCLRWrapper.GetInstance().InputMiE2eesdkCaptcha(msgId, strCaptcha);
+            return XiaomiNoteCLRWrapper.GetInstance().InputMiE2eesdkCaptcha(msgId, strCaptcha);
         }
 
         public void SendMiE2eesdkCaptcha(long msgId)
         {
-            BratelixNoteCLRWrapper.GetInstance().SendMiE2eesdkCaptcha(msgId);
+            XiaomiNoteCLRWrapper.GetInstance().SendMiE2eesdkCaptcha(msgId);
         }
 
         public void GetE2eeProtectStat(long msgId)
         {
-            BratelixNoteCLRWrapper.GetInstance().GetE2eeProtectStat(msgId);
+            XiaomiNoteCLRWrapper.GetInstance().GetE2eeProtectStat(msgId);
         }
     }
 }

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using BratelixNoteCLR;
+using XiaomiNoteCLR;
 
 namespace XiaoaiAgent.Services.Business.Interface
 {
-    internal interface IBratelixNoteService
+    internal interface IXiaomiNoteService
     {
         #region 基础操作
         void CreateNoteFolder(Int64 msgId, string folderName);

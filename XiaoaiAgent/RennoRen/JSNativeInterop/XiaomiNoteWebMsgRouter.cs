@@ -8,7 +8,7 @@ using RennoRen.JSNativeInterop.Handlers;
 
 namespace RennoRen.JSNativeInterop
 {
-    internal class BratelixNoteWebMsgRouter
+    internal class XiaomiNoteWebMsgRouter
     {
         protected Dictionary<WebMsgHandler, ArrayList> handlers_ = new Dictionary<WebMsgHandler, ArrayList>();
         public virtual void Init()
