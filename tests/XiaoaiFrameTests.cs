@@ -95,7 +95,7 @@ namespace Program.Tests
 
             public void OnClawMessageReceived(string topic, string msg)
             {
-                if (topic == ClawMessageTopic.kElteriaSearchTopic && JsonNode.Parse(msg)!["id"] != null)
+                if (topic == ClawMessageTopic.kXiaoaiSearchTopic && JsonNode.Parse(msg)!["id"] != null)
                 {
                     Posts.Add(msg);
                 }
@@ -123,7 +123,7 @@ namespace Program.Tests
             try
             {
                 long id = XiaoaiHost.NextId();
-                MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kElteriaSearchTopic,
+                MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kXiaoaiSearchTopic,
                     XiaoaiHost.Query(id, "search", new JsonObject { ["text"] = "sigma" }));
 
                 Assert.Equal(new[] { "sigma notes.txt" }, FoundNames(Data(answers.Posts, id)));

@@ -19,7 +19,7 @@ namespace RennoRen
 
         public static readonly string SearchAppName = "ZalsaNo";
 
-        public static readonly string ExeFileNameOfElteriaAgent = "XiaoaiAgent.exe";
+        public static readonly string ExeFileNameOfXiaoaiAgent = "XiaoaiAgent.exe";
 
         public static readonly long PCMgrAppID = 35;
 

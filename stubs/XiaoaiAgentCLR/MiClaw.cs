@@ -9,10 +9,10 @@ namespace XiaoaiAgentCLR
     public static class ClawMessageTopic
     {
         public const string kXiaoaiConversationTopic = "xiaoai/conversation";
-        public const string kElteriaNoteTopic = "xiaoai/note";
-        public const string kElteriaRagTopic = "xiaoai/rag";
-        public const string kElteriaRagCommonTopic = "xiaoai/rag/common";
-        public const string kElteriaSearchTopic = "xiaoai/search";
+        public const string kXiaoaiNoteTopic = "xiaoai/note";
+        public const string kXiaoaiRagTopic = "xiaoai/rag";
+        public const string kXiaoaiRagCommonTopic = "xiaoai/rag/common";
+        public const string kXiaoaiSearchTopic = "xiaoai/search";
     }
 
     public interface MiClawUICLRWrapper

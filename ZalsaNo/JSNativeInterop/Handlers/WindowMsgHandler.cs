@@ -106,7 +106,7 @@ namespace ZalsaNo.JSNativeInterop.Handlers
 
             // Agent主程序 EXE 文件路径
             string appMainDir = GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath);
-            appMainDir += "\\" + AppConsts.ExeFileNameOfElteriaAgent;
+            appMainDir += "\\" + AppConsts.ExeFileNameOfXiaoaiAgent;
 
             int nav_target = 0;
             JsonNode? tarJsonNode;

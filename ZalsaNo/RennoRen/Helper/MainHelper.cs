@@ -65,7 +65,7 @@ namespace RennoRen.Helper
 
             StartupMode_ControlCenter = 2,
 
-            StartupMode_Elteria = 3,
+            StartupMode_Xiaoai = 3,
          
         }
 
@@ -226,7 +226,7 @@ namespace RennoRen.Helper
 
         public void FileSearchForce(string query)
         {
-            TrackEventOfStartupOfAiSearchBar((int)AiSearchBarStartupMode.StartupMode_Elteria);
+            TrackEventOfStartupOfAiSearchBar((int)AiSearchBarStartupMode.StartupMode_Xiaoai);
             ISearchService? mSearchService = IocHelper.Services?.GetService<ISearchService>();;
             var methodName = this.GetType().Name;
             LogHelper.Info(methodName, $"-->{System.Reflection.MethodBase.GetCurrentMethod()?.Name}," +
@@ -583,7 +583,7 @@ namespace RennoRen.Helper
                 {
                     strParamValue = "控制中心";
                 }
-                else if (iStartupModeOfAiSearchBar == (int)AiSearchBarStartupMode.StartupMode_Elteria)
+                else if (iStartupModeOfAiSearchBar == (int)AiSearchBarStartupMode.StartupMode_Xiaoai)
                 {
                     strParamValue = "小爱对话框";
                 }

@@ -21,7 +21,7 @@ namespace XiaoaiAgent.Services.Business.Instance
         protected XiaomiNoteWebMsgRouter web_msg_router_ = null;
         public bool PostWebMessageAsJson(string web_message_as_json)
         {
-            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kElteriaNoteTopic, web_message_as_json);
+            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kXiaoaiNoteTopic, web_message_as_json);
             return true;
         }
         public void Init(CoreWebView2 core_web_view2, CoreWebView2Frame frame)
@@ -45,7 +45,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
         void MiClawUICLRWrapper.OnClawMessageReceived(string topic, string msg)
         {
-            if (topic == ClawMessageTopic.kElteriaNoteTopic)
+            if (topic == ClawMessageTopic.kXiaoaiNoteTopic)
             {
                 Application.Current.Dispatcher.BeginInvoke(() =>
                 {

@@ -35,7 +35,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
         public bool PostWebMessageAsJson(string web_message_as_json)
         {
-            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kElteriaRagTopic, web_message_as_json);
+            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kXiaoaiRagTopic, web_message_as_json);
             return true;            
         }
 
@@ -49,14 +49,14 @@ namespace XiaoaiAgent.Services.Business.Instance
         void MiClawUICLRWrapper.OnClawMessageReceived(string topic, string msg)
         {
             LogHelper.Debug(this.GetType().Name, $"---OnClawMessageReceived, topic: {topic}, query: {msg}");
-            if (topic == ClawMessageTopic.kElteriaRagTopic)
+            if (topic == ClawMessageTopic.kXiaoaiRagTopic)
             {
                 Application.Current.Dispatcher.BeginInvoke(() =>
                 {                    
                     web_msg_router_?.OnMessageReceived(msg);
                 });
             }
-            else if (topic == ClawMessageTopic.kElteriaRagCommonTopic)
+            else if (topic == ClawMessageTopic.kXiaoaiRagCommonTopic)
             {
                 Application.Current.Dispatcher.BeginInvoke(() =>
                 {

@@ -23,7 +23,7 @@ namespace XiaoaiAgent.Services.Business.Instance
         protected AISearchWebMsgRouter web_msg_router_ = null;
         public override bool PostWebMessageAsJson(string web_message_as_json)
         {
-            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kElteriaSearchTopic, web_message_as_json);
+            MiClawBusinessCLRWrapper.GetInstance().NotifyToClaw(ClawMessageTopic.kXiaoaiSearchTopic, web_message_as_json);
             return true;
         }
 
@@ -36,7 +36,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
         void MiClawUICLRWrapper.OnClawMessageReceived(string topic, string msg)
         {
-            if (topic == ClawMessageTopic.kElteriaSearchTopic)
+            if (topic == ClawMessageTopic.kXiaoaiSearchTopic)
             {
                 Application.Current.Dispatcher.BeginInvoke(() =>
                 {

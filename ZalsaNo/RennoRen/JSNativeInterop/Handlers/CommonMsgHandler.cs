@@ -65,7 +65,7 @@ namespace RennoRen.JSNativeInterop.Handlers
         private void OnWindowJump(JsRequest request)
         {
             string strPCMgrPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath, false);
-            strPCMgrPath += "\\app\\" + AppConsts.ExeFileNameOfElteriaAgent;
+            strPCMgrPath += "\\app\\" + AppConsts.ExeFileNameOfXiaoaiAgent;
             int iTargetFlag = 0;
             string strTargetNoteId = "";
             var p = request?.Params;
