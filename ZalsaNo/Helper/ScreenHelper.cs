@@ -4,7 +4,7 @@ using System.Windows;
 using Windows.Win32;
 using Windows.Win32.Foundation;
 
-namespace RalsaRio.Helper
+namespace ZalsaNo.Helper
 {
     public static class ScreenHelper
     {

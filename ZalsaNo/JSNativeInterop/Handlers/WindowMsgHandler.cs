@@ -2,7 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using NativeApiWrapper;
 using System.Text.Json.Nodes;
 using System.Windows;
-using RalsaRio.Helper;
 using ZalsaNo.Helper;
 using RennoRen;
 using RennoRen.Helper;
