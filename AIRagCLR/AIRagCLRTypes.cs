@@ -67,7 +67,6 @@ namespace AIRagCLR
         QS_EMBED_LOADED = 14,
         QS_WAIT_LM_REGEN_BLOB = 15,
         QS_LM_LOADED = 16,
-        kRagAnswerRunSucceed = QS_COMPLETED,
     }
 
     public struct CSRagOperationReq {
@@ -107,7 +106,6 @@ namespace AIRagCLR
     public enum CSServiceStatus : int {
         SS_DBLOADCOMPLETED = 0,
         SS_POSTSERVICESFAILED = 1,
-        kDown = SS_DBLOADCOMPLETED, kError = SS_POSTSERVICESFAILED,
     }
 
     public struct CSStopSessionReq {
@@ -142,14 +140,13 @@ namespace AIRagCLR
         ST_FIRST = 0,
         ST_RE = 1,
         ST_WARMUP = 2,
-        CSST_SUBMIT = ST_FIRST, CSST_RESUBMIT = ST_RE, CSST_INPUT_NOTIFY = ST_WARMUP,
     }
 
     public enum FileType : int {
         FT_FILE = 0,
         FT_URL = 1,
         FT_BASE = 2,
-        kFile = FT_FILE, LocalFile = FT_FILE, HTML = FT_URL, kKnowledge = FT_BASE, KnowledgeBase = FT_BASE, kTemporaryFile = 3,
+        FT_TEMPORARYFILE = 3,
     }
 
     public interface IRagUICLRWrapper {
@@ -179,9 +176,9 @@ namespace AIRagCLR
         OT_DELETEALL = 8,
         OT_COPYALL = 9,
         OT_MOVEALL = 10,
-        AddFile = OT_ADD, RenameFile = OT_RENAME, DeleteFile = OT_DELETE, Delect = OT_DELETE, GetFile = OT_QUERY, Query = OT_QUERY,
-        CopyFile = OT_COPY, MoveFile = OT_MOVE, AddDuplicateFile = OT_REPLACE, CopyDuplicateFile = OT_SAVEALL,
-        DeleteAllFiles = OT_DELETEALL, CopyAllFiles = OT_COPYALL, MoveAllFiles = OT_MOVEALL, DelectHitFile = 11, AuthLevel = 12, kQueryCount = 13,
+        OT_DELETEHITFILE = 11,
+        OT_AUTHLEVEL = 12,
+        OT_QUERYCOUNT = 13,
     }
 
     public enum ParseStatus : int {
@@ -194,8 +191,7 @@ namespace AIRagCLR
         PS_SIZEINVALID = 6,
         PS_TYPEINVALID = 7,
         PS_CONTENTINVALID = 8,
-        Parsing = PS_PARSING, Parsed = PS_SUCCESS, Success = PS_SUCCESS, Failed = PS_FAILED, Error = PS_FAILED, Cancel = PS_PAUSE,
-        BadExt = PS_TYPEINVALID, BadSize = PS_SIZEINVALID, BadBody = PS_CONTENTINVALID, Waiting = 9,
+        PS_WAITING = 9,
     }
 
     public enum SessionOperatorType : int {
@@ -203,7 +199,7 @@ namespace AIRagCLR
         SOT_READ_SESSIONS = 1,
         SOT_DEL_SPECIFIED_SESSION = 2,
         SOT_DEL_ALL_SESSIONS = 3,
-        NewSession = SOT_CREATE_NEW_SESSION, QuerySession = SOT_READ_SESSIONS, GetSessionContext = SOT_READ_SESSIONS,
-        DeleteSession = SOT_DEL_SPECIFIED_SESSION, DeleteAllSession = SOT_DEL_ALL_SESSIONS, QuerySingle = 4, RenameSession = 5,
+        SOT_READ_SINGLE_SESSION = 4,
+        SOT_RENAME_SESSION = 5,
     }
 }

@@ -66,11 +66,8 @@ namespace AISearchCLR {
         kProgress,
         kSignleDone,
         kDone,
-        ES_UNKNOWN = -1,
-        ES_START = kStart,
-        ES_FAIL = -2,
-        ES_TEMPFILE = kSignleDone,
-        ES_SUCCESS = kDone,
+        kUnknown = -1,
+        kFail = -2,
     }
 }
 

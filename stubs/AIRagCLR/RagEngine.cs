@@ -270,9 +270,9 @@ namespace AIRagCLR
                     {
                         if (req.pause && f.status == ParseStatus.PS_PAUSE)
                         {
-                            f.status = ParseStatus.Waiting;
+                            f.status = ParseStatus.PS_WAITING;
                         }
-                        else if (!req.pause && (f.status == ParseStatus.Waiting || f.status == ParseStatus.PS_PARSING))
+                        else if (!req.pause && (f.status == ParseStatus.PS_WAITING || f.status == ParseStatus.PS_PARSING))
                         {
                             f.status = ParseStatus.PS_PAUSE;
                         }
@@ -460,7 +460,7 @@ namespace AIRagCLR
         {
             lock (lock_)
             {
-                if (parsing_ || !Data().kbs.Any(k => k.files.Any(f => f.status == ParseStatus.Waiting)))
+                if (parsing_ || !Data().kbs.Any(k => k.files.Any(f => f.status == ParseStatus.PS_WAITING)))
                 {
                     return;
                 }
@@ -476,7 +476,7 @@ namespace AIRagCLR
                 KbFile file;
                 lock (lock_)
                 {
-                    file = Data().kbs.SelectMany(k => k.files).FirstOrDefault(f => f.status == ParseStatus.Waiting);
+                    file = Data().kbs.SelectMany(k => k.files).FirstOrDefault(f => f.status == ParseStatus.PS_WAITING);
                     if (file == null)
                     {
                         parsing_ = false;
@@ -629,7 +629,7 @@ namespace AIRagCLR
                 kbid = kb.id,
                 createtime = item.createtime != 0 ? item.createtime : source?.createtime ?? Now(),
                 filetype = item.filetype,
-                status = source == null || source.status == ParseStatus.PS_PARSING ? ParseStatus.Waiting : source.status,
+                status = source == null || source.status == ParseStatus.PS_PARSING ? ParseStatus.PS_WAITING : source.status,
                 text = source?.text,
             };
             kb.files.RemoveAll(f => f.id == file.id);
@@ -681,7 +681,7 @@ namespace AIRagCLR
                 {
                     string file = StoreFile();
                     store_ = File.Exists(file) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(file), jsonOptions_) ?? new Store() : new Store();
-                    store_.kbs.SelectMany(k => k.files).Where(f => f.status == ParseStatus.PS_PARSING).ToList().ForEach(f => f.status = ParseStatus.Waiting);
+                    store_.kbs.SelectMany(k => k.files).Where(f => f.status == ParseStatus.PS_PARSING).ToList().ForEach(f => f.status = ParseStatus.PS_WAITING);
                     loadFailed_ = false;
                 }
                 catch (Exception)

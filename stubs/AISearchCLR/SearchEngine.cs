@@ -301,8 +301,8 @@ namespace AISearchCLR
         {
             Task.Run(() =>
             {
-                Notify(ui => ui.OnExtraZipFile(new ExtraZipFileInfo { state = ExtractState.ES_START, path = zipPath }));
-                var info = new ExtraZipFileInfo { state = ExtractState.ES_FAIL, path = zipPath };
+                Notify(ui => ui.OnExtraZipFile(new ExtraZipFileInfo { state = ExtractState.kStart, path = zipPath }));
+                var info = new ExtraZipFileInfo { state = ExtractState.kFail, path = zipPath };
                 try
                 {
                     using var archive = ZipFile.OpenRead(zipPath);
@@ -310,7 +310,7 @@ namespace AISearchCLR
                     string target = Path.GetFullPath(Path.Combine(extractDir, entry.FullName));
                     Directory.CreateDirectory(Path.GetDirectoryName(target)!);
                     entry.ExtractToFile(target, true);
-                    info = new ExtraZipFileInfo { state = ExtractState.ES_SUCCESS, path = target, total_bytes = (ulong)entry.Length, process_bytes = (ulong)entry.Length };
+                    info = new ExtraZipFileInfo { state = ExtractState.kDone, path = target, total_bytes = (ulong)entry.Length, process_bytes = (ulong)entry.Length };
                 }
                 catch (Exception)
                 {
@@ -323,12 +323,12 @@ namespace AISearchCLR
         {
             Task.Run(() =>
             {
-                var info = new ExtraZipFileInfo { state = ExtractState.ES_FAIL, path = zipPath };
+                var info = new ExtraZipFileInfo { state = ExtractState.kFail, path = zipPath };
                 try
                 {
                     string target = Path.Combine(Path.GetTempPath(), "ZipExtraTemp", Path.GetFileNameWithoutExtension(zipPath));
                     ZipFile.ExtractToDirectory(zipPath, target, true);
-                    info = new ExtraZipFileInfo { state = ExtractState.ES_SUCCESS, path = target };
+                    info = new ExtraZipFileInfo { state = ExtractState.kDone, path = target };
                 }
                 catch (Exception)
                 {

@@ -415,7 +415,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 sessionId = "",
                 queId = "",
                 ansId = "",
-                submit_type = CSSubmitType.CSST_INPUT_NOTIFY
+                submit_type = CSSubmitType.ST_WARMUP
             };
             SendMsgToService(req);
         }
@@ -499,9 +499,9 @@ namespace RennoRen.JSNativeInterop.Handlers
                 {
                     msgid = msg.Id,
                     srckbid = "",
-                    opttype = OperationType.AddFile,
+                    opttype = OperationType.OT_ADD,
                     kbinfo = [new KBInfo { id = kbid, name = kbname ,
-                        filetype = FileType.KnowledgeBase,createtime = DateTimeOffset.UtcNow.ToUnixTimeSeconds()} ]
+                        filetype = FileType.FT_BASE,createtime = DateTimeOffset.UtcNow.ToUnixTimeSeconds()} ]
                 };
                 SendMsgToService(req);
             }
@@ -559,7 +559,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.DeleteFile,
+                opttype = OperationType.OT_DELETE,
                 kbinfo = new List<KBInfo>()
             };
             if (jsonArray != null)
@@ -568,7 +568,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                     KBInfo kb = new()
                     {
                         id = id?.ToString(),
-                        filetype = FileType.KnowledgeBase
+                        filetype = FileType.FT_BASE
                     };
                     req.kbinfo.Add(kb);
 
@@ -608,8 +608,8 @@ namespace RennoRen.JSNativeInterop.Handlers
                 {
                     msgid = msg.Id,
                     srckbid = "",
-                    opttype = OperationType.RenameFile,
-                    kbinfo = [new KBInfo { id = id, name = name, createtime = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), filetype = FileType.KnowledgeBase } ]
+                    opttype = OperationType.OT_RENAME,
+                    kbinfo = [new KBInfo { id = id, name = name, createtime = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), filetype = FileType.FT_BASE } ]
                 };
                 SendMsgToService(req);
             }
@@ -689,13 +689,13 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.GetFile,
+                opttype = OperationType.OT_QUERY,
                 pageindex = 0,
                 pagesize = 1000,
-                kbinfo = [new KBInfo() { filetype = FileType.KnowledgeBase, } ]
+                kbinfo = [new KBInfo() { filetype = FileType.FT_BASE, } ]
             };
             LogHelper.Info(GetType().Name,
-                $"-->{MethodInfo.GetCurrentMethod()?.Name} :MsgId: {msg.Id},OptType: {req.opttype},InfoType:{FileType.KnowledgeBase}", "OnGetKnowledgebaseList", 567);
+                $"-->{MethodInfo.GetCurrentMethod()?.Name} :MsgId: {msg.Id},OptType: {req.opttype},InfoType:{FileType.FT_BASE}", "OnGetKnowledgebaseList", 567);
 
             SendMsgToService(req);
         }
@@ -837,7 +837,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                     }
                     fileList_.name = file.Name;
                     // 网页类型：名称作为路径，并移除扩展名
-                    if (fileType == FileType.HTML)
+                    if (fileType == FileType.FT_URL)
                     {
                         fileList_.path = file.Name;
                         fileList_.name = RemoveUrlExtention(file.Name);
@@ -882,12 +882,12 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.AddFile,
+                opttype = OperationType.OT_ADD,
                 kbinfo = []
             };
             if (sItems!=null && kbid != null)
             {
-                ConvertFileInfoToKbInfo(sItems, req.kbinfo, kbid, FileType.LocalFile,ParseStatus.Parsing,false);
+                ConvertFileInfoToKbInfo(sItems, req.kbinfo, kbid, FileType.FT_FILE,ParseStatus.PS_PARSING,false);
                 // 构建并发送添加文件请求
                 SendMsgToService(req);
             }
@@ -1006,14 +1006,14 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.AddFile,
+                opttype = OperationType.OT_ADD,
                 kbinfo = []
             };
 
 
             if (sItems != null &&kbid!=null)
             {
-                ConvertFileInfoToKbInfo(sItems, req.kbinfo, kbid, FileType.HTML,ParseStatus.Parsing,false);
+                ConvertFileInfoToKbInfo(sItems, req.kbinfo, kbid, FileType.FT_URL,ParseStatus.PS_PARSING,false);
                 // 构建并发送添加URL请求
                 SendMsgToService(req);
             }
@@ -1096,14 +1096,14 @@ namespace RennoRen.JSNativeInterop.Handlers
                 srckbid = "",
                 // 现在仅考虑添加文件和复制文件两种情况
                 opttype = (optType != null && optType == "0")
-                    ? OperationType.AddDuplicateFile
-                    : OperationType.CopyDuplicateFile,
+                    ? OperationType.OT_REPLACE
+                    : OperationType.OT_SAVEALL,
                 kbinfo = []
             };
 
             if (sItems != null && kbid != null)
             {
-                ConvertFileInfoToKbInfo(sItems, req.kbinfo, kbid, FileType.LocalFile,ParseStatus.Parsing,false);
+                ConvertFileInfoToKbInfo(sItems, req.kbinfo, kbid, FileType.FT_FILE,ParseStatus.PS_PARSING,false);
                 // 构建并发送重名文件处理请求
                 SendMsgToService(req);
             }
@@ -1148,19 +1148,19 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.DeleteFile
+                opttype = OperationType.OT_DELETE
             };
 
             req.srckbid = "";
             if (sItems == "[]")
             {
-                req.opttype = OperationType.DeleteAllFiles;
+                req.opttype = OperationType.OT_DELETEALL;
                 req.srckbid = kbid;
             }
 
             req.kbinfo = [];
             // 构建并发送删除文件请求
-            ConvertFileInfoToKbInfo(sItems, req.kbinfo,kbid, FileType.LocalFile, ParseStatus.Parsed, false);
+            ConvertFileInfoToKbInfo(sItems, req.kbinfo,kbid, FileType.FT_FILE, ParseStatus.PS_SUCCESS, false);
             SendMsgToService(req);
         }
 
@@ -1225,12 +1225,12 @@ namespace RennoRen.JSNativeInterop.Handlers
             CSRagOperationReq req = new()
             {
                 msgid = msg.Id,
-                opttype = OperationType.CopyFile,
+                opttype = OperationType.OT_COPY,
                 srckbid = ""
             };
             if (sItems == "[]")
             {
-                req.opttype = OperationType.CopyAllFiles;
+                req.opttype = OperationType.OT_COPYALL;
                 req.srckbid = srcId;
                 req.kbinfo = [];
                 foreach (string dist in dists)
@@ -1239,9 +1239,9 @@ namespace RennoRen.JSNativeInterop.Handlers
                     {
                         id = "",
                         format = "",
-                        status = ParseStatus.Parsed,
+                        status = ParseStatus.PS_SUCCESS,
                         createtime = (long)0,
-                        filetype = FileType.LocalFile,
+                        filetype = FileType.FT_FILE,
                         kbid = dist
                     };
                     req.kbinfo?.Add(kbinfo);
@@ -1252,7 +1252,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 req.kbinfo = [];
                 foreach (string dist in dists)
                 {
-                    ConvertFileInfoToKbInfo(sItems, req.kbinfo, dist,FileType.LocalFile,ParseStatus.Parsed,true);
+                    ConvertFileInfoToKbInfo(sItems, req.kbinfo, dist,FileType.FT_FILE,ParseStatus.PS_SUCCESS,true);
                 }
             }
                 // 构建并发送复制文件请求
@@ -1320,12 +1320,12 @@ namespace RennoRen.JSNativeInterop.Handlers
             CSRagOperationReq req = new()
             {
                 msgid = msg.Id,
-                opttype = OperationType.MoveFile,
+                opttype = OperationType.OT_MOVE,
                 srckbid = ""
             };
             if (sItems == "[]")
             {
-                req.opttype = OperationType.MoveAllFiles;
+                req.opttype = OperationType.OT_MOVEALL;
                 req.srckbid = srcId;
                 req.kbinfo = [];
                 foreach (string dist in dists)
@@ -1334,9 +1334,9 @@ namespace RennoRen.JSNativeInterop.Handlers
                     {
                         id = "",
                         format = "",
-                        status = ParseStatus.Parsed,
+                        status = ParseStatus.PS_SUCCESS,
                         createtime = (long)0,
-                        filetype = FileType.LocalFile,
+                        filetype = FileType.FT_FILE,
                         kbid = dist
                     };
                     req.kbinfo?.Add(kbinfo);
@@ -1347,7 +1347,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 req.kbinfo = [];
                 foreach (string dist in dists)
                 {
-                    ConvertFileInfoToKbInfo(sItems, req.kbinfo, dist,FileType.LocalFile,ParseStatus.Parsed,false);
+                    ConvertFileInfoToKbInfo(sItems, req.kbinfo, dist,FileType.FT_FILE,ParseStatus.PS_SUCCESS,false);
                 }
                 HandleDuplicateIdInList(req.kbinfo);
             }
@@ -1423,9 +1423,9 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.RenameFile,
+                opttype = OperationType.OT_RENAME,
                 kbinfo = [new KBInfo { id = fileInfo.Id, path = fileInfo.Path, format = fileInfo.Format, createtime = fileInfo.CreateTime,
-                    name = newName,kbid = kbid, status = ParseStatus.Parsed,filetype = FileType.LocalFile} ]
+                    name = newName,kbid = kbid, status = ParseStatus.PS_SUCCESS,filetype = FileType.FT_FILE} ]
             };
             SendMsgToService(req);
         }
@@ -1455,7 +1455,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             {
                 msgid = msg.Id,
                 srckbid = "",
-                opttype = OperationType.GetFile
+                opttype = OperationType.OT_QUERY
             };
             KBInfo kbinfo = new();
             req.pagesize = 20;
@@ -1465,15 +1465,15 @@ namespace RennoRen.JSNativeInterop.Handlers
             if (type == "1")
             {
                 req.pageindex = 0;
-                kbinfo.status = ParseStatus.Parsing;
+                kbinfo.status = ParseStatus.PS_PARSING;
             }
             else if (type == "0")
             {
                 req.pageindex = (int)ipageIndex;
-                kbinfo.status = ParseStatus.Parsed;
+                kbinfo.status = ParseStatus.PS_SUCCESS;
             }
             kbinfo.id = kbid;
-            kbinfo.filetype = FileType.LocalFile;
+            kbinfo.filetype = FileType.FT_FILE;
             req.kbinfo = [];
             req.kbinfo.Add(kbinfo);
             LogHelper.Info(GetType().Name,
@@ -1540,7 +1540,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 sessionId = sessionId,
                 queId = queId,
                 ansId = ansId,
-                submit_type = (reQues != null && (bool)reQues) ?  CSSubmitType.CSST_RESUBMIT : CSSubmitType.CSST_SUBMIT
+                submit_type = (reQues != null && (bool)reQues) ?  CSSubmitType.ST_RE : CSSubmitType.ST_FIRST
             };
             // 发送回答为答案处理中状态回调
             SendAnswerIngStatus(req);
@@ -1596,7 +1596,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 msgid = msg.Id,
                 id = id,
                 sessionId = sessionId,
-                optType = SessionOperatorType.DeleteSession,
+                optType = SessionOperatorType.SOT_DEL_SPECIFIED_SESSION,
                 pageindex = 0,
                 pagesize = 0
             };
@@ -1622,7 +1622,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 msgid = msg.Id,
                 id = id,
                 sessionId = "",
-                optType = SessionOperatorType.GetSessionContext,
+                optType = SessionOperatorType.SOT_READ_SESSIONS,
                 pageindex = int.TryParse(pageIndex, out int result) ? result : 0,
                 pagesize = -1
             };
@@ -1646,7 +1646,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 msgid = msg.Id,
                 id = id,
                 sessionId = sessionId,
-                optType = SessionOperatorType.NewSession,
+                optType = SessionOperatorType.SOT_CREATE_NEW_SESSION,
                 pageindex = 1,
                 pagesize = 10
             };
@@ -1690,7 +1690,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 msgid = msg.Id,
                 id = id,
                 sessionId = "",
-                optType = SessionOperatorType.DeleteAllSession,
+                optType = SessionOperatorType.SOT_DEL_ALL_SESSIONS,
                 pageindex = 1,
                 pagesize = -1
             };

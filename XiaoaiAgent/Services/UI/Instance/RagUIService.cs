@@ -20,7 +20,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         private const string kThinkStart_ = "<think>";
         private const string kTinkEnd_ = "</think>";
         private bool has_thinkend_;
-        private CSServiceStatus serviceStatus_ = CSServiceStatus.kError;
+        private CSServiceStatus serviceStatus_ = CSServiceStatus.SS_POSTSERVICESFAILED;
         private bool accountStatus_ = false;
         private bool webViewLoadStatus_ = false;
 
@@ -49,19 +49,19 @@ namespace XiaoaiAgent.Services.UI.Instance
             string parseStatus = "";
             switch (status)
             {
-                case ParseStatus.Parsing:
+                case ParseStatus.PS_PARSING:
                     parseStatus = "0";
                     break;
-                case ParseStatus.Error:
+                case ParseStatus.PS_FAILED:
                     parseStatus = "3";
                     break;
-                case ParseStatus.Waiting:
+                case ParseStatus.PS_WAITING:
                     parseStatus = "1";
                     break;
-                case ParseStatus.Success:
+                case ParseStatus.PS_SUCCESS:
                     parseStatus = "3";//成功了 web 不做处理，只在系统托盘做提示
                     break;
-                case ParseStatus.Cancel:
+                case ParseStatus.PS_PAUSE:
                     parseStatus = "2";
                     break;
             }
@@ -78,13 +78,13 @@ namespace XiaoaiAgent.Services.UI.Instance
             {
                 switch (res.opttype)
                 {
-                    case OperationType.AddFile://由于上传后需要马上返回这个文档id所以将file冗余在知识库下
+                    case OperationType.OT_ADD://由于上传后需要马上返回这个文档id所以将file冗余在知识库下
                         {
                             JsonArray files = new JsonArray();
                             string knowledgeId = "";
                             foreach (var kbinfo in res.kbinfo)
                             {
-                                if (kbinfo != null && kbinfo.filetype == FileType.kFile)
+                                if (kbinfo != null && kbinfo.filetype == FileType.FT_FILE)
                                 {
                                     //file
                                     files?.Add(new JsonObject()
@@ -97,7 +97,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                                     });
                                     knowledgeId = kbinfo.kbid;
                                 }
-                                else if (kbinfo != null && kbinfo.filetype == FileType.kKnowledge)
+                                else if (kbinfo != null && kbinfo.filetype == FileType.FT_BASE)
                                 {
                                     //knowledge
                                     files?.Add(new JsonObject()
@@ -114,14 +114,14 @@ namespace XiaoaiAgent.Services.UI.Instance
                             result["itemList"] = files;
                         }
                         break;
-                    case OperationType.Delect:
-                    case OperationType.DelectHitFile:
-                    case OperationType.AuthLevel:
-                    case OperationType.kQueryCount:
+                    case OperationType.OT_DELETE:
+                    case OperationType.OT_DELETEHITFILE:
+                    case OperationType.OT_AUTHLEVEL:
+                    case OperationType.OT_QUERYCOUNT:
                         SortedDictionary<string, List<KBInfo>> map = new SortedDictionary<string, List<KBInfo>>();
                         foreach (var kbinfo in res.kbinfo)
                         {
-                            if (kbinfo != null && kbinfo.filetype == FileType.kFile)
+                            if (kbinfo != null && kbinfo.filetype == FileType.FT_FILE)
                             {
                                 //file
                                 if (!map.ContainsKey(kbinfo.kbid))
@@ -155,56 +155,56 @@ namespace XiaoaiAgent.Services.UI.Instance
                         }
                         result["itemList"] = knowledges;
                         break;
-                    case OperationType.Query:
+                    case OperationType.OT_QUERY:
                         string knowledgeId1 = "";
-                        FileType type1 = FileType.kFile;
+                        FileType type1 = FileType.FT_FILE;
                         JsonArray files1 = new JsonArray();
                         foreach (var kbinfo in res.kbinfo)
                         {
-                            if (kbinfo != null && (kbinfo.filetype == FileType.kFile || kbinfo.filetype == FileType.kTemporaryFile))
+                            if (kbinfo != null && (kbinfo.filetype == FileType.FT_FILE || kbinfo.filetype == FileType.FT_TEMPORARYFILE))
                             {
                                 string statusStr = "";
                                 string failStr = "";
-                                if (kbinfo.status == ParseStatus.Parsing)
+                                if (kbinfo.status == ParseStatus.PS_PARSING)
                                 {
                                     //文件解析中
                                     statusStr = "0";
                                     failStr = "";
                                 }
-                                else if (kbinfo.status == ParseStatus.Waiting)
+                                else if (kbinfo.status == ParseStatus.PS_WAITING)
                                 {
                                     //文件排队中
                                     statusStr = "1";
                                     failStr = "";
                                 }
-                                else if (kbinfo.status == ParseStatus.Cancel)
+                                else if (kbinfo.status == ParseStatus.PS_PAUSE)
                                 {
                                     //文件暂停
                                     statusStr = "2";
                                     failStr = "";
                                 }
-                                else if (kbinfo.status == ParseStatus.BadExt)
+                                else if (kbinfo.status == ParseStatus.PS_TYPEINVALID)
                                 {
                                     //文件类型不支持
                                     statusStr = "3";
                                     failStr = "0";
 
                                 }
-                                else if (kbinfo.status == ParseStatus.BadSize)
+                                else if (kbinfo.status == ParseStatus.PS_SIZEINVALID)
                                 {
                                     //文件大小超出限制
                                     statusStr = "3";
                                     failStr = "1";
 
                                 }
-                                else if (kbinfo.status == ParseStatus.BadBody)
+                                else if (kbinfo.status == ParseStatus.PS_CONTENTINVALID)
                                 {
                                     //文件内容不符合规定
                                     statusStr = "3";
                                     failStr = "2";
 
                                 }
-                                else if (kbinfo.status == ParseStatus.Failed)
+                                else if (kbinfo.status == ParseStatus.PS_FAILED)
                                 {
                                     //文件解析失败
                                     statusStr = "3";
@@ -225,10 +225,10 @@ namespace XiaoaiAgent.Services.UI.Instance
                                 knowledgeId1 = kbinfo.kbid;
                                 result["itemList"] = files1;
                             }
-                            else if (kbinfo != null && kbinfo.filetype == FileType.kKnowledge)
+                            else if (kbinfo != null && kbinfo.filetype == FileType.FT_BASE)
                             {
                                 //knowledge
-                                type1 = FileType.kKnowledge;
+                                type1 = FileType.FT_BASE;
                                 files1?.Add(new JsonObject()
                                 {
                                     ["id"] = kbinfo.id,
@@ -237,7 +237,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                                 });
                             }
                         }
-                        if (type1 == FileType.kFile)
+                        if (type1 == FileType.FT_FILE)
                         {
                             result["id"] = knowledgeId1;
                             if (res.pageindex == 0)
@@ -319,7 +319,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             var data = "";
             switch (res.optType)
             {
-                case SessionOperatorType.QuerySession:
+                case SessionOperatorType.SOT_READ_SESSIONS:
                     //直接透传
                     data = RagSessionContextHandler.HandleSessionContext(res.msgid, res.sessionContext);
                     if (data != null && data != "")
@@ -338,10 +338,10 @@ namespace XiaoaiAgent.Services.UI.Instance
                         SendWebMessage(res.msgid, result);
                     }
                     break;
-                case SessionOperatorType.QuerySingle:
-                case SessionOperatorType.DeleteSession:
-                case SessionOperatorType.DeleteAllSession:
-                case SessionOperatorType.RenameSession:
+                case SessionOperatorType.SOT_READ_SINGLE_SESSION:
+                case SessionOperatorType.SOT_DEL_SPECIFIED_SESSION:
+                case SessionOperatorType.SOT_DEL_ALL_SESSIONS:
+                case SessionOperatorType.SOT_RENAME_SESSION:
                     {
                         JsonObject result = new JsonObject
                         {
@@ -433,7 +433,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             }
 
             //4 检查状态码 是否已经思考完成了（数据已经没有思考状态了）
-            if (status == CSQuestionStatus.kRagAnswerRunSucceed)
+            if (status == CSQuestionStatus.QS_COMPLETED)
             {
                 this.is_thinking_status_ = false;
             }
@@ -555,7 +555,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             };
             var data = new JsonObject();
             msg["data"] = data;
-            if (serviceStatus_ == CSServiceStatus.kError)
+            if (serviceStatus_ == CSServiceStatus.SS_POSTSERVICESFAILED)
             {
                 data["service_state"] = "1";
                 data["message"] = "服务端异常";
@@ -563,7 +563,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 SendWebMessage(0, msg);
                 return;
             }
-            else if (serviceStatus_ == CSServiceStatus.kDown && accountStatus_ && webViewLoadStatus_)
+            else if (serviceStatus_ == CSServiceStatus.SS_DBLOADCOMPLETED && accountStatus_ && webViewLoadStatus_)
             {
                 data["service_state"] = "0";
                 data["message"] = "success";

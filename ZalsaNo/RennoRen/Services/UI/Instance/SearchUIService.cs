@@ -299,14 +299,14 @@ namespace RennoRen.Services.UI.Instance
 
             switch (info.state)
             {
-                case ExtractState.ES_UNKNOWN:
-                case ExtractState.ES_START:
-                case ExtractState.ES_FAIL:
-                case ExtractState.ES_TEMPFILE:
+                case ExtractState.kUnknown:
+                case ExtractState.kStart:
+                case ExtractState.kFail:
+                case ExtractState.kSignleDone:
                     {
                         break;
                     }
-                case ExtractState.ES_SUCCESS:
+                case ExtractState.kDone:
                     {
                         string path = info.path;
                         var fileoperaterService = IocHelper.Services?.GetService<IFileOperatorService>();
