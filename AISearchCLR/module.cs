@@ -168,10 +168,10 @@ internal partial class Module1 {
         *(sbyte**)self = (sbyte*)huw(_size);
         return self;
     }
-    internal static unsafe ixvelin.DeviceInfo* ReadDeviceInfoPointer(std.vq* self) {
-        return *(ixvelin.DeviceInfo**)self;
+    internal static unsafe NativeSearch.DeviceInfo* ReadDeviceInfoPointer(std.vq* self) {
+        return *(NativeSearch.DeviceInfo**)self;
     }
-    internal static unsafe ixvelin.DeviceInfo* PassThroughDeviceInfo(ixvelin.DeviceInfo* _Ptr) {
+    internal static unsafe NativeSearch.DeviceInfo* PassThroughDeviceInfo(NativeSearch.DeviceInfo* _Ptr) {
         return _Ptr;
     }
     internal static unsafe void* PlacementNew(ulong size, void* _Where, f.__clr_placement_new_t tag) {
@@ -292,28 +292,28 @@ internal partial class Module1 {
     internal static unsafe _Mtx_internal_imp_t* CastToMtxInternal(std._Mutex_base* self) {
         return (_Mtx_internal_imp_t*)self;
     }
-    internal static unsafe void InvokePrepareCallback(AISearchCLR.NativeHandles.QueryHandle* self, ixvelin.MigrationPrepareRes* res) {
+    internal static unsafe void InvokePrepareCallback(AISearchCLR.NativeHandles.QueryHandle* self, NativeSearch.MigrationPrepareRes* res) {
         hcp(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.QueryHandle* AssignPrepareBridge(AISearchCLR.NativeHandles.QueryHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
-    internal static unsafe void InvokeProgressCallback(AISearchCLR.NativeHandles.SearchHandle* self, ixvelin.MigrationProgressRes* res) {
+    internal static unsafe void InvokeProgressCallback(AISearchCLR.NativeHandles.SearchHandle* self, NativeSearch.MigrationProgressRes* res) {
         hcq(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.SearchHandle* AssignProgressBridge(AISearchCLR.NativeHandles.SearchHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
-    internal static unsafe void InvokeResultCallback(AISearchCLR.NativeHandles.CallbackHandle* self, ixvelin.MigrationResultRes* res) {
+    internal static unsafe void InvokeResultCallback(AISearchCLR.NativeHandles.CallbackHandle* self, NativeSearch.MigrationResultRes* res) {
         hcr(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* AssignResultBridge(AISearchCLR.NativeHandles.CallbackHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
-    internal static unsafe void InvokeQueryCallback(AISearchCLR.NativeHandles.IndexHandle* self, ixvelin.MigrationQueryRes* res) {
+    internal static unsafe void InvokeQueryCallback(AISearchCLR.NativeHandles.IndexHandle* self, NativeSearch.MigrationQueryRes* res) {
         hcs(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.IndexHandle* AssignQueryBridge(AISearchCLR.NativeHandles.IndexHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
@@ -336,15 +336,15 @@ internal partial class Module1 {
         hci((std._Mutex_base*)self, 0);
         return self;
     }
-    internal static unsafe ixvelin.MigrationStartParam* ResetStartParam(ixvelin.MigrationStartParam* self) {
+    internal static unsafe NativeSearch.MigrationStartParam* ResetStartParam(NativeSearch.MigrationStartParam* self) {
         ffk((std.cu*)self);
         return self;
     }
-    internal static unsafe ixvelin.MigrationCancelParam* ResetCancelParam(ixvelin.MigrationCancelParam* self) {
+    internal static unsafe NativeSearch.MigrationCancelParam* ResetCancelParam(NativeSearch.MigrationCancelParam* self) {
         ffk((std.cu*)self);
         return self;
     }
-    internal static unsafe void ResetQueryParam(ixvelin.MigrationQueryParam* self) {
+    internal static unsafe void ResetQueryParam(NativeSearch.MigrationQueryParam* self) {
         fpn((std.nl*)self);
     }
     internal static unsafe void DestroyAbtHandle(std.abt* self) {
@@ -396,8 +396,8 @@ internal partial class Module1 {
         hcj((std._Mutex_base*)_Mtx);
         return self;
     }
-    internal static unsafe ixvelin.MigrationPrepareItem* GetPrepareItemAt(std.abz* self, ulong _Pos) {
-        return (ixvelin.MigrationPrepareItem*)(*(byte**)self + _Pos * 88uL);
+    internal static unsafe NativeSearch.MigrationPrepareItem* GetPrepareItemAt(std.abz* self, ulong _Pos) {
+        return (NativeSearch.MigrationPrepareItem*)(*(byte**)self + _Pos * 88uL);
     }
     internal static unsafe void SetNlValue(std.nl* self, uint* _Val) {
         hfr(self, _Val);
@@ -471,10 +471,10 @@ internal partial class Module1 {
     internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorPtr(AISearchCLR.NativeHandles.IndexHandle* _Val) {
         return _Val;
     }
-    internal static unsafe ixvelin.MigrationQueryRes* PassThroughQueryResult(ixvelin.MigrationQueryRes* _Arg) {
+    internal static unsafe NativeSearch.MigrationQueryRes* PassThroughQueryResult(NativeSearch.MigrationQueryRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignQueryResult(AISearchCLR.NativeHandles.IndexHandle* _Obj, ixvelin.MigrationQueryRes* _Arg1) {
+    internal static unsafe void AssignQueryResult(AISearchCLR.NativeHandles.IndexHandle* _Obj, NativeSearch.MigrationQueryRes* _Arg1) {
         hcs(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorRef(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
@@ -483,10 +483,10 @@ internal partial class Module1 {
     internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorPtr(AISearchCLR.NativeHandles.CallbackHandle* _Val) {
         return _Val;
     }
-    internal static unsafe ixvelin.MigrationResultRes* PassThroughResultResult(ixvelin.MigrationResultRes* _Arg) {
+    internal static unsafe NativeSearch.MigrationResultRes* PassThroughResultResult(NativeSearch.MigrationResultRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignResultResult(AISearchCLR.NativeHandles.CallbackHandle* _Obj, ixvelin.MigrationResultRes* _Arg1) {
+    internal static unsafe void AssignResultResult(AISearchCLR.NativeHandles.CallbackHandle* _Obj, NativeSearch.MigrationResultRes* _Arg1) {
         hcr(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorRef(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
@@ -495,10 +495,10 @@ internal partial class Module1 {
     internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorPtr(AISearchCLR.NativeHandles.SearchHandle* _Val) {
         return _Val;
     }
-    internal static unsafe ixvelin.MigrationProgressRes* PassThroughProgressResult(ixvelin.MigrationProgressRes* _Arg) {
+    internal static unsafe NativeSearch.MigrationProgressRes* PassThroughProgressResult(NativeSearch.MigrationProgressRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignProgressResult(AISearchCLR.NativeHandles.SearchHandle* _Obj, ixvelin.MigrationProgressRes* _Arg1) {
+    internal static unsafe void AssignProgressResult(AISearchCLR.NativeHandles.SearchHandle* _Obj, NativeSearch.MigrationProgressRes* _Arg1) {
         hcq(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorRef(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
@@ -507,10 +507,10 @@ internal partial class Module1 {
     internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorPtr(AISearchCLR.NativeHandles.QueryHandle* _Val) {
         return _Val;
     }
-    internal static unsafe ixvelin.MigrationPrepareRes* PassThroughPrepareResult(ixvelin.MigrationPrepareRes* _Arg) {
+    internal static unsafe NativeSearch.MigrationPrepareRes* PassThroughPrepareResult(NativeSearch.MigrationPrepareRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignPrepareResult(AISearchCLR.NativeHandles.QueryHandle* _Obj, ixvelin.MigrationPrepareRes* _Arg1) {
+    internal static unsafe void AssignPrepareResult(AISearchCLR.NativeHandles.QueryHandle* _Obj, NativeSearch.MigrationPrepareRes* _Arg1) {
         hcp(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorRef(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
@@ -563,7 +563,7 @@ internal partial class Module1 {
     internal static unsafe void* PlacementNew(ulong size, void* _Where, o.__clr_placement_new_t tag) {
         return _Where;
     }
-    internal static unsafe void NotifySearchServiceStatus(AISearchCLR.SearchUI* self, ixvelin.SearchServiceStatus status) {
+    internal static unsafe void NotifySearchServiceStatus(AISearchCLR.SearchUI* self, NativeSearch.SearchServiceStatus status) {
         System.Collections.Generic.List<AISearchCLR.SearchUICLRWrapper> wrappers = AISearchCLR.SearchBusinessCLRWrapper.GetInstance().GetCSUI();
         for (int i = 0; i < wrappers.Count; ++i) {
             wrappers[i].OnServiceStatus((AISearchCLR.SearchServiceStatus)status);
@@ -589,8 +589,8 @@ internal partial class Module1 {
         *(byte**)self = *(byte**)self + 88;
         return self;
     }
-    internal static unsafe ixvelin.ZipHighlight* DereferenceZipHighlight(std.acu* self) {
-        return *(ixvelin.ZipHighlight**)self;
+    internal static unsafe NativeSearch.ZipHighlight* DereferenceZipHighlight(std.acu* self) {
+        return *(NativeSearch.ZipHighlight**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool DocHighlightIteratorEquals(std.acv* self, std.acv* _Right) {
@@ -600,8 +600,8 @@ internal partial class Module1 {
         *(byte**)self = *(byte**)self + 112;
         return self;
     }
-    internal static unsafe ixvelin.DocHighlight* DereferenceDocHighlight(std.acv* self) {
-        return *(ixvelin.DocHighlight**)self;
+    internal static unsafe NativeSearch.DocHighlight* DereferenceDocHighlight(std.acv* self) {
+        return *(NativeSearch.DocHighlight**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool MediaHighlightIteratorEquals(std.acw* self, std.acw* _Right) {
@@ -611,8 +611,8 @@ internal partial class Module1 {
         *(byte**)self = *(byte**)self + 64;
         return self;
     }
-    internal static unsafe ixvelin.MediaHighlight* DereferenceMediaHighlight(std.acw* self) {
-        return *(ixvelin.MediaHighlight**)self;
+    internal static unsafe NativeSearch.MediaHighlight* DereferenceMediaHighlight(std.acw* self) {
+        return *(NativeSearch.MediaHighlight**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool SearchFileInfoIteratorEquals(std.acx* self, std.acx* _Right) {
@@ -622,8 +622,8 @@ internal partial class Module1 {
         *(byte**)self = *(byte**)self + 288;
         return self;
     }
-    internal static unsafe ixvelin.SearchFileInfo* DereferenceSearchFileInfo(std.acx* self) {
-        return *(ixvelin.SearchFileInfo**)self;
+    internal static unsafe NativeSearch.SearchFileInfo* DereferenceSearchFileInfo(std.acx* self) {
+        return *(NativeSearch.SearchFileInfo**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool SearchFileClusterIteratorEquals(std.acy* self, std.acy* _Right) {
@@ -633,8 +633,8 @@ internal partial class Module1 {
         *(byte**)self = *(byte**)self + 32;
         return self;
     }
-    internal static unsafe ixvelin.SearchFileCluster* DereferenceSearchFileCluster(std.acy* self) {
-        return *(ixvelin.SearchFileCluster**)self;
+    internal static unsafe NativeSearch.SearchFileCluster* DereferenceSearchFileCluster(std.acy* self) {
+        return *(NativeSearch.SearchFileCluster**)self;
     }
     internal static unsafe std.acu* CopyZipHighlightIterator(std.acz* self, std.acu* target) {
         *(void**)target = *(void**)self;
@@ -669,32 +669,32 @@ internal partial class Module1 {
     internal static unsafe void DestroyIteratorAdapter(std.adg* self) {
         hlf(self);
     }
-    internal static unsafe std.adf* ConstructSearchFileIterator(std.adf* self, ixvelin.SearchFileInfo* fileInfo, std._Container_base0* container) {
-        *(ixvelin.SearchFileInfo**)self = fileInfo;
+    internal static unsafe std.adf* ConstructSearchFileIterator(std.adf* self, NativeSearch.SearchFileInfo* fileInfo, std._Container_base0* container) {
+        *(NativeSearch.SearchFileInfo**)self = fileInfo;
         return self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool ZipHighlightIteratorNotEquals(std.acu* self, std.acu* _Right) {
         return *(void**)self == *(void**)_Right;
     }
-    internal static unsafe std.acu* ConstructZipHighlightIterator(std.acu* self, ixvelin.ZipHighlight* _Parg, std._Container_base0* _Pvector) {
-        *(ixvelin.ZipHighlight**)self = _Parg;
+    internal static unsafe std.acu* ConstructZipHighlightIterator(std.acu* self, NativeSearch.ZipHighlight* _Parg, std._Container_base0* _Pvector) {
+        *(NativeSearch.ZipHighlight**)self = _Parg;
         return self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool DocHighlightIteratorNotEquals(std.acv* self, std.acv* _Right) {
         return *(void**)self == *(void**)_Right;
     }
-    internal static unsafe std.acv* ConstructDocHighlightIterator(std.acv* self, ixvelin.DocHighlight* _Parg, std._Container_base0* _Pvector) {
-        *(ixvelin.DocHighlight**)self = _Parg;
+    internal static unsafe std.acv* ConstructDocHighlightIterator(std.acv* self, NativeSearch.DocHighlight* _Parg, std._Container_base0* _Pvector) {
+        *(NativeSearch.DocHighlight**)self = _Parg;
         return self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool MediaHighlightIteratorNotEquals(std.acw* self, std.acw* _Right) {
         return *(void**)self == *(void**)_Right;
     }
-    internal static unsafe std.acw* ConstructMediaHighlightIterator(std.acw* self, ixvelin.MediaHighlight* _Parg, std._Container_base0* _Pvector) {
-        *(ixvelin.MediaHighlight**)self = _Parg;
+    internal static unsafe std.acw* ConstructMediaHighlightIterator(std.acw* self, NativeSearch.MediaHighlight* _Parg, std._Container_base0* _Pvector) {
+        *(NativeSearch.MediaHighlight**)self = _Parg;
         return self;
     }
 }
