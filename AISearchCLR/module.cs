@@ -97,10 +97,10 @@ internal partial class Module1 {
     internal static unsafe std.uk* AllocateUkBuffer(std.uu* self, ulong _Count) {
         ulong _Num;
         if (_Count > 256204778801521550uL/* max */) {
-            eox();
+            ThrowLengthError();
         }
         _Num = _Count * 72uL;
-        return (std.uk*)(_Num == 0uL ? null : _Num >= 4096uL ? ewb(_Num) : @new(_Num));
+        return (std.uk*)(_Num == 0uL ? null : _Num >= 4096uL ? AllocateLargeBlock(_Num) : @new(_Num));
     }
     internal static unsafe void CopyDjPointer(std.dj** _Obj, std.dj** source) {
         *_Obj = *source;
@@ -128,7 +128,7 @@ internal partial class Module1 {
     }
     internal static ulong ComputeByteSize72(ulong _Count) {
         if (_Count > 256204778801521550uL/* max */) {
-            eox();
+            ThrowLengthError();
         }
         return _Count * 72uL;
     }
@@ -162,10 +162,10 @@ internal partial class Module1 {
         return *(sbyte**)self;
     }
     internal static unsafe void FreeHandlePointer(msclr.interop.details.DetailsHandleA* self) {
-        huh(*(sbyte**)self);
+        DeleteArray(*(sbyte**)self);
     }
     internal static unsafe msclr.interop.details.DetailsHandleA* AllocateHandlePointer(msclr.interop.details.DetailsHandleA* self, ulong _size) {
-        *(sbyte**)self = (sbyte*)huw(_size);
+        *(sbyte**)self = (sbyte*)NewArray(_size);
         return self;
     }
     internal static unsafe NativeSearch.DeviceInfo* ReadDeviceInfoPointer(std.vq* self) {
@@ -268,17 +268,17 @@ internal partial class Module1 {
     internal static unsafe void WriteAnsiStringToBuffer(string s, std.cu* os) {
         System.IntPtr native = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
         sbyte* chars = (sbyte*)native.ToPointer();
-        ffi(os, chars);
+        WriteAnsiChars(os, chars);
         System.Runtime.InteropServices.Marshal.FreeHGlobal(new System.IntPtr((void*)chars));
     }
     internal static unsafe void WriteUnicodeStringToBuffer(string s, std.ct* os) {
         System.IntPtr native = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(s);
         char* chars = (char*)native.ToPointer();
-        eql(os, chars);
+        WriteWideChars(os, chars);
         System.Runtime.InteropServices.Marshal.FreeHGlobal(new System.IntPtr((void*)chars));
     }
     internal static unsafe string ReadUnicodeString(std.ct* s) {
-        return new string(erj((std.ds*)s));
+        return new string(GetWideChars((std.ds*)s));
     }
     internal static unsafe void* PlacementNew(ulong size, void* _Where, u.__clr_placement_new_t tag) {
         return _Where;
@@ -293,28 +293,28 @@ internal partial class Module1 {
         return (_Mtx_internal_imp_t*)self;
     }
     internal static unsafe void InvokePrepareCallback(AISearchCLR.NativeHandles.QueryHandle* self, NativeSearch.MigrationPrepareRes* res) {
-        hcp(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+        BridgeMigrationPrepareResult(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.QueryHandle* AssignPrepareBridge(AISearchCLR.NativeHandles.QueryHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
     internal static unsafe void InvokeProgressCallback(AISearchCLR.NativeHandles.SearchHandle* self, NativeSearch.MigrationProgressRes* res) {
-        hcq(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+        BridgeMigrationProgress(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.SearchHandle* AssignProgressBridge(AISearchCLR.NativeHandles.SearchHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
     internal static unsafe void InvokeResultCallback(AISearchCLR.NativeHandles.CallbackHandle* self, NativeSearch.MigrationResultRes* res) {
-        hcr(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+        BridgeMigrationResult(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* AssignResultBridge(AISearchCLR.NativeHandles.CallbackHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
     internal static unsafe void InvokeQueryCallback(AISearchCLR.NativeHandles.IndexHandle* self, NativeSearch.MigrationQueryRes* res) {
-        hcs(*(AISearchCLR.MigrationCallbackBridge**)self, res);
+        BridgeMigrationQueryResult(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
     internal static unsafe AISearchCLR.NativeHandles.IndexHandle* AssignQueryBridge(AISearchCLR.NativeHandles.IndexHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
@@ -333,7 +333,7 @@ internal partial class Module1 {
         heq((std.abw*)self);
     }
     internal static unsafe std.mutex* InitMutex(std.mutex* self) {
-        hci((std._Mutex_base*)self, 0);
+        ConstructMutexBase((std._Mutex_base*)self, 0);
         return self;
     }
     internal static unsafe NativeSearch.MigrationStartParam* ResetStartParam(NativeSearch.MigrationStartParam* self) {
@@ -393,7 +393,7 @@ internal partial class Module1 {
     }
     internal static unsafe std.aby* LockMutexHolder(std.aby* self, std.mutex* _Mtx) {
         *(std.mutex**)self = _Mtx;
-        hcj((std._Mutex_base*)_Mtx);
+        LockMutexBase((std._Mutex_base*)_Mtx);
         return self;
     }
     internal static unsafe NativeSearch.MigrationPrepareItem* GetPrepareItemAt(std.abz* self, ulong _Pos) {
@@ -475,7 +475,7 @@ internal partial class Module1 {
         return _Arg;
     }
     internal static unsafe void AssignQueryResult(AISearchCLR.NativeHandles.IndexHandle* _Obj, NativeSearch.MigrationQueryRes* _Arg1) {
-        hcs(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+        BridgeMigrationQueryResult(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorRef(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
         return _Arg;
@@ -487,7 +487,7 @@ internal partial class Module1 {
         return _Arg;
     }
     internal static unsafe void AssignResultResult(AISearchCLR.NativeHandles.CallbackHandle* _Obj, NativeSearch.MigrationResultRes* _Arg1) {
-        hcr(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+        BridgeMigrationResult(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorRef(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
         return _Arg;
@@ -499,7 +499,7 @@ internal partial class Module1 {
         return _Arg;
     }
     internal static unsafe void AssignProgressResult(AISearchCLR.NativeHandles.SearchHandle* _Obj, NativeSearch.MigrationProgressRes* _Arg1) {
-        hcq(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+        BridgeMigrationProgress(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorRef(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
         return _Arg;
@@ -511,7 +511,7 @@ internal partial class Module1 {
         return _Arg;
     }
     internal static unsafe void AssignPrepareResult(AISearchCLR.NativeHandles.QueryHandle* _Obj, NativeSearch.MigrationPrepareRes* _Arg1) {
-        hcp(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
+        BridgeMigrationPrepareResult(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
     internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorRef(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
         return _Arg;

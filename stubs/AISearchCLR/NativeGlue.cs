@@ -17,19 +17,19 @@ namespace u { internal struct __clr_placement_new_t { } }
 namespace z { internal struct __clr_placement_new_t { } }
 internal unsafe partial class Module1 {
   static void _Mtx_unlock(_Mtx_internal_imp_t* m) {}
-  static void* @new(ulong n) => null;  static void* ewb(ulong n) => null;
-  static void delete(void* p, ulong n) {}  static void eox() {}
-  static void eql(std.ct* s, char* c) {}  static char* erj(std.ds* s) => null;
-  static void ffi(std.cu* s, sbyte* c) {} static void ffk(std.cu* s) {} static void fpn(std.nl* s) {}
+  static void* @new(ulong n) => null;  static void* AllocateLargeBlock(ulong n) => null;
+  static void delete(void* p, ulong n) {}  static void ThrowLengthError() {}
+  static void WriteWideChars(std.ct* s, char* c) {}  static char* GetWideChars(std.ds* s) => null;
+  static void WriteAnsiChars(std.cu* s, sbyte* c) {} static void ffk(std.cu* s) {} static void fpn(std.nl* s) {}
   static void gwc(std.StdBlockH* p) {} static void gwd(std.StdBlockI* p) {}
-  static void hci(std._Mutex_base* m, int f) {} static void hcj(std._Mutex_base* m) {}
-  static void hcp(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationPrepareRes* r) {}
-  static void hcq(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationProgressRes* r) {}
-  static void hcr(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationResultRes* r) {}
-  static void hcs(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationQueryRes* r) {}
+  static void ConstructMutexBase(std._Mutex_base* m, int flags) {} static void LockMutexBase(std._Mutex_base* m) {}
+  static void BridgeMigrationPrepareResult(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationPrepareRes* r) {}
+  static void BridgeMigrationProgress(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationProgressRes* r) {}
+  static void BridgeMigrationResult(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationResultRes* r) {}
+  static void BridgeMigrationQueryResult(AISearchCLR.MigrationCallbackBridge* b, NativeSearch.MigrationQueryRes* r) {}
   static void heh(std.abt* p) {} static void hek(std.abu* p) {} static void hen(std.abv* p) {} static void heq(std.abw* p) {}
   static void hfr(std.nl* p, uint* v) {} static void hlc(std.ade* p) {} static void hlf(std.adg* p) {}
-  static void huh(sbyte* p) {} static void* huw(ulong n) => null;
+  static void DeleteArray(sbyte* p) {} static void* NewArray(ulong n) => null;
   static char* SysAllocStringByteLen(char* s, uint n) => null; static uint SysStringByteLen(char* s) => 0;
   static int VariantCopy(tagVARIANT* d, tagVARIANT* s) => 0;
 }
