@@ -292,31 +292,31 @@ internal partial class Module1 {
     internal static unsafe _Mtx_internal_imp_t* CastToMtxInternal(std._Mutex_base* self) {
         return (_Mtx_internal_imp_t*)self;
     }
-    internal static unsafe void InvokePrepareCallback(AISearchCLR.NativeHandles.QueryHandle* self, NativeSearch.MigrationPrepareRes* res) {
+    internal static unsafe void InvokePrepareCallback(AISearchCLR.NativeHandles.PrepareCallback* self, NativeSearch.MigrationPrepareRes* res) {
         BridgeMigrationPrepareResult(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
-    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* AssignPrepareBridge(AISearchCLR.NativeHandles.QueryHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+    internal static unsafe AISearchCLR.NativeHandles.PrepareCallback* AssignPrepareBridge(AISearchCLR.NativeHandles.PrepareCallback* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
-    internal static unsafe void InvokeProgressCallback(AISearchCLR.NativeHandles.SearchHandle* self, NativeSearch.MigrationProgressRes* res) {
+    internal static unsafe void InvokeProgressCallback(AISearchCLR.NativeHandles.ProgressCallback* self, NativeSearch.MigrationProgressRes* res) {
         BridgeMigrationProgress(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
-    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* AssignProgressBridge(AISearchCLR.NativeHandles.SearchHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+    internal static unsafe AISearchCLR.NativeHandles.ProgressCallback* AssignProgressBridge(AISearchCLR.NativeHandles.ProgressCallback* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
-    internal static unsafe void InvokeResultCallback(AISearchCLR.NativeHandles.CallbackHandle* self, NativeSearch.MigrationResultRes* res) {
+    internal static unsafe void InvokeResultCallback(AISearchCLR.NativeHandles.ResultCallback* self, NativeSearch.MigrationResultRes* res) {
         BridgeMigrationResult(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
-    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* AssignResultBridge(AISearchCLR.NativeHandles.CallbackHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+    internal static unsafe AISearchCLR.NativeHandles.ResultCallback* AssignResultBridge(AISearchCLR.NativeHandles.ResultCallback* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
-    internal static unsafe void InvokeQueryCallback(AISearchCLR.NativeHandles.IndexHandle* self, NativeSearch.MigrationQueryRes* res) {
+    internal static unsafe void InvokeQueryCallback(AISearchCLR.NativeHandles.QueryCallback* self, NativeSearch.MigrationQueryRes* res) {
         BridgeMigrationQueryResult(*(AISearchCLR.MigrationCallbackBridge**)self, res);
     }
-    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* AssignQueryBridge(AISearchCLR.NativeHandles.IndexHandle* self, AISearchCLR.MigrationCallbackBridge** bridge) {
+    internal static unsafe AISearchCLR.NativeHandles.QueryCallback* AssignQueryBridge(AISearchCLR.NativeHandles.QueryCallback* self, AISearchCLR.MigrationCallbackBridge** bridge) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *bridge;
         return self;
     }
@@ -417,16 +417,16 @@ internal partial class Module1 {
     internal static unsafe std.nq* PassThroughNq(std.nq* self) {
         return self;
     }
-    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIterator(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.PrepareCallback* PassThroughPrepareCallback(AISearchCLR.NativeHandles.PrepareCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIterator(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.ProgressCallback* PassThroughProgressCallback(AISearchCLR.NativeHandles.ProgressCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIterator(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.ResultCallback* PassThroughResultCallback(AISearchCLR.NativeHandles.ResultCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIterator(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.QueryCallback* PassThroughQueryCallback(AISearchCLR.NativeHandles.QueryCallback* _Arg) {
         return _Arg;
     }
     internal static unsafe void DeleteAceBlock(std.StdBlockC* self, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool _Dealloc) {
@@ -450,70 +450,70 @@ internal partial class Module1 {
         }
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool AlwaysTruePrepareIterator(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+    internal static unsafe bool AlwaysTruePrepareCallback(AISearchCLR.NativeHandles.PrepareCallback* _Arg) {
         return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool AlwaysTrueProgressIterator(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+    internal static unsafe bool AlwaysTrueProgressCallback(AISearchCLR.NativeHandles.ProgressCallback* _Arg) {
         return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool AlwaysTrueResultIterator(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+    internal static unsafe bool AlwaysTrueResultCallback(AISearchCLR.NativeHandles.ResultCallback* _Arg) {
         return true;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool AlwaysTrueQueryIterator(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+    internal static unsafe bool AlwaysTrueQueryCallback(AISearchCLR.NativeHandles.QueryCallback* _Arg) {
         return true;
     }
     internal static unsafe void CopyUintValue(uint* _Obj, uint* source) {
         *_Obj = *source;
     }
-    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorPtr(AISearchCLR.NativeHandles.IndexHandle* _Val) {
+    internal static unsafe AISearchCLR.NativeHandles.QueryCallback* PassThroughQueryCallbackPtr(AISearchCLR.NativeHandles.QueryCallback* _Val) {
         return _Val;
     }
     internal static unsafe NativeSearch.MigrationQueryRes* PassThroughQueryResult(NativeSearch.MigrationQueryRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignQueryResult(AISearchCLR.NativeHandles.IndexHandle* _Obj, NativeSearch.MigrationQueryRes* _Arg1) {
+    internal static unsafe void ForwardQueryResult(AISearchCLR.NativeHandles.QueryCallback* _Obj, NativeSearch.MigrationQueryRes* _Arg1) {
         BridgeMigrationQueryResult(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
-    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorRef(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.QueryCallback* PassThroughQueryCallbackRef(AISearchCLR.NativeHandles.QueryCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorPtr(AISearchCLR.NativeHandles.CallbackHandle* _Val) {
+    internal static unsafe AISearchCLR.NativeHandles.ResultCallback* PassThroughResultCallbackPtr(AISearchCLR.NativeHandles.ResultCallback* _Val) {
         return _Val;
     }
     internal static unsafe NativeSearch.MigrationResultRes* PassThroughResultResult(NativeSearch.MigrationResultRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignResultResult(AISearchCLR.NativeHandles.CallbackHandle* _Obj, NativeSearch.MigrationResultRes* _Arg1) {
+    internal static unsafe void ForwardResultResult(AISearchCLR.NativeHandles.ResultCallback* _Obj, NativeSearch.MigrationResultRes* _Arg1) {
         BridgeMigrationResult(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
-    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorRef(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.ResultCallback* PassThroughResultCallbackRef(AISearchCLR.NativeHandles.ResultCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorPtr(AISearchCLR.NativeHandles.SearchHandle* _Val) {
+    internal static unsafe AISearchCLR.NativeHandles.ProgressCallback* PassThroughProgressCallbackPtr(AISearchCLR.NativeHandles.ProgressCallback* _Val) {
         return _Val;
     }
     internal static unsafe NativeSearch.MigrationProgressRes* PassThroughProgressResult(NativeSearch.MigrationProgressRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignProgressResult(AISearchCLR.NativeHandles.SearchHandle* _Obj, NativeSearch.MigrationProgressRes* _Arg1) {
+    internal static unsafe void ForwardProgressResult(AISearchCLR.NativeHandles.ProgressCallback* _Obj, NativeSearch.MigrationProgressRes* _Arg1) {
         BridgeMigrationProgress(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
-    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorRef(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.ProgressCallback* PassThroughProgressCallbackRef(AISearchCLR.NativeHandles.ProgressCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorPtr(AISearchCLR.NativeHandles.QueryHandle* _Val) {
+    internal static unsafe AISearchCLR.NativeHandles.PrepareCallback* PassThroughPrepareCallbackPtr(AISearchCLR.NativeHandles.PrepareCallback* _Val) {
         return _Val;
     }
     internal static unsafe NativeSearch.MigrationPrepareRes* PassThroughPrepareResult(NativeSearch.MigrationPrepareRes* _Arg) {
         return _Arg;
     }
-    internal static unsafe void AssignPrepareResult(AISearchCLR.NativeHandles.QueryHandle* _Obj, NativeSearch.MigrationPrepareRes* _Arg1) {
+    internal static unsafe void ForwardPrepareResult(AISearchCLR.NativeHandles.PrepareCallback* _Obj, NativeSearch.MigrationPrepareRes* _Arg1) {
         BridgeMigrationPrepareResult(*(AISearchCLR.MigrationCallbackBridge**)_Obj, _Arg1);
     }
-    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorRef(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.PrepareCallback* PassThroughPrepareCallbackRef(AISearchCLR.NativeHandles.PrepareCallback* _Arg) {
         return _Arg;
     }
     internal static unsafe std.acd* PassThroughAcd(std.acd* self) {
@@ -529,35 +529,35 @@ internal partial class Module1 {
         return self;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* CopyQueryIterator(AISearchCLR.NativeHandles.IndexHandle* self, AISearchCLR.NativeHandles.IndexHandle* other) {
+    internal static unsafe AISearchCLR.NativeHandles.QueryCallback* CopyQueryCallback(AISearchCLR.NativeHandles.QueryCallback* self, AISearchCLR.NativeHandles.QueryCallback* other) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
         return self;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* CopyResultIterator(AISearchCLR.NativeHandles.CallbackHandle* self, AISearchCLR.NativeHandles.CallbackHandle* other) {
+    internal static unsafe AISearchCLR.NativeHandles.ResultCallback* CopyResultCallback(AISearchCLR.NativeHandles.ResultCallback* self, AISearchCLR.NativeHandles.ResultCallback* other) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
         return self;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* CopyProgressIterator(AISearchCLR.NativeHandles.SearchHandle* self, AISearchCLR.NativeHandles.SearchHandle* other) {
+    internal static unsafe AISearchCLR.NativeHandles.ProgressCallback* CopyProgressCallback(AISearchCLR.NativeHandles.ProgressCallback* self, AISearchCLR.NativeHandles.ProgressCallback* other) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
         return self;
     }
     [System.Runtime.CompilerServices.SpecialName]
-    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* CopyPrepareIterator(AISearchCLR.NativeHandles.QueryHandle* self, AISearchCLR.NativeHandles.QueryHandle* other) {
+    internal static unsafe AISearchCLR.NativeHandles.PrepareCallback* CopyPrepareCallback(AISearchCLR.NativeHandles.PrepareCallback* self, AISearchCLR.NativeHandles.PrepareCallback* other) {
         *(AISearchCLR.MigrationCallbackBridge**)self = *(AISearchCLR.MigrationCallbackBridge**)other;
         return self;
     }
-    internal static unsafe AISearchCLR.NativeHandles.IndexHandle* PassThroughQueryIteratorValue(AISearchCLR.NativeHandles.IndexHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.QueryCallback* PassThroughQueryCallbackValue(AISearchCLR.NativeHandles.QueryCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.CallbackHandle* PassThroughResultIteratorValue(AISearchCLR.NativeHandles.CallbackHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.ResultCallback* PassThroughResultCallbackValue(AISearchCLR.NativeHandles.ResultCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.SearchHandle* PassThroughProgressIteratorValue(AISearchCLR.NativeHandles.SearchHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.ProgressCallback* PassThroughProgressCallbackValue(AISearchCLR.NativeHandles.ProgressCallback* _Arg) {
         return _Arg;
     }
-    internal static unsafe AISearchCLR.NativeHandles.QueryHandle* PassThroughPrepareIteratorValue(AISearchCLR.NativeHandles.QueryHandle* _Arg) {
+    internal static unsafe AISearchCLR.NativeHandles.PrepareCallback* PassThroughPrepareCallbackValue(AISearchCLR.NativeHandles.PrepareCallback* _Arg) {
         return _Arg;
     }
     internal static unsafe void* PlacementNew(ulong size, void* _Where, o.__clr_placement_new_t tag) {
