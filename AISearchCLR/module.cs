@@ -582,77 +582,77 @@ internal partial class Module1 {
         }
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ZipHighlightIteratorEquals(std.acu* self, std.acu* _Right) {
+    internal static unsafe bool ZipHighlightIteratorNotEquals(std.ZipHighlightIterator* self, std.ZipHighlightIterator* _Right) {
         return *(void**)self != *(void**)_Right;
     }
-    internal static unsafe std.acu* AdvanceZipHighlightIterator(std.acu* self) {
+    internal static unsafe std.ZipHighlightIterator* AdvanceZipHighlightIterator(std.ZipHighlightIterator* self) {
         *(byte**)self = *(byte**)self + 88;
         return self;
     }
-    internal static unsafe NativeSearch.ZipHighlight* DereferenceZipHighlight(std.acu* self) {
+    internal static unsafe NativeSearch.ZipHighlight* DereferenceZipHighlight(std.ZipHighlightIterator* self) {
         return *(NativeSearch.ZipHighlight**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool DocHighlightIteratorEquals(std.acv* self, std.acv* _Right) {
+    internal static unsafe bool DocHighlightIteratorNotEquals(std.DocHighlightIterator* self, std.DocHighlightIterator* _Right) {
         return *(void**)self != *(void**)_Right;
     }
-    internal static unsafe std.acv* AdvanceDocHighlightIterator(std.acv* self) {
+    internal static unsafe std.DocHighlightIterator* AdvanceDocHighlightIterator(std.DocHighlightIterator* self) {
         *(byte**)self = *(byte**)self + 112;
         return self;
     }
-    internal static unsafe NativeSearch.DocHighlight* DereferenceDocHighlight(std.acv* self) {
+    internal static unsafe NativeSearch.DocHighlight* DereferenceDocHighlight(std.DocHighlightIterator* self) {
         return *(NativeSearch.DocHighlight**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool MediaHighlightIteratorEquals(std.acw* self, std.acw* _Right) {
+    internal static unsafe bool MediaHighlightIteratorNotEquals(std.MediaHighlightIterator* self, std.MediaHighlightIterator* _Right) {
         return *(void**)self != *(void**)_Right;
     }
-    internal static unsafe std.acw* AdvanceMediaHighlightIterator(std.acw* self) {
+    internal static unsafe std.MediaHighlightIterator* AdvanceMediaHighlightIterator(std.MediaHighlightIterator* self) {
         *(byte**)self = *(byte**)self + 64;
         return self;
     }
-    internal static unsafe NativeSearch.MediaHighlight* DereferenceMediaHighlight(std.acw* self) {
+    internal static unsafe NativeSearch.MediaHighlight* DereferenceMediaHighlight(std.MediaHighlightIterator* self) {
         return *(NativeSearch.MediaHighlight**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool SearchFileInfoIteratorEquals(std.acx* self, std.acx* _Right) {
+    internal static unsafe bool SearchFileInfoIteratorNotEquals(std.SearchFileInfoIterator* self, std.SearchFileInfoIterator* _Right) {
         return *(void**)self != *(void**)_Right;
     }
-    internal static unsafe std.acx* AdvanceSearchFileInfoIterator(std.acx* self) {
+    internal static unsafe std.SearchFileInfoIterator* AdvanceSearchFileInfoIterator(std.SearchFileInfoIterator* self) {
         *(byte**)self = *(byte**)self + 288;
         return self;
     }
-    internal static unsafe NativeSearch.SearchFileInfo* DereferenceSearchFileInfo(std.acx* self) {
+    internal static unsafe NativeSearch.SearchFileInfo* DereferenceSearchFileInfo(std.SearchFileInfoIterator* self) {
         return *(NativeSearch.SearchFileInfo**)self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool SearchFileClusterIteratorEquals(std.acy* self, std.acy* _Right) {
+    internal static unsafe bool SearchFileClusterIteratorNotEquals(std.SearchFileClusterIterator* self, std.SearchFileClusterIterator* _Right) {
         return *(void**)self != *(void**)_Right;
     }
-    internal static unsafe std.acy* AdvanceSearchFileClusterIterator(std.acy* self) {
+    internal static unsafe std.SearchFileClusterIterator* AdvanceSearchFileClusterIterator(std.SearchFileClusterIterator* self) {
         *(byte**)self = *(byte**)self + 32;
         return self;
     }
-    internal static unsafe NativeSearch.SearchFileCluster* DereferenceSearchFileCluster(std.acy* self) {
+    internal static unsafe NativeSearch.SearchFileCluster* DereferenceSearchFileCluster(std.SearchFileClusterIterator* self) {
         return *(NativeSearch.SearchFileCluster**)self;
     }
-    internal static unsafe std.acu* CopyZipHighlightIterator(std.acz* self, std.acu* target) {
+    internal static unsafe std.ZipHighlightIterator* CopyZipHighlightIterator(std.acz* self, std.ZipHighlightIterator* target) {
         *(void**)target = *(void**)self;
         return target;
     }
-    internal static unsafe std.acv* CopyDocHighlightIterator(std.ada* self, std.acv* target) {
+    internal static unsafe std.DocHighlightIterator* CopyDocHighlightIterator(std.ada* self, std.DocHighlightIterator* target) {
         *(void**)target = *(void**)self;
         return target;
     }
-    internal static unsafe std.acw* CopyMediaHighlightIterator(std.adb* self, std.acw* target) {
+    internal static unsafe std.MediaHighlightIterator* CopyMediaHighlightIterator(std.adb* self, std.MediaHighlightIterator* target) {
         *(void**)target = *(void**)self;
         return target;
     }
-    internal static unsafe std.acy* CopySearchFileClusterIterator(std.adc* self, std.acy* target) {
+    internal static unsafe std.SearchFileClusterIterator* CopySearchFileClusterIterator(std.adc* self, std.SearchFileClusterIterator* target) {
         *(void**)target = *(void**)self;
         return target;
     }
-    internal static unsafe std.acx* CopySearchFileInfoIterator(std.ade* self, std.acx* target) {
+    internal static unsafe std.SearchFileInfoIterator* CopySearchFileInfoIterator(std.ade* self, std.SearchFileInfoIterator* target) {
         *(void**)target = *(void**)self;
         return target;
     }
@@ -674,26 +674,26 @@ internal partial class Module1 {
         return self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ZipHighlightIteratorNotEquals(std.acu* self, std.acu* _Right) {
+    internal static unsafe bool ZipHighlightIteratorEquals(std.ZipHighlightIterator* self, std.ZipHighlightIterator* _Right) {
         return *(void**)self == *(void**)_Right;
     }
-    internal static unsafe std.acu* ConstructZipHighlightIterator(std.acu* self, NativeSearch.ZipHighlight* _Parg, std._Container_base0* _Pvector) {
+    internal static unsafe std.ZipHighlightIterator* ConstructZipHighlightIterator(std.ZipHighlightIterator* self, NativeSearch.ZipHighlight* _Parg, std._Container_base0* _Pvector) {
         *(NativeSearch.ZipHighlight**)self = _Parg;
         return self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool DocHighlightIteratorNotEquals(std.acv* self, std.acv* _Right) {
+    internal static unsafe bool DocHighlightIteratorEquals(std.DocHighlightIterator* self, std.DocHighlightIterator* _Right) {
         return *(void**)self == *(void**)_Right;
     }
-    internal static unsafe std.acv* ConstructDocHighlightIterator(std.acv* self, NativeSearch.DocHighlight* _Parg, std._Container_base0* _Pvector) {
+    internal static unsafe std.DocHighlightIterator* ConstructDocHighlightIterator(std.DocHighlightIterator* self, NativeSearch.DocHighlight* _Parg, std._Container_base0* _Pvector) {
         *(NativeSearch.DocHighlight**)self = _Parg;
         return self;
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool MediaHighlightIteratorNotEquals(std.acw* self, std.acw* _Right) {
+    internal static unsafe bool MediaHighlightIteratorEquals(std.MediaHighlightIterator* self, std.MediaHighlightIterator* _Right) {
         return *(void**)self == *(void**)_Right;
     }
-    internal static unsafe std.acw* ConstructMediaHighlightIterator(std.acw* self, NativeSearch.MediaHighlight* _Parg, std._Container_base0* _Pvector) {
+    internal static unsafe std.MediaHighlightIterator* ConstructMediaHighlightIterator(std.MediaHighlightIterator* self, NativeSearch.MediaHighlight* _Parg, std._Container_base0* _Pvector) {
         *(NativeSearch.MediaHighlight**)self = _Parg;
         return self;
     }
