@@ -153,18 +153,18 @@ internal partial class Module1 {
             wrappers[i].OnLoginFailed();
         }
     }
-    internal static unsafe sbyte* DetachHandlePointer(msclr.interop.details.DetailsHandleA* self) {
+    internal static unsafe sbyte* DetachCharBuffer(msclr.interop.details.char_buffer* self) {
         sbyte* data = *(sbyte**)self;
         *(sbyte**)self = null;
         return data;
     }
-    internal static unsafe sbyte* ReadHandlePointer(msclr.interop.details.DetailsHandleA* self) {
+    internal static unsafe sbyte* ReadCharBuffer(msclr.interop.details.char_buffer* self) {
         return *(sbyte**)self;
     }
-    internal static unsafe void FreeHandlePointer(msclr.interop.details.DetailsHandleA* self) {
+    internal static unsafe void FreeCharBuffer(msclr.interop.details.char_buffer* self) {
         DeleteArray(*(sbyte**)self);
     }
-    internal static unsafe msclr.interop.details.DetailsHandleA* AllocateHandlePointer(msclr.interop.details.DetailsHandleA* self, ulong _size) {
+    internal static unsafe msclr.interop.details.char_buffer* AllocateCharBuffer(msclr.interop.details.char_buffer* self, ulong _size) {
         *(sbyte**)self = (sbyte*)NewArray(_size);
         return self;
     }
@@ -360,22 +360,22 @@ internal partial class Module1 {
         heq(self);
     }
     [System.Security.SecuritySafeCritical]
-    internal static unsafe AISearchCLR.IMigrationUICLRWrapper GetMigrationUIWrapper(OpaqueHandleA* self) {
+    internal static unsafe AISearchCLR.IMigrationUICLRWrapper GetMigrationUIWrapper(gcroot* self) {
         System.IntPtr handlePtr = new System.IntPtr(*(void**)self);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePtr;
         return (AISearchCLR.IMigrationUICLRWrapper)handle.Target;
     }
     [System.Security.SecurityCritical]
     [System.Diagnostics.DebuggerStepThrough]
-    internal static unsafe OpaqueHandleA* SetMigrationUIWrapper(OpaqueHandleA* self, AISearchCLR.IMigrationUICLRWrapper wrapper) {
+    internal static unsafe gcroot* SetMigrationUIWrapper(gcroot* self, AISearchCLR.IMigrationUICLRWrapper wrapper) {
         System.IntPtr handlePtr = new System.IntPtr(*(void**)self);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePtr;
-        handle.Target = (object)wrapper;
+        handle.Target = wrapper;
         return self;
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecurityCritical]
-    internal static unsafe void FreeMigrationUIHandle(OpaqueHandleA* self) {
+    internal static unsafe void FreeMigrationUIHandle(gcroot* self) {
         System.IntPtr handlePtr = new System.IntPtr(*(void**)self);
         System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)handlePtr;
         handle.Free();
@@ -383,7 +383,7 @@ internal partial class Module1 {
     }
     [System.Diagnostics.DebuggerStepThrough]
     [System.Security.SecuritySafeCritical]
-    internal static unsafe OpaqueHandleA* AllocMigrationUIHandle(OpaqueHandleA* self) {
+    internal static unsafe gcroot* AllocMigrationUIHandle(gcroot* self) {
         System.IntPtr handlePtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc((object)null);
         *(void**)self = handlePtr.ToPointer();
         return self;
