@@ -95,12 +95,12 @@ internal partial class Module1 {
         return (std.dx*)self;
     }
     internal static unsafe std.uk* AllocateUkBuffer(std.uu* self, ulong _Count) {
-        ulong _Num;
+        ulong _Bytes;
         if (_Count > 256204778801521550uL/* max */) {
             ThrowLengthError();
         }
-        _Num = _Count * 72uL;
-        return (std.uk*)(_Num == 0uL ? null : _Num >= 4096uL ? AllocateLargeBlock(_Num) : @new(_Num));
+        _Bytes = _Count * 72uL;
+        return (std.uk*)(_Bytes == 0uL ? null : _Bytes >= 4096uL ? AllocateLargeBlock(_Bytes) : @new(_Bytes));
     }
     internal static unsafe void CopyDjPointer(std.dj** _Obj, std.dj** source) {
         *_Obj = *source;
