@@ -25,19 +25,19 @@ namespace RennoRen.DocCtrl
         {
             DocAppType result = DocAppType.DocAppType_Non;
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::IsAppInstall() begin");
-            System.Type msPptAppType = null;
-            msPptAppType = System.Type.GetTypeFromProgID("PowerPoint.Application");
-            if (msPptAppType != null)
+            System.Type pptAppType = null;
+            pptAppType = System.Type.GetTypeFromProgID("PowerPoint.Application");
+            if (pptAppType != null)
             {
                 result = DocAppType.DocAppType_Office;
             }
             else
             {
-                msPptAppType = System.Type.GetTypeFromProgID("KWPP.Application") ?? System.Type.GetTypeFromProgID("WPS.Application");
-                if (msPptAppType != null)
+                pptAppType = System.Type.GetTypeFromProgID("KWPP.Application") ?? System.Type.GetTypeFromProgID("WPS.Application");
+                if (pptAppType != null)
                 {
                     result = DocAppType.DocAppType_Wps;
-                    wpsPptAppType_ = msPptAppType;
+                    wpsPptAppType_ = pptAppType;
                 }
             }
             docAppType_ = result;
@@ -124,12 +124,12 @@ namespace RennoRen.DocCtrl
 
         public DocOperateStatus CreateNewDoc(string strFileExtion, string strFolderPath)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::CreateNewDoc() begin,strFolderPath=" + strFolderPath + " and strFileExtion=" + strFileExtion);
             DocType eDocType = DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion);
             if (eDocType != DocType.kPpt)
             {
-                return bResult;
+                return eResult;
             }
             string strNamePart = "XiaoaiNewPpt";
             string strUniquePath = DocCtrlHelper.GenerateUniqueFilePath(strFolderPath, strNamePart, strFileExtion);
@@ -137,7 +137,7 @@ namespace RennoRen.DocCtrl
             {
                 if (!JudgeAppIsNormal())
                 {
-                    return bResult;
+                    return eResult;
                 }
                 Microsoft.Office.Interop.PowerPoint.Presentation onePresent = null;
                 if (docAppType_ == DocAppType.DocAppType_Office)
@@ -146,42 +146,41 @@ namespace RennoRen.DocCtrl
                 }
                 else
                 {
-                    dynamic presentations = wpsPptApp_.Presentations;
-                    onePresent = presentations.Add(Microsoft.Office.Core.MsoTriState.msoTrue);
+                    onePresent = wpsPptApp_.Presentations.Add(Microsoft.Office.Core.MsoTriState.msoTrue);
                 }
                 onePresent.Slides.Add(1, Microsoft.Office.Interop.PowerPoint.PpSlideLayout.ppLayoutBlank);
                 onePresent.SaveAs(strUniquePath, Microsoft.Office.Interop.PowerPoint.PpSaveAsFileType.ppSaveAsOpenXMLPresentation, Microsoft.Office.Core.MsoTriState.msoTrue);
                 onePresent.Windows[1].Activate();
                 DocCtrlHelper.SetForegroundWindow(onePresent.Windows[1].HWND);
-                bResult = DocOperateStatus.kFileOperateSuc;
+                eResult = DocOperateStatus.kFileOperateSuc;
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::CreateNewDoc() end");
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::CreateNewDoc() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::CreateNewDoc() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
 
         public DocOperateStatus OpenSpecificDocByOrder(string strDocFilePath)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::OpenSpecificDocByOrder() begin,strDocFilePath=" + strDocFilePath);
             if (!System.IO.File.Exists(strDocFilePath))
             {
-                return bResult;
+                return eResult;
             }
             try
             {
                 if (!JudgeAppIsNormal())
                 {
-                    return bResult;
+                    return eResult;
                 }
                 Microsoft.Office.Interop.PowerPoint.Presentation onePresent = null;
                 if (docAppType_ == DocAppType.DocAppType_Office)
@@ -196,41 +195,40 @@ namespace RennoRen.DocCtrl
                     openingDocNum_ = wpsPresentations.Count;
                 }
                 int slideNum = onePresent.Slides.Count;
-                bResult = DocOperateStatus.kFileOperateSuc;
+                eResult = DocOperateStatus.kFileOperateSuc;
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::OpenSpecificDocByOrder() end,iSlideNum={slideNum}");
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::OpenSpecificDocByOrder() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::OpenSpecificDocByOrder() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
 
         public DocOperateStatus CloseSpecificDocByOrder(string strDocFilePath, bool IsSaveChanges)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::CloseSpecificDocByOrder() begin,strDocFilePath={strDocFilePath}" + $" and IsSaveChanges={IsSaveChanges}");
             try
             {
                 bool bFindFlag = false;
-                Microsoft.Office.Interop.PowerPoint.Presentations wpsPresentations = null;
+                Microsoft.Office.Interop.PowerPoint.Presentations openedAllPresent = null;
 
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
-                    wpsPresentations = pptApp_.Presentations;
+                    openedAllPresent = pptApp_.Presentations;
                 }
                 else
                 {
-                    dynamic presentations = wpsPptApp_.Presentations;
-                    wpsPresentations = presentations;
+                    openedAllPresent = wpsPptApp_.Presentations;
                 }
-                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in wpsPresentations)
+                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in openedAllPresent)
                 {
                     string strFoundDocPath = onePresent.FullName;
                     if (strDocFilePath == strFoundDocPath)
@@ -242,96 +240,94 @@ namespace RennoRen.DocCtrl
                         }
                         onePresent.Close();
                         Marshal.ReleaseComObject(onePresent);
-                        bResult = DocOperateStatus.kFileOperateSuc;
+                        eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
                 }
                 if (!bFindFlag)
                 {
-                    bResult = DocOperateStatus.kFileNotOpenedStatus;
+                    eResult = DocOperateStatus.kFileNotOpenedStatus;
                 }
-                openingDocNum_ = wpsPresentations.Count;
+                openingDocNum_ = openedAllPresent.Count;
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::CloseSpecificDocByOrder() end,openingDocNum_={openingDocNum_}" + $" and bFindFlag={bFindFlag}");
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::CloseSpecificDocByOrder() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::CloseSpecificDocByOrder() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
 
         public DocOperateStatus SaveDoc(string strDocFilePath)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::SaveDoc() begin,strDocFilePath=" + strDocFilePath);
             try
             {
                 bool bFindFlag = false;
-                Microsoft.Office.Interop.PowerPoint.Presentations wpsPresentations = null;
+                Microsoft.Office.Interop.PowerPoint.Presentations openedAllPresent = null;
 
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
-                    wpsPresentations = pptApp_.Presentations;
+                    openedAllPresent = pptApp_.Presentations;
                 }
                 else
                 {
-                    dynamic presentations = wpsPptApp_.Presentations;
-                    wpsPresentations = presentations;
+                    openedAllPresent = wpsPptApp_.Presentations;
                 }
-                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in wpsPresentations)
+                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in openedAllPresent)
                 {
                     string strFoundDocPath = onePresent.FullName;
                     if (strDocFilePath == strFoundDocPath)
                     {
                         bFindFlag = true;
                         onePresent.Save();
-                        bResult = DocOperateStatus.kFileOperateSuc;
+                        eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
                 }
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SaveDoc() bFindFlag={bFindFlag}");
                 if (!bFindFlag)
                 {
-                    bResult = DocOperateStatus.kFileNotOpenedStatus;
+                    eResult = DocOperateStatus.kFileNotOpenedStatus;
                 }
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SaveDoc() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SaveDoc() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
 
         public DocOperateStatus SaveAsOther(string strDocFilePath)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SaveAsOther() begin,strDocFilePath=" + strDocFilePath);
             try
             {
                 bool bFindFlag = false;
-                Microsoft.Office.Interop.PowerPoint.Presentations wpsPresentations = null;
+                Microsoft.Office.Interop.PowerPoint.Presentations openedAllPresent = null;
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
-                    wpsPresentations=pptApp_.Presentations;
+                    openedAllPresent=pptApp_.Presentations;
                 }
                 else
                 {
-                    dynamic presentations= wpsPptApp_.Presentations;
-                    wpsPresentations = presentations;
+                    openedAllPresent = wpsPptApp_.Presentations;
                 }
-                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in wpsPresentations)
+                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in openedAllPresent)
                 {
                     string strFoundDocPath = onePresent.FullName;
                     if (strDocFilePath == strFoundDocPath)
@@ -356,28 +352,28 @@ namespace RennoRen.DocCtrl
                             }
                         });
                         pressKeyThread.Start();
-                        bResult = DocOperateStatus.kFileOperateSuc;
+                        eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
                 }
                 if (!bFindFlag)
                 {
-                    bResult = DocOperateStatus.kFileNotOpenedStatus;
+                    eResult = DocOperateStatus.kFileNotOpenedStatus;
                 }
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SaveAsOther() end,bFindFlag={bFindFlag}" );
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SaveAsOther() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SaveAsOther() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::SaveAsOther() end ");
-            return bResult;
+            return eResult;
         }
         private bool JudgeAppIsNormal()
         {
@@ -406,84 +402,82 @@ namespace RennoRen.DocCtrl
         }
         public DocOperateStatus SearchKeyWordInDocWithoutSearchDialog(string strDocFilePath, string strKeyWord, int iStartSearchPoint)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() begin,strDocFilePath={strDocFilePath} and strKeyWord={strKeyWord} and iStartSearchPoint={iStartSearchPoint}");
             try
             {
                 if (iStartSearchPoint < 1)
                 {
-                    return bResult;
+                    return eResult;
                 }
                 if (!JudgeAppIsNormal())
                 {
-                    return bResult;
+                    return eResult;
                 }
                 Microsoft.Office.Interop.PowerPoint.Presentation onePresent = null;
-                Microsoft.Office.Interop.PowerPoint.Presentations wpsPresentations = null;
+                Microsoft.Office.Interop.PowerPoint.Presentations openedAllPresent = null;
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
                     onePresent = pptApp_.Presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
-                    wpsPresentations= pptApp_.Presentations;
+                    openedAllPresent= pptApp_.Presentations;
                 }
                 else
                 {
-                    dynamic presentations = wpsPptApp_.Presentations;
-                    onePresent = presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
-                    wpsPresentations= wpsPptApp_.Presentations;
+                    onePresent = wpsPptApp_.Presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
+                    openedAllPresent= wpsPptApp_.Presentations;
                 }
-                openingDocNum_ = wpsPresentations.Count;
+                openingDocNum_ = openedAllPresent.Count;
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() openingDocNum_={openingDocNum_} ");
-                bResult = SearchKeyWordInPresentWithoutSearchDialog(onePresent, strKeyWord, iStartSearchPoint);
+                eResult = SearchKeyWordInPresentWithoutSearchDialog(onePresent, strKeyWord, iStartSearchPoint);
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() end");
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
 
         public DocOperateStatus SearchKeyWordInDocument(string strDocFilePath, string strKeyWord, int iStartSearchPoint)
         {
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SearchKeyWordInDocument() begin,strDocFilePath={strDocFilePath}" + $" and strKeyWord={strKeyWord} and iStartSearchPoint={iStartSearchPoint}");
             try
             {
                 if (iStartSearchPoint < 0)
                 {
-                    return bResult;
+                    return eResult;
                 }
                 if (!JudgeAppIsNormal())
                 {
-                    return bResult;
+                    return eResult;
                 }
                 bool bFindOpeningDocFlag = false;
-                Microsoft.Office.Interop.PowerPoint.Presentation wpsOnePresent = null;
+                Microsoft.Office.Interop.PowerPoint.Presentation openedOnePresent = null;
 
-                Microsoft.Office.Interop.PowerPoint.Presentations wpsPresentations = null;
+                Microsoft.Office.Interop.PowerPoint.Presentations openedAllPresent = null;
 
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
-                    wpsPresentations = pptApp_.Presentations;
+                    openedAllPresent = pptApp_.Presentations;
                 }
                 else
                 {
-                    dynamic presentations = wpsPptApp_.Presentations;
-                    wpsPresentations = presentations;
+                    openedAllPresent = wpsPptApp_.Presentations;
                 }
-                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in wpsPresentations)
+                foreach (Microsoft.Office.Interop.PowerPoint.Presentation onePresent in openedAllPresent)
                 {
                     string strFoundDocPath = onePresent.FullName;
                     if (strDocFilePath == strFoundDocPath)
                     {
                         bFindOpeningDocFlag = true;
-                        wpsOnePresent = onePresent;
+                        openedOnePresent = onePresent;
                         break;
                     }
                 }
@@ -492,28 +486,27 @@ namespace RennoRen.DocCtrl
                 {
                     if (docAppType_ == DocAppType.DocAppType_Office)
                     {
-                        wpsOnePresent = pptApp_.Presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
+                        openedOnePresent = pptApp_.Presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
                     }
                     else
                     {
-                        dynamic presentations = wpsPptApp_.Presentations;
-                        wpsOnePresent = presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
+                        openedOnePresent = wpsPptApp_.Presentations.Open(strDocFilePath, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoTrue);
                     }
                 }
-                bResult = SearchKeyWordInOnePresent(wpsOnePresent, strKeyWord, iStartSearchPoint);
+                eResult = SearchKeyWordInOnePresent(openedOnePresent, strKeyWord, iStartSearchPoint);
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SearchKeyWordInDocument() end ");
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SearchKeyWordInDocument() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::SearchKeyWordInDocument() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
         private DocOperateStatus SearchKeyWordInPresentWithoutSearchDialog(Microsoft.Office.Interop.PowerPoint.Presentation onePresent, string strKeyWord, int iStartSearchPoint)
         {
@@ -538,8 +531,7 @@ namespace RennoRen.DocCtrl
                 }
                 else
                 {
-                    dynamic activeWindow= wpsPptApp_.ActiveWindow;
-                    activeWindow.ViewType = Microsoft.Office.Interop.PowerPoint.PpViewType.ppViewNormal;
+                    wpsPptApp_.ActiveWindow.ViewType = Microsoft.Office.Interop.PowerPoint.PpViewType.ppViewNormal;
                     wpsPptApp_.ActiveWindow.View.GotoSlide(oneSlide.SlideIndex);
                 }
                 bool bFirstFind = true;
@@ -632,8 +624,7 @@ namespace RennoRen.DocCtrl
                                 }
                                 else
                                 {
-                                    dynamic activeWindow = wpsPptApp_.ActiveWindow;
-                                    activeWindow.ViewType = Microsoft.Office.Interop.PowerPoint.PpViewType.ppViewNormal;
+                                    wpsPptApp_.ActiveWindow.ViewType = Microsoft.Office.Interop.PowerPoint.PpViewType.ppViewNormal;
                                     wpsPptApp_.ActiveWindow.View.GotoSlide(oneSlide.SlideIndex);
                                 }
                                 Microsoft.Office.Interop.PowerPoint.TextRange oneKeyWordRange = oneTextRange.Characters(iBeginFindIndex + 1, strKeyWord.Length);
@@ -688,22 +679,22 @@ namespace RennoRen.DocCtrl
         public DocOperateStatus OpenAndJumpToImagePosition(string strDocFilePath, string strImagePosition)
         {
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::OpenAndJumpToImagePosition() ,strDocFilePath=" + strDocFilePath + " and strImagePosition=" + strImagePosition);
-            DocOperateStatus bResult = DocOperateStatus.kFileOperateFail;
+            DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             if (!System.IO.File.Exists(strDocFilePath))
             {
-                return bResult;
+                return eResult;
             }
             int iSlideId;
             if (!int.TryParse(strImagePosition, out iSlideId) || iSlideId < 1)
             {
-                return bResult;
+                return eResult;
             }
 
             try
             {
                 if (!JudgeAppIsNormal())
                 {
-                    return bResult;
+                    return eResult;
                 }
                 Microsoft.Office.Interop.PowerPoint.Presentation onePresent = null;
                 if (docAppType_ == DocAppType.DocAppType_Office)
@@ -720,20 +711,20 @@ namespace RennoRen.DocCtrl
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::OpenAndJumpToImagePosition() ,openingDocNum_={openingDocNum_}");
                 int iSlideNum = onePresent.Slides.Count;
                 onePresent.Slides[iSlideId].Select();
-                bResult = DocOperateStatus.kFileOperateSuc;
+                eResult = DocOperateStatus.kFileOperateSuc;
                 LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::OpenAndJumpToImagePosition() end");
             }
             catch (COMException ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::OpenSpecificDocByOrder() COMException:" + ex.Message);
-                return bResult;
+                return eResult;
             }
             catch (Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::OpenSpecificDocByOrder() Exception:" + ex.Message);
-                return bResult;
+                return eResult;
             }
-            return bResult;
+            return eResult;
         }
     }
 }

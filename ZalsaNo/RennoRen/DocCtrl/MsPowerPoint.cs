@@ -22,34 +22,34 @@ namespace RennoRen.DocCtrl {
         }
 
         public DocAppType IsAppInstall() {
-            DocAppType eDocType = DocAppType.DocAppType_Non;
+            DocAppType eDocAppType = DocAppType.DocAppType_Non;
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::IsAppInstall() begin");
             Type? pptType = null;
             pptType = Type.GetTypeFromProgID("PowerPoint.Application");
             if (pptType != null) {
-                eDocType = DocAppType.DocAppType_Office;
+                eDocAppType = DocAppType.DocAppType_Office;
             } else {
                 pptType = Type.GetTypeFromProgID("KWPP.Application")
                     ?? Type.GetTypeFromProgID("WPS.Application");
                 if (pptType != null) {
-                    eDocType = DocAppType.DocAppType_Wps;
+                    eDocAppType = DocAppType.DocAppType_Wps;
                     wpsPptAppType_ = pptType;
                 }
             }
-            docAppType_ = eDocType;
+            docAppType_ = eDocAppType;
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::IsAppInstall() end,docAppType_=" + docAppType_);
-            return eDocType;
+            return eDocAppType;
         }
 
         public bool InitApp() {
-            bool eResult = false;
+            bool bResult = false;
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::InitApp() begin");
             try {
-                DocAppType eDocType = IsAppInstall();
-                if (DocAppType.DocAppType_Non == eDocType) {
-                    return eResult;
+                DocAppType eDocAppType = IsAppInstall();
+                if (DocAppType.DocAppType_Non == eDocAppType) {
+                    return bResult;
                 }
-                if (DocAppType.DocAppType_Office == eDocType) {
+                if (DocAppType.DocAppType_Office == eDocAppType) {
                     pptApp_ = new PowerPoint.ApplicationClass();
                     pptApp_.WindowState = PpWindowState.ppWindowMaximized;
                 } else {
@@ -69,7 +69,7 @@ namespace RennoRen.DocCtrl {
         }
 
         public bool QuitApp() {
-            bool eResult = false;
+            bool bResult = false;
             LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::QuitApp() begin");
             try {
                 if (DocAppType.DocAppType_Office == docAppType_) {
@@ -85,7 +85,7 @@ namespace RennoRen.DocCtrl {
                         wpsPptApp_ = null;
                     }
                 }
-                eResult = true;
+                bResult = true;
                 LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::QuitApp() end");
             } catch (COMException ex) {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::QuitApp() COMException:" + ex.Message);
@@ -94,7 +94,7 @@ namespace RennoRen.DocCtrl {
                 LogHelper.Error(LogConsts.AppTag, "MsPowerPoint::QuitApp() Exception:" + ex.Message);
                 return false;
             }
-            return eResult;
+            return bResult;
         }
 
         public DocOperateStatus CreateNewDoc(string strFileExtion, string strFolderPath) {
@@ -328,15 +328,15 @@ namespace RennoRen.DocCtrl {
                     return eResult;
                 }
                 PowerPoint.Presentation? onePresent = null;
-                Presentations? presentation = null;
+                Presentations? openedAllPresent = null;
                 if (DocAppType.DocAppType_Office == docAppType_) {
                     onePresent = pptApp_.Presentations.Open(strDocFilePath, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
-                    presentation = pptApp_.Presentations;
+                    openedAllPresent = pptApp_.Presentations;
                 } else {
                     onePresent = wpsPptApp_.Presentations.Open(strDocFilePath, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
-                    presentation = wpsPptApp_.Presentations;
+                    openedAllPresent = wpsPptApp_.Presentations;
                 }
-                openingDocNum_ = presentation.Count;
+                openingDocNum_ = openedAllPresent.Count;
                 LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() openingDocNum_=" + openingDocNum_ + " ");
                 eResult = SearchKeyWordInPresentWithoutSearchDialog(onePresent, strKeyWord, iStartSearchPoint);
                 LogHelper.Info(LogConsts.AppTag, "MsPowerPoint::SearchKeyWordInDocWithoutSearchDialog() end");
