@@ -50,12 +50,12 @@ namespace RennoRen.DocCtrl
 
         public bool InitApp()
         {
-            bool eResult = false;
+            bool bReturn = false;
             try
             {
                 if(DocAppType.DocAppType_Non == IsAppInstall())
                 {
-                    return eResult;
+                    return bReturn;
                 }
 
                 if(DocAppType.DocAppType_Office == docAppType_)
@@ -72,7 +72,7 @@ namespace RennoRen.DocCtrl
                 }
 
                 LogHelper.Info(LogConsts.AppTag, "MsWord::InitApp() end", "InitApp");
-                eResult = true;
+                bReturn = true;
             }
             catch (COMException exp)
             {
@@ -84,12 +84,12 @@ namespace RennoRen.DocCtrl
                 LogHelper.Error(LogConsts.AppTag, "MsWord::InitApp() Exception:" + exp.Message, "InitApp");
                 return false;
             }
-            return eResult;
+            return bReturn;
         }
 
         public bool QuitApp()
         {
-            bool eResult = false;
+            bool bReturn = false;
             try
             {
                 if(DocAppType.DocAppType_Office == docAppType_)
@@ -111,20 +111,20 @@ namespace RennoRen.DocCtrl
                         wpsWordApp_ = null;
                     }
                 }
-                eResult = true;
+                bReturn = true;
                 LogHelper.Info(LogConsts.AppTag, "MsWord::QuitApp() end", "QuitApp");
             }
             catch (COMException exp)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsWord::QuitApp() COMException:" + exp.Message, "QuitApp");
-                return eResult;
+                return bReturn;
             }
             catch (Exception exp)
             {
                 LogHelper.Error(LogConsts.AppTag, "MsWord::QuitApp() Exception:" + exp.Message, "QuitApp");
-                return eResult;
+                return bReturn;
             }
-            return eResult;
+            return bReturn;
         }
 
         public DocOperateStatus CreateNewDoc(string strFileExtion, string strFolderPath)
@@ -263,9 +263,9 @@ namespace RennoRen.DocCtrl
                     documents = wpsWordApp_.Documents;
                 }
 
-                foreach (Document ftDoc in documents)
+                foreach (Document oneDoc in documents)
                 {
-                    string strDocument = ftDoc.FullName;
+                    string strDocument = oneDoc.FullName;
                     if (strDocFilePath == strDocument)
                     {
                         //<还有修改的内容是否要保存
@@ -273,8 +273,8 @@ namespace RennoRen.DocCtrl
                         Object saveChanges = IsSaveChanges ? WdSaveOptions.wdSaveChanges : WdSaveOptions.wdDoNotSaveChanges;
                         Object OriginalFormat = System.Type.Missing;
                         Object RouteDocument = System.Type.Missing;
-                        ftDoc.Close(ref saveChanges, ref OriginalFormat, ref RouteDocument);
-                        Marshal.ReleaseComObject(ftDoc);
+                        oneDoc.Close(ref saveChanges, ref OriginalFormat, ref RouteDocument);
+                        Marshal.ReleaseComObject(oneDoc);
                         eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
@@ -325,14 +325,14 @@ namespace RennoRen.DocCtrl
                     documents = wpsWordApp_.Documents;
                 }
 
-                foreach (Document ftDoc in documents)
+                foreach (Document oneDoc in documents)
                 {
-                    string strDocument = ftDoc.FullName;
+                    string strDocument = oneDoc.FullName;
                     if (strDocFilePath == strDocument)
                     {
                         //<打开的word中没有对文档本身做修改/编辑过，此处的save会报出异常
 						bFindFlag = true;
-                        ftDoc.Save();
+                        oneDoc.Save();
                         eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
@@ -423,7 +423,7 @@ namespace RennoRen.DocCtrl
                                     documents = wpsWordApp_.Documents;
                                 }
 
-                                int iNum = documents.Count;
+                                int iNumOfOpenningDocument = documents.Count;
                                 foreach (Document openDoc in documents)
                                 {
                                     LogHelper.Info(LogConsts.AppTag, "MsWord::SaveAsOther(),still openning filename=" + openDoc.Name,
@@ -557,8 +557,8 @@ namespace RennoRen.DocCtrl
                 {
                     documents = wpsWordApp_.Documents;
                 }
-                int iNum = documents.Count;
-                LogHelper.Info(LogConsts.AppTag, $"MsWord::SearchKeyWordInDocWithoutSearchDialog() ,iNumOfOpenningDocument = {iNum} ",
+                int iNumOfOpenningDocument = documents.Count;
+                LogHelper.Info(LogConsts.AppTag, $"MsWord::SearchKeyWordInDocWithoutSearchDialog() ,iNumOfOpenningDocument = {iNumOfOpenningDocument} ",
                         "SearchKeyWordInDocWithoutSearchDialog");
 
                 resultDoc.Activate();
@@ -689,14 +689,14 @@ namespace RennoRen.DocCtrl
                     documents = wpsWordApp_.Documents;
                 }
 
-                foreach (Document ftDoc in documents)
+                foreach (Document oneDoc in documents)
                 {
-                    string strDocument = ftDoc.FullName;
+                    string strDocument = oneDoc.FullName;
                     if (strDocFilePath == strDocument)
                     {
                         //<记录是否就是不需要重新新建文件
                         bFindFlag = true;
-                        resultDoc = ftDoc;
+                        resultDoc = oneDoc;
                         break;
                     }
                 }
@@ -741,14 +741,14 @@ namespace RennoRen.DocCtrl
                 {
                     try
                     {
-                        dynamic dlgCollection = null;
+                        dynamic dlgFind = null;
                         if (DocAppType.DocAppType_Office == docAppType_)
                         {
-                            dlgCollection = wordApp_.Dialogs[Microsoft.Office.Interop.Word.WdWordDialog.wdDialogEditFind];
+                            dlgFind = wordApp_.Dialogs[Microsoft.Office.Interop.Word.WdWordDialog.wdDialogEditFind];
                         }
                         else
                         {
-                            dlgCollection = wpsWordApp_.Dialogs[Microsoft.Office.Interop.Word.WdWordDialog.wdDialogEditFind];
+                            dlgFind = wpsWordApp_.Dialogs[Microsoft.Office.Interop.Word.WdWordDialog.wdDialogEditFind];
                         }
 
                         //<根据StartPoint，更改Selected
@@ -772,19 +772,19 @@ namespace RennoRen.DocCtrl
                             "SearchKeyWordInDocument");
                         //<关键词Find
 
-                        dlgCollection.Find = strKeyWord;
+                        dlgFind.Find = strKeyWord;
                         
                         //<匹配大小写
-                        dlgCollection.MatchCase = true;
+                        dlgFind.MatchCase = true;
 
-                        dlgCollection.WholeWord = false;
+                        dlgFind.WholeWord = false;
 
                         //<Wrap
-                        dlgCollection.Wrap = WdFindWrap.wdFindStop;
+                        dlgFind.Wrap = WdFindWrap.wdFindStop;
 
-                        dlgCollection.Execute();
+                        dlgFind.Execute();
 
-                        dlgCollection.Show();
+                        dlgFind.Show();
 
                         LogHelper.Info(LogConsts.AppTag, "MsWord::SearchKeyWordInDocument() dlgFind thread end ",
                             "SearchKeyWordInDocument");

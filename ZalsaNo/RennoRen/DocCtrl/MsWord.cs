@@ -193,10 +193,10 @@ namespace RennoRen.DocCtrl
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
                     object? missing = Missing.Value;
-                    object readOnlyMissing = false;
+                    object readOnlyFalse = false;
                     object filenames = strDocFilePath;
                     object isVisibleTrue = true;
-                    wordDoc = wordApp_!.Documents.Open(ref filenames, ref missing, ref readOnlyMissing,
+                    wordDoc = wordApp_!.Documents.Open(ref filenames, ref missing, ref readOnlyFalse,
                       ref missing, ref missing, ref missing, ref missing,
                       ref missing, ref missing, ref missing, ref missing,
                       ref isVisibleTrue, ref missing, ref missing, ref missing, ref missing);
@@ -364,7 +364,7 @@ namespace RennoRen.DocCtrl
                             try
                             {
                                 oneDoc.Activate();
-                                object strDefaultName = oneDoc.Name;
+                                object docName = oneDoc.Name;
                                 dynamic? dlgSaveAs = null;
                                 if (docAppType_ == DocAppType.DocAppType_Office)
                                 {
@@ -375,7 +375,7 @@ namespace RennoRen.DocCtrl
                                     dlgSaveAs = wpsWordApp_!.Dialogs[WdWordDialog.wdDialogFileSaveAs];
                                 }
 
-                                dlgSaveAs.Name = strDefaultName.ToString();
+                                dlgSaveAs.Name = docName.ToString();
                                 dlgSaveAs.Show();
 
 
