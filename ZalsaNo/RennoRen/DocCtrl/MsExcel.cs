@@ -70,14 +70,14 @@ namespace RennoRen.DocCtrl
             try
             {
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::InitApp() begin");
-                DocAppType eResult = IsAppInstall();
-                if (eResult == DocAppType.DocAppType_Non)
+                DocAppType eDocAppType = IsAppInstall();
+                if (eDocAppType == DocAppType.DocAppType_Non)
                 {
                     return bResult;
                 }
 
                 // 创建一个WPS 或 Excel 应用程序实例
-                if (eResult == DocAppType.DocAppType_Office)
+                if (eDocAppType == DocAppType.DocAppType_Office)
                 {
                     excelApp_ = new Microsoft.Office.Interop.Excel.ApplicationClass();
                     excelApp_.Visible = true;
@@ -266,7 +266,7 @@ namespace RennoRen.DocCtrl
 
                 pWorkBook.Activate();
 
-                int iNumOfWorkSheet = pWorkBook.Windows.Count;
+                int iNumOfWindow = pWorkBook.Windows.Count;
                 RennoRen.Helper.DocCtrlHelper.SetForegroundWindow(pWorkBook.Windows[1].Hwnd);
                 eResult = DocOperateStatus.kFileOperateSuc;
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::CreateNewDoc() end,eResult={eResult}");
@@ -302,11 +302,11 @@ namespace RennoRen.DocCtrl
                 object missing = Type.Missing;
                 object opentReadOnly = false;
 
-                Microsoft.Office.Interop.Excel.Workbook WorkBooks = null;
+                Microsoft.Office.Interop.Excel.Workbook pWorkBook = null;
 
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
-                    WorkBooks = excelApp_.Workbooks.Open(strDocFilePath, missing,
+                    pWorkBook = excelApp_.Workbooks.Open(strDocFilePath, missing,
                         opentReadOnly, Type.Missing, Type.Missing,
                          Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                          Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
@@ -315,14 +315,14 @@ namespace RennoRen.DocCtrl
                 }
                 else
                 {
-                    WorkBooks = wpsExcelApp_.Workbooks.Open(strDocFilePath, missing,
+                    pWorkBook = wpsExcelApp_.Workbooks.Open(strDocFilePath, missing,
                        opentReadOnly);
 
                     openingDocNum_ = wpsExcelApp_.Workbooks.Count;
                 }
 
                 eResult = DocOperateStatus.kFileOperateSuc;
-                int iWorkSheetNum = WorkBooks.Worksheets.Count;
+                int iWorkSheetNum = pWorkBook.Worksheets.Count;
 
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::OpenSpecificDocByOrder() end,iWorkSheetNum={iWorkSheetNum} ");
 
@@ -362,14 +362,14 @@ namespace RennoRen.DocCtrl
                 {
                     tempWorkBooks = wpsExcelApp_.Workbooks;
                 }
-                foreach (Microsoft.Office.Interop.Excel.Workbook pTemp in tempWorkBooks)
+                foreach (Microsoft.Office.Interop.Excel.Workbook pWorkBook in tempWorkBooks)
                 {
-                    string strFileFullName = pTemp.FullName;
+                    string strFileFullName = pWorkBook.FullName;
                     if (strDocFilePath == strFileFullName)
                     {
                         bFindFlag = true;
-                        pTemp.Close(save, Type.Missing, Type.Missing);
-                        Marshal.ReleaseComObject(pTemp);
+                        pWorkBook.Close(save, Type.Missing, Type.Missing);
+                        Marshal.ReleaseComObject(pWorkBook);
                         eResult = DocOperateStatus.kFileOperateSuc;
                         break;
                     }
@@ -483,7 +483,7 @@ namespace RennoRen.DocCtrl
                         pWorkBook.Activate();
 
                         // 2 并行启动另存为对话框的线程
-                        Thread findDlgThread = new Thread(() =>
+                        Thread saveAsDlgThread = new Thread(() =>
                         {
                             try
                             {
@@ -516,7 +516,7 @@ namespace RennoRen.DocCtrl
                             }
                             return;
                         });
-                        findDlgThread.Start();
+                        saveAsDlgThread.Start();
 
                         eResult = DocOperateStatus.kFileOperateSuc;
                         break;
@@ -581,7 +581,7 @@ namespace RennoRen.DocCtrl
 
                 Microsoft.Office.Interop.Excel.Range foundRange = findRange.Find(FindWhat, Type.Missing, lookIn, LookAt, SearchOrder, SearchDirection, false, Type.Missing, Type.Missing);
 
-                bool foundFlag = true;
+                bool bFirstFound = true;
                 Microsoft.Office.Interop.Excel.Range firstFoundCell = null;
 
                 if (null != foundRange)
@@ -589,11 +589,11 @@ namespace RennoRen.DocCtrl
                     bFindFlag = true;
                     do
                     {
-                        if (foundFlag == true)
+                        if (bFirstFound == true)
                         {
                             // 首次匹配
                             foundRange.Select();
-                            foundFlag = false;
+                            bFirstFound = false;
                             firstFoundCell = foundRange;
                         }
                         else
@@ -982,13 +982,13 @@ namespace RennoRen.DocCtrl
                 return eResult;
             }
 
-            int wordIndex;
-            if (false == int.TryParse(strImagePosition, out wordIndex))
+            int iSheetIndex;
+            if (false == int.TryParse(strImagePosition, out iSheetIndex))
             {
                 return eResult;
             }
 
-            if (wordIndex < 1)
+            if (iSheetIndex < 1)
             {
                 return eResult;
             }
@@ -1000,11 +1000,11 @@ namespace RennoRen.DocCtrl
                 object missing = Type.Missing;
                 object opentReadOnly = false;
 
-                Microsoft.Office.Interop.Excel.Workbook WorkBooks = null;
+                Microsoft.Office.Interop.Excel.Workbook pWorkBook = null;
                 if (docAppType_ == DocAppType.DocAppType_Office)
                 {
 
-                    WorkBooks = excelApp_.Workbooks.Open(strDocFilePath, missing,
+                    pWorkBook = excelApp_.Workbooks.Open(strDocFilePath, missing,
                         opentReadOnly, Type.Missing, Type.Missing,
                          Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                          Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
@@ -1013,23 +1013,23 @@ namespace RennoRen.DocCtrl
                 }
                 else
                 {
-                    WorkBooks = wpsExcelApp_.Workbooks.Open(strDocFilePath, missing,
+                    pWorkBook = wpsExcelApp_.Workbooks.Open(strDocFilePath, missing,
                       opentReadOnly);
 
                     openingDocNum_ = wpsExcelApp_.Workbooks.Count;
                 }
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::OpenAndJumpToImagePosition() already openingDocNum_={openingDocNum_}  ");
 
-                int iWorkSheetNum = WorkBooks.Worksheets.Count;
+                int iWorkSheetNum = pWorkBook.Worksheets.Count;
 
                 LogHelper.Info(LogConsts.AppTag, $"MsExcel::OpenAndJumpToImagePosition() iWorkSheetNum={iWorkSheetNum}  ");
 
-                if (wordIndex > iWorkSheetNum)
+                if (iSheetIndex > iWorkSheetNum)
                 {
                     return eResult;
                 }
 
-                Microsoft.Office.Interop.Excel.Worksheet pSheet = (Microsoft.Office.Interop.Excel.Worksheet)WorkBooks.Worksheets[wordIndex];
+                Microsoft.Office.Interop.Excel.Worksheet pSheet = (Microsoft.Office.Interop.Excel.Worksheet)pWorkBook.Worksheets[iSheetIndex];
                 pSheet.Activate();
 
                 eResult = DocOperateStatus.kFileOperateSuc;
