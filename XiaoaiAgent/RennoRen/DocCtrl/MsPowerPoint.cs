@@ -126,8 +126,7 @@ namespace RennoRen.DocCtrl
         {
             DocOperateStatus eResult = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::CreateNewDoc() begin,strFolderPath=" + strFolderPath + " and strFileExtion=" + strFileExtion);
-            DocType eDocType = DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion);
-            if (eDocType != DocType.kPpt)
+            if (DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion) != DocType.kPpt)
             {
                 return eResult;
             }

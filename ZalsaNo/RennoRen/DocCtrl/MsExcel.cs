@@ -227,8 +227,7 @@ namespace RennoRen.DocCtrl
                 $" strFileExtion=" + strFileExtion);
 
             //1 判断传入文档类型
-            DocType eDocType = DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion);
-            if (DocType.kExcel != eDocType)
+            if (DocType.kExcel != DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion))
             {
                 return eResult;
             }

@@ -134,8 +134,7 @@ namespace RennoRen.DocCtrl
         {
             DocOperateStatus typeReturn = DocOperateStatus.kFileOperateFail;
             LogHelper.Info(LogConsts.AppTag, ("MsWord::CreateNewDoc() begin,strFolderPath=" + strFolderPath + " and strFileExtion=" + strFileExtion));
-            DocType typeDoc = DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion);
-            if (typeDoc != DocType.kWord)
+            if (DocCtrlRouter.GetDocTypeByFileExtension(strFileExtion) != DocType.kWord)
             {
                 return typeReturn;
             }

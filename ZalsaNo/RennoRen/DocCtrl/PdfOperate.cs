@@ -102,8 +102,7 @@ namespace RennoRen.DocCtrl
         public bool InitApp()
         {
             bool initAppStatus = false;
-            DocAppType appInstallType = IsAppInstall();
-            if (appInstallType == DocAppType.DocAppType_Non)
+            if (IsAppInstall() == DocAppType.DocAppType_Non)
             {
                 return initAppStatus;
             }
