@@ -245,18 +245,18 @@ namespace RennoRen.Services.Business.Instance
         public void OnGetSearchHistories(long query_id, string device_id)
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name}, query_id:{query_id}");
-            String device_id2 = GetCurrentDeviceID(device_id);
+            String currentDeviceId = GetCurrentDeviceID(device_id);
 
             var historysArray = new JsonArray();
-            if (Historys_.ContainsKey(device_id2))
+            if (Historys_.ContainsKey(currentDeviceId))
             {
-                foreach (String keyword in Historys_[device_id2])
+                foreach (String keyword in Historys_[currentDeviceId])
                 {
                     historysArray.Add(keyword);
                 }
             }
             JsonObject jsonObject = new JsonObject() {
-                ["device_id"] = device_id2,
+                ["device_id"] = currentDeviceId,
                 ["record"] = historysArray
             };
 
@@ -271,22 +271,22 @@ namespace RennoRen.Services.Business.Instance
         public void AddSearchHistory(String keyword, string device_id)
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name}, keyword:{keyword}, device_id:{device_id}");
-            String device_id2 = GetCurrentDeviceID(device_id);
+            String currentDeviceId = GetCurrentDeviceID(device_id);
 
-            if (!Historys_.ContainsKey(device_id2))
+            if (!Historys_.ContainsKey(currentDeviceId))
             {
-                Historys_[device_id2] = new LinkedList<String>();
+                Historys_[currentDeviceId] = new LinkedList<String>();
             }
-            if (Historys_[device_id2].Contains(keyword))
+            if (Historys_[currentDeviceId].Contains(keyword))
             {
                 LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name}, keyword:{keyword} already exists,remove it");
-                Historys_[device_id2].Remove(keyword);
+                Historys_[currentDeviceId].Remove(keyword);
             }
-            Historys_[device_id2].AddFirst(keyword);
-            if (Historys_[device_id2].Count > MAX_SEARCH_HISTORY_NUM)
+            Historys_[currentDeviceId].AddFirst(keyword);
+            if (Historys_[currentDeviceId].Count > MAX_SEARCH_HISTORY_NUM)
             {
                 LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name}, keyword:{keyword} exceed the maximum size of 100");
-                Historys_[device_id2].RemoveLast();
+                Historys_[currentDeviceId].RemoveLast();
             }
 
             //保存到本地
@@ -296,12 +296,12 @@ namespace RennoRen.Services.Business.Instance
         public void ClearSearchHistory(string device_id)
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name}, device_id:{device_id}");
-            String device_id2 = GetCurrentDeviceID(device_id);
+            String currentDeviceId = GetCurrentDeviceID(device_id);
 
             // 清空当前搜索历史记录
-            if (Historys_.ContainsKey(device_id2))
+            if (Historys_.ContainsKey(currentDeviceId))
             {
-                Historys_[device_id2].Clear();
+                Historys_[currentDeviceId].Clear();
             }
 
             // 同时清空本地搜索历史文件
@@ -314,11 +314,11 @@ namespace RennoRen.Services.Business.Instance
         public void RemoveRecord(String keyword, string device_id)
         {
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()?.Name}, keyword:{keyword}, device_id:{device_id}");
-            String device_id2 = GetCurrentDeviceID(device_id);
+            String currentDeviceId = GetCurrentDeviceID(device_id);
 
-            if (Historys_.ContainsKey(device_id2) && Historys_[device_id2].Contains(keyword))
+            if (Historys_.ContainsKey(currentDeviceId) && Historys_[currentDeviceId].Contains(keyword))
             {
-                Historys_[device_id2].Remove(keyword);
+                Historys_[currentDeviceId].Remove(keyword);
             }
 
             //更新到本地文件
@@ -366,7 +366,7 @@ namespace RennoRen.Services.Business.Instance
             //注册端回见正常信息
             JsonObject data = new JsonObject
             {
-                ["intent"] = 100,
+                ["intent"] = (int)IntentEnum.kOpenAISearchAndSearch,
                 ["msg"] = new JsonObject { ["name"] = keyword }.ToJsonString()
             };
             JsResponseContext jsSuccessResponseContext = new JsResponseContext
