@@ -33,9 +33,7 @@ namespace RennoRen.Helper
                 Message = message
             };
 
-            var result = JsonSerializer.Serialize(jsresponse, jsonSerializerOptions);
-
-            return result;
+            return JsonSerializer.Serialize(jsresponse, jsonSerializerOptions);
         }
 
         /// <summary>
