@@ -73,7 +73,7 @@ internal class FileOperationMsgHandler : WebMsgHandler
                     syncContext?.Send(_ => res = OnCopyFilePathToClipboard(path), null);
                     break;
                 case "check_file_exist":
-                    res = System.IO.Path.Exists(path) ? 0 : 1;
+                    res = System.IO.Path.Exists(path) ? (int)FileOperationResult.kSuccess : (int)FileOperationResult.kNotExists;
                     break;
                 case "start_local_drag":
                     syncContext?.Post(_ => RequestLocalDrag(path), null);
@@ -115,73 +115,73 @@ internal class FileOperationMsgHandler : WebMsgHandler
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.Open(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnOpenZipFile(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.OpenExtractFile(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnOpenFileWith(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.OpenWith(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnRunExeAsAdministrator(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         return IocHelper.Services?.GetService<IFileOperatorService>()?.RunExeAsAdministrator(filePath) ??
-               2;
+               (int)FileOperationResult.kRunExeFail;
     }
 
     private int OnOpenFileFolder(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.OpenFolder(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnCopyToClipboard(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.CopyToClipBoard(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnCopyFilePathToClipboard(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.CopyFilePathToClipboard(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnOpenFileProperty(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.Property(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private int OnSaveAs(string filePath)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
         IocHelper.Services?.GetService<IFileOperatorService>()?.SaveAs(filePath);
-        return 0;
+        return (int)FileOperationResult.kSuccess;
     }
 
     private void OnGetAudioVideoDurationAsync(long id, string filePath, SynchronizationContext syncContext)
     {
         LogHelper.Info(GetType().Name, "-->" + System.Reflection.MethodBase.GetCurrentMethod()?.Name + ", filePath:" + filePath);
 
-        string attribute = filePath.Substring(filePath.LastIndexOf('.') + 1).ToLower();
+        string extension = filePath.Substring(filePath.LastIndexOf('.') + 1).ToLower();
 
-        bool bIsVideo = AudioVideoSuffix.videoSuffix.Contains(attribute);
-        bool bIsAudio = AudioVideoSuffix.audioSuffix.Contains(attribute);
+        bool bIsVideo = AudioVideoSuffix.videoSuffix.Contains(extension);
+        bool bIsAudio = AudioVideoSuffix.audioSuffix.Contains(extension);
 
 
         if (!bIsVideo && !bIsAudio)
@@ -232,11 +232,11 @@ internal class FileOperationMsgHandler : WebMsgHandler
             }
             else
             {
-                IDocOperation? docObj = DocCtrlRouter.GetInstance().GetDocHandler(strFilePath);
+                IDocOperation? docHandler = DocCtrlRouter.GetInstance().GetDocHandler(strFilePath);
 
-                if (docObj != null)
+                if (docHandler != null)
                 {
-                    status = docObj.SearchKeyWordInDocWithoutSearchDialog(strFilePath, strKeyWord, iStartPosition);
+                    status = docHandler.SearchKeyWordInDocWithoutSearchDialog(strFilePath, strKeyWord, iStartPosition);
 
                 }
             }
@@ -267,11 +267,11 @@ internal class FileOperationMsgHandler : WebMsgHandler
             }
             else
             {
-                IDocOperation? docObj = DocCtrlRouter.GetInstance().GetDocHandler(strFilePath);
+                IDocOperation? docHandler = DocCtrlRouter.GetInstance().GetDocHandler(strFilePath);
 
-                if (docObj != null)
+                if (docHandler != null)
                 {
-                    status = docObj.OpenAndJumpToImagePosition(strFilePath, strImagePosition);
+                    status = docHandler.OpenAndJumpToImagePosition(strFilePath, strImagePosition);
                 }
             }
         }
@@ -328,9 +328,7 @@ internal class FileOperationMsgHandler : WebMsgHandler
 
     private void SendStatusToWeb(long id, FileOperationResult res)
     {
-        int status = (int)res;
-
-        JsonObject data = new JsonObject { ["status"] = status };
+        JsonObject data = new JsonObject { ["status"] = (int)res };
         IocHelper.Services?.GetService<IWebViewService>()?.PostWebMessageAsJson(JsonHelper
             .GenerateJsResponseJsonText(id, data));
     }
