@@ -64,18 +64,18 @@ namespace RennoRen.JSNativeInterop.Handlers
 
         private void OnWindowJump(JsRequest request)
         {
-            string strPCMgrPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath, false);
-            strPCMgrPath += "\\app\\" + AppConsts.ExeFileNameOfXiaoaiAgent;
+            string strAgentPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath, false);
+            strAgentPath += "\\app\\" + AppConsts.ExeFileNameOfXiaoaiAgent;
             int iTargetFlag = 0;
             string strTargetNoteId = "";
-            var p = request?.Params;
-            if (p != null)
+            var requestParams = request?.Params;
+            if (requestParams != null)
             {
-                if (p.TryGetPropertyValue("target", out var t))
-                    iTargetFlag = Convert.ToInt32(t?.ToString());
+                if (requestParams.TryGetPropertyValue("target", out var targetNode))
+                    iTargetFlag = Convert.ToInt32(targetNode?.ToString());
 
-                if (p.TryGetPropertyValue("uid", out var u))
-                    strTargetNoteId = u?.ToString();
+                if (requestParams.TryGetPropertyValue("uid", out var uidNode))
+                    strTargetNoteId = uidNode?.ToString();
             }
 
             LogHelper.Info(LogConsts.AppTag, $"OnWindowJump() target=:{iTargetFlag}");
@@ -89,7 +89,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 }
                 Process.Start(new ProcessStartInfo
                 {
-                    FileName = strPCMgrPath,
+                    FileName = strAgentPath,
                     UseShellExecute = true,
                     Arguments = strArguments
                 });
@@ -139,13 +139,13 @@ namespace RennoRen.JSNativeInterop.Handlers
 
         private void OnRequestTrackEvent(JsMessage msg)
         {
-            var p = msg.Request?.Params;
-            if (p == null) return;
+            var requestParams = msg.Request?.Params;
+            if (requestParams == null) return;
             // 直接获取参数值，不使用Param类
-            string eventName = JsonHelper.GetStringByKey(p, "name");
+            string eventName = JsonHelper.GetStringByKey(requestParams, "name");
             LogHelper.Info(LogConsts.AppTag, "OnRequestTrackEvent() event_name=:" + eventName);
 
-            p.TryGetPropertyValue("props", out var props);
+            requestParams.TryGetPropertyValue("props", out var props);
             if (props is not JsonObject propsObj)
                 return;
 
