@@ -170,16 +170,16 @@ namespace RennoRen.JSNativeInterop.Handlers
                 }
                 else
                 {
-                    string t = node.ToString();
-                    int n = t.IndexOf("condition");
-                    if (n == -1)
+                    string text = node.ToString();
+                    int conditionIndex = text.IndexOf("condition");
+                    if (conditionIndex == -1)
                     {
-                        strKeyWord = t;
+                        strKeyWord = text;
                     }
-                    else if (n >= 3)
+                    else if (conditionIndex >= 3)
                     {
-                        strKeyWord = t.Substring(0, n - 3);
-                        strExtraData = t.Substring(n - 2);
+                        strKeyWord = text.Substring(0, conditionIndex - 3);
+                        strExtraData = text.Substring(conditionIndex - 2);
                         LogHelper.Info(LogConsts.AppTag, "GetKeyWordAndExtraData() ,strKeyWord=" + strKeyWord + ",strExtraData=" + strExtraData);
                     }
                 }

@@ -31,11 +31,11 @@ namespace RennoRen.JSNativeInterop.Handlers
         {
             LogHelper.Info(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod().Name},msg.Id:{msg.Id}");
 
-            var s = IocHelper.Services?.GetService<ISeviceStateService>();
+            var stateService = IocHelper.Services?.GetService<ISeviceStateService>();
             if (is_rag_)
-                s?.SetRegisterRagServiceStateChangeID(msg.Id);
+                stateService?.SetRegisterRagServiceStateChangeID(msg.Id);
             else
-                s?.SetRegisterServiceStateChangeID(msg.Id);
+                stateService?.SetRegisterServiceStateChangeID(msg.Id);
 
             MiSmartShareClrWrapper.CommonSpace.ServiceCheckerCLrWrapper.GetInstance().Init();
         }
