@@ -112,8 +112,7 @@ namespace RennoRen.Services.UI.Instance
             JsonElement root = JsonDocument.Parse(response, op).RootElement;
 
             string resultString = JsonSerializer.Serialize(root.GetProperty("data"));
-            JsonElement dataElement = JsonDocument.Parse(resultString, op).RootElement;
-            return dataElement;
+            return JsonDocument.Parse(resultString, op).RootElement;
         }
 
         protected void OnRasterizationScaleChanged(CoreWebView2Controller sender, object args)
@@ -148,8 +147,8 @@ namespace RennoRen.Services.UI.Instance
                     $" OnWebResourceRequested() uri: {uri}");
                 if (uri.Contains(GetExeIcon))
                 {
-                    string png = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("icon/")+5));
-                    GetExeIconAndSendResourceResponse(args, png);
+                    string exePath = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("icon/")+5));
+                    GetExeIconAndSendResourceResponse(args, exePath);
                 }
                 else if (uri.Contains(GetVideoPreview)) {
                     deferral = args.GetDeferral();
@@ -180,8 +179,7 @@ namespace RennoRen.Services.UI.Instance
                             if (!File.Exists(filePath)) {
                                 LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()!.Name}, remote MEDIA " + args.Request.Uri + " loading");
                             } else {
-                                string key = "Range";
-                                string value = args.Request.Headers.GetHeader(key);
+                                string value = args.Request.Headers.GetHeader("Range");
                                 if (!String.IsNullOrEmpty(value)) {
                                     FileInfo fileInfo = new(filePath);
                                     fileSize = fileInfo.Length;
@@ -233,23 +231,23 @@ namespace RennoRen.Services.UI.Instance
                         string suffix = path.Substring(path.LastIndexOf('.') + 1);
                         bool is_video = AudioVideoSuffix.videoSuffix.Contains(suffix);
                         StorageFile file = await StorageFile.GetFileFromPathAsync(path);
-                        ThumbnailMode toImg = is_video ? ThumbnailMode.VideosView : ThumbnailMode.PicturesView;
-                        StorageItemThumbnail thumb = await file.GetThumbnailAsync(toImg);
+                        ThumbnailMode thumbnailMode = is_video ? ThumbnailMode.VideosView : ThumbnailMode.PicturesView;
+                        StorageItemThumbnail thumb = await file.GetThumbnailAsync(thumbnailMode);
                         if (thumb != null) {
-                            string _contentType = "Content-Type: " + thumb.ContentType;
-                            var _stream = thumb.AsStreamForRead();
-                            args.Response = core_webview2_?.Environment.CreateWebResourceResponse(_stream, 200, "OK", _contentType);
+                            string contentType = "Content-Type: " + thumb.ContentType;
+                            var stream = thumb.AsStreamForRead();
+                            args.Response = core_webview2_?.Environment.CreateWebResourceResponse(stream, 200, "OK", contentType);
                         } else {
                             string headertest = @"Content-Type: image/jpeg";
                             MemoryStream memoryStream = null; 
                             args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", headertest);
                             LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()!.Name}, thumbnail is null");
                         }
-                    } catch (Exception ez) {
+                    } catch (Exception ex) {
                         string headertest = @"Content-Type: image/jpeg";
                         MemoryStream memoryStream = null; 
                         args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", headertest);
-                        LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()!.Name}, exeption: {ez.Message}");
+                        LogHelper.Error(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()!.Name}, exeption: {ex.Message}");
                     } finally {
                         deferral.Complete();
                     }
@@ -268,9 +266,9 @@ namespace RennoRen.Services.UI.Instance
             LogHelper.Debug(LogConsts.AppTag, $"OnNavigationStarting");
         }
 
-        protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string png)
+        protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
-            var icon = System.Drawing.Icon.ExtractAssociatedIcon(png);
+            var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
             var stream = new MemoryStream();
             if (icon != null)
             {
@@ -285,14 +283,14 @@ namespace RennoRen.Services.UI.Instance
         protected async Task<MemoryStream?> GetVideoPreviewAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string video, UInt64 timestamp) { 
             MemoryStream? memoryStream = null;
             await Task.Run(() => { 
-                int width = 0, height = 0, stride = 0, bufferLen = 0;
-                IntPtr tempPtr = SearchBusinessCLRWrapper.GetInstance().FetchVideoPreview(video, timestamp, ref width, ref height, ref stride, ref bufferLen);
-                if (tempPtr != IntPtr.Zero) {
+                int length = 0, width = 0, height = 0, stride = 0;
+                IntPtr nativeBuffer = SearchBusinessCLRWrapper.GetInstance().FetchVideoPreview(video, timestamp, ref length, ref width, ref height, ref stride);
+                if (nativeBuffer != IntPtr.Zero) {
                     memoryStream = new MemoryStream();
-                    System.Drawing.Bitmap preview = new System.Drawing.Bitmap(height, stride, bufferLen, System.Drawing.Imaging.PixelFormat.Format24bppRgb, tempPtr);
+                    System.Drawing.Bitmap preview = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, nativeBuffer);
                     preview.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
                     memoryStream.Position = 0;
-                    SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(tempPtr, width);
+                    SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(nativeBuffer, length);
                 }
             });
             return memoryStream;
@@ -302,8 +300,8 @@ namespace RennoRen.Services.UI.Instance
             UInt64 duration = SearchBusinessCLRWrapper.GetInstance().FetchAudioDuration(audio);
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod()!.Name}," +
                 $" GetAudioDurationAndSendResourceResponse() duration: {duration}");
-            var headertest = $"{{\"duration\": \"{duration}\"}}";
-            var memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(headertest));
+            var durationJson = $"{{\"duration\": \"{duration}\"}}";
+            var memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(durationJson));
             args.Response = core_webview2_?.Environment.CreateWebResourceResponse(memoryStream, 200, "OK", "Content-Type: application/json"); 
             args.GetDeferral().Complete();
         }
