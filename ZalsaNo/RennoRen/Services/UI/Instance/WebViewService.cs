@@ -320,13 +320,13 @@ namespace RennoRen.Services.UI.Instance
             }
         }
 
-        protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string png)
+        protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
-            var bitmap_source = System.Drawing.Icon.ExtractAssociatedIcon(png);
+            var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
             var memoryStream = new System.IO.MemoryStream();
-            if (bitmap_source != null)
+            if (icon != null)
             {
-                bitmap_source.ToBitmap().Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                icon.ToBitmap().Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                 memoryStream.Position = 0;
             }
 
