@@ -89,14 +89,14 @@ namespace RennoRen.Services.UI.Instance
                             typeFilesList.Add(typeFiles);
                         }
 
-                        var ob = new JsonObject
+                        var data = new JsonObject
                         {
                             ["extra_data"] = res.extra_data,
                             ["best_match"] = bestMatchFileList,
                             ["file_list"] = typeFilesList
                         };
 
-                        jsonText = GenerateJsResponseJsonText(res.query_id, ob);
+                        jsonText = GenerateJsResponseJsonText(res.query_id, data);
                     }
                     break;
 
@@ -111,7 +111,7 @@ namespace RennoRen.Services.UI.Instance
                             fileList.Add(GenerateJSFileInfo(file));
                         }
 
-                        var ob = new JsonObject
+                        var data = new JsonObject
                         {
                             ["extra_data"] = res.extra_data,
                             ["current_page"] = res.current_page,
@@ -120,7 +120,7 @@ namespace RennoRen.Services.UI.Instance
                             ["file_list"] = fileList
                         };
 
-                        jsonText = GenerateJsResponseJsonText(res.query_id, ob);
+                        jsonText = GenerateJsResponseJsonText(res.query_id, data);
                     }
                     break;
 
@@ -147,14 +147,14 @@ namespace RennoRen.Services.UI.Instance
 
             JsonArray fileList = [];
 
-            var ob = new JsonObject
+            var data = new JsonObject
             {
                 ["extra_data"] = "",
                 ["file_list"] = fileList,
                 ["search_error"] = (int)searchErr
             };
 
-            string jsonText = GenerateJsResponseJsonText(lQueryId, ob);
+            string jsonText = GenerateJsResponseJsonText(lQueryId, data);
 
             var webViewService = IocHelper.Services?.GetService<IWebViewService>();
             webViewService?.PostWebMessageAsJson(jsonText);
@@ -168,22 +168,22 @@ namespace RennoRen.Services.UI.Instance
         public void OnAiIndexFilesCount(int count)
         {
             LogHelper.Info(GetType().Name, $"-->{GetCurrentMethod().Name},count:{count}");
-            JsonObject jsonOb = new()
+            JsonObject data = new()
             {
                 { "count", count }
             };
             var webService = IocHelper.Services?.GetService<IWebViewService>();
-            webService?.PostWebMessageAsJson(GenerateJsResponseJsonText(register_index_files_count_id_, jsonOb));
+            webService?.PostWebMessageAsJson(GenerateJsResponseJsonText(register_index_files_count_id_, data));
         }
         public void OnCheckShortCutKeyResult(long query_id, bool bNormalFlag)
         {
             LogHelper.Info(GetType().Name, $"-->{GetCurrentMethod().Name},query_id={query_id},bNormalFlag:{bNormalFlag}");
-            JsonObject jsonOb = new()
+            JsonObject data = new()
             {
                 { "normal_flag", bNormalFlag }
             };
             var webService = IocHelper.Services?.GetService<IWebViewService>();
-            webService?.PostWebMessageAsJson(GenerateJsResponseJsonText(query_id, jsonOb));
+            webService?.PostWebMessageAsJson(GenerateJsResponseJsonText(query_id, data));
         }
 
         public void OnMatchPointsResult(MatchPointsSearchRes res)
@@ -198,16 +198,16 @@ namespace RennoRen.Services.UI.Instance
 
                 foreach (var item in res.MediaHighlights)
                 {
-                    JSMediaMatchPoint jsmmp = new();
-                    var hsStart1 = item.StartPoint;
-                    var hsEnd1 = item.EndPoint;
+                    JSMediaMatchPoint mediaPoint = new();
+                    var itemStart = item.StartPoint;
+                    var itemEnd = item.EndPoint;
                     var content = item.HLFileContent;
                     if(content != string.Empty)
                     {
-                        jsmmp.StartPoint = hsStart1;
-                        jsmmp.EndPoint = hsEnd1;
-                        jsmmp.FileContentHighlight = content;
-                        matchPointArray.Add(jsmmp);
+                        mediaPoint.StartPoint = itemStart;
+                        mediaPoint.EndPoint = itemEnd;
+                        mediaPoint.FileContentHighlight = content;
+                        matchPointArray.Add(mediaPoint);
                         continue;
                     }
                     if (hsOldEnd == 0 && hsOldStart == 0)
@@ -217,27 +217,27 @@ namespace RennoRen.Services.UI.Instance
                         hsStart = item.StartPoint;
                     }
 
-                    else if(hsStart1 - hsOldEnd < 6000)
+                    else if(itemStart - hsOldEnd < 6000)
                     {
-                        hsOldStart = hsStart1;
-                        hsOldEnd = hsEnd1;
+                        hsOldStart = itemStart;
+                        hsOldEnd = itemEnd;
                     }
                     else
                     {
-                        jsmmp.StartPoint = hsStart;
-                        jsmmp.EndPoint = hsOldEnd;
-                        matchPointArray.Add(jsmmp);
-                        hsOldStart = hsStart1;
-                        hsOldEnd = hsEnd1;
-                        hsStart = hsStart1;
+                        mediaPoint.StartPoint = hsStart;
+                        mediaPoint.EndPoint = hsOldEnd;
+                        matchPointArray.Add(mediaPoint);
+                        hsOldStart = itemStart;
+                        hsOldEnd = itemEnd;
+                        hsStart = itemStart;
                     }
                 }
                 if (hsOldEnd != 0)
                 {
-                    JSMediaMatchPoint jsmmp = new();
-                    jsmmp.StartPoint = hsStart;
-                    jsmmp.EndPoint = hsOldEnd;
-                    matchPointArray.Add(jsmmp);
+                    JSMediaMatchPoint mediaPoint = new();
+                    mediaPoint.StartPoint = hsStart;
+                    mediaPoint.EndPoint = hsOldEnd;
+                    matchPointArray.Add(mediaPoint);
                 }
 
             }
@@ -276,7 +276,7 @@ namespace RennoRen.Services.UI.Instance
                 }
             }
 
-            var ob = new JsonObject
+            var data = new JsonObject
             {
                 ["file_id"] = res.file_id,
                 ["file_uid"] = res.file_uid,
@@ -286,7 +286,7 @@ namespace RennoRen.Services.UI.Instance
                 
             };
 
-            var jsonText = GenerateJsResponseJsonText(res.query_id, ob);
+            var jsonText = GenerateJsResponseJsonText(res.query_id, data);
 
             var webViewService = IocHelper.Services?.GetService<IWebViewService>();
             webViewService?.PostWebMessageAsJson(jsonText);

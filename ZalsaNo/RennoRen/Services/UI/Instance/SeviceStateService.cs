@@ -42,14 +42,14 @@ namespace RennoRen.Services.UI.Instance
             LogHelper.Info(GetType().Name, $"-->{GetCurrentMethod().Name}," +
                               $"service_status:{service_status}");
 
-            JsonObject jsonOb = new()
+            JsonObject data = new()
             {
                 { "status", service_status ? 1 : 0 },
             };
             var webService = IocHelper.Services?.GetService<IWebViewService>();
-            webService?.PostWebMessageAsJson(GenerateJsResponseJsonText(register_service_state_change_id_, jsonOb));
+            webService?.PostWebMessageAsJson(GenerateJsResponseJsonText(register_service_state_change_id_, data));
             var ragWebService = IocHelper.Services?.GetService<IRagWebViewService>();
-            ragWebService?.PostWebMessageAsJson(GenerateJsResponseJsonText(register_rag_service_state_change_id_, jsonOb));
+            ragWebService?.PostWebMessageAsJson(GenerateJsResponseJsonText(register_rag_service_state_change_id_, data));
 
         }
 
