@@ -149,13 +149,12 @@ namespace RennoRen.Helper
         static  public void SendMsgToWindow(string str, int msgID,String strMainWindowName)
         {
             LogHelper.Info(LogConsts.AppTag, $"SendMsgToWindow() begin,str={str},msgID={msgID},strMainWindowName={strMainWindowName}");
-            string datos = str;
-            COPYDATASTRUCT _Datos;
-            _Datos.lpData = Marshal.StringToHGlobalAuto(datos); //你要发送的信息
-            _Datos.cbData = 2 * (datos.Length + 1);
-            _Datos.dwData = IntPtr.Zero;
-            IntPtr intptrStruct = Marshal.AllocHGlobal(Marshal.SizeOf(_Datos));//开辟内存空间              
-            Marshal.StructureToPtr(_Datos, intptrStruct, true);
+            COPYDATASTRUCT copyData;
+            copyData.lpData = Marshal.StringToHGlobalAuto(str); //你要发送的信息
+            copyData.cbData = 2 * (str.Length + 1);
+            copyData.dwData = IntPtr.Zero;
+            IntPtr intptrStruct = Marshal.AllocHGlobal(Marshal.SizeOf(copyData));//开辟内存空间              
+            Marshal.StructureToPtr(copyData, intptrStruct, true);
 
             HWND hwnd = PInvoke.FindWindow( default, strMainWindowName);
             if (hwnd != IntPtr.Zero)
@@ -165,15 +164,15 @@ namespace RennoRen.Helper
             }
            
             Marshal.FreeHGlobal(intptrStruct);//释放非托管代码内存
-            Marshal.FreeHGlobal(_Datos.lpData);
+            Marshal.FreeHGlobal(copyData.lpData);
         }
 
         public static string GetMsgFromIntptr(IntPtr ptr)
         {
             try
             {
-                COPYDATASTRUCT myStruct = Marshal.PtrToStructure<COPYDATASTRUCT>(ptr);
-                return Marshal.PtrToStringAuto(myStruct.lpData) ?? "";
+                COPYDATASTRUCT copyData = Marshal.PtrToStructure<COPYDATASTRUCT>(ptr);
+                return Marshal.PtrToStringAuto(copyData.lpData) ?? "";
             }
             catch (Exception ex)
             {
@@ -191,8 +190,8 @@ namespace RennoRen.Helper
         {
             try
             {
-                int sub = cmdLine.ToList().FindIndex(s => s.StartsWith("--"));
-                if (sub < 0)
+                int optionIndex = cmdLine.ToList().FindIndex(s => s.StartsWith("--"));
+                if (optionIndex < 0)
                 {
                     return true;
                 }
