@@ -83,8 +83,7 @@ namespace ZalsaNo
             //释放Office应用的COM对象
             DocCtrlRouter.GetInstance().ReleaseOfficeAppsComObject();
             //强制结束当前进程
-            Process process = Process.GetCurrentProcess();
-            process.Kill();
+            Process.GetCurrentProcess().Kill();
         }
 
         /// <summary>

@@ -85,9 +85,9 @@ namespace ZalsaNo
             App.Current.MainWindow = this;
         }
 
-        public void SetColdBoot(bool cb)
+        public void SetColdBoot(bool coldBoot)
         {
-            _coldBoot = cb;
+            _coldBoot = coldBoot;
         }
 
         private void AdjustWindowPos()
@@ -117,8 +117,7 @@ namespace ZalsaNo
                 LogHelper.Info(LogConsts.AppTag, $"OnWindowClosed, hook dispose exception: {ex}");
             }
 
-            var core_webview2_svc = IocHelper.Services?.GetService<IWebViewService>();
-            core_webview2_svc?.Unint();
+            IocHelper.Services?.GetService<IWebViewService>()?.Unint();
 
         }
 
@@ -171,9 +170,9 @@ namespace ZalsaNo
                 }
             }
         }
-        private void InitWindowStyle(int flag)
+        private void InitWindowStyle(int debugSwitch)
         {
-            if (flag == DebugSwitchState.On)
+            if (debugSwitch == DebugSwitchState.On)
             {
                 this.WindowStyle = WindowStyle.SingleBorderWindow;
             }
@@ -195,8 +194,7 @@ namespace ZalsaNo
             {
                 return;
             }
-            var webcontainerPage = new WebContainerPage();
-            ContentFrame.Navigate(webcontainerPage);
+            ContentFrame.Navigate(new WebContainerPage());
             _businessStart = true;
         }
 
@@ -241,23 +239,19 @@ namespace ZalsaNo
                 case WM_COPYDATA:
                     if (wParam == kCopyDataSearchFileFolderMsgID)
                     {
-                        var search_service = IocHelper.Services?.GetService<ISearchService>();
-                        search_service?.OnSearchPathUpdate(lParam);
+                        IocHelper.Services?.GetService<ISearchService>()?.OnSearchPathUpdate(lParam);
                     }
                     else if (wParam == kCopyDataAiSearchSwitchMsgID)
                     {
-                        var search_service = IocHelper.Services?.GetService<ISearchService>();
-                        search_service?.OnAiSearchSwitchUpdate(lParam);
+                        IocHelper.Services?.GetService<ISearchService>()?.OnAiSearchSwitchUpdate(lParam);
                     }
                     else if (wParam == kCopyDataAiIndexPathMsgID)
                     {
-                        var search_service = IocHelper.Services?.GetService<ISearchService>();
-                        search_service?.OnAiIndexPathUpdate(lParam);
+                        IocHelper.Services?.GetService<ISearchService>()?.OnAiIndexPathUpdate(lParam);
                     }
                     else if (wParam == kCopyDataTimeOfCreateIndexMsgID)
                     {
-                        var search_service = IocHelper.Services?.GetService<ISearchService>();
-                        search_service?.OnTimeOfCreateIndexUpdate(lParam);
+                        IocHelper.Services?.GetService<ISearchService>()?.OnTimeOfCreateIndexUpdate(lParam);
                     }
                     else if (wParam == kCopyDataSearchFileOpenWindowMsgID)
                     {
@@ -291,12 +285,12 @@ namespace ZalsaNo
         private void JudgeIfTrackEventOfStartup(IntPtr lParam)
         {
             var copy_data = Marshal.PtrToStructure<COPYDATASTRUCT>(lParam);
-            var message_info3 = Marshal.PtrToStringAuto(copy_data.lpData);
+            var startupModeText = Marshal.PtrToStringAuto(copy_data.lpData);
 
             if (copy_data.cbData > 0)
             {
                 var iStartupMode = 0;
-                if (int.TryParse(message_info3, out iStartupMode))
+                if (int.TryParse(startupModeText, out iStartupMode))
                 {
                     LogHelper.Info(LogConsts.WindowModule, $"TrackEventOfStartup iStartupMode: {iStartupMode}");
                     MainHelper.TrackEventOfStartupOfAiSearchBar(iStartupMode);
@@ -344,8 +338,7 @@ namespace ZalsaNo
                     LogHelper.Info(LogConsts.AppTag, $"InstallAll exception: {ex}");
                 }
             }
-            var core_webview2_svc = IocHelper.Services?.GetService<IWebViewService>();
-            core_webview2_svc?.SetCoreViewMemoryUsage(memory_usage_target);
+            IocHelper.Services?.GetService<IWebViewService>()?.SetCoreViewMemoryUsage(memory_usage_target);
         }
 
 
@@ -459,7 +452,7 @@ namespace ZalsaNo
            
             LogHelper.Info(LogConsts.WindowModule, $"ForceActivateMainWindow(), foregroundThreadId: {foregroundThreadId}, currentThreadId: {currentThreadId}");
             var attachSuccess = false;
-            var bFlag = false; 
+            var activated = false; 
             try
             {
                 if (foregroundThreadId != 0 && foregroundThreadId != currentThreadId)
@@ -471,19 +464,19 @@ namespace ZalsaNo
                         LogHelper.Info(LogConsts.WindowModule, "ForceActivateMainWindow() AttachThreadInput() fail");
                     }
                 }
-                bFlag = DocCtrlHelper.SetForegroundWindow(hwnd_);    
-                LogHelper.Info(LogConsts.WindowModule, $"ForceActivateMainWindow(), SetForegroundWindow() bFlag: {bFlag}");
+                activated = DocCtrlHelper.SetForegroundWindow(hwnd_);    
+                LogHelper.Info(LogConsts.WindowModule, $"ForceActivateMainWindow(), SetForegroundWindow() bFlag: {activated}");
             }
             finally
             {
                 if (attachSuccess)
                 {
-                    var cb = DocCtrlHelper.AttachThreadInput(currentThreadId, foregroundThreadId, false);
-                    LogHelper.Info(LogConsts.WindowModule, $"ForceActivateMainWindow(), AttachThreadInput(false) bResult: {cb}");
+                    var detached = DocCtrlHelper.AttachThreadInput(currentThreadId, foregroundThreadId, false);
+                    LogHelper.Info(LogConsts.WindowModule, $"ForceActivateMainWindow(), AttachThreadInput(false) bResult: {detached}");
 
                 }
             }
-            return bFlag; 
+            return activated; 
         }
 
         public void EnsureWindowOnScreen()
