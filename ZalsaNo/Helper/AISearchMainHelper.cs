@@ -13,9 +13,9 @@ namespace ZalsaNo.Helper
         }
 
         //添加一个打开文件搜索窗口消息
-        public static void SendShowWindowMsg(string str)
+        public static void SendShowWindowMsg(string message)
         {
-            SendMsgToWindow(str, kCopyDataSearchFileOpenWindowMsgID, GetMainWindowTitle());
+            SendMsgToWindow(message, kCopyDataSearchFileOpenWindowMsgID, GetMainWindowTitle());
         }
 
         //发送模糊搜索消息

@@ -87,9 +87,9 @@ namespace ZalsaNo.JSNativeInterop.Handlers
 
             if (width != 0 && height != 0)
             {
-                Rect rc = ScreenHelper.GetCurrentScreenWorkingArea(App.Current.MainWindow);
-                if ((App.Current.MainWindow.Top + height) > rc.Bottom)
-                    App.Current.MainWindow.Top = rc.Bottom - height;
+                Rect workArea = ScreenHelper.GetCurrentScreenWorkingArea(App.Current.MainWindow);
+                if ((App.Current.MainWindow.Top + height) > workArea.Bottom)
+                    App.Current.MainWindow.Top = workArea.Bottom - height;
 
                 App.Current.MainWindow.Width = width;
                 App.Current.MainWindow.Height = height;                
@@ -104,14 +104,14 @@ namespace ZalsaNo.JSNativeInterop.Handlers
             var request = msg.Request;
 
             // Agent主程序 EXE 文件路径
-            string appMainDir = GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath);
-            appMainDir += "\\" + AppConsts.ExeFileNameOfXiaoaiAgent;
+            string agentExePath = GetAppInfo(AppConsts.AppID, AISearchCLR.AppInfoParam.kInstallPath);
+            agentExePath += "\\" + AppConsts.ExeFileNameOfXiaoaiAgent;
 
             int nav_target = 0;
-            JsonNode? tarJsonNode;
-            if (request?.Params != null && request.Params.TryGetPropertyValue("target", out tarJsonNode))
+            JsonNode? targetNode;
+            if (request?.Params != null && request.Params.TryGetPropertyValue("target", out targetNode))
             {
-                nav_target = Convert.ToInt32(tarJsonNode?.ToString());
+                nav_target = Convert.ToInt32(targetNode?.ToString());
             }
 
             if (nav_target != 0)
@@ -121,7 +121,7 @@ namespace ZalsaNo.JSNativeInterop.Handlers
                 System.Diagnostics.Process proc = new System.Diagnostics.Process();
                 System.Diagnostics.ProcessStartInfo procInfo = new System.Diagnostics.ProcessStartInfo()
                 {
-                    FileName = appMainDir,
+                    FileName = agentExePath,
                     UseShellExecute = true,
                     Arguments = args,
                 };
