@@ -42,9 +42,9 @@ namespace XiaoaiAgent.Helper
         //语音唤醒需用户与系统都开启
         public static bool CheckIsLaunchXiaoaiApp()
         {
-            bool bLaunch = UserEnableVoiceWakeup == 1 && SystemEnableVoiceWakeup == 1;
-            LogHelper.Info(LogConsts.AppTag, $"CheckIsLaunchXiaoaiApp(), launch: {bLaunch}");
-            return bLaunch;
+            bool launch = UserEnableVoiceWakeup == 1 && SystemEnableVoiceWakeup == 1;
+            LogHelper.Info(LogConsts.AppTag, $"CheckIsLaunchXiaoaiApp(), launch: {launch}");
+            return launch;
         }
     }
 }

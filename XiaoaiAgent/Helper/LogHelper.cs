@@ -15,9 +15,9 @@ namespace XiaoaiAgent.Helper
     public static class LogExtensions
     {
         //以类型名为标签记录日志
-        public static void LogInfo(this object obj, string msg, [CallerMemberName] string func = "")
+        public static void LogInfo(this object source, string msg, [CallerMemberName] string func = "")
         {
-            RennoRen.LogHelper.Info(obj.GetType().Name, msg, func);
+            RennoRen.LogHelper.Info(source.GetType().Name, msg, func);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace XiaoaiAgent.Player
         public PlayerManager()
         {
             _mediaPlaybackList = new MediaPlaybackList();
-            _mediaPlaybackList.CurrentItemChanged += _OnCurrentItemChanged;
+            _mediaPlaybackList.CurrentItemChanged += OnCurrentItemChanged;
             _mediaPlaybackList.ItemOpened += OnItemOpened;
             _mediaPlaybackList.ItemFailed += OnItemFailed;
             _mediaPlaybackList.MaxPlayedItemsToKeepOpen = 3u;
@@ -153,7 +153,7 @@ namespace XiaoaiAgent.Player
             }
         }
 
-        private void _OnCurrentItemChanged(MediaPlaybackList sender, CurrentMediaPlaybackItemChangedEventArgs args)
+        private void OnCurrentItemChanged(MediaPlaybackList sender, CurrentMediaPlaybackItemChangedEventArgs args)
         {
             CurrentItemChanged?.Invoke(GetItemId(args.OldItem), GetItemId(args.NewItem));
         }
