@@ -58,9 +58,7 @@ namespace XiaoaiAgent.Pages
             };
             await WebViewEnvManager.InitializeAsync(userDataFolder, options);
             await WV2.EnsureCoreWebView2Async(WebViewEnvManager.SharedEnvironment);
-            IServiceProvider services = IocHelper.Services;
-            IWebViewService webViewService = services?.GetService<IWebViewService>();
-            webViewService?.Init(WV2.CoreWebView2);
+            IocHelper.Services?.GetService<IWebViewService>()?.Init(WV2.CoreWebView2);
             _isWebViewInited = true;
         }
 

@@ -21,9 +21,9 @@ public partial class UpdateProgressWindow : Window
 
     public void SetContent(string version, double now, double total)
     {
-        var p = (int)(now * 100 / total);
-        content.Text = $"正在下载安装 {version} 版本\n{now:N1}MB / {total:N1}MB（{p}%）";
-        progressBar.Value = p;
+        var percent = (int)(now * 100 / total);
+        content.Text = $"正在下载安装 {version} 版本\n{now:N1}MB / {total:N1}MB（{percent}%）";
+        progressBar.Value = percent;
     }
 
     public void ForceClose()
@@ -59,8 +59,7 @@ public partial class UpdateProgressWindow : Window
             messageBox.ShowDialog();
             if (messageBox.OK)
             {
-                var us = IocHelper.GetService<UpdateService>();
-                us?.CancelUpdate(true);
+                IocHelper.GetService<UpdateService>()?.CancelUpdate(true);
                 Cancel = true;
             }
             else
