@@ -131,8 +131,7 @@ namespace ZalsaNo.JSNativeInterop.Handlers
 
                 var send_msg = new JsonObject();
                 send_msg["status"] = 0;//success
-                string str_json_msg = JsonHelper.GenerateJsResponseJsonText(msg.Id, send_msg);
-                IocHelper.Services?.GetService<IWebViewService>()?.PostWebMessageAsJson(str_json_msg);
+                IocHelper.Services?.GetService<IWebViewService>()?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(msg.Id, send_msg));
             }
         }
     }
