@@ -42,7 +42,7 @@ namespace RennoRen.JSNativeInterop
 
         public void OnMessageReceived(string query)
         {
-            var opts_ = new System.Text.Json.JsonSerializerOptions
+            var options = new System.Text.Json.JsonSerializerOptions
             {
                 PropertyNameCaseInsensitive = true
             };
@@ -50,13 +50,13 @@ namespace RennoRen.JSNativeInterop
             JsQuery resolved_query = default(JsQuery);
             try
             {
-                resolved_query = System.Text.Json.JsonSerializer.Deserialize<JsQuery>(query, opts_);
+                resolved_query = System.Text.Json.JsonSerializer.Deserialize<JsQuery>(query, options);
             }
             catch (System.Text.Json.JsonException ex)
             {
-                var s = GetType().Name;
+                var logTag = GetType().Name;
 
-                LogHelper.Error(s, $"-->{MethodBase.GetCurrentMethod()?.Name}," +
+                LogHelper.Error(logTag, $"-->{MethodBase.GetCurrentMethod()?.Name}," +
                    $"JsonSerializer.Deserialize failed, query: {query}, exception:{ex.Message}");
             }
 
@@ -79,15 +79,15 @@ namespace RennoRen.JSNativeInterop
                 return;
             }
 
-            var resolved_cmd = GetHandler(msg.Request?.Method);
-            if (msg.Request != null && resolved_cmd != null)
+            var handler = GetHandler(msg.Request?.Method);
+            if (msg.Request != null && handler != null)
             {
-                resolved_cmd.OnMessageReceived(msg);
+                handler.OnMessageReceived(msg);
             }
             else
             {
-                var s = GetType().Name;
-                LogHelper.Error(s, $"-->{MethodBase.GetCurrentMethod()?.Name},HandleJsRequestMessage failed");
+                var logTag = GetType().Name;
+                LogHelper.Error(logTag, $"-->{MethodBase.GetCurrentMethod()?.Name},HandleJsRequestMessage failed");
             }
         }
 
