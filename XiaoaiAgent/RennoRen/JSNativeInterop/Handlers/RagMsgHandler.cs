@@ -94,33 +94,33 @@ namespace RennoRen.JSNativeInterop.Handlers
         private static string GetFileFilter()
         {
             string strTemp = "";
-            string strFormat = "";
+            string imageFilter = "";
             foreach (string format in supportImageFormat)
             {
                 strTemp += "*." + format + ";";
             }
             strTemp = strTemp.TrimEnd(';');
-            strFormat = "图片文件 (" + strTemp + ")|" + strTemp;
+            imageFilter = "图片文件 (" + strTemp + ")|" + strTemp;
 
-            string strFormat2 = "";
+            string audioFilter = "";
             strTemp = "";
             foreach (string format in supportAudioFormat)
             {
                 strTemp += "*." + format + ";";
             }
             strTemp = strTemp.TrimEnd(';');
-            strFormat2 = "音频文件 (" + strTemp + ")|" + strTemp;
+            audioFilter = "音频文件 (" + strTemp + ")|" + strTemp;
 
-            string strFormat3 = "";
+            string docFilter = "";
             strTemp = "";
             foreach (string format in supportDocFormat)
             {
                 strTemp += "*." + format + ";";
             }
             strTemp = strTemp.TrimEnd(';');
-            strFormat3 = "文档文件 (" + strTemp + ")|" + strTemp;
+            docFilter = "文档文件 (" + strTemp + ")|" + strTemp;
 
-            return strFormat3 + "|" + strFormat + "|" + strFormat2 + "|所有文件 (*.*)|*.*";
+            return docFilter + "|" + imageFilter + "|" + audioFilter + "|所有文件 (*.*)|*.*";
         }
 
         private void OpenFileDialog(long msgid)
@@ -737,11 +737,11 @@ namespace RennoRen.JSNativeInterop.Handlers
                     List<string> pathList = [];
                     if (jsonArray != null)
                     {
-                        foreach (JsonNode? id in jsonArray)
+                        foreach (JsonNode? path in jsonArray)
                         {
-                            if (id != null)
+                            if (path != null)
                             {
-                                pathList.Add(id.ToString());
+                                pathList.Add(path.ToString());
                             }
                         }
                     }
@@ -791,7 +791,7 @@ namespace RennoRen.JSNativeInterop.Handlers
         {
             if (!string.IsNullOrWhiteSpace(strFileList))
             {
-                List<FileInfo> item = [];
+                List<FileInfo> files = [];
                 try
                 {
                     // 反序列化JSON
@@ -802,7 +802,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                         DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull
                     };
 
-                    item = JsonSerializer.Deserialize<List<FileInfo>>(strFileList, options) ?? [];
+                    files = JsonSerializer.Deserialize<List<FileInfo>>(strFileList, options) ?? [];
 
                 }
 
@@ -823,9 +823,9 @@ namespace RennoRen.JSNativeInterop.Handlers
                         "ConvertFileInfoToKbInfo", 652);
                 }
 
-                foreach (var file in item)
+                foreach (var file in files)
                 {
-                    KBInfo fileList_ = new()
+                    KBInfo kbInfo = new()
                     {
                         id = file.Id
                     };
@@ -833,26 +833,26 @@ namespace RennoRen.JSNativeInterop.Handlers
                     {
                         Guid newGuid = Guid.NewGuid();
                         // 转换为带连字符的字符串（格式D）
-                        fileList_.id = newGuid.ToString("D");
+                        kbInfo.id = newGuid.ToString("D");
                     }
-                    fileList_.name = file.Name;
+                    kbInfo.name = file.Name;
                     // 网页类型：名称作为路径，并移除扩展名
                     if (fileType == FileType.FT_URL)
                     {
-                        fileList_.path = file.Name;
-                        fileList_.name = RemoveUrlExtention(file.Name);
+                        kbInfo.path = file.Name;
+                        kbInfo.name = RemoveUrlExtention(file.Name);
                        
                     }
                     else
                     {
-                        fileList_.path = file.Path;
+                        kbInfo.path = file.Path;
                     }
-                    fileList_.format = file.Format;
-                    fileList_.status = status;
-                    fileList_.createtime = file.CreateTime;
-                    fileList_.filetype = fileType;
-                    fileList_.kbid = knowledgebaseId;
-                    fileList.Add(fileList_);
+                    kbInfo.format = file.Format;
+                    kbInfo.status = status;
+                    kbInfo.createtime = file.CreateTime;
+                    kbInfo.filetype = fileType;
+                    kbInfo.kbid = knowledgebaseId;
+                    fileList.Add(kbInfo);
                 }
             }
         }
@@ -1373,8 +1373,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 if (idHashSet.Contains(item.id))
                 {
                     // ID重复，生成新的GUID替换
-                    string newGuid = Guid.NewGuid().ToString("D");
-                    item.id = newGuid;
+                    item.id = Guid.NewGuid().ToString("D");
                 }
                 else
                 {
@@ -1469,7 +1468,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             }
             else if (type == "0")
             {
-                req.pageindex = (int)ipageIndex;
+                req.pageindex = ipageIndex;
                 kbinfo.status = ParseStatus.PS_SUCCESS;
             }
             kbinfo.id = kbid;
