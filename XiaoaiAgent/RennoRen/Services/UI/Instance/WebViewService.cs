@@ -336,10 +336,10 @@ namespace RennoRen.Services.UI.Instance
             }
         }
 
-        protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string png)
+        protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
             // Icon 定义在System.Drawing.Common.dll
-            var exeIcon = Icon.ExtractAssociatedIcon(png);
+            var exeIcon = Icon.ExtractAssociatedIcon(exePath);
             MemoryStream memoryStream = new();
 
             if (exeIcon == null)
@@ -387,8 +387,8 @@ namespace RennoRen.Services.UI.Instance
             ulong duration = SearchBusinessCLRWrapper.GetInstance().FetchAudioDuration(audio);
             LogHelper.Info(GetType().Name, $"-->{MethodBase.GetCurrentMethod().Name}," +
                 $" GetAudioDurationAndSendResourceResponse() duration: {duration}");
-            string str = "{\"duration\": \"" + duration.ToString() + "\"}";
-            MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str));
+            string json = "{\"duration\": \"" + duration.ToString() + "\"}";
+            MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json));
             args.Response = core_webview2_?.Environment.CreateWebResourceResponse(
                 memoryStream, 200, "OK", "Content-Type: application/json");
             args.GetDeferral().Complete();
