@@ -1615,19 +1615,19 @@ namespace RennoRen.JSNativeInterop.Handlers
             // 从 params 中获取待办提醒时间
             int todoLocalRecordId = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "local_record_id");
             string strContent = JsonHelper.GetStringByKey(msg.Request!.Params, "content");
-            string strMimeType = JsonHelper.GetStringByKey(msg.Request!.Params, "plain_text");
+            string strPlainText = JsonHelper.GetStringByKey(msg.Request!.Params, "plain_text");
             int iRemindType = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "remind_type");
             int iRemindRepeatType = JsonHelper.GetValueByKey<int>(msg.Request!.Params, "remind_repeat_type");
             long lRemindTime = DateTimeOffset.TryParse(JsonHelper.GetStringByKey(msg.Request!.Params, "remind_time"), out DateTimeOffset remindTime) ? remindTime.ToUnixTimeMilliseconds() : 0;
 
-            LogHelper.Debug(LogConsts.AppTag,$"OnCreateTodoRecordReq(),todoLocalRecordId:{todoLocalRecordId},strContent:{strContent},strMimeType:{strMimeType}");
+            LogHelper.Debug(LogConsts.AppTag,$"OnCreateTodoRecordReq(),todoLocalRecordId:{todoLocalRecordId},strContent:{strContent},strPlainText:{strPlainText}");
             LogHelper.Debug(LogConsts.AppTag,$"OnCreateTodoRecordReq(),iRemindType:{iRemindType},iRemindRepeatType:{iRemindRepeatType},lRemindTime:{lRemindTime}");
 
             IXiaomiNoteService? xiaomi_note_service = IocHelper.Services?.GetService<IXiaomiNoteService>();
             if (xiaomi_note_service == null)
                 return;
 
-            xiaomi_note_service.CreateTodoRecord(msg.Id, todoLocalRecordId, strContent, strMimeType, iRemindType, iRemindRepeatType, lRemindTime);
+            xiaomi_note_service.CreateTodoRecord(msg.Id, todoLocalRecordId, strContent, strPlainText, iRemindType, iRemindRepeatType, lRemindTime);
         }
 
         // {"method":"note_request_modify_todo_record", "request_id":唯一的请求id，int64,
@@ -1856,7 +1856,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             // 图像base64编码——只能转为静态图片写入PDF（PDF内的视频图标本质还是图片）
             string processedHtml = await ResolveHtmlImagesToBase64ForPdfAsync(fullHtml, Path.GetDirectoryName(inputFilePath)); // 以输入的目录为基准
 
-            var htmlToActionRow = $@"
+            var htmlDocument = $@"
                 <!DOCTYPE html>
                 <html>
                 <head>
@@ -1940,7 +1940,7 @@ namespace RennoRen.JSNativeInterop.Handlers
 
             try
             {
-                File.WriteAllText(tempHtmlPath, htmlToActionRow);
+                File.WriteAllText(tempHtmlPath, htmlDocument);
                 LogHelper.Debug(LogConsts.AppTag, $"ExportNoteToPdfFileAsync(),tempHtmlPath:{tempHtmlPath}");
 
                 // 注：将Webview2环境数据文件夹路径放在XiaomiNote自己的子目录里，方便清理
@@ -2160,8 +2160,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 {
                     string strInputZipFileFolder = System.IO.Path.GetDirectoryName(strInputNotePath);
                     string strInputZipFileName = System.IO.Path.GetFileNameWithoutExtension(strInputNotePath);
-                    var dateTime = DateTime.Now;
-                    string formattedDateString = dateTime.ToString("yyyyMMddHHmmss");
+                    string formattedDateString = DateTime.Now.ToString("yyyyMMddHHmmss");
                     strDestUnzipFolderPath = strInputZipFileFolder + "\\" + strInputZipFileName + "-" + formattedDateString;
                     if (MainHelper.UnzipPackage(strInputNotePath, strDestUnzipFolderPath))
                     {
