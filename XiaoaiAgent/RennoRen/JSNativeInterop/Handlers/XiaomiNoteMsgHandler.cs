@@ -1927,7 +1927,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 </head>
                 <body>{processedHtml}</body>
                 </html>";
-            // --- 【新增核心补丁 1】：生成当前任务的绝对唯一标识符 (例如：时间戳) ---
+            // 生成当前任务的绝对唯一标识符 (例如：时间戳)
             string taskId = DateTime.Now.ToString("yyyyMMddHHmmss");
             string fileName = Path.GetFileNameWithoutExtension(inputFilePath);
 
@@ -1936,7 +1936,7 @@ namespace RennoRen.JSNativeInterop.Handlers
 
             // 3. 拼接出唯一的临时 HTML 文件绝对路径
             string tempHtmlPath = Path.Combine(baseDirectory, $"temp_{fileName}_{taskId}.html");
-            string currentUdfPath = ""; // --- 【新增核心补丁 2】：用于接收 5.2.1.2 公开的环境数据文件夹路径 ---
+            string currentUdfPath = ""; // 用于接收公开的环境数据文件夹路径
 
             try
             {
@@ -1967,7 +1967,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             }
             finally
             {
-                // 【新增核心补丁 3：清理 Host 自己刚创建的那份超大的 HTML 临时文件】
+                // 清理 Host 自己刚创建的那份超大的 HTML 临时文件
                 if (File.Exists(tempHtmlPath))
                 {
                     try
@@ -1981,7 +1981,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                     }
                 }
 
-                // 【5.2.1.2 的新增核心补丁】：删除控件状态历史记录文件夹 (大约12.3MB)
+                // 删除控件状态历史记录文件夹 (大约12.3MB)
                 if (!string.IsNullOrEmpty(currentUdfPath))
                 {
                     _ = Task.Run(async () =>
@@ -2090,7 +2090,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                 // 4. 将处理后的 AST 重新转换解析为标准闭合的 HTML 
                 string cleanHtml = ResolveHtmlImagePaths(Markdig.Markdown.ToHtml(document, pipeline), baseDirectory);
 
-                // --- 核心修复放在这里 ---: 将 ZapfDingbats 中等宽字体占位空格字符转换为标准 HTML 空格
+                // 将 ZapfDingbats 中等宽字体占位空格字符转换为标准 HTML 空格
                 cleanHtml =  Regex.Replace(cleanHtml, "\\u2062", "&nbsp;");
                 LogHelper.Debug(LogConsts.AppTag, "ExportNoteToDocxFile(),ResolveHtmlImagePaths()");
 
@@ -2102,7 +2102,7 @@ namespace RennoRen.JSNativeInterop.Handlers
                     // --- 步骤 2：初始化 HtmlConverter ---
                     var converter = new HtmlConverter(mainPart);
 
-                    // 关键修复 1：必须使用 Parse 方法将解析到的元素追加/添加到 Word 主体 Body 中
+                    // 必须使用 Parse 方法将解析到的元素追加/添加到 Word 主体 Body 中
                     var generatedElements = converter.Parse(cleanHtml);
 
                     foreach (var element in generatedElements)
