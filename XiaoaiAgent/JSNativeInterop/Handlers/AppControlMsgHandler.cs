@@ -54,7 +54,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 var JAppCheckInfo = new AppCheck()
                 {
                     AppName = strAppName,
-                    ExistFlag = (int)iResult,
+                    ExistFlag = iResult,
                 };
                 jArray.Add(JAppCheckInfo);
             }
@@ -171,7 +171,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// <param name="msg"></param>
         private void OnCheckScreenUnlocked(JsMessage msg)
         {
-            var iResult = (int)AppControlController.GetInstance().IsScreenLocked();
+            var iResult = AppControlController.GetInstance().IsScreenLocked();
             var response = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject()
             {
                 ["value"] = iResult

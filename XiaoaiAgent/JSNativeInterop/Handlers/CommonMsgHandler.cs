@@ -92,8 +92,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void OnRequestGetDeviceLocation(JsMessage msg)
         {
-            var strModuleTag = LogConsts.Common;
-            LogHelper.Info(strModuleTag, $"{MethodBase.GetCurrentMethod()?.Name},query_id:{msg.Id}");
+            LogHelper.Info(LogConsts.Common, $"{MethodBase.GetCurrentMethod()?.Name},query_id:{msg.Id}");
 
             MiLocationBusinessCLRWrapper.GetInstance().HandleGetDeviceLocation(msg.Id);
         }

@@ -40,8 +40,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 {
                     if (node != null)
                     {
-                        var itemVal = (int)node.GetValue<int>();
-                        req.items.Add((CsMigrationItemType)itemVal);
+                        req.items.Add((CsMigrationItemType)node.GetValue<int>());
                     }
                 }
             }
@@ -97,8 +96,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     {
                         if (node != null)
                         {
-                            var itemVal = (int)node.GetValue<int>();
-                            req.items.Add((CsMigrationItemType)itemVal);
+                            req.items.Add((CsMigrationItemType)node.GetValue<int>());
                         }
                     }
                 }

@@ -175,7 +175,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// <param name="msg"></param>
         private void OnGetVolumeAndMute(JsMessage msg)
         {
-             VolumeAndMuteStruct resultVolumeAndMute =(VolumeAndMuteStruct) PCSettingController.GetInstance().GetVolumeAndMute();
+             VolumeAndMuteStruct resultVolumeAndMute = PCSettingController.GetInstance().GetVolumeAndMute();
             string responseJson = JsonHelper.GenerateJsResponseJsonText(
                 msg.Id, new JsonObject { ["value"] = resultVolumeAndMute.iVolume, ["mute"] = resultVolumeAndMute.bMuteFlag });
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(responseJson);
@@ -202,7 +202,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         private void OnSetMute(JsMessage msg)
         {
             bool bMute = JsonHelper.GetValueByKey<bool>(msg.Request.Params, "mute");
-            int iVolume =((VolumeAndMuteStruct) PCSettingController.GetInstance().GetVolumeAndMute()).iVolume;
+            int iVolume =PCSettingController.GetInstance().GetVolumeAndMute().iVolume;
 
             PCSettingController.GetInstance().SetVolumeAndMute(iVolume, bMute);
             IocHelper.GetService<IWebViewService>()?.
@@ -217,7 +217,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         {
             int iVolumeDelta = JsonHelper.GetValueByKey<int>(msg.Request.Params, "volume_delta");
             // 实际就直接设置音量就行，在上层做了判断
-            int iOriginalVolume = ((VolumeAndMuteStruct) PCSettingController.GetInstance().GetVolumeAndMute()).iVolume;
+            int iOriginalVolume = PCSettingController.GetInstance().GetVolumeAndMute().iVolume;
             bool bMute = false;
 
             LogHelper.Info(GetType().Name,

@@ -43,8 +43,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             if (supportSearch == SearchSupportType.NotSupport)
                 return;
 
-            bool isFileSearchMsgValid = IsFileSearchMsgValid(msg);
-            if (!isFileSearchMsgValid)
+            if (!IsFileSearchMsgValid(msg))
             {
                 LogHelper.Info(LogConsts.Search, $"OnRequestInsSearchFile query is null",nameof(OnRequestInsSearchFile));
                 SendMsgToWeb(msg.Id, SearchRes.kUnknown);
@@ -55,8 +54,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             if (supportSearch == SearchSupportType.SupportNlSearchCmd)
             {
                 string keyword = "";
-                bool getKeyRes = GetKeyword(msg, out keyword);
-                if (getKeyRes)
+                if (GetKeyword(msg, out keyword))
                 {
                     strArguments = string.Format("--nl_search=\"{0}\"", EscapeArgument(keyword));
                 }

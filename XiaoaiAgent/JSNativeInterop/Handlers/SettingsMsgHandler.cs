@@ -470,8 +470,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         }
         private void OnRegisterDownLoadOfflineLargeModel(JsMessage msg)
         {
-            long query_id = msg.Id;
-            offline_download_large_model_query_id_ = query_id;
+            offline_download_large_model_query_id_ = msg.Id;
 
         }
         private async void OnRequestStartOrPauseDownLoadOfflineLargeModel(JsMessage msg)
@@ -933,30 +932,26 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         private void OnRegisterUpdateState(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnRegisterUpdateState() id:{msg.Id}");
-            var _updateService = IocHelper.GetService<UpdateService>();
-            _updateService?.AddUpdateStateMethodID(msg.Id);
+            IocHelper.GetService<UpdateService>()?.AddUpdateStateMethodID(msg.Id);
         }
 
         private void OnStartDownloadUpdate(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnStartDownloadUpdate() begin");
             var silent = JsonHelper.GetValueByKey<bool>(msg.Request?.Params, "silent");
-            var _updateService = IocHelper.GetService<UpdateService>();
-            _updateService?.RequestPackage(silent);
+            IocHelper.GetService<UpdateService>()?.RequestPackage(silent);
         }
 
         private void OnCancelDownloadUpdate(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnCancelDownloadUpdate() begin");
-            var _updateService = IocHelper.GetService<UpdateService>();
-            _updateService?.CancelUpdate(true);
+            IocHelper.GetService<UpdateService>()?.CancelUpdate(true);
         }
 
         private void OnInstallUpdate(JsMessage msg)
         {
             LogHelper.Debug(LogConsts.AppTag, $"OnInstallUpdate() begin");
-            var _updateService = IocHelper.GetService<UpdateService>();
-            _updateService?.InstallPackage();
+            IocHelper.GetService<UpdateService>()?.InstallPackage();
         }
     }
 }

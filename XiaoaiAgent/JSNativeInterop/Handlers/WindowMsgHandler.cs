@@ -72,8 +72,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void MainWindow_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
-            string ModuleName = LogConsts.WindowModule;
-            LogHelper.Info(ModuleName, $"WindowMsgHandler MainWindow_SizeChanged ,new width:{e.NewSize.Width}," +
+            LogHelper.Info(LogConsts.WindowModule, $"WindowMsgHandler MainWindow_SizeChanged ,new width:{e.NewSize.Width}," +
                 $"new height:{e.NewSize.Height}");
             JsonObject sizeInfo = new JsonObject() { { "width", e.NewSize.Width }, { "height", e.NewSize.Height } };
             var CommonService = IocHelper.GetService<IWebViewService>();
