@@ -139,7 +139,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             IocHelper.GetService<UpdateService>()?.CancelUpdate(true);
 
             LogHelper.Debug(LogConsts.AppTag, $"OnAppUpdate() begin");
-            IocHelper.GetService<UpdateService>()?.CheckUpdate(40, false);
+            IocHelper.GetService<UpdateService>()?.CheckUpdate(UpdateService.kXiaoaiAgentAppId, false);
         }
 
         private void OnGetAppVersion(JsMessage msg)
@@ -477,7 +477,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         {
             int iStartOrPauseFlag = JsonHelper.GetValueByKey<int>(msg.Request?.Params, "start_or_pause_flag");
             LogHelper.Info(LogConsts.AppTag, $"OnDownLoadOfflineLargeModelSetup(), iStartOrPauseFlag: {iStartOrPauseFlag}");
-            if (iStartOrPauseFlag == 0)
+            if (iStartOrPauseFlag == (int)StartOrPause.StartOrPause_pause)
             {
                 ultimateDownloader_.PauseDownLoad();
                 return;
@@ -602,7 +602,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             {
                 int iResultCode = FileHelper.RunExeFieAsAdminAndWaitExit(strUninstallExePath, "/S /L",true);
                 LogHelper.Info(LogConsts.AppTag, $"OnUninstallOfflineLargeModel() iResultCode: {iResultCode} ");
-                if ((iResultCode != -1000) && (iResultCode != -2000))
+                if ((iResultCode != (int)ProcessExecuteResult.ProcessExecuteResult_UacCancel) && (iResultCode != (int)ProcessExecuteResult.ProcessExecuteResult_OtherExcept))
                 {
                     Task.Delay(10000).Wait();
                     PostDownLoadOrInstallStatus(offline_download_large_model_query_id_, DownLoadOrInstallStatus.DownLoadOrInstall_Start, 0, WrongNum.None);
@@ -849,7 +849,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void OnGetTimingOfCreateIndexOption(JsMessage msg)
         {
-            int iTimeOfCreateIndexOption = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, kRegKeyTimeOfCreateIndexOption, 0);
+            int iTimeOfCreateIndexOption = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, kRegKeyTimeOfCreateIndexOption, (int)TimeOfCreateIndexOption.TimeOfCreateIndexOption_free);
             var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["time_of_create_index_option"] = iTimeOfCreateIndexOption });
             LogHelper.Info(LogConsts.AppTag, $"OnGetTimingOfCreateIndexOption() iTimeOfCreateIndexOption: {iTimeOfCreateIndexOption} ");
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
