@@ -23,7 +23,7 @@ namespace XiaoaiAgent.JSNativeInterop.Defines
         public string tag { get; set; }
 
         [JsonPropertyName("type")]
-        public string itype { get; set; }
+        public string type { get; set; }
 
         [JsonPropertyName("createDate")]
         public long  createDate { get; set; }

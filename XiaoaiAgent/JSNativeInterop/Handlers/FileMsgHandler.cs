@@ -26,17 +26,17 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
             var dataString = JsonHelper.GetStringByKey(param, "img_encode");
             var name = JsonHelper.GetStringByKey(param, "id");
-            var nameurl = imageTempDirPath + @"\" + Path.GetFileName(name);
-            SaveFileAsync(dataString, nameurl);
+            var filePath = imageTempDirPath + @"\" + Path.GetFileName(name);
+            SaveFileAsync(dataString, filePath);
         }
 
 
-        public async Task SaveFileAsync(string data, string name)
+        public async Task SaveFileAsync(string data, string filePath)
         {
             Task.Run(() =>
             {
                 var bytes = Convert.FromBase64String(data);
-                File.WriteAllBytes(name, bytes);
+                File.WriteAllBytes(filePath, bytes);
             });
         }
     }

@@ -453,8 +453,8 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 scaleFactor = Methods.GetDpiForSystem() / 96.0f;
             }
 
-            int iWidthPixels = (int)(iHeight * scaleFactor);
-            int iHeightPixels = (int)(iWidth * scaleFactor);
+            int iHeightPixels = (int)(iHeight * scaleFactor);
+            int iWidthPixels = (int)(iWidth * scaleFactor);
 
             string responseJson = JsonHelper.GenerateJsResponseJsonText(
                 msg.Id,
@@ -465,8 +465,8 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     ["os_version_code"] = osVersionCode,
                     ["language"] = locale,
                     ["region"] = strRegion,
-                    ["screenWidth"] = iHeightPixels,
-                    ["screenHeight"] = iWidthPixels
+                    ["screenWidth"] = iWidthPixels,
+                    ["screenHeight"] = iHeightPixels
                 });
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(responseJson);
         }
@@ -674,21 +674,21 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         /// <param name="msg"></param>
         private void OnExecuteSysSkill(JsMessage msg)
         {
-            string strTrack = JsonHelper.GetStringByKey(msg.Request.Params, "intent");
+            string strIntent = JsonHelper.GetStringByKey(msg.Request.Params, "intent");
 
-            if (strTrack == RennoRen.SysActionConsts.SysActionPCSleep)
+            if (strIntent == RennoRen.SysActionConsts.SysActionPCSleep)
             {
                 PCSettingController.GetInstance().PCSleep();
             }
-            else if (strTrack == RennoRen.SysActionConsts.SysActionPCHibernate)
+            else if (strIntent == RennoRen.SysActionConsts.SysActionPCHibernate)
             {
                 PCSettingController.GetInstance().PCHibernate();
             }
-            else if (strTrack == RennoRen.SysActionConsts.SysActionPCReboot)
+            else if (strIntent == RennoRen.SysActionConsts.SysActionPCReboot)
             {
                 PCSettingController.GetInstance().PCReboot();
             }
-            else if (strTrack == RennoRen.SysActionConsts.SysActionPCShutdown)
+            else if (strIntent == RennoRen.SysActionConsts.SysActionPCShutdown)
             {
                 PCSettingController.GetInstance().PCShutdown();
             }

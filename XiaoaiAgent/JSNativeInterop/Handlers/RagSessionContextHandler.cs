@@ -104,8 +104,8 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                     WriteIndented = true
                 };
 
-                var strings = JsonSerializer.Deserialize<List<string>>(sessionContext, options);
-                if (strings == null || strings.Count == 0)
+                var chatRecordJsons = JsonSerializer.Deserialize<List<string>>(sessionContext, options);
+                if (chatRecordJsons == null || chatRecordJsons.Count == 0)
                 {
                     Console.WriteLine("JSON数组为空，解析失败");
                     return "";
@@ -114,11 +114,11 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
                 var itemList = new JsonArray();
                 ChatRecord? chatRecord = null;
-                foreach (var inner in strings)
+                foreach (var chatRecordJson in chatRecordJsons)
                 {
-                    if (inner != null)
+                    if (chatRecordJson != null)
                     {
-                        chatRecord = JsonSerializer.Deserialize<ChatRecord>(inner, options);
+                        chatRecord = JsonSerializer.Deserialize<ChatRecord>(chatRecordJson, options);
 
                         AnswerDetail? answerDetail = null;
                         if (chatRecord?.AnswerJson != null)
@@ -166,7 +166,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                             };
                             itemList.Add(item);
 
-                            JsonObject item2 = new JsonObject
+                            JsonObject answerItem = new JsonObject
                             {
                                 ["id"] = answerDetail.AnswerId,
                                 ["sessionId"] = chatRecord.SessionID,
@@ -176,20 +176,20 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                             
                             if (questionDetail.Thinking== 0)//默认不深度思考，返回的数据中就会存在content，不存在thinkingContent
                             {
-                                item2["content"] = answerDetail.AnswerContent;
-                                item2["thinkingContent"] = "";
+                                answerItem["content"] = answerDetail.AnswerContent;
+                                answerItem["thinkingContent"] = "";
                             }
                             else if (questionDetail.Thinking == 1)//深度思考可能存在content，也可能存在thinkingContent
                             {
-                                item2["content"] = answerDetail.AnswerContent;
-                                item2["thinkingContent"] = answerDetail.AnswerContent;
+                                answerItem["content"] = answerDetail.AnswerContent;
+                                answerItem["thinkingContent"] = answerDetail.AnswerContent;
                             }
 
-                            item2["citations"] = new JsonArray();
-                            item2["timestamp"] = questionDetail.TimeStamp;
-                            item2["searchResultCount"] = 0;
-                            item2["searchFileList"] = new JsonArray();
-                            itemList.Add(item2);
+                            answerItem["citations"] = new JsonArray();
+                            answerItem["timestamp"] = questionDetail.TimeStamp;
+                            answerItem["searchResultCount"] = 0;
+                            answerItem["searchFileList"] = new JsonArray();
+                            itemList.Add(answerItem);
                         }
                     }
                 }

@@ -580,12 +580,12 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void GenModelCache()
         {
-            string dllFileLocalPath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AIServiceAppID, AISearchCLR.AppInfoParam.kInstallPath);
-            dllFileLocalPath += @"\" + "MiAIHost.exe";
+            string strHostExePath = NativeApiWrapper.BusinessHelper.GetAppInfo(AppConsts.AIServiceAppID, AISearchCLR.AppInfoParam.kInstallPath);
+            strHostExePath += @"\" + "MiAIHost.exe";
             //RAG一阶段cache
-            FileHelper.RunExeFieAsAdminAndWaitExit(dllFileLocalPath, "--gen_rag_cache", false);
+            FileHelper.RunExeFieAsAdminAndWaitExit(strHostExePath, "--gen_rag_cache", false);
             //LLM一阶段cache
-            FileHelper.RunExeFieAsAdminAndWaitExit(dllFileLocalPath, "--gen_llm_cache", false);
+            FileHelper.RunExeFieAsAdminAndWaitExit(strHostExePath, "--gen_llm_cache", false);
         }
         private void OnUninstallOfflineLargeModel(JsMessage msg)
         {
@@ -780,19 +780,19 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
         private bool IsHiddenOrInHiddenParent(string dirPath)
         {
             LogHelper.Info(LogConsts.AppTag, $"IsHiddenOrInHiddenParent() begin ,dirPath:{dirPath}");
-            DirectoryInfo dh = new DirectoryInfo(dirPath);
+            DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
 
-            if (dh.Parent==null)
+            if (dirInfo.Parent==null)
             {
                 LogHelper.Info(LogConsts.AppTag, $"IsHiddenOrInHiddenParent(), this function recursion has ended");
                 return false;
             }
-            if ((dh.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
+            if ((dirInfo.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
             {
                 LogHelper.Info(LogConsts.AppTag, $"IsHiddenOrInHiddenParent(),dirPath:{dirPath} is hidden directory ");
                 return true;
             }
-            return IsHiddenOrInHiddenParent(dh.Parent.FullName);
+            return IsHiddenOrInHiddenParent(dirInfo.Parent.FullName);
         }
         private void OnSetAiIndexPathOptionMiclaw(JsMessage msg)
         {
@@ -913,9 +913,9 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         private void OnGetAiSearchBarShortCutOption(JsMessage msg)
         {
-            string strAiSearchBarShortKeyFlag = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, SharedLocalSettingsHelper.kRegKeyShortCutOfAiSearchBar, "Ctrl+Ctrl");
-            var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["hot_key"] = strAiSearchBarShortKeyFlag });
-            LogHelper.Info(LogConsts.AppTag, $"OnGetAiSearchBarShortCutOption() strAiSearchBarShortCutKey: {strAiSearchBarShortKeyFlag} ");
+            string strAiSearchBarShortCutKey = SharedLocalSettingsHelper.ReadValueWithDefault(SharedLocalSettingsHelper.s_registerPath, SharedLocalSettingsHelper.kRegKeyShortCutOfAiSearchBar, "Ctrl+Ctrl");
+            var strRes = JsonHelper.GenerateJsResponseJsonText(msg.Id, new JsonObject { ["hot_key"] = strAiSearchBarShortCutKey });
+            LogHelper.Info(LogConsts.AppTag, $"OnGetAiSearchBarShortCutOption() strAiSearchBarShortCutKey: {strAiSearchBarShortCutKey} ");
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(strRes);
         }
 

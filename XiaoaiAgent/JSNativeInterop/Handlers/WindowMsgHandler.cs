@@ -75,10 +75,10 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             LogHelper.Info(LogConsts.WindowModule, $"WindowMsgHandler MainWindow_SizeChanged ,new width:{e.NewSize.Width}," +
                 $"new height:{e.NewSize.Height}");
             JsonObject sizeInfo = new JsonObject() { { "width", e.NewSize.Width }, { "height", e.NewSize.Height } };
-            var CommonService = IocHelper.GetService<IWebViewService>();
-            if (CommonService != null)
+            var webViewService = IocHelper.GetService<IWebViewService>();
+            if (webViewService != null)
             {
-                CommonService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(WindowsSizeChangedID_,
+                webViewService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(WindowsSizeChangedID_,
                     sizeInfo, 0));
             }   
         }
@@ -137,10 +137,10 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
                 {
                     LogHelper.Info(LogConsts.WindowModule, $"WindowMsgHandler OnWindowStateChanged,state:{window.WindowState}");
                     var data= new JsonObject() { { "status",(int)window.WindowState} };
-                    var CommonService = IocHelper.GetService<IWebViewService>();
-                    if (CommonService !=null )
+                    var webViewService = IocHelper.GetService<IWebViewService>();
+                    if (webViewService !=null )
                     {
-                        CommonService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(WindowsStateChangedID_,
+                        webViewService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(WindowsStateChangedID_,
                             data,0));
                     }
                 }
@@ -158,10 +158,10 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             LogHelper.Info(LogConsts.WindowModule, $"WindowMsgHandler OnRequestGetWindowTopmost");
             JsonObject responseobj = new JsonObject();
             responseobj.Add("topmost",Application.Current.MainWindow.Topmost);
-            var commonService = IocHelper.GetService<IWebViewService>();
-            if (commonService != null)
+            var webViewService = IocHelper.GetService<IWebViewService>();
+            if (webViewService != null)
             {
-                commonService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(
+                webViewService.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(
                     msg.Id, responseobj, 0));
             }
         }
