@@ -572,13 +572,13 @@ namespace XiaoaiAgent.Services.Business.Instance
 
 
                             double speedMBps = (currentBytes - lastBytes) / (now - lastTime).TotalSeconds / 1024 / 1024;
-                            long currentPercent = currentBytes * 100 / (long)iTotalModeSize;
+                            long currentPercent = currentBytes * 100 / iTotalModeSize;
                             if (currentPercent != lastReportedPercent)
                             {
                                 lastReportedPercent = currentPercent;
                                 progress.Report(new DownloadProgressInfo
                                 {
-                                    TotalBytes = (long)iTotalModeSize,
+                                    TotalBytes = iTotalModeSize,
                                     BytesDownloaded = currentBytes,
                                     ProgressPercentage = currentPercent,
                                     SpeedMBps = speedMBps

@@ -25,7 +25,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
 
             // 设置 C# 回调指针
-            AccountBusinessCLRWrapper.GetInstance().SetAccountUICLRWrapperPtr((AccountUICLRWrapper)this);
+            AccountBusinessCLRWrapper.GetInstance().SetAccountUICLRWrapperPtr(this);
 
 
         }

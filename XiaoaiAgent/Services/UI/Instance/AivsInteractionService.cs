@@ -40,7 +40,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         void RennoRen.Services.UI.Interface.IBaseUIService.Init()
         {
             // aivs
-            AivsInteractionBusinessCLRWrapper.GetInstance().SetAivsInteractionUICLRWrapperPtr((AivsInteractionClrWrapper.AivsInteractionUICLRWrapper)this);
+            AivsInteractionBusinessCLRWrapper.GetInstance().SetAivsInteractionUICLRWrapperPtr(this);
         }
 
         public void OnWakeup(WakeupKind kind)

@@ -43,7 +43,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 LogHelper.Info(GetType().Name, $"LaunchScreenCapture,screen is locked,id:{id},launch_by_outside:{launch_by_outside}");
                 return;
             }
-            ((App)App.Current).Dispatcher.BeginInvoke(async () =>
+            App.Current.Dispatcher.BeginInvoke(async () =>
             {
                 LogHelper.Info(GetType().Name, $"LaunchScreenCapture,id:{id},launch_by_outside:{launch_by_outside}");
                 try
