@@ -26,10 +26,10 @@ namespace XiaoaiAgent.Services.UI.Instance
                 if (MainHelper.GetInstance().Args.Wakeup) {
                     OnWakeup(XiaoaiAgent.Helper.WakeupKind.Voice);
                 }
-                else if (MainHelper.GetInstance().Args.KeyboardWakeup == 1) {
+                else if (MainHelper.GetInstance().Args.KeyboardWakeup == (int)WakeupKind.KeyboardOn) {
                     OnWakeup(XiaoaiAgent.Helper.WakeupKind.KeyboardOn);
                 }
-                else if (MainHelper.GetInstance().Args.KeyboardWakeup == 0) {
+                else if (MainHelper.GetInstance().Args.KeyboardWakeup == (int)WakeupKind.KeyboardOff) {
                     OnWakeup(XiaoaiAgent.Helper.WakeupKind.KeyboardOff);
                 }
             }
@@ -59,7 +59,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                         .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
                 }
                 MainHelper.GetInstance().Args.Wakeup = false;
-                MainHelper.GetInstance().Args.KeyboardWakeup = 3;
+                MainHelper.GetInstance().Args.KeyboardWakeup = (int)WakeupKind.None;
             });
         }
 
@@ -235,12 +235,12 @@ namespace XiaoaiAgent.Services.UI.Instance
                 foreach (var cb in callback_ids)
                 {
                     var data = new System.Text.Json.Nodes.JsonObject();
-                    var ddfids_json = new System.Text.Json.Nodes.JsonArray();
-                    foreach (var ddfid in audioBars)
+                    var audio_bars_json = new System.Text.Json.Nodes.JsonArray();
+                    foreach (var audio_bar in audioBars)
                     {
-                        ddfids_json.Add(ddfid);
+                        audio_bars_json.Add(audio_bar);
                     }
-                    data.Add("audioBars", ddfids_json);
+                    data.Add("audioBars", audio_bars_json);
 
                     IocHelper.GetService<IWebViewService>()?
                         .PostWebMessageAsJson(RennoRen.Helper.JsonHelper.GenerateJsResponseJsonText(cb, data));
