@@ -45,7 +45,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         // 和webview相关的各类service处理逻辑，主要用于设置frame相关处理，页面切换相关处理，页面渲染&登录相关处理
         private RennoRen.Services.UI.Interface.IWebViewService? searchViewService_ = null;
         private IRagWebViewService? ragWebViewService_ = null;
-        private INoteWebViewService? bratelixNoteWebViewService_ = null;
+        private INoteWebViewService? noteWebViewService_ = null;
         private readonly string online_service_url_ = "https://chat.support.example/page/index/v2?tag=cn&token=<SERVICE_TOKEN>&groupId=P0&closedshow=1";
         private bool firstRegister_ = true;
 
@@ -78,7 +78,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             // 初始化AI搜索，AI知识库，笔记的自定义的service类
             searchViewService_ = IocHelper.GetService<RennoRen.Services.UI.Interface.IWebViewService>();
             ragWebViewService_ = IocHelper.GetService<IRagWebViewService>();
-            bratelixNoteWebViewService_ = IocHelper.GetService<INoteWebViewService>();
+            noteWebViewService_ = IocHelper.GetService<INoteWebViewService>();
 
             // 设置web页面的加载模式，devel模式用远端debug编译好的页面，dist模式用本地release编译页面
             if (LocalSettingsHelper.WebDebugMark == DebugSwitchState.RemoteDist)
@@ -136,7 +136,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
             try
             {
-                bratelixNoteWebViewService_?.Uninit();
+                noteWebViewService_?.Uninit();
             }
             catch (System.Exception ex)
             {
@@ -146,7 +146,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
             searchViewService_ = null;
             ragWebViewService_ = null;
-            bratelixNoteWebViewService_ = null;
+            noteWebViewService_ = null;
             core_webview2_ = null;
         }
 
@@ -173,8 +173,8 @@ namespace XiaoaiAgent.Services.UI.Instance
             string web_res_dir = WebHotFixService.GetInstance().GetWebResDir();
             if (!WebHotFixService.GetInstance().UseUpdate || !System.IO.File.Exists(web_res_dir + "/index.html"))
             {
-                var parentDir = Process.GetCurrentProcess().MainModule?.FileName!;
-                web_res_dir = Directory.GetParent(parentDir).FullName + "/dist";
+                var exePath = Process.GetCurrentProcess().MainModule?.FileName!;
+                web_res_dir = Directory.GetParent(exePath).FullName + "/dist";
             }
 
             var dist_path = string.Format("file:///" + web_res_dir + "/index.html");
@@ -188,8 +188,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             JsonElement data = root.GetProperty("data");
             string data_string = JsonSerializer.Serialize(data);
             JsonDocument data_doc = JsonDocument.Parse(data_string);
-            JsonElement ret = data_doc.RootElement;
-            return ret;
+            return data_doc.RootElement;
         }
 
         private void OnNewWindowRequested(object? sender, CoreWebView2NewWindowRequestedEventArgs args)
@@ -344,7 +343,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             }
             else if (String.Compare(args.Frame.Name, NoteFrameTag) == 0)
             {
-                bratelixNoteWebViewService_?.Init(core_webview2_!, args.Frame);
+                noteWebViewService_?.Init(core_webview2_!, args.Frame);
             }
 
 
