@@ -46,8 +46,8 @@ namespace XiaoaiAgent.Services.UI.Instance
 
             App.Current.Dispatcher.BeginInvoke(() =>
             {
-                MainWindow? li_main_window = App.Current.MainWindow as MainWindow;
-                li_main_window?.ResetWindowPos(true);
+                MainWindow? main_window = App.Current.MainWindow as MainWindow;
+                main_window?.ResetWindowPos(true);
             });
 
 

@@ -72,9 +72,9 @@ namespace XiaoaiAgent.Services.UI.Instance
                         ScreenCaptureReqId = registered_callback_id_;
                     }
                     string? path = System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName;
-                    string currentDir = Directory.GetParent(path).FullName;
-                    currentDir += "\\ScreenCapture.exe";
-                    if (!File.Exists(currentDir))
+                    string captureExePath = Directory.GetParent(path).FullName;
+                    captureExePath += "\\ScreenCapture.exe";
+                    if (!File.Exists(captureExePath))
                     {
                         LogHelper.Info(GetType().Name, $"OnRequestScreenCapture,query id:{id},LaunchScreenCapture");
                         SendScreenCaptureResponse(ScreenCaptureStatus.kScreenCaptureStatusFailed, "");
@@ -84,7 +84,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     }
                     ProcessStartInfo processStartInfo = new ProcessStartInfo()
                     {
-                        FileName = currentDir,
+                        FileName = captureExePath,
                         UseShellExecute = true,
                         Arguments = "--xiaoai",
                     };
@@ -127,12 +127,12 @@ namespace XiaoaiAgent.Services.UI.Instance
             }
             LogHelper.Info(GetType().Name, $"SendScreenCaptureResponse,ScreenCaptureStatus:{status},path:{path}");
 
-            JsonObject obj = new JsonObject
+            JsonObject result = new JsonObject
             {
                 ["status"] = (Int64)status,
                 ["path"] = path
             };
-            string result_text = JsonHelper.GenerateJsResponseJsonText(ScreenCaptureReqId, obj);
+            string result_text = JsonHelper.GenerateJsResponseJsonText(ScreenCaptureReqId, result);
             IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(result_text);
             launch_by_outside_ = false;
             MainHelper.SetMainForeground();
