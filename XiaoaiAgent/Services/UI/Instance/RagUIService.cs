@@ -156,9 +156,9 @@ namespace XiaoaiAgent.Services.UI.Instance
                         result["itemList"] = knowledges;
                         break;
                     case OperationType.OT_QUERY:
-                        string knowledgeId1 = "";
-                        FileType type1 = FileType.FT_FILE;
-                        JsonArray files1 = new JsonArray();
+                        string queryKbId = "";
+                        FileType listType = FileType.FT_FILE;
+                        JsonArray itemList = new JsonArray();
                         foreach (var kbinfo in res.kbinfo)
                         {
                             if (kbinfo != null && (kbinfo.filetype == FileType.FT_FILE || kbinfo.filetype == FileType.FT_TEMPORARYFILE))
@@ -212,7 +212,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                                 }
 
                                 //file
-                                files1?.Add(new JsonObject()
+                                itemList?.Add(new JsonObject()
                                 {
                                     ["name"] = kbinfo.name,
                                     ["id"] = kbinfo.id,
@@ -222,14 +222,14 @@ namespace XiaoaiAgent.Services.UI.Instance
                                     ["createTime"] = kbinfo.createtime,
                                     ["failErrorCode"] = failStr
                                 });
-                                knowledgeId1 = kbinfo.kbid;
-                                result["itemList"] = files1;
+                                queryKbId = kbinfo.kbid;
+                                result["itemList"] = itemList;
                             }
                             else if (kbinfo != null && kbinfo.filetype == FileType.FT_BASE)
                             {
                                 //knowledge
-                                type1 = FileType.FT_BASE;
-                                files1?.Add(new JsonObject()
+                                listType = FileType.FT_BASE;
+                                itemList?.Add(new JsonObject()
                                 {
                                     ["id"] = kbinfo.id,
                                     ["name"] = kbinfo.name,
@@ -237,9 +237,9 @@ namespace XiaoaiAgent.Services.UI.Instance
                                 });
                             }
                         }
-                        if (type1 == FileType.FT_FILE)
+                        if (listType == FileType.FT_FILE)
                         {
-                            result["id"] = knowledgeId1;
+                            result["id"] = queryKbId;
                             if (res.pageindex == 0)
                             {
                                 result["type"] = "1";
@@ -250,7 +250,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                             }
                             result["pageIndex"] = res.pageindex;
                         }
-                        result["itemList"] = files1;
+                        result["itemList"] = itemList;
                         break;
                 }
             }
@@ -268,12 +268,12 @@ namespace XiaoaiAgent.Services.UI.Instance
         public void OnGetKbDataSize(CSGetKbDataSizeRes res)
         {
             JsonArray knowledges = new JsonArray();
-            foreach (var count in res.kbDataSize)
+            foreach (var kbSize in res.kbDataSize)
             {
                 var kv = new JsonObject()
                 {
-                    ["kid"] = count.id,
-                    ["count"] = count.count
+                    ["kid"] = kbSize.id,
+                    ["count"] = kbSize.count
                 };
                 knowledges?.Add(kv);
             }
@@ -482,7 +482,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 if (splitList.Length == 2)
                 {
                     var url = splitList[0];
-                    var Id = splitList[1];
+                    var kuid = splitList[1];
                     var fileNamewithoutext = System.IO.Path.GetFileNameWithoutExtension(url);
                     var fileext = System.IO.Path.GetExtension(url);
                     //去掉.
@@ -493,7 +493,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     var json = new JsonObject()
                     {
                         ["name"] = fileNamewithoutext,
-                        ["id"] = Id,
+                        ["id"] = kuid,
                         ["format"] = fileext,
                         ["path"] = url
                     };
@@ -506,9 +506,9 @@ namespace XiaoaiAgent.Services.UI.Instance
             foreach (var item in res.citations)
             {
                 int order = 1;
-                foreach (var item1 in listunique)
+                foreach (var uniqueItem in listunique)
                 {
-                    if (item.url + "#" + item.kuid == item1)
+                    if (item.url + "#" + item.kuid == uniqueItem)
                     {
                         break;
                     }
