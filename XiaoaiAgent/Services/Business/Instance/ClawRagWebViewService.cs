@@ -67,8 +67,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
         private void SyncServiceState()
         {
-            var rag_ui_service = IocHelper.GetService<IRagUIService>();
-            rag_ui_service?.OnSyncWebViewLoadStatus(true);
+            IocHelper.GetService<IRagUIService>()?.OnSyncWebViewLoadStatus(true);
         }
 
         /// <inheritdoc/>

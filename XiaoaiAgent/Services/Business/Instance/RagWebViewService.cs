@@ -106,8 +106,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
         private void SyncServiceState()
         {
-            IRagUIService? ui_service = IocHelper.GetService<IRagUIService>();
-            ui_service?.OnSyncWebViewLoadStatus(true);
+            IocHelper.GetService<IRagUIService>()?.OnSyncWebViewLoadStatus(true);
         }
 
         protected async void OnWebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs args)
@@ -125,8 +124,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                     var deferral = args.GetDeferral();
                     try
                     {
-                        string p = uri.Substring(uri.LastIndexOf("img/") + 4);
-                        var path = HttpUtility.UrlDecode(p);
+                        var path = HttpUtility.UrlDecode(uri.Substring(uri.LastIndexOf("img/") + 4));
 
                         var full_path = path;
                         if (!File.Exists(full_path))
@@ -229,11 +227,11 @@ namespace XiaoaiAgent.Services.Business.Instance
                                 }
                                 else
                                 {
-                                    var imgStorageFile = await Windows.Storage.StorageFile.GetFileFromPathAsync(full_path);
+                                    var mediaStorageFile = await Windows.Storage.StorageFile.GetFileFromPathAsync(full_path);
 
-                                    var img = await imgStorageFile.OpenStreamForReadAsync();
-                                    var header = $"Content-Type: {imgStorageFile.ContentType}";
-                                    args.Response = core_webview2_?.Environment.CreateWebResourceResponse(img, 200, "OK", header);
+                                    var media = await mediaStorageFile.OpenStreamForReadAsync();
+                                    var header = $"Content-Type: {mediaStorageFile.ContentType}";
+                                    args.Response = core_webview2_?.Environment.CreateWebResourceResponse(media, 200, "OK", header);
                                     full_path = null;
                                 }
                             }
