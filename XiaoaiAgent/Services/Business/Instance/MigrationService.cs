@@ -79,8 +79,7 @@ namespace XiaoaiAgent.Services.Business.Instance
             long request_id = prepare_request_id_;
             ui_dispatcher_.BeginInvoke(() =>
             {
-                var web_view_service = IocHelper.GetService<IWebViewService>();
-                web_view_service?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(request_id, result));
+                IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(request_id, result));
             });
         }
 
@@ -117,8 +116,7 @@ namespace XiaoaiAgent.Services.Business.Instance
             string json = JsonHelper.GenerateJsResponseJsonText(request_id, result);
             ui_dispatcher_.BeginInvoke(() =>
             {
-                var web_view_service = IocHelper.GetService<IWebViewService>();
-                web_view_service?.PostWebMessageAsJson(json);
+                IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(json);
             });
         }
 
@@ -142,8 +140,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
             ui_dispatcher_.BeginInvoke(() =>
             {
-                var web_view_service = IocHelper.GetService<IWebViewService>();
-                web_view_service?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(req_id, result));
+                IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(req_id, result));
             });
         }
 
@@ -172,8 +169,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
             ui_dispatcher_.BeginInvoke(() =>
             {
-                var web_view_service = IocHelper.GetService<IWebViewService>();
-                web_view_service?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(req_id, result));
+                IocHelper.GetService<IWebViewService>()?.PostWebMessageAsJson(JsonHelper.GenerateJsResponseJsonText(req_id, result));
             });
         }
     }

@@ -29,8 +29,7 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             if (is_dragging_ && uri.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
             {
-                var uriObj = new Uri(uri);
-                var localPath = uriObj.LocalPath;
+                var localPath = new Uri(uri).LocalPath;
                 if (OperatingSystem.IsWindows() && localPath.StartsWith("/"))
                 {
                     localPath = localPath[1..];
@@ -46,8 +45,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                     List<string> filePaths = new List<string>();
                     foreach (var item in dragging_file_list_)
                     {
-                        var fileSubPath = folderPath + "\\" + item;
-                        filePaths.Add(fileSubPath);
+                        filePaths.Add(folderPath + "\\" + item);
                     }
 
                     // 收集所有文件名

@@ -220,8 +220,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 httpClient.DefaultRequestHeaders.Add("x-oauth-token", oauthToken);
 
                 // 执行 GET 请求
-                var url = GetVersionUrl();
-                var response = await httpClient.GetAsync(url);
+                var response = await httpClient.GetAsync(GetVersionUrl());
                 response.EnsureSuccessStatusCode();
 
                 // 获取 JSON 响应内容
