@@ -45,10 +45,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                 var response = await httpClient_.PostAsync(LocalSettingsHelper.OTARequestUrl, multipartContent);
 
                 response.EnsureSuccessStatusCode();
-                string responseContent = await response.Content.ReadAsStringAsync();
-
-
-                return responseContent;
+                return await response.Content.ReadAsStringAsync();
             }
             catch(Exception ex)
             {
@@ -66,7 +63,7 @@ namespace XiaoaiAgent.Services.Business.Instance
             string version = string.IsNullOrEmpty(curVer) ? "0.0" : curVer;
             try
             {
-                var body_base64 = new
+                var body = new
                 {
                     productLine = "application",
                     language = "zh_CN",
@@ -85,7 +82,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                 };
 
 
-                string data = Newtonsoft.Json.JsonConvert.SerializeObject(body_base64, Formatting.None);
+                string data = Newtonsoft.Json.JsonConvert.SerializeObject(body, Formatting.None);
                 string base64 = UrlDownLoadHelper.BodyBase64(data);
 
                 var dataObject = new
@@ -94,7 +91,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                     data = base64
                 };
                 // 序列化为 JSON
-                string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(new { body = body_base64, head = dataObject }, Formatting.None);
+                string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(new { body = body, head = dataObject }, Formatting.None);
                 // 去掉前后空格
                 jsonString = jsonString.Trim();
                 // 转换为 Base64 字符串
@@ -318,37 +315,36 @@ namespace XiaoaiAgent.Services.Business.Instance
                 var metaFilePath = Path.GetTempPath() + @"MI\AIModelSpaceTMPX\download.meta";
 
 
-                foreach (var strItem in modelAppIdToDownload)
+                foreach (var modelAppId in modelAppIdToDownload)
                 {
-                    string iModelAppId = strItem;
 
                     //step1, download SpaceSetUp if need
-                    bool bUpgradeExistFlag_SpaceSetUp2 = false;
-                    if (iModelAppId != AppConsts.AiSpaceSetUpAppId)
+                    bool bUpgradeExistFlag = false;
+                    if (modelAppId != AppConsts.AiSpaceSetUpAppId)
                     {
-                        bUpgradeExistFlag_SpaceSetUp2 = await UpgradeExecute(iModelAppId, GetAIModelVersion(iModelAppId));
+                        bUpgradeExistFlag = await UpgradeExecute(modelAppId, GetAIModelVersion(modelAppId));
                     }
                     else
                     {
-                        bUpgradeExistFlag_SpaceSetUp2 = true;
+                        bUpgradeExistFlag = true;
                     }
 
 
-                    if (bUpgradeExistFlag_SpaceSetUp2 == false)
+                    if (bUpgradeExistFlag == false)
                     {
                         continue;
                     }
 
 
-                    string savePath = downloadDataDict_[iModelAppId].savePath;
+                    string savePath = downloadDataDict_[modelAppId].savePath;
 
-                    string url = downloadDataDict_[iModelAppId].fileUrl;
-                    string strAppVersion = downloadDataDict_[iModelAppId].version;
+                    string url = downloadDataDict_[modelAppId].fileUrl;
+                    string strAppVersion = downloadDataDict_[modelAppId].version;
 
                     long iModelSize = await GetFileSizeAsync(url);
 
-                    bool bNeedDownload_SetupExeFlag = false;
-                    string strFileExePath = Path.GetDirectoryName(downloadDataDict_[iModelAppId].savePath) + @"\" + appIdToFileNameDict_[iModelAppId];
+                    bool bSetupExeDownloadedFlag = false;
+                    string strFileExePath = Path.GetDirectoryName(downloadDataDict_[modelAppId].savePath) + @"\" + appIdToFileNameDict_[modelAppId];
 
                     // Check if file exists
                     if (File.Exists(strFileExePath))
@@ -357,18 +353,18 @@ namespace XiaoaiAgent.Services.Business.Instance
 
 
                         long fileSizeInBytes = fileInfo.Length;
-                        if (fileSizeInBytes == (long)downloadDataDict_[iModelAppId].totalBytes)
+                        if (fileSizeInBytes == (long)downloadDataDict_[modelAppId].totalBytes)
                         {
-                            bNeedDownload_SetupExeFlag = true;
+                            bSetupExeDownloadedFlag = true;
                         }
                     }
 
 
-                    if (bNeedDownload_SetupExeFlag == false)
+                    if (bSetupExeDownloadedFlag == false)
                     {
                         iTotalModeSize += iModelSize;
 
-                        var segment = LoadOrInitSegments(metaFilePath, iModelAppId, iModelSize, strAppVersion);
+                        var segment = LoadOrInitSegments(metaFilePath, modelAppId, iModelSize, strAppVersion);
                         segments.Add(segment);
 
                     }
@@ -601,8 +597,6 @@ namespace XiaoaiAgent.Services.Business.Instance
                 // 等待任务完成
                 var taskResultArray = await Task.WhenAll(tasks);
 
-                TaskResult[] retResultArray = taskResultArray;
-
                 try { await monitorTask; }
                 catch (OperationCanceledException ex)
                 {
@@ -617,10 +611,10 @@ namespace XiaoaiAgent.Services.Business.Instance
                 {
                     SaveSegments(metaFilePath, segments);
 
-                    bool bOperationCanceledFlag = retResultArray != null && retResultArray.Contains(TaskResult.TaskResult_OperationCanceled);
-                    bool bTimeOutOrNoNetwork = retResultArray != null && retResultArray.Contains(TaskResult.TaskResult_TimeOutOrNoNetwork);
-                    bool bIOExcept = retResultArray != null && retResultArray.Contains(TaskResult.TaskResult_IOExcept);
-                    bool bOtherExcept = retResultArray != null && retResultArray.Contains(TaskResult.TaskResult_OtherExcept);
+                    bool bOperationCanceledFlag = taskResultArray != null && taskResultArray.Contains(TaskResult.TaskResult_OperationCanceled);
+                    bool bTimeOutOrNoNetwork = taskResultArray != null && taskResultArray.Contains(TaskResult.TaskResult_TimeOutOrNoNetwork);
+                    bool bIOExcept = taskResultArray != null && taskResultArray.Contains(TaskResult.TaskResult_IOExcept);
+                    bool bOtherExcept = taskResultArray != null && taskResultArray.Contains(TaskResult.TaskResult_OtherExcept);
 
 
                     LogHelper.Debug(LogConsts.AppTag, $"DownloadFileMultiThreadAsync(),bOperationCanceledFlag:{bOperationCanceledFlag},bTimeOutOrNoNetwork:{bTimeOutOrNoNetwork}");
@@ -640,10 +634,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                             var hashResultTask = Task.Run(() =>
                             {
 
-                                bool verifyResult = XiaoaiAgent.Helper.MainHelper.VerifyPackageHash(tempFilePath, this.downloadDataDict_[segment.AppId].fileMd5);
-
-
-                                return verifyResult;
+                                return XiaoaiAgent.Helper.MainHelper.VerifyPackageHash(tempFilePath, this.downloadDataDict_[segment.AppId].fileMd5);
                             });
 
                             var hashResult = await hashResultTask;
@@ -684,9 +675,9 @@ namespace XiaoaiAgent.Services.Business.Instance
                             foreach (var segment in segments)
                             {
 
-                                var strScExePath = this.downloadDataDict_[segment.AppId].savePath; //ai model去掉tmp后的路径
-                                string tempFilePath = strScExePath + ".tmp";
-                                string strDestExePath = Path.GetDirectoryName(strScExePath) + @"\" + appIdToFileNameDict_[segment.AppId];
+                                var strSavePath = this.downloadDataDict_[segment.AppId].savePath; //ai model去掉tmp后的路径
+                                string tempFilePath = strSavePath + ".tmp";
+                                string strDestExePath = Path.GetDirectoryName(strSavePath) + @"\" + appIdToFileNameDict_[segment.AppId];
 
                                 if (File.Exists(strDestExePath))
                                 {
@@ -810,9 +801,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                 }
                 catch (System.Text.Json.JsonException)
                 {
-                    string format = $"-->{System.Reflection.MethodBase.GetCurrentMethod()?.Name}, metaFilePath:{metaFilePath} Deserialize fail";
-
-                    RennoRen.LogHelper.Error(GetType().Name, format);
+                    RennoRen.LogHelper.Error(GetType().Name, $"-->{System.Reflection.MethodBase.GetCurrentMethod()?.Name}, metaFilePath:{metaFilePath} Deserialize fail");
 
                 }
 
