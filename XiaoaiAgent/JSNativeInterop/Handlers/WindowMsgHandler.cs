@@ -6,7 +6,6 @@ using XiaoaiAgent.Helper;
 using XiaoaiAgent.Services.UI.Interface;
 using XiaoaiAgent.JSNativeInterop.Defines;
 using RennoRen;
-using XiaoaiAgent.Services.UI.Impl;
 using System.Text.Json.Nodes;
 
 namespace XiaoaiAgent.JSNativeInterop.Handlers

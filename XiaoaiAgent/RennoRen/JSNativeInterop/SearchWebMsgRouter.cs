@@ -1,4 +1,3 @@
-using NativeAutoMessageBox;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;

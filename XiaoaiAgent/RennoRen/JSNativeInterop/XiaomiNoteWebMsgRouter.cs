@@ -1,4 +1,3 @@
-using NativeAutoMessageBox;
 using System;
 using System.Collections;
 using System.Collections.Generic;

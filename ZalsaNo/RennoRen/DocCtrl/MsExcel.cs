@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using LogHelperCSharp;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -7,7 +7,6 @@ using NLog;
 using RennoRen.Helper;
 using System.Threading;
 using System.Runtime.InteropServices;
-using static RennoRen.Ctrl.CtrlHelper;
 
 
 namespace RennoRen.DocCtrl

@@ -14,7 +14,6 @@ using Windows.Win32.Foundation;
 using NativeApiWrapper;
 using System.Threading.Tasks;
 using RennoRen.Services.UI.Interface;
-using AISearchBar.Helper;
 using Microsoft.Extensions.DependencyInjection;
 using CloseInfo = AISearchCLR.CloseInfo;
 

@@ -1,5 +1,3 @@
-using XiaoaiAgent.AppConfig;
-using XiaoaiAgent.Models;
 using System;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -1176,7 +1174,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             if (xiaomi_note_service == null)
                 return;
 
-            xiaomi_note_service.BatchBatchRestoreNotes(msg.Id, itemsList);
+            xiaomi_note_service.BatchRestoreNotes(msg.Id, itemsList);
         }
 
         // {"method":"note_request_get_cloud_sync_progress_status", "request_id":唯一的请求id，int64}

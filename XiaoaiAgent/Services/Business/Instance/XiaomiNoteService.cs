@@ -221,7 +221,7 @@ namespace XiaoaiAgent.Services.Business.Instance
             XiaomiNoteCLRWrapper.GetInstance().BatchModifyFolders(msgId, itemsList, strActionType, strActionValue);
         }
 
-        public void BatchBatchRestoreNotes(long msgId, List<CsNoteItem> itemsList)
+        public void BatchRestoreNotes(long msgId, List<CsNoteItem> itemsList)
         {
             XiaomiNoteCLRWrapper.GetInstance().BatchRestoreNotes(msgId, itemsList);
         }

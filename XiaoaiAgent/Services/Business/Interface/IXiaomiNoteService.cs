@@ -41,7 +41,7 @@ namespace XiaoaiAgent.Services.Business.Interface
         void BatchDeleteNoteFolders(Int64 msgId, List<CsNoteItem> itemsList, bool bPurgeFlag);
         void BatchModifyNotes(Int64 msgId, List<CsNoteItem> itemsList, string strActionType, string strActionValue);
         void BatchModifyNoteFolders(Int64 msgId, List<CsNoteItem> itemsList, string strActionType, string strActionValue);
-        void BatchBatchRestoreNotes(Int64 msgId, List<CsNoteItem> itemsList);
+        void BatchRestoreNotes(Int64 msgId, List<CsNoteItem> itemsList);
 
         void GetCloudSyncProgressStatus(Int64 msgId);
         bool GetInitCompleteStatus(Int64 msgId);

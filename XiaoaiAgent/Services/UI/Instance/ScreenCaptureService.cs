@@ -5,7 +5,6 @@ using System.IO;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Windows;
-using XiaoaiAgent.Config;
 using XiaoaiAgent.Helper;
 using XiaoaiAgent.Services.UI.Interface;
 using RennoRen;

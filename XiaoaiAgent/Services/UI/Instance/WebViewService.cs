@@ -14,7 +14,6 @@ using Windows.Storage;
 using System.Web;
 using Windows.Devices.PointOfService;
 using static System.Net.Mime.MediaTypeNames;
-using RennoRen.Component;
 using System.Diagnostics;
 using XiaoaiAgent.JSNativeInterop;
 using RennoRen.Services.UI.Interface;
@@ -305,7 +304,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             LogHelper.Debug(LogConsts.AppTag, "OnNavigationStarting");
         }
 
-        private void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string png)
+        private void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
         }
 

@@ -1,7 +1,6 @@
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using RennoRen.JSNativeInterop.Defines;
-using RennoRen.Config;
 using RennoRen.Helper;
 using RennoRen.Services.Business.Interface;
 using RennoRen.Services.UI.Interface;

@@ -1,9 +1,7 @@
 using Microsoft.Web.WebView2.Core;
 using RennoRen;
 using RennoRen.Services.UI.Instance;
-using RennoRen.WebJSCommandsRouter;
 using ZalsaNo.JSNativeInterop;
-using ZalsaNo.Utils; 
 
 namespace ZalsaNo.Services.UI.Instance
 {

@@ -18,7 +18,6 @@ using RennoRen.Helper;
 using RennoRen.JSNativeInterop;
 using RennoRen.JSNativeInterop.Defines;
 using RennoRen.JSNativeInterop.Handlers;
-using RennoRen.Models;
 using RennoRen.Services.Business.Interface;
 using RennoRen.Services.UI.Interface;
 using COPYDATASTRUCT = WindowAttributeWrapper.ParameterTypes.COPYDATASTRUCT;

@@ -4,7 +4,6 @@ using RennoRen.Helper;
 using RennoRen.JSNativeInterop.Defines;
 using RennoRen.Services.UI.Interface;
 using static RennoRen.Helper.JsonHelper;
-using static RennoRen.Services.Business.Instance.GlobalEmitService;
 using MiSmartShareClrWrapper.CommonSpace;
 using static System.Reflection.MethodBase;
 

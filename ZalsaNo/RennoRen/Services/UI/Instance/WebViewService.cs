@@ -11,10 +11,8 @@ using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.FileProperties;
 using Windows.Storage.Streams;
-using RennoRen.Dao;
 using RennoRen.Helper;
 using RennoRen.Services.Business.Instance;
-using RennoRen.Services.UI.Base;
 using RennoRen.Services.UI.Interface;
 
 namespace RennoRen.Services.UI.Instance
