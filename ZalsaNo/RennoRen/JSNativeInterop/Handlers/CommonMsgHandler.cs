@@ -117,7 +117,7 @@ namespace RennoRen.JSNativeInterop.Handlers
         {
             string strArguments = "--intent=" + intent;
             string strPCMgrPath = System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName;
-            strPCMgrPath = System.IO.Directory.GetParent(strPCMgrPath).FullName + "\\..\\BratelixPCManager.exe";
+            strPCMgrPath = System.IO.Directory.GetParent(strPCMgrPath).FullName + "\\..\\XiaomiPcManager.exe";
             LogHelper.Debug(LogConsts.AppTag, "TriggerPcManagerRun(),path:" + strPCMgrPath + ",strArguments:" + strArguments);
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo()
             {
