@@ -64,6 +64,17 @@ namespace Program.Tests
             var points = ZalsaNoHost.Page.Next(id)["response"]!["data"]!["txt_match_points"]!.AsArray();
             Assert.Equal(2, points.Count);
             Assert.Contains("<em>delta</em> is here", (string)points[0]!["file_content_hightlight"]!);
+
+            // A media file's overlapping highlights are merged into one match point.
+            var ui = RennoRen.Helper.IocHelper.GetService<RennoRen.Services.UI.Interface.ISearchUIService>();
+            ((SearchUICLRWrapper)ui!).OnMatchPointsResult(new MatchPointsSearchRes { query_id = id, file_uid = "clip", MediaHighlights = new()
+            {
+                new MediaHighlight { StartPoint = 1000, EndPoint = 5000, HLFileContent = "" },
+                new MediaHighlight { StartPoint = 3000, EndPoint = 9000, HLFileContent = "" },
+                new MediaHighlight { StartPoint = 4000, EndPoint = 4500, HLFileContent = "" },
+            } });
+            var media = ZalsaNoHost.Page.Next(id)["response"]!["data"]!["match_points"]!.AsArray();
+            Assert.Equal((1000, 9000), ((int)media.Single()!["start_point"]!, (int)media.Single()!["end_point"]!));
         }
 
         [Fact]

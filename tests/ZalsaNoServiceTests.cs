@@ -45,29 +45,39 @@ namespace Program.Tests
 
             Assert.Equal(0, (int)ZalsaNoHost.Page.Next(there)["response"]!["data"]!["status"]!);
             Assert.Equal(1, (int)ZalsaNoHost.Page.Next(missing)["response"]!["data"]!["status"]!);
+
+            // An .flv file is a video: its duration is answered, not refused as another file type.
+            var clip = Path.ChangeExtension(file, ".flv");
+            File.WriteAllText(clip, "");
+            long duration = ZalsaNoHost.Send("get_audio_video_duration", new JsonObject { ["file_path"] = clip });
+            Assert.Equal(0, (int)ZalsaNoHost.Page.Next(duration)["response"]!["data"]!["status"]!);
         }
 
         [Fact]
         public void ZipHighlightExtractsTheChosenEntry()
         {
-            var dir = Directory.CreateTempSubdirectory("zip").FullName;
-            var zip = Path.Combine(dir, $"pack{Environment.TickCount64}.zip");
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            // Two archives of the same name in two folders: each opens its own entry.
+            var name = $"pack{Environment.TickCount64}.zip";
+            foreach (var text in new[] { "inner text", "other text" })
             {
-                archive.CreateEntry("first.txt");
-                using var writer = new StreamWriter(archive.CreateEntry("second.txt").Open());
-                writer.Write("inner text");
-            }
+                var zip = Path.Combine(Directory.CreateTempSubdirectory("zip").FullName, name);
+                using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+                {
+                    archive.CreateEntry("first.txt");
+                    using var writer = new StreamWriter(archive.CreateEntry("second.txt").Open());
+                    writer.Write(text);
+                }
 
-            ZalsaNoHost.Send("open_zip_highlight", new JsonObject { ["file_path"] = zip, ["inner_index"] = 1, ["inner_name"] = "second.txt" });
+                ZalsaNoHost.Send("open_zip_highlight", new JsonObject { ["file_path"] = zip, ["inner_index"] = 1, ["inner_name"] = "second.txt" });
 
-            // FileOperatorService extracts under %ProgramData%\Vendor\ZipExtraTemp\<zip name>\.
-            var extracted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Vendor\ZipExtraTemp\", Path.GetFileName(zip), "second.txt");
-            for (int i = 0; i < 100 && !(File.Exists(extracted) && File.ReadAllText(extracted) == "inner text"); i++)
-            {
-                Thread.Sleep(100);
+                // FileOperatorService extracts under %ProgramData%\Vendor\ZipExtraTemp\<zip name>\.
+                var extracted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Vendor\ZipExtraTemp\", name, "second.txt");
+                for (int i = 0; i < 100 && !(File.Exists(extracted) && File.ReadAllText(extracted) == text); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(text, File.ReadAllText(extracted));
             }
-            Assert.Equal("inner text", File.ReadAllText(extracted));
         }
     }
 }

@@ -9,15 +9,19 @@ namespace Program.Tests
         public void SearchFileCommandLineIsSearchedWhenThePageRegistersItsIntent()
         {
             _ = ZalsaNoHost.Router;
-            MainHelper.GetInstance().ProcessCommandLine(new[] { "--search_file", "{\"name\":\"report\",\"file_type\":\"PDF\"}" });
+            // The file type names the search filter: PDF, and DOC for text documents.
+            foreach (var (fileType, filter) in new[] { ("PDF", 32), ("DOC", 64) })
+            {
+                MainHelper.GetInstance().ProcessCommandLine(new[] { "--search_file", $"{{\"name\":\"report\",\"file_type\":\"{fileType}\"}}" });
 
-            long id = ZalsaNoHost.Send("register_intent", new JsonObject());
+                long id = ZalsaNoHost.Send("register_intent", new JsonObject());
 
-            var data = ZalsaNoHost.Page.Next(id)["response"]!["data"]!;
-            Assert.Equal(100, (int)data["intent"]!);
-            var name = (string)JsonNode.Parse((string)data["msg"]!)!["name"]!;
-            Assert.StartsWith("report ", name);
-            Assert.Equal(32, (int)JsonNode.Parse(name.Substring("report ".Length))!["condition"]!["file_type"]!);
+                var data = ZalsaNoHost.Page.Next(id)["response"]!["data"]!;
+                Assert.Equal(100, (int)data["intent"]!);
+                var name = (string)JsonNode.Parse((string)data["msg"]!)!["name"]!;
+                Assert.StartsWith("report ", name);
+                Assert.Equal(filter, (int)JsonNode.Parse(name.Substring("report ".Length))!["condition"]!["file_type"]!);
+            }
         }
     }
 }

@@ -449,7 +449,7 @@ namespace RennoRen.DocCtrl
             LogHelper.Info(LogConsts.AppTag, $"MsPowerPoint::SearchKeyWordInDocument() begin,strDocFilePath={strDocFilePath}" + $" and strKeyWord={strKeyWord} and iStartSearchPoint={iStartSearchPoint}");
             try
             {
-                if (iStartSearchPoint < 0)
+                if (iStartSearchPoint < 1)
                 {
                     return eResult;
                 }

@@ -355,7 +355,7 @@ namespace RennoRen.DocCtrl {
                     + "strDocFilePath=" + strDocFilePath + " and strKeyWord=" + strKeyWord
                     + " and iStartSearchPoint=" + iStartSearchPoint);
             try {
-                if (iStartSearchPoint < 0) {
+                if (iStartSearchPoint < 1) { // PPT中从1开始
                     return eResult;
                 }
                 if (JudgeAppIsNormal() == false) {

@@ -507,6 +507,7 @@ namespace RennoRen.DocCtrl
 
                 }
                 resultDoc!.Activate();
+                bool bSearchDone = false;
                 Thread thread = new Thread(() => {
                     try
                     {
@@ -565,6 +566,7 @@ namespace RennoRen.DocCtrl
                             findKey.MatchWholeWord = false;
                             findKey.MatchWildcards = false;
                         }
+                        bSearchDone = true;
 
 
                     }
@@ -578,7 +580,8 @@ namespace RennoRen.DocCtrl
                     }
                 });
                 thread.Start();
-                typeReturn = DocOperateStatus.kFileOperateSuc;
+                thread.Join();
+                typeReturn = bSearchDone ? DocOperateStatus.kFileOperateSuc : DocOperateStatus.kFileOperateFail;
                 LogHelper.Info(LogConsts.AppTag, ($"MsWord::SearchKeyWordInDocWithoutSearchDialog() end,eResult={typeReturn}"));
             }
             catch (COMException hr)

@@ -29,9 +29,9 @@ namespace RennoRen.Helper
             "mov",
             "mpg",
             "swf",
-            "flv ",
-            "f4v ",
-            "rm ",
+            "flv",
+            "f4v",
+            "rm",
             "rmvb"
         };
         public static readonly List<string> audioSuffix = new List<string>

@@ -287,6 +287,8 @@ namespace RennoRen.Helper
                     mfTileType = SearchFileType.FS_FOLDER;
                     break;
                 case "DOC":
+                    mfTileType = SearchFileType.FS_DOC;
+                    break;
                 case "ALL":
                     mfTileType = SearchFileType.FS_ALL;
                     break;
@@ -550,13 +552,13 @@ namespace RennoRen.Helper
 
         }
 
-        public static int GetFileSize(string fullPathName)
+        public static long GetFileSize(string fullPathName)
         {
-            int iFileSize = 0;
+            long iFileSize = 0;
             try
             {
                 FileInfo fileInfo = new FileInfo(fullPathName);
-                iFileSize = (int)(fileInfo.Length);
+                iFileSize = fileInfo.Length;
             }
             catch
             {

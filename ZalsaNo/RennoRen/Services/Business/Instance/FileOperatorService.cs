@@ -65,13 +65,15 @@ namespace RennoRen.Services.Business.Instance
         }
 
         protected static string extraDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + @"\Vendor\ZipExtraTemp\";
+        protected static string extraZipPath = string.Empty;
         public void ExtraTargetZipFile(string zip_path, int target_index, string target_name)
         {
             var zip_name = Path.GetFileName(zip_path);
             var extraPath = System.IO.Path.Combine(extraDirectory, zip_name);
             var target_path = System.IO.Path.Combine(extraPath, target_name);
-            if (!Directory.Exists(extraPath))
+            if (!Directory.Exists(extraPath) || extraZipPath != zip_path)
             {
+                extraZipPath = zip_path;
                 if (Directory.Exists(extraDirectory))
                 {
                     Directory.Delete(extraDirectory, true);

@@ -226,7 +226,7 @@ namespace RennoRen.Services.Business.Instance
             {
                 // 尝试将文件内容解析为 JSON
                 var jsonContent = File.ReadAllText(filePath);
-                var document = JsonDocument.Parse(jsonContent);
+                using var document = JsonDocument.Parse(jsonContent);
                 return true; // 成功解析则返回 true，表示是 JSON 格式
             }
             catch (JsonException)

@@ -217,10 +217,10 @@ namespace RennoRen.Services.UI.Instance
                         hsStart = item.StartPoint;
                     }
 
-                    else if(itemStart - hsOldEnd < 6000)
+                    else if(itemStart < hsOldEnd + 6000)
                     {
                         hsOldStart = itemStart;
-                        hsOldEnd = itemEnd;
+                        hsOldEnd = Math.Max(hsOldEnd, itemEnd);
                     }
                     else
                     {

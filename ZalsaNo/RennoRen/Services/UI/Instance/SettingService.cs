@@ -109,10 +109,9 @@ namespace RennoRen.Services.UI.Instance
         {
             JsonDocumentOptions op = new();
 
-            JsonElement root = JsonDocument.Parse(response, op).RootElement;
+            using JsonDocument document = JsonDocument.Parse(response, op);
 
-            string resultString = JsonSerializer.Serialize(root.GetProperty("data"));
-            return JsonDocument.Parse(resultString, op).RootElement;
+            return document.RootElement.GetProperty("data").Clone();
         }
 
         protected void OnRasterizationScaleChanged(CoreWebView2Controller sender, object args)
@@ -268,11 +267,12 @@ namespace RennoRen.Services.UI.Instance
 
         protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
-            var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
+            using var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
             var stream = new MemoryStream();
             if (icon != null)
             {
-                icon.ToBitmap().Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                using var iconBitmap = icon.ToBitmap();
+                iconBitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
                 stream.Position = 0;
             }
             string headertest = @"Content-Type: image/png";
@@ -286,11 +286,14 @@ namespace RennoRen.Services.UI.Instance
                 int length = 0, width = 0, height = 0, stride = 0;
                 IntPtr nativeBuffer = SearchBusinessCLRWrapper.GetInstance().FetchVideoPreview(video, timestamp, ref length, ref width, ref height, ref stride);
                 if (nativeBuffer != IntPtr.Zero) {
-                    memoryStream = new MemoryStream();
-                    System.Drawing.Bitmap preview = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, nativeBuffer);
-                    preview.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-                    memoryStream.Position = 0;
-                    SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(nativeBuffer, length);
+                    try {
+                        memoryStream = new MemoryStream();
+                        using System.Drawing.Bitmap preview = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, nativeBuffer);
+                        preview.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                        memoryStream.Position = 0;
+                    } finally {
+                        SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(nativeBuffer, length);
+                    }
                 }
             });
             return memoryStream;

@@ -110,9 +110,8 @@ namespace RennoRen.Services.UI.Instance
 
         public static JsonElement GetDataFromResponse(string response)
         {
-            JsonElement rootElement = JsonDocument.Parse(response).RootElement;
-            string dataJsonString = JsonSerializer.Serialize(rootElement.GetProperty("data"));
-            return JsonDocument.Parse(dataJsonString).RootElement;
+            using JsonDocument document = JsonDocument.Parse(response);
+            return document.RootElement.GetProperty("data").Clone();
         }
 
         protected void OnRasterizationScaleChanged(CoreWebView2Controller sender, object args)
@@ -320,11 +319,12 @@ namespace RennoRen.Services.UI.Instance
 
         protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
-            var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
+            using var icon = System.Drawing.Icon.ExtractAssociatedIcon(exePath);
             var memoryStream = new System.IO.MemoryStream();
             if (icon != null)
             {
-                icon.ToBitmap().Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                using var iconBitmap = icon.ToBitmap();
+                iconBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                 memoryStream.Position = 0;
             }
 
@@ -342,11 +342,17 @@ namespace RennoRen.Services.UI.Instance
                 var nativeBuffer = AISearchCLR.SearchBusinessCLRWrapper.GetInstance().FetchVideoPreview(video, timestamp, ref length, ref width, ref height, ref stride);
                 if (nativeBuffer != IntPtr.Zero)
                 {
-                    memoryStream = new MemoryStream();
-                    var preview_bitmap = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, nativeBuffer);
-                    preview_bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-                    memoryStream.Position = 0;
-                    AISearchCLR.SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(nativeBuffer, length);
+                    try
+                    {
+                        memoryStream = new MemoryStream();
+                        using var preview_bitmap = new System.Drawing.Bitmap(width, height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, nativeBuffer);
+                        preview_bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                        memoryStream.Position = 0;
+                    }
+                    finally
+                    {
+                        AISearchCLR.SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(nativeBuffer, length);
+                    }
                 }
             });
             return memoryStream;
