@@ -98,6 +98,15 @@ namespace Program.Tests
             Assert.Equal(kb, (string)file["name"]!);
             Assert.Equal("", (string)file["failErrorCode"]!);
 
+            // A picked file's size is sent whole, past 2 GB too.
+            string big = Path.Combine(Environment.GetEnvironmentVariable("XIAOAI_RAG_ROOT")!, "big.bin");
+            using (var stream = File.Create(big))
+            {
+                stream.SetLength(3L << 30);
+            }
+            Assert.Equal(3L << 30, xiaoai::RennoRen.Helper.MainHelper.GetFileSize(big));
+            File.Delete(big);
+
             // A web page is kept as a document of the knowledge base: in the add reply and the file list.
             string url = "http://127.0.0.1:9/gulls.html";
             var page = new JsonObject { ["id"] = Guid.NewGuid().ToString(), ["name"] = url, ["format"] = "html" };
@@ -126,14 +135,19 @@ namespace Program.Tests
             // An engine part that ends the thinking and begins the answer: the answer's start reaches the next part.
             var ui = xiaoai::RennoRen.Helper.IocHelper.GetService<xiaoai::RennoRen.Services.UI.Interface.IRagUIService>();
             string ansId = Guid.NewGuid().ToString();
+            // The last part cites a file whose path holds a '#'.
+            var cited = new AIRagCLR.CSCitationsInfo { url = "/logs/log#2.txt", kuid = "k2", text = "Seventeen gulls." };
             foreach (var (content, status) in new[] { ("<think>Counting", AIRagCLR.CSQuestionStatus.QS_STREAMING),
                 ("the gulls.</think>Seventeen ", AIRagCLR.CSQuestionStatus.QS_STREAMING), ("gulls.", AIRagCLR.CSQuestionStatus.QS_COMPLETED) })
             {
-                ((AIRagCLR.IRagUICLRWrapper)ui).OnAnswerMsg(new AIRagCLR.CSAnswerRes { id = ansId, session_id = "s1", ans_content = content, status = status, citations = new() });
+                ((AIRagCLR.IRagUICLRWrapper)ui).OnAnswerMsg(new AIRagCLR.CSAnswerRes { id = ansId, session_id = "s1", ans_content = content, status = status,
+                    citations = status == AIRagCLR.CSQuestionStatus.QS_COMPLETED ? new() { cited } : new() });
             }
             var parts = Enumerable.Range(0, 3).Select(_ => Push("mdTxtRes", p => (string?)p["data"]!["id"] == ansId)["data"]!).ToList();
             Assert.Equal("Countingthe gulls.", string.Concat(parts.Select(p => (string)p["thinkingContent"]!)));
             Assert.Equal("Seventeen gulls.", string.Concat(parts.Select(p => (string)p["content"]!)));
+            Assert.Equal(cited.url, (string)parts[2]["searchFileList"]![0]!["path"]!);
+            Assert.Equal(1, (int)parts[2]["citations"]![0]!["order"]!);
         }
 
         [Fact]

@@ -141,8 +141,9 @@ namespace Program.Tests
                     ? (206, package[int.Parse(range.Groups[1].Value)..(int.Parse(range.Groups[2].Value) + 1)])
                     : (200, package);
             });
+            using var failing = new LocalServer(_ => (500, Array.Empty<byte>()));
             string path = XiaoaiAgent.Helper.LocalSettingsHelper.s_registerPathOfXiaoaiAgent;
-            XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(path, "ota_request_url", server.Url);
+            XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(path, "ota_request_url", failing.Url);
             XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(path, "ota_app_id", "ota-sign");
             // Where the downloader keeps its progress and renames the checked package (its own path forms).
             string temp = Path.GetTempPath() + @"MI\AIModelSpaceTMPX\";
@@ -152,8 +153,18 @@ namespace Program.Tests
             long registered = XiaoaiHost.Send("register_download_offline_large_model", new JsonObject(), persistent: true);
             XiaoaiHost.Send("request_start_or_pause_download_offline_large_model", new JsonObject { ["start_or_pause_flag"] = 1 });
 
-            // Started (0), downloading (1) with percents, then installing (4) once the package is checked.
+            // A failed update check ends the download (3) as a network failure (-1), not as "no update needed".
             JsonNode state;
+            while ((int)(state = Data(registered))["status"]! is 0 or 1)
+            {
+            }
+            Assert.Equal(3, (int)state["status"]!);
+            Assert.Equal(-1, (int)state["error_code"]!);
+
+            XiaoaiAgent.Helper.LocalSettingsHelper.WriteValue(path, "ota_request_url", server.Url);
+            XiaoaiHost.Send("request_start_or_pause_download_offline_large_model", new JsonObject { ["start_or_pause_flag"] = 1 });
+
+            // Started (0), downloading (1) with percents, then installing (4) once the package is checked.
             while ((int)(state = Data(registered))["status"]! is 0 or 1)
             {
             }

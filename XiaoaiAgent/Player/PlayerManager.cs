@@ -181,10 +181,10 @@ namespace XiaoaiAgent.Player
             Uri redirectUri = null;
             if (authentication)
             {
-                var client = new HttpClient(new HttpBaseProtocolFilter { AllowAutoRedirect = false });
+                using var client = new HttpClient(new HttpBaseProtocolFilter { AllowAutoRedirect = false });
                 try
                 {
-                    HttpResponseMessage response = await client.GetAsync(new Uri(uri));
+                    using HttpResponseMessage response = await client.GetAsync(new Uri(uri));
                     if (response.StatusCode == HttpStatusCode.SeeOther)
                     {
                         redirectUri = response.Headers.Location;

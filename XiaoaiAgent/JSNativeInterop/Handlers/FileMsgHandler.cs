@@ -1,6 +1,7 @@
 using XiaoaiAgent.JSNativeInterop.Defines;
 using System.Text.Json.Nodes;
 using XiaoaiAgent.Helper;
+using RennoRen;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -33,11 +34,18 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
 
         public async Task SaveFileAsync(string data, string filePath)
         {
-            Task.Run(() =>
+            try
             {
-                var bytes = Convert.FromBase64String(data);
-                File.WriteAllBytes(filePath, bytes);
-            });
+                await Task.Run(() =>
+                {
+                    var bytes = Convert.FromBase64String(data);
+                    File.WriteAllBytes(filePath, bytes);
+                });
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Error(LogConsts.AppTag, $"SaveFileAsync(), filePath:{filePath}, exception: {ex.Message}");
+            }
         }
     }
 }

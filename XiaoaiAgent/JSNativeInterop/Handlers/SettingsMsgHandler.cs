@@ -369,6 +369,7 @@ namespace XiaoaiAgent.JSNativeInterop.Handlers
             }
             catch (Exception e) 
             {
+                LogHelper.Error(LogConsts.AppTag, $"RequestInterfaceOfPersonalInfo(), type:{type}, exception: {e.Message}");
                 return false;
             }
         }

@@ -564,6 +564,7 @@ namespace RennoRen.DocCtrl
                 resultDoc.Activate();
                 
                 //<子线程
+                bool bSearchDone = false;
                 Thread thread = new Thread(() =>
                 {
                     try
@@ -626,6 +627,7 @@ namespace RennoRen.DocCtrl
 							find.MatchWholeWord = false;
 							find.MatchWildcards = false;
 						}
+                        bSearchDone = true;
                     }
                     catch (COMException exp)
                     {
@@ -639,8 +641,9 @@ namespace RennoRen.DocCtrl
                     }
                 });
                 thread.Start();
+                thread.Join();
 
-                eResult = DocOperateStatus.kFileOperateSuc;
+                eResult = bSearchDone ? DocOperateStatus.kFileOperateSuc : DocOperateStatus.kFileOperateFail;
                 LogHelper.Info(LogConsts.AppTag, $"MsWord::SearchKeyWordInDocWithoutSearchDialog() end,eResult={eResult}",
                 "SearchKeyWordInDocWithoutSearchDialog");
             }

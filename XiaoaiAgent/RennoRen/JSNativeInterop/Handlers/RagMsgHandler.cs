@@ -81,7 +81,7 @@ namespace RennoRen.JSNativeInterop.Handlers
             "txt",
             "ini",
             "html",
-            "xm",
+            "xml",
             "json",
             "log",
             "bat",

@@ -1759,9 +1759,9 @@ namespace RennoRen.JSNativeInterop.Handlers
             string processedHtml = html;
 
             string src = "";
-            try
+            foreach (Match match in matches)
             {
-                foreach (Match match in matches)
+                try
                 {
                     string originalTag = match.Value;
                     src = match.Groups["src"].Value;
@@ -1805,10 +1805,10 @@ namespace RennoRen.JSNativeInterop.Handlers
                         processedHtml = processedHtml.Replace(originalTag, newTag);
                     }
                 }
-            }
-            catch(Exception e)
-            { 
-                LogHelper.Error(LogConsts.AppTag, $"ResolveHtmlImagesToBase64Async() Failed to process local image: {src}. Exception: {e.Message}");
+                catch(Exception e)
+                { 
+                    LogHelper.Error(LogConsts.AppTag, $"ResolveHtmlImagesToBase64Async() Failed to process local image: {src}. Exception: {e.Message}");
+                }
             }
 
             return processedHtml;

@@ -131,6 +131,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                         {
                             LogHelper.Debug(LogConsts.AppTag, $"{MethodBase.GetCurrentMethod()?.Name},full_path:{full_path} not exists");
                             deferral.Complete();
+                            deferral = null;
                             return;
                         }
                         var imgStorageFile = await Windows.Storage.StorageFile.GetFileFromPathAsync(full_path);
@@ -144,6 +145,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                         }
                         args.Response = core_webview2_?.Environment.CreateWebResourceResponse(img, 200, "OK", header);
                         deferral.Complete();
+                        deferral = null;
                         full_path = null;
                     }
                     catch (Exception ex)

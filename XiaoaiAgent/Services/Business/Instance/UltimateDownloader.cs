@@ -23,6 +23,7 @@ namespace XiaoaiAgent.Services.Business.Instance
         private const int BufferSize = 81920;
         private Dictionary<string, DownloadDataGroup> downloadDataDict_ = new();
         private Dictionary<string, string> appIdToFileNameDict_ = new();
+        private bool upgradeCheckFailed_ = false;
         public  UltimateDownloader()
         {
             httpClient_ = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan   };
@@ -37,6 +38,7 @@ namespace XiaoaiAgent.Services.Business.Instance
 
         private async Task<string> CheckUpgradeExist(string base64EncodedText)
         {
+            upgradeCheckFailed_ = false;
             try
             {
                 using var multipartContent = new MultipartFormDataContent();
@@ -50,6 +52,7 @@ namespace XiaoaiAgent.Services.Business.Instance
             catch(Exception ex)
             {
                 LogHelper.Error(LogConsts.AppTag, $"CheckUpgradeExist, exception: {ex.Message}");
+                upgradeCheckFailed_ = true;
             }
 
             return "";
@@ -299,7 +302,7 @@ namespace XiaoaiAgent.Services.Business.Instance
                 bool bUpgradeExistFlag_SpaceSetUp = await UpgradeExecute(AppConsts.AiSpaceSetUpAppId, GetAIModelVersion(AppConsts.AiSpaceSetUpAppId));
                 if (bUpgradeExistFlag_SpaceSetUp == false)
                 {
-                    return WrongNum.NoNeedUpdate;
+                    return upgradeCheckFailed_ ? WrongNum.TimeOutOrNoNetwork : WrongNum.NoNeedUpdate;
                 }
 
                 // Determine the apps to download. If the device does not contain a knowledge base, download the AI models excluding the knowledge base.

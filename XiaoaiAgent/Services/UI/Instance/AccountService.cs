@@ -173,7 +173,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             // 计算中间位置开始和结束的索引  
             int middleIndex = str.Length / 2;
             string part1 = str.Substring(0, middleIndex - lengthToReplace / 2);
-            string part2 = str.Substring(middleIndex + lengthToReplace / 2);
+            string part2 = str.Substring(part1.Length + lengthToReplace);
 
             // 生成由n个星号组成的字符串  
             string stars = new string('*', lengthToReplace);

@@ -36,11 +36,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 }
                 if (File.Exists(localPath) || Directory.Exists(localPath))
                 {
-                    var folderPath = "";
-                    if (File.Exists(localPath))
-                    {
-                        folderPath = Path.GetDirectoryName(localPath);
-                    }
+                    var folderPath = Path.GetDirectoryName(localPath);
 
                     List<string> filePaths = new List<string>();
                     foreach (var item in dragging_file_list_)

@@ -478,7 +478,8 @@ namespace XiaoaiAgent.Services.UI.Instance
             //去重列表
             foreach (var item in listunique)
             {
-                var splitList = item.Split("#");
+                int hashIndex = item.LastIndexOf('#');
+                var splitList = new[] { item.Substring(0, hashIndex), item.Substring(hashIndex + 1) };
                 if (splitList.Length == 2)
                 {
                     var url = splitList[0];

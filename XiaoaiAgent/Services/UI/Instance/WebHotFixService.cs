@@ -200,7 +200,7 @@ namespace XiaoaiAgent.Services.UI.Instance
 
             try
             {
-                var httpClient = new HttpClient
+                using var httpClient = new HttpClient
                 {
                     DefaultRequestHeaders = {
                         { "x-app-name", "pcxiaoai" }
@@ -220,7 +220,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 httpClient.DefaultRequestHeaders.Add("x-oauth-token", oauthToken);
 
                 // 执行 GET 请求
-                var response = await httpClient.GetAsync(GetVersionUrl());
+                using var response = await httpClient.GetAsync(GetVersionUrl());
                 response.EnsureSuccessStatusCode();
 
                 // 获取 JSON 响应内容

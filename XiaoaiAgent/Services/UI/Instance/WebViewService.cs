@@ -182,12 +182,10 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         public static JsonElement GetDataFromResponse(string response)
         {
-            JsonDocument doc = JsonDocument.Parse(response);
+            using JsonDocument doc = JsonDocument.Parse(response);
             JsonElement root = doc.RootElement;
             JsonElement data = root.GetProperty("data");
-            string data_string = JsonSerializer.Serialize(data);
-            JsonDocument data_doc = JsonDocument.Parse(data_string);
-            return data_doc.RootElement;
+            return data.Clone();
         }
 
         private void OnNewWindowRequested(object? sender, CoreWebView2NewWindowRequestedEventArgs args)
@@ -211,13 +209,14 @@ namespace XiaoaiAgent.Services.UI.Instance
         }
         private async void OnWebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs args)
         {
+            CoreWebView2Deferral? deferral = null;
             try
             {
                 var uri = args.Request.Uri;
                 var localFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 if (uri.Contains("/cache/img/"))
                 {
-                    var deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     var pDir = $@"{localFolder}\MI\XiaoaiAgent\Cache\Img";
                     StorageFile file;
                     Stream resMs;
@@ -246,7 +245,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 }
                 else if (uri.Contains("/screencapture/img/"))
                 {
-                    var deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     var pDir = $@"{localFolder}\MI\XiaoaiAgent\ScreenCapture";
                     var lastIndex = uri.LastIndexOf("img/");
                     var fileName = uri.Substring(lastIndex + 4);
@@ -268,7 +267,7 @@ namespace XiaoaiAgent.Services.UI.Instance
                 }
                 else if (uri.Contains("/tts/path/"))
                 {
-                    var deferral = args.GetDeferral();
+                    deferral = args.GetDeferral();
                     var lastIndex = uri.LastIndexOf("path/");
                     var fileName = uri.Substring(lastIndex + 5);
                     MemoryStream resMs = AivsInteractionBusinessCLRWrapper.GetInstance().HandGetTtsDataByUrl(fileName);
@@ -288,7 +287,7 @@ namespace XiaoaiAgent.Services.UI.Instance
             catch (Exception e)
             {
                 LogHelper.Error(LogConsts.AppTag, MethodBase.GetCurrentMethod()!.Name + ", exeption: " + e.Message);
-
+                deferral?.Complete();
             }
 
         }
@@ -351,13 +350,13 @@ namespace XiaoaiAgent.Services.UI.Instance
         {
             App.Current.MainWindow!.StateChanged += (object? o, EventArgs? e) =>
                 {
-                    core_webview2_!.MemoryUsageTargetLevel = (App.Current.MainWindow.WindowState == WindowState.Minimized) ? CoreWebView2MemoryUsageTargetLevel.Low : CoreWebView2MemoryUsageTargetLevel.Normal;
-                    LogHelper.Debug(LogConsts.AppTag, $"MainWindow.StateChanged MemoryUsageTargetLevel={core_webview2_!.MemoryUsageTargetLevel}");
+                    core_webview2_?.MemoryUsageTargetLevel = (App.Current.MainWindow.WindowState == WindowState.Minimized) ? CoreWebView2MemoryUsageTargetLevel.Low : CoreWebView2MemoryUsageTargetLevel.Normal;
+                    LogHelper.Debug(LogConsts.AppTag, $"MainWindow.StateChanged MemoryUsageTargetLevel={core_webview2_?.MemoryUsageTargetLevel}");
                 };
             App.Current.MainWindow!.IsVisibleChanged += (object? o, System.Windows.DependencyPropertyChangedEventArgs e) =>
                 {
-                    core_webview2_!.MemoryUsageTargetLevel = App.Current.MainWindow.IsVisible ? CoreWebView2MemoryUsageTargetLevel.Normal : CoreWebView2MemoryUsageTargetLevel.Low;
-                    LogHelper.Debug(LogConsts.AppTag, $"MainWindow.IsVisibleChanged MemoryUsageTargetLevel={core_webview2_!.MemoryUsageTargetLevel}");
+                    core_webview2_?.MemoryUsageTargetLevel = App.Current.MainWindow.IsVisible ? CoreWebView2MemoryUsageTargetLevel.Normal : CoreWebView2MemoryUsageTargetLevel.Low;
+                    LogHelper.Debug(LogConsts.AppTag, $"MainWindow.IsVisibleChanged MemoryUsageTargetLevel={core_webview2_?.MemoryUsageTargetLevel}");
                 };
         }
     }

@@ -135,9 +135,8 @@ namespace RennoRen.Services.UI.Instance
 
         public static JsonElement GetDataFromResponse(string response)
         {
-            JsonElement root = JsonDocument.Parse(response).RootElement;
-            return JsonDocument.Parse(JsonSerializer.Serialize(root.GetProperty("data")))
-               .RootElement;
+            using JsonDocument document = JsonDocument.Parse(response);
+            return document.RootElement.GetProperty("data").Clone();
         }
 
         protected void OnRasterizationScaleChanged(CoreWebView2Controller sender, object args)
@@ -202,6 +201,7 @@ namespace RennoRen.Services.UI.Instance
                     {
                         if (args.Request.Uri.StartsWith("data"))
                         {
+                            deferral.Complete();
                             return;
                         }
                         string fileName = System.IO.Path.GetFileName(args.Request.Uri);
@@ -339,7 +339,7 @@ namespace RennoRen.Services.UI.Instance
         protected void GetExeIconAndSendResourceResponse(CoreWebView2WebResourceRequestedEventArgs args, string exePath)
         {
             // Icon 定义在System.Drawing.Common.dll
-            var exeIcon = Icon.ExtractAssociatedIcon(exePath);
+            using var exeIcon = Icon.ExtractAssociatedIcon(exePath);
             MemoryStream memoryStream = new();
 
             if (exeIcon == null)
@@ -347,7 +347,8 @@ namespace RennoRen.Services.UI.Instance
             }
             else
             {
-                exeIcon.ToBitmap().Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                using var iconBitmap = exeIcon.ToBitmap();
+                iconBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
                 memoryStream.Position = 0;
             }
 
@@ -370,12 +371,18 @@ namespace RennoRen.Services.UI.Instance
                     ref type, ref width, ref height, ref rowPitch);
                 if (ptr_preview_data != IntPtr.Zero)
                 {
-                    memoryStream = new MemoryStream();
-                    var bitmap = new System.Drawing.Bitmap(width, height, rowPitch,
-                        System.Drawing.Imaging.PixelFormat.Format24bppRgb, ptr_preview_data);
-                    bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-                    memoryStream.Position = 0;
-                    SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(ptr_preview_data, type);
+                    try
+                    {
+                        memoryStream = new MemoryStream();
+                        using var bitmap = new System.Drawing.Bitmap(width, height, rowPitch,
+                            System.Drawing.Imaging.PixelFormat.Format24bppRgb, ptr_preview_data);
+                        bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+                        memoryStream.Position = 0;
+                    }
+                    finally
+                    {
+                        SearchBusinessCLRWrapper.GetInstance().FreeFetchVideoPreview(ptr_preview_data, type);
+                    }
                 }
             });
 
