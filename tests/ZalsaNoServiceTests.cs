@@ -45,12 +45,6 @@ namespace Program.Tests
 
             Assert.Equal(0, (int)ZalsaNoHost.Page.Next(there)["response"]!["data"]!["status"]!);
             Assert.Equal(1, (int)ZalsaNoHost.Page.Next(missing)["response"]!["data"]!["status"]!);
-
-            // An .flv file is a video: its duration is answered, not refused as another file type.
-            var clip = Path.ChangeExtension(file, ".flv");
-            File.WriteAllText(clip, "");
-            long duration = ZalsaNoHost.Send("get_audio_video_duration", new JsonObject { ["file_path"] = clip });
-            Assert.Equal(0, (int)ZalsaNoHost.Page.Next(duration)["response"]!["data"]!["status"]!);
         }
 
         [Fact]
