@@ -479,11 +479,10 @@ namespace XiaoaiAgent.Services.UI.Instance
             foreach (var item in listunique)
             {
                 int hashIndex = item.LastIndexOf('#');
-                var splitList = new[] { item.Substring(0, hashIndex), item.Substring(hashIndex + 1) };
-                if (splitList.Length == 2)
+                if (hashIndex >= 0)
                 {
-                    var url = splitList[0];
-                    var kuid = splitList[1];
+                    var url = item.Substring(0, hashIndex);
+                    var kuid = item.Substring(hashIndex + 1);
                     var fileNamewithoutext = System.IO.Path.GetFileNameWithoutExtension(url);
                     var fileext = System.IO.Path.GetExtension(url);
                     //去掉.
